@@ -1,0 +1,8 @@
+using MISADEX.CR.CPL;
+
+namespace MISADEX.AE
+{
+    public partial class AcousticEngine1dot1Controller : ControllerBase
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace MISADEX.AE
+{
+    public static class CsysResolutionHelper
+    {
+        static CsysResolutionHelper()
+        {
+        }
+    }
+}

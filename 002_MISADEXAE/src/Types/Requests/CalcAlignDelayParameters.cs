@@ -1,0 +1,17 @@
+using MISADEX.SM;
+using MISADEX.SM.Business.Mathematics.Statistics;
+using MISADEX.SM.Types;
+using MISADEX.SM.UserOperations;
+
+namespace MISADEX.AE.Types.Requests
+{
+    /// <summary>
+    /// The clusters are referenced by name; pointXYZ is expected to hold x, y and z.
+    /// </summary>
+    public class CalcAlignDelayParameters
+    {
+        public string refCluster { get; set; }
+        public string currCluster { get; set; }
+        public double[] pointXYZ { get; set; }
+    }
+}

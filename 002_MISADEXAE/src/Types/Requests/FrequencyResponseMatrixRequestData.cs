@@ -1,0 +1,42 @@
+namespace MISADEX.AE.Types.Requests
+{
+    using System;
+    using System.Collections.Generic;
+    using MISADEX.SM;
+    using MISADEX.SM.Types;
+    using Newtonsoft.Json;
+
+    /// <summary>
+    /// Matrix variant of FrequencyResponseRequestData; matrixes is a field while the rest are
+    /// properties.
+    /// </summary>
+    public class FrequencyResponseMatrixRequestData
+    {
+        public SmartClusterMatrix[] matrixes;
+        public List<Point3D> points { get; set; }
+        public NewAcousticSettings acousticSettings { get; set; }
+        public MultiChannelFilter[] filters { get; set; }
+        public SmartClusterSettings[] clusters { get; set; }
+        public SubWClusterSettings[] subs { get; set; }
+        public PointSourcesSettings[] pointSources { get; set; }
+        public Dictionary<string, int> clustersFiltersMapping { get; set; }
+
+        /// <summary>
+        /// Kept only so older payloads still deserialize.
+        /// </summary>
+        [Obsolete]
+        public string clusterId { get; set; }
+
+        public SignalShape[] signalShape { get; set; }
+        public InputLevelMode inputLevelMode { get; set; }
+        public double inputLevel { get; set; }
+        public SplWeightingCurveMode weightingCurveMode { get; set; }
+        /// <summary>
+        /// Read when weightingCurveMode is UserWeightingCurve.
+        /// </summary>
+        public WeightingData[] weightingDatas { get; set; }
+        public VisualizationLevelMode visualizationLevelMode { get; set; }
+
+        
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace MISADEX.SM.Marshallers
+{
+	/// <summary>
+	/// Holds a single pointer to native array data.
+	/// </summary>
+	public struct AREAS_SEGM
+	{
+		public System.IntPtr segm;
+	};
+}

@@ -1,0 +1,32 @@
+using System.Runtime.InteropServices;
+
+namespace MISADEX.SM.Marshallers
+{
+    /// <summary>
+    /// The 19 doubles are packed back to back, making 152 bytes. A field added or moved here shifts
+    /// every later offset.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    struct PTG_ASSEMBLY
+    {
+        public double Top_Grid_Weight;
+        public double Top_Grid_CoG_Dist;
+        public double Top_Grid_Length;
+        public double Top_Hoist_Fixed_Weight;
+        public double Top_Hoist_CoG_Fixed_Dist;
+        public double Top_Hoist_Fixed_Length;
+        public double Bot_Hoist_Fixed_Weight;
+        public double Bot_Hoist_CoG_Fixed_Dist;
+        public double Bot_Hoist_Fixed_Length;
+        public double Hoist_Chain_Bag_Dist;
+        public double Unext_Chain_CoG_Dist;
+        public double Total_Chain_Weight;
+        public double Maximum_Chain_Length;
+        public double Minimum_Chain_Length;
+        public double Maximum_Tension_Rating;
+        public double Tension_Buffer;
+        public double Bot_Grid_Assy_Weight;
+        public double Bot_Grid_CoG_Dist;
+        public double Bot_Grid_Assy_Length;
+    }
+}

@@ -1,0 +1,47 @@
+using MISADEX.SM.Types;
+using System;
+using System.Runtime.InteropServices;
+
+namespace MISADEX.SM.Marshallers
+{
+    /// <summary>
+    /// Builds the native array of external filter group settings.
+    /// </summary>
+    public class SysExternalSetMarshallers
+    {
+        /// <summary>
+        /// Uses the same 1 x N layout as the other array builders. Each element owns five nested
+        /// arrays, which must all be freed before the element block.
+        /// </summary>
+        public static IntPtr Alloc_emxArray_SysEternalSet(SysExternalSet[] externalSet)
+        {
+            emxArray_SYS_EXTERNAL_SET structure = new emxArray_SYS_EXTERNAL_SET();
+
+            structure.numDimensions = 2;
+            structure.allocatedSize = externalSet.Length;
+            structure.size = Common.Alloc_size(new int[] { 1, externalSet.Length });
+
+            SYS_EXTERNAL_SET[] sysExternalSet = new SYS_EXTERNAL_SET[externalSet.Length];
+
+            for (int i = 0; i < externalSet.Length; i++)
+            {
+                sysExternalSet[i] = new SYS_EXTERNAL_SET();
+                sysExternalSet[i].filt_groups_N = externalSet[i].filt_groups_N;
+                sysExternalSet[i].filt_groups = Common.Alloc_emxArray_uint16_T(externalSet[i].filt_groups);
+                sysExternalSet[i].filt_groups_names = Common.Alloc_emxArray_char_T(externalSet[i].filt_groups_names);
+                sysExternalSet[i].filt_groups_pos = Common.Alloc_emxArray_real_T(externalSet[i].filt_groups_pos);
+                sysExternalSet[i].groups_families_N = externalSet[i].groups_families_N;
+                sysExternalSet[i].groups_families = Common.Alloc_emxArray_uint16_T(externalSet[i].groups_families);
+                sysExternalSet[i].groups_families_names = Common.Alloc_emxArray_char_T(externalSet[i].groups_families_names);
+            }
+
+            structure.data = Utility.GetPointer(sysExternalSet);
+
+            IntPtr ptr = Marshal.AllocHGlobal(Marshal.SizeOf(structure));
+
+            Marshal.StructureToPtr(structure, ptr, false);
+
+            return ptr;
+        }
+    }
+}

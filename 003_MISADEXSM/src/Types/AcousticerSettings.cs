@@ -1,0 +1,51 @@
+using System;
+using MISADEX.SM.Types.ProcessModels;
+
+namespace MISADEX.SM.Types
+{
+    /// <summary>
+    /// Defaults: pressure 101.325 (the standard sea-level value in kPa), 20 degrees, 60 % humidity,
+    /// and a 400 Hz transition with width 0.5.
+    /// </summary>
+    public class AcousticSettings
+    {
+        public AcousticSettings()
+        {
+            AirAbsorption = false;
+            Pressure = 101.325;
+            Temperature = 20;
+            Humidity = 60;
+            FTrans = 400;
+            TransWidth = .5;
+            // 707 and 1414 are an octave apart (1414 / 707 = 2), centred near 1 kHz.
+            Visband = new double[] { 707, 1414 };
+            Resolution = 24;
+        }
+
+        public double Temperature { get; set; }
+        public double Humidity { get; set; }
+        public double Pressure { get; set; }
+        public bool AirAbsorption { get; set; }
+        public double FTrans { get; set; }
+        public double TransWidth { get; set; }
+        public double[] Visband { get; set; }
+        public UInt16 Resolution { get; set; }
+    }
+
+    /// <summary>
+    /// Default thresholds: 3 for distance difference and 2 for height difference; the main frame
+    /// moves in steps of 0.1.
+    /// </summary>
+    public class AutosplayEnvironmentSettings 
+    {
+        public AutosplayEnvironmentSettings()
+        {
+            distanceDiffirenceThreshold = 3;
+            heightDifferenceThreshold = 2;
+            mainFrameStep = 0.1;
+        }
+        public double distanceDiffirenceThreshold;
+        public double heightDifferenceThreshold;
+        public double mainFrameStep;
+    }
+}

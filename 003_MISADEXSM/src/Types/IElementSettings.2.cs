@@ -1,0 +1,11 @@
+namespace MISADEX.SM.Types
+{
+    public interface IElementSettings
+    {
+        string model
+        {
+            get; set;
+        }
+
+    }
+}

@@ -1,0 +1,216 @@
+using System;
+
+namespace NorreTra.Common
+{
+
+
+
+    /// <summary>
+    /// Defines how a schedule item repeats. Undefined is the default value (0) that a deserialized
+    /// item gets when no kind is given.
+    /// </summary>
+    public enum ScheduleDelayType
+    {
+        Undefined,
+        Interval,
+        Weekly,
+        Monthly,
+        Date
+    }
+    /// <summary>
+    /// Sets the target scope of a schedule item. Layout and Window items are located through the
+    /// layoutName and WindowReference passed to the schedule methods.
+    /// </summary>
+    public enum ScheduleItemLevel
+    {
+        Undefined,
+        Controller,
+        Layout,
+        Window
+    }
+
+   /// <summary>
+   /// Commands a controller-level schedule item can run. Values are positional, so adding a member
+   /// anywhere but the end changes stored numbers.
+   /// </summary>
+   public enum SchedulerControllerCommandType
+    {
+        SetSource,
+        ClearSourceOverlay,
+        AddSourceTextOverlay,
+        SetSourceImageoverlay,
+        ApplyLayout,
+        Reboot,
+        ShutDown
+
+    }
+    /// <summary>
+    /// Commands a layout-level schedule item can run. New members go at the end to keep existing
+    /// numeric values stable.
+    /// </summary>
+    public enum SchedulerLayoutCommandType
+    {
+        SetBorders,
+        SetLayoutColor,
+        SetLayoutImage,
+        AddWindow,
+        DeleteWindow,
+        SetLayout,
+        SetAudioTrack,
+        AudioTrack,
+        SetBackgroundAudio
+    }
+    /// <summary>
+    /// Commands a window-level schedule item can run.
+    /// </summary>
+    public enum SchedulerWindowCommandType
+    {
+        SetWindow,
+        ClearWindowOverlay,
+        AddWindowTextOverlay,
+        SetWindowImageOverlay,
+        SetWindowBordersOverride
+    }
+
+
+
+
+
+            /// <summary>
+            /// Says how SetScheduleItem places an item relative to scIndex.
+            /// </summary>
+            public enum SetScheduleActionType
+    {
+        Undefined,
+        Append,
+        Insert,
+        Set
+    }
+
+
+
+
+
+
+    /// <summary>
+    /// Disabled is 0, so a default or missing value reads as disabled.
+    /// </summary>
+    public enum SettingsState
+    {
+        Disabled,
+        Enabled,
+    }
+
+    /// <summary>
+    /// Member names are part of the contract and are used as they stand, including the spelling of
+    /// SigleFieldBottom.
+    /// </summary>
+    public enum SourceFiltering
+    {
+        Bob,
+        Weave,
+        SingleFieldTop,
+        SigleFieldBottom,
+        Adaptive,
+    }
+
+    /// <summary>
+    /// Kind of content a source provides, passed to CreateSource. Undefined (0) is the value of an
+    /// unset field.
+    /// </summary>
+    public enum SourceType
+    {
+        Undefined,
+        Input,
+        Image,
+        VLC,
+        HTML,
+        IPSource,
+        Application
+    }
+
+    public enum State
+    {
+        OFF,
+        ON
+    }
+
+    /// <summary>
+    /// Unavailable is 0, so a stream whose state was never set reads as unavailable.
+    /// </summary>
+    public enum StreamState
+    {
+        Unavailable,
+        Stopped,
+        Playing,
+        Paused
+    }
+
+    /// <summary>
+    /// Unknown is 0, the value before any status has been reported.
+    /// </summary>
+    public enum TransitionStatus
+    {
+        Unknown,
+        NotStarted,
+        Pending,
+        InProgress,
+        Finished,
+        StartError,
+        Paused,
+        Invalid,
+        Interrupted,
+    }
+
+    /// <summary>
+    /// Says when a transition starts. Unknown (0) is the unset value.
+    /// </summary>
+    public enum TransitionTrigger
+    {
+        Unknown,
+        Immediate,
+        WhenStarting,
+        WhenStopping,
+    }
+
+    /// <summary>
+    /// ABOVE and BELOW are relative to another element. TOP and BOTTOM move to the end of the
+    /// stack.
+    /// </summary>
+    public enum TransitionZOrderChangeType
+    {
+        ABOVE,
+        BELOW,
+        TOP,
+        BOTTOM,
+    }
+
+    /// <summary>
+    /// Default (0) leaves the format choice to the receiver.
+    /// </summary>
+    public enum VideoFormat
+    {
+        Default,
+        UYVY,
+        YUY2,
+        YV12,
+        RGB32,
+    }
+
+    public enum WindowFilteringType
+    {
+        Nearest,
+        Bilinear,
+    }
+
+    /// <summary>
+    /// Says how a WindowReference identifies a window: by position or by caption. Undefined (0)
+    /// means neither is set.
+    /// </summary>
+    public enum WindowReferenceType
+    {
+        Undefined,
+        Index,
+        Caption,
+    }
+}

@@ -1,0 +1,34 @@
+using NorreTra.Common;
+using NorreTra.Common.Logging;
+
+using NorreTra.TerminalCommands.Common.Utilities;
+
+namespace NorreTra.TerminalCommands.Common.Commands
+{
+    public class CreateLayout : BaseCommand
+	{
+		public CreateLayout(string parameters)
+		: base(parameters) 
+		{ }
+
+		[NorreTraParameter(0, typeof(string), UseDelimiter = false, ValidationType = DataValidation.ValidFileName)]
+		public string LayoutName { get; set; }
+
+		public override bool IsValid
+		{
+			get
+			{
+				return !string.IsNullOrEmpty(LayoutName);
+			}
+		}
+		
+		public override string Execute(string parameters)
+		{
+			if (!IsStarted)
+				return Messages.ReturnCodes.NotStarted;
+
+			NorreTraResult retVal = NorreTraRemote.CreateLayout(LayoutName);
+			return retVal.ToString();
+		}
+	}
+}

@@ -1,0 +1,38 @@
+using NorreTra.Common;
+using NorreTra.Common.Logging;
+
+using NorreTra.TerminalCommands.Common.Utilities;
+using NorreTra.TerminalCommands.Common.XmlParser;
+
+namespace NorreTra.TerminalCommands.Common.Commands
+{
+    public class DeleteControllerClientData : BaseCommand
+	{
+		public DeleteControllerClientData(string parameters)
+		: base(parameters) 
+		{ }
+
+		[NorreTraParameter(0, typeof(string))]
+		public string ClientID { get; set; }
+
+		[NorreTraParameter(1, typeof(string))]
+		public string Name { get; set; }
+
+		public override bool IsValid
+		{
+			get
+			{
+				return !string.IsNullOrEmpty(ClientID) && !string.IsNullOrEmpty(Name);
+			}
+		}
+
+		public override string Execute(string parameters)
+		{
+			if (!IsStarted)
+				return Messages.ReturnCodes.NotStarted;
+
+			NorreTraResult retVal = NorreTraRemote.DeleteControllerClientData(ClientID, Name);
+			return retVal.ToString();
+		}
+	}
+}

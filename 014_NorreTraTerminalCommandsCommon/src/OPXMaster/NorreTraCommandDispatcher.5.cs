@@ -1,0 +1,490 @@
+namespace NorreTra.TerminalCommands.Common.OPXMaster
+{
+    public partial class NorreTraCommandDispatcher
+    {
+        private void PostProcessCreateLayoutCommand(NorreTra.TerminalCommands.Common.Commands.CreateLayout commandObject, System.Collections.Generic.List<NorreTraCommandDispatcher.DeviceCommand> deviceCommandList, out string userResponse)
+        {
+            // InternalError is preset so every early return, including a missing current wall,
+            // reports it.
+            userResponse = NorreTra.Messages.ReturnCodes.InternalError;
+            NorreTra.Common.VirtualWallInfo virtualWallInfo = null;
+            // All stored-layout updates apply to the wall named by CurrentVirtualWallName at the
+            // time of post-processing.
+            NorreTraCommandDispatcher.Instance.VirtualWall(NorreTraCommandDispatcher.Instance.CurrentVirtualWallName, out virtualWallInfo);
+            if (virtualWallInfo == null)
+            {
+                return;
+            }
+            // Any non-empty reply other than Ok counts as an error, and the first one in list
+            // order is reported. Null or empty replies count as success. The stored wall is only
+            // changed when every unit agreed.
+            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != NorreTra.Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            if (list != null && list.Count > 0)
+            {
+                userResponse = list[0];
+                return;
+            }
+            // Each unit keeps its own layout dictionary. Every unit must get the entry so that
+            // layouts stay identical across the wall.
+            System.Collections.Generic.Dictionary<string, NorreTra.Common.VirtualWallDeviceInfo>.ValueCollection.Enumerator enumerator = virtualWallInfo.DeviceInfoCollection.Values.GetEnumerator();
+            try
+            {
+                while (enumerator.MoveNext())
+                {
+                    NorreTra.Common.VirtualWallDeviceInfo current = enumerator.Current;
+                    NorreTra.Common.VirtualWallLayoutInfo virtualWallLayoutInfo = new NorreTra.Common.VirtualWallLayoutInfo();
+                    virtualWallLayoutInfo.Name = commandObject.LayoutName;
+                    // The indexer replaces an existing layout of the same name with an empty one
+                    // on every unit, discarding its window mappings.
+                    current.VirtualWallLayoutInfoCollection[commandObject.LayoutName] = virtualWallLayoutInfo;
+                }
+            }
+            finally
+            {
+                enumerator.Dispose();
+            }
+            // This is called only after all units have been updated, so it receives the complete
+            // in-memory change in one step.
+            this.SetVirtualWallMapping(virtualWallInfo);
+            userResponse = NorreTra.Messages.ReturnCodes.Ok;
+        }
+
+        private void PostProcessLayoutCommand(NorreTra.TerminalCommands.Common.Commands.Layout commandObject, System.Collections.Generic.List<NorreTraCommandDispatcher.DeviceCommand> deviceCommandList, out string userResponse)
+        {
+            userResponse = NorreTra.Messages.ReturnCodes.InternalError;
+            // Only the listed codes are treated as errors. Unlike create, rename and delete, other
+            // non-Ok replies fall through to the checks below.
+            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response == NorreTra.Messages.ReturnCodes.InvalidParameter || x.Response == NorreTra.Messages.ReturnCodes.Unsupported || x.Response == NorreTra.Messages.ReturnCodes.NotSupported || x.Response == NorreTra.Messages.ReturnCodes.InvalidCommand || x.Response == NorreTra.Messages.ReturnCodes.NotFound || x.Response == NorreTra.Messages.ReturnCodes.InvalidIndex || x.Response == NorreTra.Messages.ReturnCodes.NotStarted || x.Response == NorreTra.Messages.ReturnCodes.InternalError)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            if (list != null && list.Count > 0)
+            {
+                userResponse = list[0];
+                return;
+            }
+            // For a plain listing (no name and not all layouts), or a named layout without all
+            // windows, the first unit's reply alone is returned. First throws on an empty list.
+            if ((string.IsNullOrEmpty(commandObject.LayoutName) && !commandObject.ShowAllLayouts) || (!string.IsNullOrEmpty(commandObject.LayoutName) && !commandObject.ShowAllWindows))
+            {
+                userResponse = System.Linq.Enumerable.First<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList).Response;
+                return;
+            }
+            // Reaching this point means either ShowAllLayouts with no name, or a name with
+            // ShowAllWindows. Each case is merged by its own routine.
+            if (string.IsNullOrEmpty(commandObject.LayoutName))
+            {
+                this.PostProcessLayoutAllCommand(commandObject, deviceCommandList, out userResponse);
+                return;
+            }
+            this.PostProcessLayoutWCommand(commandObject, deviceCommandList, out userResponse);
+        }
+
+        private void PostProcessRenameLayoutCommand(NorreTra.TerminalCommands.Common.Commands.RenameLayout commandObject, System.Collections.Generic.List<NorreTraCommandDispatcher.DeviceCommand> deviceCommandList, out string userResponse)
+        {
+            userResponse = NorreTra.Messages.ReturnCodes.InternalError;
+            NorreTra.Common.VirtualWallInfo virtualWallInfo = null;
+            NorreTraCommandDispatcher.Instance.VirtualWall(NorreTraCommandDispatcher.Instance.CurrentVirtualWallName, out virtualWallInfo);
+            if (virtualWallInfo == null)
+            {
+                return;
+            }
+            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != NorreTra.Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            if (list != null && list.Count > 0)
+            {
+                userResponse = list[0];
+                return;
+            }
+            System.Collections.Generic.Dictionary<string, NorreTra.Common.VirtualWallDeviceInfo>.ValueCollection.Enumerator enumerator = virtualWallInfo.DeviceInfoCollection.Values.GetEnumerator();
+            try
+            {
+                while (enumerator.MoveNext())
+                {
+                    NorreTra.Common.VirtualWallDeviceInfo current = enumerator.Current;
+                    System.Collections.Generic.Dictionary<int, NorreTra.Common.VirtualWallWindowMappingInfo>.ValueCollection.Enumerator enumerator2 = current.VirtualWallLayoutInfoCollection[commandObject.OldName].WindowMappingInfoCollection.Values.GetEnumerator();
+                    try
+                    {
+                        while (enumerator2.MoveNext())
+                        {
+                            NorreTra.Common.VirtualWallWindowMappingInfo current2 = enumerator2.Current;
+                            current2.LayoutName = commandObject.NewName;
+                        }
+                    }
+                    finally
+                    {
+                        enumerator2.Dispose();
+                    }
+                    // A new layout object is built from the old one before the key is removed. The
+                    // window mappings were already relabeled above, so the copy carries the new
+                    // LayoutName. The indexer throws KeyNotFoundException if OldName is missing on
+                    // any unit. Units processed before that unit stay renamed.
+                    NorreTra.Common.VirtualWallLayoutInfo virtualWallLayoutInfo = new NorreTra.Common.VirtualWallLayoutInfo(current.VirtualWallLayoutInfoCollection[commandObject.OldName]);
+                    virtualWallLayoutInfo.Name = commandObject.NewName;
+                    // Remove must come before the assignment. If NewName equals OldName, the order
+                    // still leaves one entry under that name.
+                    current.VirtualWallLayoutInfoCollection.Remove(commandObject.OldName);
+                    current.VirtualWallLayoutInfoCollection[commandObject.NewName] = virtualWallLayoutInfo;
+                }
+            }
+            finally
+            {
+                enumerator.Dispose();
+            }
+            this.SetVirtualWallMapping(virtualWallInfo);
+            userResponse = NorreTra.Messages.ReturnCodes.Ok;
+        }
+
+        private void PostProcessCopyLayoutCommand(NorreTra.TerminalCommands.Common.Commands.CopyLayout commandObject, System.Collections.Generic.List<NorreTraCommandDispatcher.DeviceCommand> deviceCommandList, out string userResponse)
+        {
+            userResponse = NorreTra.Messages.ReturnCodes.InternalError;
+            NorreTra.Common.VirtualWallInfo virtualWallInfo = null;
+            NorreTraCommandDispatcher.Instance.VirtualWall(NorreTraCommandDispatcher.Instance.CurrentVirtualWallName, out virtualWallInfo);
+            if (virtualWallInfo == null)
+            {
+                return;
+            }
+            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != NorreTra.Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            if (list != null && list.Count > 0)
+            {
+                userResponse = list[0];
+                return;
+            }
+            System.Collections.Generic.Dictionary<string, NorreTra.Common.VirtualWallDeviceInfo>.ValueCollection.Enumerator enumerator = virtualWallInfo.DeviceInfoCollection.Values.GetEnumerator();
+            try
+            {
+                while (enumerator.MoveNext())
+                {
+                    NorreTra.Common.VirtualWallDeviceInfo current = enumerator.Current;
+                    // The copy constructor's result gets a new Name, and its mappings are
+                    // relabeled below. This only keeps the original untouched if that constructor
+                    // copies the mapping collection deeply, which this code does not show. An
+                    // existing NewName entry is overwritten without warning.
+                    current.VirtualWallLayoutInfoCollection[commandObject.NewName] = new NorreTra.Common.VirtualWallLayoutInfo(current.VirtualWallLayoutInfoCollection[commandObject.OriginalName]);
+                    current.VirtualWallLayoutInfoCollection[commandObject.NewName].Name = commandObject.NewName;
+                    System.Collections.Generic.Dictionary<int, NorreTra.Common.VirtualWallWindowMappingInfo>.ValueCollection.Enumerator enumerator2 = current.VirtualWallLayoutInfoCollection[commandObject.NewName].WindowMappingInfoCollection.Values.GetEnumerator();
+                    try
+                    {
+                        while (enumerator2.MoveNext())
+                        {
+                            NorreTra.Common.VirtualWallWindowMappingInfo current2 = enumerator2.Current;
+                            current2.LayoutName = commandObject.NewName;
+                        }
+                    }
+                    finally
+                    {
+                        enumerator2.Dispose();
+                    }
+                }
+            }
+            finally
+            {
+                enumerator.Dispose();
+            }
+            this.SetVirtualWallMapping(virtualWallInfo);
+            userResponse = NorreTra.Messages.ReturnCodes.Ok;
+        }
+
+        private void PostProcessDeleteLayoutCommand(NorreTra.TerminalCommands.Common.Commands.DeleteLayout commandObject, System.Collections.Generic.List<NorreTraCommandDispatcher.DeviceCommand> deviceCommandList, out string userResponse)
+        {
+            userResponse = NorreTra.Messages.ReturnCodes.InternalError;
+            NorreTra.Common.VirtualWallInfo virtualWallInfo = null;
+            NorreTraCommandDispatcher.Instance.VirtualWall(NorreTraCommandDispatcher.Instance.CurrentVirtualWallName, out virtualWallInfo);
+            if (virtualWallInfo == null)
+            {
+                return;
+            }
+            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != NorreTra.Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            if (list != null && list.Count > 0)
+            {
+                userResponse = list[0];
+                return;
+            }
+            System.Collections.Generic.Dictionary<string, NorreTra.Common.VirtualWallDeviceInfo>.ValueCollection.Enumerator enumerator = virtualWallInfo.DeviceInfoCollection.Values.GetEnumerator();
+            try
+            {
+                while (enumerator.MoveNext())
+                {
+                    NorreTra.Common.VirtualWallDeviceInfo current = enumerator.Current;
+                    // Removing a name that a unit lacks is a no-op for Dictionary, so a delete
+                    // never fails here.
+                    current.VirtualWallLayoutInfoCollection.Remove(commandObject.LayoutName);
+                }
+            }
+            finally
+            {
+                enumerator.Dispose();
+            }
+            this.SetVirtualWallMapping(virtualWallInfo);
+            userResponse = NorreTra.Messages.ReturnCodes.Ok;
+        }
+
+        private void PostProcessRenameSourceCommand(NorreTra.TerminalCommands.Common.Commands.RenameSource commandObject, System.Collections.Generic.List<NorreTraCommandDispatcher.DeviceCommand> deviceCommandList, out string userResponse)
+        {
+            // The filter is cached in a local and built lazily inside the loop. If the wall has no
+            // layouts, it is never created.
+            System.Func<NorreTra.Common.VirtualWallWindowMappingInfo, bool> sourceFilter = null;
+            userResponse = NorreTra.Messages.ReturnCodes.InternalError;
+            NorreTra.Common.VirtualWallInfo virtualWallInfo = null;
+            NorreTraCommandDispatcher.Instance.VirtualWall(NorreTraCommandDispatcher.Instance.CurrentVirtualWallName, out virtualWallInfo);
+            if (virtualWallInfo == null)
+            {
+                return;
+            }
+            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != NorreTra.Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            if (list != null && list.Count > 0)
+            {
+                userResponse = list[0];
+                return;
+            }
+            System.Collections.Generic.Dictionary<string, NorreTra.Common.VirtualWallDeviceInfo>.ValueCollection.Enumerator enumerator = virtualWallInfo.DeviceInfoCollection.Values.GetEnumerator();
+            try
+            {
+                while (enumerator.MoveNext())
+                {
+                    NorreTra.Common.VirtualWallDeviceInfo current = enumerator.Current;
+                    System.Collections.Generic.Dictionary<string, NorreTra.Common.VirtualWallLayoutInfo>.ValueCollection.Enumerator enumerator2 = current.VirtualWallLayoutInfoCollection.Values.GetEnumerator();
+                    try
+                    {
+                        while (enumerator2.MoveNext())
+                        {
+                            NorreTra.Common.VirtualWallLayoutInfo current2 = enumerator2.Current;
+                            System.Collections.Generic.Dictionary<int, NorreTra.Common.VirtualWallWindowMappingInfo>.ValueCollection values = current2.WindowMappingInfoCollection.Values;
+                            if (sourceFilter == null)
+                            {
+                                // The filter is built once and reused for every layout of every
+                                // unit. It matches an SOption that starts with /S:"OldName",
+                                // ignoring case under the current culture. Any trailing text after
+                                // the quoted name is lost when the option is replaced.
+                                sourceFilter = (NorreTra.Common.VirtualWallWindowMappingInfo x) => x.DeviceWindowCommandInfo.SOption.StartsWith("/S:\"" + commandObject.OldName + "\"", System.StringComparison.CurrentCultureIgnoreCase);
+                            }
+                            System.Collections.Generic.IEnumerator<NorreTra.Common.VirtualWallWindowMappingInfo> enumerator3 = System.Linq.Enumerable.Where<NorreTra.Common.VirtualWallWindowMappingInfo>(values, sourceFilter).GetEnumerator();
+                            try
+                            {
+                                while (enumerator3.MoveNext())
+                                {
+                                    NorreTra.Common.VirtualWallWindowMappingInfo current3 = enumerator3.Current;
+                                    // The whole option is overwritten, so only the quoted source
+                                    // name survives.
+                                    current3.DeviceWindowCommandInfo.SOption = "/S:\"" + commandObject.NewName + "\"";
+                                }
+                            }
+                            finally
+                            {
+                                enumerator3.Dispose();
+                            }
+                        }
+                    }
+                    finally
+                    {
+                        enumerator2.Dispose();
+                    }
+                }
+            }
+            finally
+            {
+                enumerator.Dispose();
+            }
+            this.SetVirtualWallMapping(virtualWallInfo);
+            userResponse = NorreTra.Messages.ReturnCodes.Ok;
+        }
+
+        private void PostProcessDeleteSourceCommand(NorreTra.TerminalCommands.Common.Commands.DeleteSource commandObject, System.Collections.Generic.List<NorreTraCommandDispatcher.DeviceCommand> deviceCommandList, out string userResponse)
+        {
+            System.Func<NorreTra.Common.VirtualWallWindowMappingInfo, bool> sourceFilter = null;
+            userResponse = NorreTra.Messages.ReturnCodes.InternalError;
+            NorreTra.Common.VirtualWallInfo virtualWallInfo = null;
+            NorreTraCommandDispatcher.Instance.VirtualWall(NorreTraCommandDispatcher.Instance.CurrentVirtualWallName, out virtualWallInfo);
+            if (virtualWallInfo == null)
+            {
+                return;
+            }
+            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != NorreTra.Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            if (list != null && list.Count > 0)
+            {
+                userResponse = list[0];
+                return;
+            }
+            System.Collections.Generic.Dictionary<string, NorreTra.Common.VirtualWallDeviceInfo>.ValueCollection.Enumerator enumerator = virtualWallInfo.DeviceInfoCollection.Values.GetEnumerator();
+            try
+            {
+                while (enumerator.MoveNext())
+                {
+                    NorreTra.Common.VirtualWallDeviceInfo current = enumerator.Current;
+                    System.Collections.Generic.Dictionary<string, NorreTra.Common.VirtualWallLayoutInfo>.ValueCollection.Enumerator enumerator2 = current.VirtualWallLayoutInfoCollection.Values.GetEnumerator();
+                    try
+                    {
+                        while (enumerator2.MoveNext())
+                        {
+                            NorreTra.Common.VirtualWallLayoutInfo current2 = enumerator2.Current;
+                            System.Collections.Generic.Dictionary<int, NorreTra.Common.VirtualWallWindowMappingInfo>.ValueCollection values = current2.WindowMappingInfoCollection.Values;
+                            if (sourceFilter == null)
+                            {
+                                // This uses the same prefix match as rename. Every window whose
+                                // option starts with the quoted source name has its option
+                                // cleared, not only exact matches.
+                                sourceFilter = (NorreTra.Common.VirtualWallWindowMappingInfo x) => x.DeviceWindowCommandInfo.SOption.StartsWith("/S:\"" + commandObject.SourceName + "\"", System.StringComparison.CurrentCultureIgnoreCase);
+                            }
+                            System.Collections.Generic.IEnumerator<NorreTra.Common.VirtualWallWindowMappingInfo> enumerator3 = System.Linq.Enumerable.Where<NorreTra.Common.VirtualWallWindowMappingInfo>(values, sourceFilter).GetEnumerator();
+                            try
+                            {
+                                while (enumerator3.MoveNext())
+                                {
+                                    NorreTra.Common.VirtualWallWindowMappingInfo current3 = enumerator3.Current;
+                                    // Setting SOption to empty also means the window no longer
+                                    // matches any later rename or delete filter.
+                                    current3.DeviceWindowCommandInfo.SOption = string.Empty;
+                                }
+                            }
+                            finally
+                            {
+                                enumerator3.Dispose();
+                            }
+                        }
+                    }
+                    finally
+                    {
+                        enumerator2.Dispose();
+                    }
+                }
+            }
+            finally
+            {
+                enumerator.Dispose();
+            }
+            this.SetVirtualWallMapping(virtualWallInfo);
+            userResponse = NorreTra.Messages.ReturnCodes.Ok;
+        }
+
+        /// <summary>
+        /// Merges every unit's output report into one text, with each unit's position shifted into
+        /// wall coordinates. Only the listed error codes stop the merge. Any other reply, including
+        /// other non-Ok codes, is parsed as report text.
+        /// </summary>
+        private void PostProcessOutputCommand(System.Collections.Generic.List<NorreTraCommandDispatcher.DeviceCommand> deviceCommandList, out string userResponse)
+        {
+            userResponse = NorreTra.Messages.ReturnCodes.InternalError;
+            // This error set differs from PostProcessLayoutCommand: NotFound and InvalidIndex are
+            // not in it. A unit replying with those codes is treated as report text, not as an
+            // error.
+            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response == NorreTra.Messages.ReturnCodes.InvalidParameter || x.Response == NorreTra.Messages.ReturnCodes.Unsupported || x.Response == NorreTra.Messages.ReturnCodes.NotSupported || x.Response == NorreTra.Messages.ReturnCodes.InvalidCommand || x.Response == NorreTra.Messages.ReturnCodes.NotStarted || x.Response == NorreTra.Messages.ReturnCodes.InternalError)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            if (list != null && list.Count > 0)
+            {
+                userResponse = list[0];
+                return;
+            }
+            // The error check runs before the wall lookup. A unit error is reported even when no
+            // current wall exists, and a missing wall leaves InternalError.
+            NorreTra.Common.VirtualWallInfo virtualWallInfo = null;
+            NorreTraCommandDispatcher.Instance.VirtualWall(NorreTraCommandDispatcher.Instance.CurrentVirtualWallName, out virtualWallInfo);
+            if (virtualWallInfo == null)
+            {
+                return;
+            }
+            int num = 0;
+            string text = string.Empty;
+            System.Collections.Generic.List<NorreTraCommandDispatcher.DeviceCommand>.Enumerator enumerator = deviceCommandList.GetEnumerator();
+            try
+            {
+                while (enumerator.MoveNext())
+                {
+                    NorreTraCommandDispatcher.DeviceCommand current = enumerator.Current;
+                    // The Display header counts from 0 in list order. Reordering deviceCommandList
+                    // renumbers the units in the combined report.
+                    text += "Display " + num + "\r\n";
+                    System.Collections.Generic.List<string> list2 = System.Linq.Enumerable.ToList<string>(current.Response.Split(new string[]
+                    {
+                        "\r\n"
+                    }, System.StringSplitOptions.None));
+                    // FindIndex returns -1 when no line starts with the Position label. The copy
+                    // loop then runs zero times and the loop below starts at 0. The reply is
+                    // copied whole after the wall position, with no per-unit position removed.
+                    int num2 = list2.FindIndex((string x) => x.StartsWith(NorreTra.Messages.Labels.Position));
+                    for (int i = 0; i < num2; i++)
+                    {
+                        // Display lines from the unit are dropped, because the header above
+                        // numbers units by their order in deviceCommandList instead.
+                        if (!list2[i].StartsWith(NorreTra.Messages.Labels.Display))
+                        {
+                            text = text + list2[i] + "\r\n";
+                        }
+                    }
+                    // The unit's own Position line is replaced by the unit's Left,Top in wall
+                    // coordinates. The lookup throws KeyNotFoundException if the reply's IPAddress
+                    // is not a key of DeviceInfoCollection.
+                    string valueString = virtualWallInfo.DeviceInfoCollection[current.IPAddress].DisplayPosition.Left + "," + virtualWallInfo.DeviceInfoCollection[current.IPAddress].DisplayPosition.Top;
+                    System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
+                    NorreTra.TerminalCommands.Common.CommandOutput.CommandOutputUtil.AddKeyValuePair(stringBuilder, NorreTra.Messages.Labels.Position, valueString);
+                    text = text + stringBuilder.ToString() + "\r\n";
+                    // Copying stops at the next Display line. Any later section of the unit's
+                    // reply is never included, so each unit contributes only its first display
+                    // block.
+                    for (int j = num2 + 1; j < list2.Count; j++)
+                    {
+                        if (list2[j].StartsWith(NorreTra.Messages.Labels.Display))
+                        {
+                            break;
+                        }
+                        text = text + list2[j] + "\r\n";
+                    }
+                    num++;
+                }
+            }
+            finally
+            {
+                enumerator.Dispose();
+            }
+            // Every appended segment ends in "\r\n", so this drops only the final line break. With
+            // an empty deviceCommandList, text is empty and Remove(-2) throws.
+            userResponse = text.Remove(text.Length - 2);
+        }
+
+        /// <summary>
+        /// Translates one unit's rectangle reply into wall coordinates. More than one reply returns
+        /// InternalError. An empty list passes both checks and then makes First throw.
+        /// </summary>
+        private void PostProcessGetMonitorPositionCommand(System.Collections.Generic.List<NorreTraCommandDispatcher.DeviceCommand> deviceCommandList, out string userResponse)
+        {
+            userResponse = NorreTra.Messages.ReturnCodes.InternalError;
+            if (deviceCommandList.Count > 1)
+            {
+                return;
+            }
+            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response == NorreTra.Messages.ReturnCodes.InvalidParameter || x.Response == NorreTra.Messages.ReturnCodes.Unsupported || x.Response == NorreTra.Messages.ReturnCodes.NotSupported || x.Response == NorreTra.Messages.ReturnCodes.InvalidCommand || x.Response == NorreTra.Messages.ReturnCodes.InvalidIndex || x.Response == NorreTra.Messages.ReturnCodes.NotStarted || x.Response == NorreTra.Messages.ReturnCodes.InternalError)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            if (list != null && list.Count > 0)
+            {
+                userResponse = list[0];
+                return;
+            }
+            NorreTra.Common.VirtualWallInfo virtualWallInfo = null;
+            NorreTraCommandDispatcher.Instance.VirtualWall(NorreTraCommandDispatcher.Instance.CurrentVirtualWallName, out virtualWallInfo);
+            if (virtualWallInfo == null)
+            {
+                return;
+            }
+            NorreTraCommandDispatcher.DeviceCommand deviceCommand = System.Linq.Enumerable.First<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList);
+            // Only the first four comma-separated integers at the start are read, and they may be
+            // negative. Anything after them is ignored. If there is no match, userResponse stays
+            // InternalError.
+            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("^(-?\\d+)\\,(-?\\d+)\\,(-?\\d+)\\,(-?\\d+)");
+            System.Text.RegularExpressions.Match match = regex.Match(deviceCommand.Response);
+            if (match.Success)
+            {
+                // Convert.ToInt32 throws OverflowException for digit runs outside the int range,
+                // even though the regex accepted them.
+                int num = System.Convert.ToInt32(match.Groups[1].ToString());
+                int num2 = System.Convert.ToInt32(match.Groups[2].ToString());
+                int num3 = System.Convert.ToInt32(match.Groups[3].ToString());
+                int num4 = System.Convert.ToInt32(match.Groups[4].ToString());
+                // Both corners are offset by the same display origin. For example, Left=1920,
+                // Top=0 and a reply of "10,20,110,220" give "1930,20,2030,220".
+                userResponse = string.Concat(new object[]
+                {
+                    virtualWallInfo.DeviceInfoCollection[deviceCommand.IPAddress].DisplayPosition.Left + num,
+                    ",",
+                    virtualWallInfo.DeviceInfoCollection[deviceCommand.IPAddress].DisplayPosition.Top + num2,
+                    ",",
+                    virtualWallInfo.DeviceInfoCollection[deviceCommand.IPAddress].DisplayPosition.Left + num3,
+                    ",",
+                    virtualWallInfo.DeviceInfoCollection[deviceCommand.IPAddress].DisplayPosition.Top + num4
+                });
+            }
+        }
+    }
+}
