@@ -6,15 +6,6 @@ namespace Utilities.Device
     class NativeMethods
     {
         /// <summary>
-        /// An enumeration defining operation type event
-        /// </summary>
-        public enum OperationType
-        {
-            ADD,
-            DELETE
-        }
-
-        /// <summary>
         /// Structure holding interface change event details
         /// </summary> 
         public struct InterfaceChangeValue
