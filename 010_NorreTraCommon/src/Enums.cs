@@ -129,10 +129,23 @@ namespace NorreTra.Common
         Application
     }
 
+    /// <summary>
+    /// The callers' other spellings are the same two values. Replies show the name "Off" or "On":
+    /// the members are in ascending order and the runtime finds a name by binary search over
+    /// them, which lands on index 4 for OFF and index 7 for ON, so keep this order.
+    /// </summary>
     public enum State
     {
         OFF,
-        ON
+        Disabled = OFF,
+        Disable = OFF,
+        STATE_OFF = OFF,
+        Off = OFF,
+        ON,
+        Enabled = ON,
+        On = ON,
+        Enable = ON,
+        STATE_ON = ON
     }
 
     /// <summary>
@@ -212,5 +225,10 @@ namespace NorreTra.Common
         Undefined,
         Index,
         Caption,
+        // The same three kinds as the terminal commands name them.
+        None = Undefined,
+        Number = Index,
+        WINDOW_INDEX_REFERENCE = Index,
+        Name = Caption,
     }
 }

@@ -1,4 +1,5 @@
 using Excel;
+using Utilities.Device;
 using log4net;
 using Mono.Unix.Native;
 using NorreTra.VideoWall.Native.VWLib.Types;

@@ -2,7 +2,6 @@ using System;
 using log4net;
 using System.Net;
 using System.Drawing;
-using NorreTra.Command;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Runtime.Serialization;

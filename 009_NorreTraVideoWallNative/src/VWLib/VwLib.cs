@@ -139,10 +139,12 @@ namespace NorreTra.VideoWall.Native.VWLib
             /// be handled as unknown rather than cast blindly.
             /// </summary>
             VwDeviceType_UNKNOWN = 0,		//!< Unknown/uninitialized device
+            VwDeviceType_Node = VwDeviceType_UNKNOWN,
 
 
             VwDeviceType_HOST = 1,                   //!< Video wall software interface
             VwDeviceType_BOARD = 2,                 //!< Video wall hardware interface (Frame grabber, video wall controller etc.)
+            VwDeviceType_Board = VwDeviceType_BOARD,
             VwDeviceType_NET_ADAPTER = 4,     //!< Network adapter
             VwDeviceType_VIDEO_STREAM = 5,   //!< Video capture stream
             VwDeviceType_WINDOW = 7,               //!< Window

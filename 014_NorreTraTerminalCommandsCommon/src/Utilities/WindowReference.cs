@@ -1,8 +1,9 @@
-using NorreTra.Common;
+using System;
 
-namespace NorreTra.TerminalCommands.Common.Utilities
+namespace NorreTra.Common
 {
-    public class WindowReference
+    [Serializable]
+    public class WindowReference : ICloneable
     {
         public WindowReference()
         {
@@ -34,5 +35,10 @@ namespace NorreTra.TerminalCommands.Common.Utilities
         public uint Index { get; set; }
 
         public string Caption { get; set; }
+
+        public object Clone()
+        {
+            return MemberwiseClone();
+        }
     }
 }

@@ -282,6 +282,8 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
     public enum VwInitBkgFlag
     {
         VwInitBkgFlag_NONE = 0x00000000, /** Default */
+        // The default background window, as the callers name it in GUI and background use.
+        Gui = VwInitBkgFlag_NONE, VW_BKGFLAG_BACKGROUND = VwInitBkgFlag_NONE,
         VwInitBkgFlag_NO_TRANSPARENCY = 0x00000001, /** <Background window always has Black background, the flag has no effect in client */
         VwInitBkgFlag_WINDOW_TOPMOST = 0x00000002, /** Background window is always on top */
         VwInitBkgFlag_WINDOW_NOTTOPMOST = 0x00000004, /** Background window is definitively not top most */

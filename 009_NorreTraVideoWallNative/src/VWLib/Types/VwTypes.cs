@@ -15,6 +15,8 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         VwPixelFormat_UNDEFINED         = 0,
         VwPixelFormat_X8R8G8B8          = 1,
         VwPixelFormat_A8R8G8B8          = 2,
+        // Bitmap Format32bppArgb memory, as the callers name it.
+        VwPixelFormat_RGBA8888 = VwPixelFormat_A8R8G8B8, VwPixelFormat_ARGB = VwPixelFormat_A8R8G8B8,
         VwPixelFormat_X8B8G8R8          = 5,
         VwPixelFormat_A8B8G8R8          = 6,
         VwPixelFormat_UYVY              = 3,
@@ -342,6 +344,13 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
     {
         /// <summary> Operation completed successfully. </summary>
         VwStatus_OK                         = 0,
+        // The callers' other spellings of the same codes.
+        OK = VwStatus_OK, Ok = VwStatus_OK, Success = VwStatus_OK, VW_OK = VwStatus_OK, VW_STAT_OK = VwStatus_OK,
+        VW_SUCCESS = VwStatus_OK, VW_STATUS_OK = VwStatus_OK, VW_ERR_NONE = VwStatus_OK,
+        Failure = VwStatus_FAIL,
+        AlreadyInitialized = VwStatus_ALREADY_INITIALIZED, VW_ERR_ALREADY_INIT = VwStatus_ALREADY_INITIALIZED,
+        VW_STATUS_ERROR_ALREADY_INITIALIZED = VwStatus_ALREADY_INITIALIZED,
+        VW_STATUS_ERROR_TRANSITION_NOT_RUNNING = VwStatus_TRANS_NOT_IN_PROGRESS,
 
         /// <summary> Operation failed. (An unknown error) </summary>
         VwStatus_FAIL                       = -1,
@@ -672,6 +681,7 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
 
         /// <summary>Nothing could be placed on top of the window </summary>
         VwWindowZOrderAttribute_ALWAYS_ON_TOP   = 1,
+        VwWindowZOrderAttribute_Top = VwWindowZOrderAttribute_ALWAYS_ON_TOP, VwWindowZOrderAttribute_TopMost = VwWindowZOrderAttribute_ALWAYS_ON_TOP,
 
         /// <summary>
         /// The enum is uint-based, so this sentinel is 0xFFFFFFFF.

@@ -1,0 +1,35 @@
+using System;
+
+namespace NorreTra.Common
+{
+    /// <summary>
+    /// The date and time shown over a layout. The fields at the end belong to the running
+    /// controller (its window, image and image size) and are not saved.
+    /// </summary>
+    [Serializable]
+    public class DateTimeOverlayInfo
+    {
+        public DateTimeOverlayInfo()
+        {
+            Alignment = OverlayAlignment.MiddleCenter;
+            BackGroundMode = BackgroundMode.Transparent;
+        }
+
+        public OverlayAlignment Alignment { get; set; }
+        public BackgroundMode BackGroundMode { get; set; }
+        public int BackgroundColor { get; set; }
+        public int TextColor { get; set; }
+        public string FaceName { get; set; }
+        public int FontSize { get; set; }
+        public string DateFormat { get; set; }
+        public string TimeFormat { get; set; }
+        public float Padding { get; set; }
+
+        [NonSerialized]
+        public int windowID;
+        [NonSerialized]
+        public int imageID;
+        [NonSerialized]
+        public System.Drawing.Size imageSize;
+    }
+}

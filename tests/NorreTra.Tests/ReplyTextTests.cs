@@ -1,0 +1,32 @@
+using NorreTra.Common;
+using Xunit;
+
+namespace NorreTra.Tests
+{
+    /// <summary>
+    /// The telnet replies are enum names (ToString). Several spellings of one code share its
+    /// value, and the name sent must stay the one the clients know.
+    /// </summary>
+    public class ReplyTextTests
+    {
+        [Fact]
+        public void EverySuccessSpellingIsOneCodeRepliedAsOk()
+        {
+            Assert.Equal(NorreTraResult.Ok, NorreTraResult.Success);
+            Assert.Equal(NorreTraResult.Ok, NorreTraResult.NORRETRA_SUCCESS);
+            Assert.Equal(NorreTraResult.Ok, NorreTraResult.API_SUCCESS);
+            Assert.Equal("Ok", NorreTraResult.Success.ToString());
+            Assert.Equal("Ok", NorreTraResult.NOERROR.ToString());
+            Assert.Equal("LayoutNotFound", NorreTraResult.LayoutNotFound.ToString());
+        }
+
+        [Fact]
+        public void StateSpellingsAreTwoValuesShownAsOffAndOn()
+        {
+            Assert.Equal(State.On, State.Enabled);
+            Assert.Equal(State.Off, State.STATE_OFF);
+            Assert.Equal("Off", State.Disabled.ToString());
+            Assert.Equal("On", State.ON.ToString());
+        }
+    }
+}
