@@ -243,26 +243,26 @@ namespace Fleck
 
         private Task Send(int opcode, byte[] payload)
         {
+            var tcs = new TaskCompletionSource<object>();
             if (!IsAvailable)
             {
                 FleckLog.Warn("Data sent while closing or after close. Ignoring.");
-                var tcs = new TaskCompletionSource<object>();
                 tcs.SetException(new ConnectionNotAvailableException("Data sent while closing or after close. Ignoring."));
                 return tcs.Task;
             }
-            return Task.Run(() =>
+            // Written at once, in call order, under the send lock.
+            try
             {
-                try
-                {
-                    SendFrame(opcode, payload);
-                }
-                catch (Exception ex)
-                {
-                    FleckLog.Info("Failed to send. Disconnecting.", ex);
-                    CloseSocket();
-                    throw;
-                }
-            });
+                SendFrame(opcode, payload);
+                tcs.SetResult(null);
+            }
+            catch (Exception ex)
+            {
+                FleckLog.Info("Failed to send. Disconnecting.", ex);
+                CloseSocket();
+                tcs.SetException(ex);
+            }
+            return tcs.Task;
         }
 
         private void SendFrame(int opcode, byte[] payload)
