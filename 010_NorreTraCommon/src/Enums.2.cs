@@ -260,11 +260,12 @@ namespace NorreTra.Common
         TopFieldFirst,
     }
 
+    // Negative is -1: the controller tests (int)polarity == -1.
     public enum Polarity
     {
-        Unknown,
-        Negative,
-        Positive,
+        Unknown = 0,
+        Negative = -1,
+        Positive = 1,
     }
 
     public enum RoutingScheme
@@ -282,4 +283,9 @@ namespace NorreTra.Common
         ini,
     }
 
+    // SetSource takes /DF: as this type but nothing reads it, and Source reports detection
+    // filters as unsupported: no caller names a member.
+    public enum DetectionFilters
+    {
+    }
 }

@@ -15,7 +15,8 @@ namespace NorreTra.Common
         Interval,
         Weekly,
         Monthly,
-        Date
+        Date,
+        Unknown = Undefined,
     }
     /// <summary>
     /// Sets the target scope of a schedule item. Layout and Window items are located through the
@@ -26,7 +27,9 @@ namespace NorreTra.Common
         Undefined,
         Controller,
         Layout,
-        Window
+        Window,
+        // Level 0, the controller itself, as SetScheduleItem names it.
+        Root = Controller,
     }
 
    /// <summary>
@@ -84,7 +87,12 @@ namespace NorreTra.Common
         Undefined,
         Append,
         Insert,
-        Set
+        Set,
+        // The actions as the terminal command takes them (their names are the command's words).
+        Add,
+        Modify,
+        ModifyOrAdd,
+        Unknown = Undefined,
     }
 
 
@@ -99,6 +107,7 @@ namespace NorreTra.Common
     {
         Disabled,
         Enabled,
+        Enable = Enabled,
     }
 
     /// <summary>
@@ -112,6 +121,11 @@ namespace NorreTra.Common
         SingleFieldTop,
         SigleFieldBottom,
         Adaptive,
+        boost,
+        spatialouter,
+        vmotion8,
+        vmotion12,
+        vmotion16,
     }
 
     /// <summary>
@@ -126,7 +140,15 @@ namespace NorreTra.Common
         VLC,
         HTML,
         IPSource,
-        Application
+        Application,
+        Desktop,
+        LIVE,
+        TRIGGER_SLIDESHOW,
+        // The other spellings the callers use for the kinds above.
+        None = Undefined,
+        Unknown = Undefined,
+        IP = IPSource,
+        Html = HTML,
     }
 
     /// <summary>
@@ -156,7 +178,9 @@ namespace NorreTra.Common
         Unavailable,
         Stopped,
         Playing,
-        Paused
+        Paused,
+        Full,
+        VideoOnly,
     }
 
     /// <summary>
@@ -173,6 +197,19 @@ namespace NorreTra.Common
         Paused,
         Invalid,
         Interrupted,
+        // The video-wall library's transition states, as the controller reports them.
+        Idle,
+        Starting,
+        Running,
+        Stopping,
+        Reversing,
+        WaitStart,
+        WaitReverse,
+        unknown = Unknown,
+        Undefined = Unknown,
+        TRANSST_UNKNOWN = Unknown,
+        TRANSST_RUNNING = Running,
+        TRANSST_PAUSED = Paused,
     }
 
     /// <summary>
@@ -184,6 +221,12 @@ namespace NorreTra.Common
         Immediate,
         WhenStarting,
         WhenStopping,
+        Synchronous,
+        Event,
+        Frame,
+        ElapsedTimeInSeconds,
+        // An unset trigger, as SetTransition names it.
+        None = Unknown,
     }
 
     /// <summary>
@@ -196,6 +239,12 @@ namespace NorreTra.Common
         BELOW,
         TOP,
         BOTTOM,
+        None,
+        ToFront,
+        ToBack,
+        Send_to_back,
+        InsertAbove,
+        InsertBelow,
     }
 
     /// <summary>
@@ -208,6 +257,8 @@ namespace NorreTra.Common
         YUY2,
         YV12,
         RGB32,
+        NV12,
+        I420,
     }
 
     public enum WindowFilteringType

@@ -26,14 +26,17 @@ namespace NorreTra.Common
             Rotation_None = 0,
             Rotation_90 = 90,
             Rotation_180 = 180,
-            Rotation_270 = 270
+            Rotation_270 = 270,
+            // The callers' other spellings of the same rotations.
+            NONE = Rotation_None, none = Rotation_None, ROTATE_90 = Rotation_90, rotate90CW = Rotation_90,
+            ROTATE_180 = Rotation_180, rotate180 = Rotation_180, ROTATE_270 = Rotation_270, rotate90CCW = Rotation_270
         }
         public SourceInfo(string name)
         {
             this.SourceName = name;
         }
 
-        internal SourceInfo()
+        public SourceInfo()
         {
 
         }

@@ -20,6 +20,8 @@ namespace NorreTra.Common
             HDMI = 1,
             DisplayPort = 2,
             SDI = 3,
+            DVI = 4,
+            NONE = UNDEFINED, displayport = DisplayPort,
         }
 
         /// <summary>
@@ -33,12 +35,22 @@ namespace NorreTra.Common
             DefaultImage,
             CustomImage,
             ColorFill,
+            // The actions as SetSource takes them by name.
+            MuteVideo,
+            LastImage,
+            SourceImageFile,
+            Command,
+            Blank,
+            IMAGE,
+            COLOR,
         };
 
         public enum InactiveActionTriggers
         {
             Detection = 0,
-            Inactivity
+            Inactivity,
+            ResetSource,
+            AllTheTime,
         };
 
         /// <summary>

@@ -21,6 +21,8 @@ namespace NorreTra.Common
             Undefined,
             NotStarted,
             Started,
+            Stopped,
+            Ready,
         }
 
         /// <summary>

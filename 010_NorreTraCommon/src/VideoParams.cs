@@ -44,16 +44,16 @@ namespace NorreTra.Common
         [Serializable]
         public class VideoTimings
         {
-            public uint PixelClock { get; set; }
-            public uint HActive { get; set; }
-            public uint HFPorch { get; set; }
-            public uint HSync { get; set; }
-            public uint HBPorch { get; set; }
+            public uint? PixelClock { get; set; }
+            public uint? HActive { get; set; }
+            public uint? HFPorch { get; set; }
+            public uint? HSync { get; set; }
+            public uint? HBPorch { get; set; }
             public Polarity HSyncPolarity { get; set; }
-            public uint VActive { get; set; }
-            public uint VFPorch { get; set; }
-            public uint VSync { get; set; }
-            public uint VBPorch { get; set; }
+            public uint? VActive { get; set; }
+            public uint? VFPorch { get; set; }
+            public uint? VSync { get; set; }
+            public uint? VBPorch { get; set; }
             public Polarity VSyncPolarity { get; set; }
         }
     }
