@@ -162,13 +162,12 @@ namespace NationalInstruments.X3.Launcher.Mac
                 case Key.Return: return @"\r"; // this gets somewhat hacked to look like the cross-platform treatment
                 case Key.Escape: return @"\E";
                 case Key.Space: return " ";
-                // The key equivalent is the function key's integer code written as decimal text,
-                // not the character itself.
-                case Key.Left: return string.Format("{0}", (int)NSFunctionKey.LeftArrow);
-                case Key.Up: return string.Format("{0}", (int)NSFunctionKey.UpArrow);
-                case Key.Right: return string.Format("{0}", (int)NSFunctionKey.RightArrow);
-                case Key.Down: return string.Format("{0}", (int)NSFunctionKey.DownArrow);
-                case Key.Delete: return string.Format("{0}", (int)NSFunctionKey.Delete);
+                // The key equivalent is the function key's character (AppKit's NSFunctionKey code).
+                case Key.Left: return string.Format("{0}", (char)NSFunctionKey.LeftArrow);
+                case Key.Up: return string.Format("{0}", (char)NSFunctionKey.UpArrow);
+                case Key.Right: return string.Format("{0}", (char)NSFunctionKey.RightArrow);
+                case Key.Down: return string.Format("{0}", (char)NSFunctionKey.DownArrow);
+                case Key.Delete: return string.Format("{0}", (char)NSFunctionKey.Delete);
                 case Key.D0: return "0";
                 case Key.D1: return "1";
                 case Key.D2: return "2";
@@ -205,18 +204,18 @@ namespace NationalInstruments.X3.Launcher.Mac
                 case Key.X: return "x";
                 case Key.Y: return "y";
                 case Key.Z: return "z";
-                case Key.F1: return string.Format("{0}", (int)NSFunctionKey.F1);
-                case Key.F2: return string.Format("{0}", (int)NSFunctionKey.F2);
-                case Key.F3: return string.Format("{0}", (int)NSFunctionKey.F3);
-                case Key.F4: return string.Format("{0}", (int)NSFunctionKey.F4);
-                case Key.F5: return string.Format("{0}", (int)NSFunctionKey.F5);
-                case Key.F6: return string.Format("{0}", (int)NSFunctionKey.F6);
-                case Key.F7: return string.Format("{0}", (int)NSFunctionKey.F7);
-                case Key.F8: return string.Format("{0}", (int)NSFunctionKey.F8);
-                case Key.F9: return string.Format("{0}", (int)NSFunctionKey.F9);
-                case Key.F10: return string.Format("{0}", (int)NSFunctionKey.F10);
-                case Key.F11: return string.Format("{0}", (int)NSFunctionKey.F11);
-                case Key.F12: return string.Format("{0}", (int)NSFunctionKey.F12);
+                case Key.F1: return string.Format("{0}", (char)NSFunctionKey.F1);
+                case Key.F2: return string.Format("{0}", (char)NSFunctionKey.F2);
+                case Key.F3: return string.Format("{0}", (char)NSFunctionKey.F3);
+                case Key.F4: return string.Format("{0}", (char)NSFunctionKey.F4);
+                case Key.F5: return string.Format("{0}", (char)NSFunctionKey.F5);
+                case Key.F6: return string.Format("{0}", (char)NSFunctionKey.F6);
+                case Key.F7: return string.Format("{0}", (char)NSFunctionKey.F7);
+                case Key.F8: return string.Format("{0}", (char)NSFunctionKey.F8);
+                case Key.F9: return string.Format("{0}", (char)NSFunctionKey.F9);
+                case Key.F10: return string.Format("{0}", (char)NSFunctionKey.F10);
+                case Key.F11: return string.Format("{0}", (char)NSFunctionKey.F11);
+                case Key.F12: return string.Format("{0}", (char)NSFunctionKey.F12);
                 case Key.Question: return "?";
                 default: return String.Empty;
             }
