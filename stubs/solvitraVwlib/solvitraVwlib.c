@@ -192,8 +192,9 @@ static Obj g_objs[MAX_OBJS];
 static uint32_t g_serial;
 static uint32_t g_zlist[MAX_OBJS]; /* window ids, bottom first */
 static int g_zcount;
-static pthread_t g_thread;
-static int g_thread_run;
+static pthread_t g_thread, g_deliver;
+static int g_thread_run, g_delivering;
+static uintptr_t g_generation; /* a worker left running by a release from a callback ends at the next init */
 static Event g_events[512];
 static int g_ev_head, g_ev_count;
 
@@ -677,22 +678,43 @@ static void trans_tick(uint64_t now)
 }
 
 /* ---- worker thread: timed state and event delivery ---- */
+typedef struct { Event ev[64]; int n; } Batch;
+
+static void *deliver(void *arg)
+{
+    Batch *b = arg;
+    for (int i = 0; i < b->n; i++) b->ev[i].fn(b->ev[i].user, b->ev[i].id, b->ev[i].ev, b->ev[i].st);
+    return NULL;
+}
+
 static void *worker(void *arg)
 {
-    (void)arg;
+    uintptr_t generation = (uintptr_t)arg;
     for (;;) {
-        Event batch[64];
-        int n = 0;
+        Batch b;
+        b.n = 0;
         LOCK();
-        if (!g_thread_run) { UNLOCK(); break; }
+        if (!g_thread_run || generation != g_generation) { UNLOCK(); break; }
         trans_tick(now_ms());
-        while (g_ev_count > 0 && n < 64) {
-            batch[n++] = g_events[g_ev_head];
+        while (g_ev_count > 0 && b.n < 64) {
+            b.ev[b.n++] = g_events[g_ev_head];
             g_ev_head = (g_ev_head + 1) % (int)(sizeof g_events / sizeof g_events[0]);
             g_ev_count--;
         }
         UNLOCK();
-        for (int i = 0; i < n; i++) batch[i].fn(batch[i].user, batch[i].id, batch[i].ev, batch[i].st);
+        /* callbacks run on a short-lived thread: a managed runtime attaches the thread that calls it
+         * and, at exit, waits for attached threads that are still alive */
+        if (b.n > 0) {
+            pthread_t t;
+            LOCK();
+            int ok = pthread_create(&t, NULL, deliver, &b) == 0;
+            if (ok && generation == g_generation) { g_deliver = t; g_delivering = 1; }
+            UNLOCK();
+            if (ok) pthread_join(t, NULL);
+            LOCK();
+            if (generation == g_generation) g_delivering = 0;
+            UNLOCK();
+        }
         usleep(10000);
     }
     return NULL;
@@ -713,7 +735,8 @@ EXPORT VwStatus VwApi_Init(uint32_t uiSdkVersion, VwLibOptions *poLibOptions)
     g_opts = *poLibOptions;
     setup_devices();
     g_thread_run = 1;
-    if (pthread_create(&g_thread, NULL, worker, NULL) != 0) { g_thread_run = 0; RET(VW_OUT_OF_RESOURCES); }
+    g_generation++;
+    if (pthread_create(&g_thread, NULL, worker, (void *)g_generation) != 0) { g_thread_run = 0; RET(VW_OUT_OF_RESOURCES); }
     g_init = 1;
     RET(VW_OK);
 }
@@ -724,8 +747,10 @@ EXPORT VwStatus VwApi_Release(void)
     g_init = 0;
     g_thread_run = 0;
     pthread_t t = g_thread;
+    /* released from a callback: the worker waits for that callback, so it is left to end alone */
+    int from_worker = pthread_equal(t, pthread_self()) || (g_delivering && pthread_equal(g_deliver, pthread_self()));
     UNLOCK();
-    if (!pthread_equal(t, pthread_self())) pthread_join(t, NULL);
+    if (!from_worker) pthread_join(t, NULL);
     else pthread_detach(t);
     LOCK();
     for (int i = 0; i < MAX_OBJS; i++) if (g_objs[i].used) destroy_obj(&g_objs[i]);
