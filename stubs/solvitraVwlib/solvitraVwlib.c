@@ -137,9 +137,9 @@ typedef struct Obj {
     union {
         struct { char product[32], serial[32]; } board;
         struct {
-            VwVideoParams active; int connected, enabled; VwPoint pos; uint32_t display;
+            VwVideoParams active; int connected, enabled; VwPoint pos;
         } out;
-        struct { uint32_t out; } disp;
+        struct { int rendering; } disp;
         struct { uint32_t stream, audio; int connector; } avin;
         struct {
             int active; VwVideoMode mode; uint64_t active_since; uint32_t audio;
@@ -432,19 +432,18 @@ static void setup_devices(void)
         else snprintf(b->u.board.serial, sizeof b->u.board.serial, "VW%08u", board_no + 1);
         b->index = board_no++;
         if (!first_board) first_board = b->id;
+        /* one display per board: the desktop its outputs show, side by side */
+        Obj *d = alloc_obj(DT_DISPLAY, b->id);
+        if (d) { d->index = b->index; d->u.disp.rendering = 1; }
         for (uint32_t i = 0; i < outs; i++) {
             Obj *o = alloc_obj(DT_AV_OUT, b->id);
-            Obj *d = alloc_obj(DT_DISPLAY, b->id);
-            if (!o || !d) break;
+            if (!o) break;
             o->index = i;
             mode_params(0, &o->u.out.active);
             o->u.out.connected = 1;
             o->u.out.enabled = 1;
             o->u.out.pos.uX = display_x;
-            o->u.out.display = d->id;
             display_x += o->u.out.active.oMode.oResolution.uWidth;
-            d->index = i;
-            d->u.disp.out = o->id;
         }
         for (uint32_t i = 0; i < ins; i++) {
             Obj *in = alloc_obj(DT_AV_IN, b->id);
@@ -977,6 +976,7 @@ EXPORT VwStatus VwAvOut_SetActiveVideoParameters(uint32_t id, VwVideoParams *p)
         RET(VW_INVALID_PARAM);
     if (p->oMode.eScanOrder < 0 || p->oMode.eScanOrder > 2) RET(VW_INVALID_PARAM);
     o->u.out.active = *p;
+    o->u.out.enabled = 1; /* setting a mode drives the output again after VwAvOut_SetState(0) */
     RET(VW_OK);
 }
 
@@ -1021,17 +1021,36 @@ EXPORT VwStatus VwAvOut_SetState(uint32_t id, uint32_t enabled)
 EXPORT VwStatus VwDisplay_GetCount(uint32_t *count) { return get_count(DT_DISPLAY, count); }
 EXPORT VwStatus VwDisplay_GetID(uint32_t index, uint32_t *id) { return get_id(DT_DISPLAY, index, id); }
 
+/* the union of the driven outputs of the display's board (or of every board for 0) */
+static int outputs_rect(uint32_t board, VwRect *r)
+{
+    int first = 1;
+    memset(r, 0, sizeof(*r));
+    for (int i = 0; i < MAX_OBJS; i++) {
+        Obj *o = &g_objs[i];
+        if (!o->used || o->type != DT_AV_OUT || !o->u.out.enabled || !o->u.out.connected || (board && o->parent != board)) continue;
+        int32_t l = (int32_t)o->u.out.pos.uX, t = (int32_t)o->u.out.pos.uY;
+        int32_t rr = l + (int32_t)o->u.out.active.oMode.oResolution.uWidth, b = t + (int32_t)o->u.out.active.oMode.oResolution.uHeight;
+        if (first) { r->iLeft = l; r->iTop = t; r->iRight = rr; r->iBottom = b; first = 0; continue; }
+        if (l < r->iLeft) r->iLeft = l;
+        if (t < r->iTop) r->iTop = t;
+        if (rr > r->iRight) r->iRight = rr;
+        if (b > r->iBottom) r->iBottom = b;
+    }
+    return !first;
+}
+
 EXPORT VwStatus VwDisplay_GetCoordinates(uint32_t id, VwRectF *r)
 {
     ENTER(); CHECKPTR(r);
     Obj *d = find_t(id, DT_DISPLAY);
     if (!d) RET(VW_INVALID_ID);
-    Obj *o = find_t(d->u.disp.out, DT_AV_OUT);
-    if (!o) RET(VW_INVALID_ID);
-    r->fLeft = (float)o->u.out.pos.uX;
-    r->fTop = (float)o->u.out.pos.uY;
-    r->fRight = r->fLeft + (float)o->u.out.active.oMode.oResolution.uWidth;
-    r->fBottom = r->fTop + (float)o->u.out.active.oMode.oResolution.uHeight;
+    VwRect rect;
+    outputs_rect(d->parent, &rect);
+    r->fLeft = (float)rect.iLeft;
+    r->fTop = (float)rect.iTop;
+    r->fRight = (float)rect.iRight;
+    r->fBottom = (float)rect.iBottom;
     RET(VW_OK);
 }
 
@@ -1042,7 +1061,7 @@ EXPORT VwStatus VwDisplay_GetDescription(uint32_t id, char *description, uint32_
     if (!d) RET(VW_INVALID_ID);
     Obj *b = find(d->parent);
     char text[160];
-    snprintf(text, sizeof text, "%s output %u", b ? b->u.board.product : "Display", d->index + 1);
+    snprintf(text, sizeof text, "%s display %u", b ? b->u.board.product : "Display", d->index + 1);
     RET(put_str(text, description, length, actual));
 }
 
@@ -1051,8 +1070,8 @@ EXPORT VwStatus VwDisplay_GetRenderingState(uint32_t id, uint32_t *rendering)
     ENTER(); CHECKPTR(rendering);
     Obj *d = find_t(id, DT_DISPLAY);
     if (!d) RET(VW_INVALID_ID);
-    Obj *o = find_t(d->u.disp.out, DT_AV_OUT);
-    *rendering = (o && o->u.out.enabled && o->u.out.connected) ? 1 : 0;
+    VwRect rect;
+    *rendering = (d->u.disp.rendering && outputs_rect(d->parent, &rect)) ? 1 : 0;
     RET(VW_OK);
 }
 
@@ -1062,8 +1081,7 @@ EXPORT VwStatus VwDisplay_SetRenderingState(uint32_t id, uint32_t rendering)
     Obj *d = find_t(id, DT_DISPLAY);
     if (!d) RET(VW_INVALID_ID);
     if (rendering > 1) RET(VW_INVALID_PARAM);
-    Obj *o = find_t(d->u.disp.out, DT_AV_OUT);
-    if (o) o->u.out.enabled = (int)rendering;
+    d->u.disp.rendering = (int)rendering;
     RET(VW_OK);
 }
 
@@ -2725,22 +2743,11 @@ EXPORT VwStatus VwIpStreamOut_GetStatus(uint32_t id, int32_t *status)
 /* =========================================================================================== */
 /* VwDeskCap                                                                                    */
 
-/* the desktop: the union of the rendering displays */
+/* the desktop: the union of the driven outputs */
 static VwRect desktop_rect(void)
 {
-    VwRect r = {0, 0, 0, 0};
-    int first = 1;
-    for (int i = 0; i < MAX_OBJS; i++) {
-        Obj *o = &g_objs[i];
-        if (!o->used || o->type != DT_AV_OUT || !o->u.out.enabled || !o->u.out.connected) continue;
-        int32_t l = (int32_t)o->u.out.pos.uX, t = (int32_t)o->u.out.pos.uY;
-        int32_t rr = l + (int32_t)o->u.out.active.oMode.oResolution.uWidth, b = t + (int32_t)o->u.out.active.oMode.oResolution.uHeight;
-        if (first) { r.iLeft = l; r.iTop = t; r.iRight = rr; r.iBottom = b; first = 0; continue; }
-        if (l < r.iLeft) r.iLeft = l;
-        if (t < r.iTop) r.iTop = t;
-        if (rr > r.iRight) r.iRight = rr;
-        if (b > r.iBottom) r.iBottom = b;
-    }
+    VwRect r;
+    outputs_rect(0, &r);
     return r;
 }
 
