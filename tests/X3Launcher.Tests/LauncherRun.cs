@@ -32,9 +32,19 @@ namespace X3Launcher.Tests
             process.BeginErrorReadLine();
         }
 
+        static readonly string Homes = Path.Combine(Path.GetTempPath(), "x3launcher-tests-" + Process.GetCurrentProcess().Id);
+
+        static LauncherRun()
+        {
+            EventHandler delete = (s, e) => { try { Directory.Delete(Homes, true); } catch (IOException) { } };
+            AppDomain.CurrentDomain.ProcessExit += delete;
+            AppDomain.CurrentDomain.DomainUnload += delete;
+        }
+
+        /// <summary>A new empty home folder for one test's runs; all are deleted when the test run ends.</summary>
         public static string NewHome()
         {
-            var home = Path.Combine(Path.GetTempPath(), "x3launcher-test-" + Guid.NewGuid().ToString("N"));
+            var home = Path.Combine(Homes, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(home);
             return home;
         }

@@ -14,6 +14,7 @@ namespace MonoMac.AppKit
   key SHORTCUT               press a shortcut, e.g. key Cmd+Shift+S
   open PATH                  open a file with the application (as from the Finder)
   windows                    list the windows
+  script window.NAME.METHOD()   run a call in the web view's page
   close                      press the close button of the front window
   quit                       quit the application (as Cmd+Q)
   choose PATH[; PATH...] | cancel   answer an open or save panel while it is shown";
@@ -61,6 +62,10 @@ namespace MonoMac.AppKit
 				foreach (var window in app.Windows)
 					Console.WriteLine ("window {0}: '{1}', {2}{3}", window.Name, window.Title, window.Visible ? "shown" : "closed",
 						string.Concat (window.ChildWindows.Select (c => ", child " + c.Name)));
+				break;
+			case "script":
+				var view = MonoMac.WebKit.WebView.All.LastOrDefault ();
+				Console.WriteLine ("script: " + (view == null ? "no web view" : view.WindowScriptObject.Run (argument)));
 				break;
 			case "close":
 				if (app.KeyWindow == null)
