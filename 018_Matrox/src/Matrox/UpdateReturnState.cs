@@ -16,6 +16,9 @@ namespace Matrox
         ErrorCommunicationFailed,
         ErrorUpdateCannotComplete,
         ErrorAuthenticationFailed,
-        ErrorLocked
+        ErrorLocked,
+        StagingRequired,
+        // The UI reads the engine's UpdateNotRequired under this name.
+        AbortedNoUpdateRequired = UpdateNotRequired
     }
 }

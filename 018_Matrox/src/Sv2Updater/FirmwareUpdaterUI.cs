@@ -616,6 +616,8 @@ namespace Sv2Updater
             running = true;
             progressTracker = new ProgressTracker(progressBar, flowLayoutPanelDeviceList);
             progressTracker.Initialize();
+            // the selection poller keeps the "devices selected" label and the Update button current
+            backgroundWorkerCheckSelection.RunWorkerAsync();
 
             // read the command line parameters
             string[] argvList = Environment.GetCommandLineArgs();

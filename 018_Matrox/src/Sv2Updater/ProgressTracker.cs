@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Threading;
 using Matrox;
-using Matrox.MatroxSv2FirmwareComponents;
+using static Matrox.MatroxSv2FirmwareComponents;
 using System.Reflection;
 using System.Drawing;
 

@@ -1,0 +1,3 @@
+#!/bin/bash
+# Stand-in board: prints the board's identity.
+cat "$SV2_ROOT/etc/device/board.conf"

@@ -1,0 +1,3 @@
+#!/bin/bash
+# Stand-in board: prints the board's temperature sensors.
+cat "$SV2_ROOT/etc/device/temperatures"
