@@ -507,6 +507,7 @@ static Obj *new_window(uint32_t parent)
 }
 
 static void destroy_obj(Obj *o);
+static void unset_source_everywhere(uint32_t id);
 
 static void destroy_window(Obj *w)
 {
@@ -515,8 +516,8 @@ static void destroy_window(Obj *w)
         if (!o->used) continue;
         if (o->type == DT_WINDOW && o->parent == w->id) destroy_window(o);
         else if (o->type == DT_TRANS && o->u.tr.window == w->id) o->u.tr.window = 0;
-        else if (o->type == DT_WINDOW && o->u.win.source == w->id) o->u.win.source = 0;
     }
+    unset_source_everywhere(w->id);
     z_remove(w->id);
     w->used = 0;
 }
@@ -1151,7 +1152,6 @@ EXPORT VwStatus VwVideoStream_GetVideoMode(uint32_t id, VwVideoMode *mode)
     ENTER(); CHECKPTR(mode); VS_OR_FAIL(o, id);
     if (!o->u.vs.active) { memset(mode, 0, sizeof(*mode)); RET(VW_NO_SIGNAL); }
     *mode = o->u.vs.mode;
-    if (o->u.vs.rotation == 1 || o->u.vs.rotation == 3) { mode->uiWidth = o->u.vs.mode.uiHeight; mode->uiHeight = o->u.vs.mode.uiWidth; }
     RET(VW_OK);
 }
 
@@ -1424,8 +1424,6 @@ EXPORT VwStatus VwWindow_CreateFromNativeHandle(uint32_t *id, void *handle, int3
 {
     ENTER(); CHECKPTR(id); CHECKPTR(handle);
     if (flags & ~3) RET(VW_INVALID_PARAM);
-    for (int i = 0; i < MAX_OBJS; i++)
-        if (g_objs[i].used && g_objs[i].type == DT_WINDOW && g_objs[i].u.win.native == handle) RET(VW_ALREADY_INITIALIZED);
     Obj *w = new_window(0);
     if (!w) RET(VW_OUT_OF_RESOURCES);
     w->u.win.native = handle;
