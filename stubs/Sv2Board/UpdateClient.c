@@ -5,7 +5,7 @@
  * board's file system. It is made on first use from the template beside this library (Sv2Board/), then
  * board-init.sh writes that board's own identity and firmware version. Commands sent to a board run in bash
  * inside its root: every absolute path in a command is moved under the root, and the board's bin/ (mount, umount,
- * reboot, lspci, systemctl, date, ...) comes first on PATH, so the board answers from its own state and never
+ * reboot, lspci, systemctl, date, ...; board/sbin, seen as /bin and /sbin) comes first on PATH, so the board answers from its own state and never
  * touches this machine. Settings (read when a board is made):
  *   SV2_BOARD_COUNT     number of boards (default 2)
  *   SV2_BOARD_HOME      folder holding the boards (default ./boards)

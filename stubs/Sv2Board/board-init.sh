@@ -10,8 +10,8 @@ cp -R "$here/board/." "$root/"
 cd "$root"
 mkdir -p dev etc/device proc rw/boot rw/firmware tmp/tools tmp/firmwareupdate usr/bin var/log
 mv tools/* tmp/tools/ && rmdir tools
-chmod +x bin/* tmp/tools/*
-ln -sfn bin sbin
+chmod +x sbin/* tmp/tools/*
+ln -sfn sbin bin
 ln -sf /dev/null dev/null
 ln -sf /bin/chmod bin/chmod
 ln -sf /usr/bin/md5sum usr/bin/md5sum
