@@ -214,11 +214,11 @@ namespace MISADEX.AE
                         acSettings,
                         filters,
                         signalShape,
-                        data.weightingCurveMode,
+                        (MISADEX.SM.AcousticEngine.WeightingCurveMode)data.weightingCurveMode,
                         WeightingAndShape,
-                        data.inputLevelMode,
+                        (MISADEX.SM.AcousticEngine.InputLevelMode)data.inputLevelMode,
                         data.inputLevel,
-                        data.visualizationLevelMode,
+                        (MISADEX.SM.AcousticEngine.VisualizationLevelMode)data.visualizationLevelMode,
                         clusterFilters.ToArray(),
                         clusterElementFilters.ToArray());
 
@@ -368,11 +368,11 @@ namespace MISADEX.AE
                         acSettings,
                         filters,
                         signalShape,
-                        data.weightingCurveMode,
+                        (MISADEX.SM.AcousticEngine.WeightingCurveMode)data.weightingCurveMode,
                         WeightingAndShape,
-                        data.inputLevelMode,
+                        (MISADEX.SM.AcousticEngine.InputLevelMode)data.inputLevelMode,
                         data.inputLevel,
-                        data.visualizationLevelMode,
+                        (MISADEX.SM.AcousticEngine.VisualizationLevelMode)data.visualizationLevelMode,
                         clusterFilters.ToArray(),
                         clusterElementFilters.ToArray());
 

@@ -139,8 +139,8 @@ namespace MISADEX.AE
 
                             MISADEX.SM.AcousticEngine.FrequencyResponseOutData res =
                                 AcousticEngine.FrequencyResponseWithPhase(point, resolution, el, Session.SpeakerPack.csysArrayPtrOnResolution[resolution],
-                                settings, filters, data.inputLevelMode, data.inputLevel, data.impulseSize, data.sampleRate,
-                                data.compensationMode, data.compensationDelay, input_cluster_filter, input_element_filter);
+                                settings, filters, (MISADEX.SM.AcousticEngine.InputLevelMode)data.inputLevelMode, data.inputLevel, data.impulseSize, data.sampleRate,
+                                (MISADEX.SM.AcousticEngine.DelayCompensationMode)data.compensationMode, data.compensationDelay, input_cluster_filter, input_element_filter);
 
                             // converting res to the return class
                             MicrophoneResponseData res1 = new MicrophoneResponseData();
@@ -365,8 +365,8 @@ namespace MISADEX.AE
 
                             MISADEX.SM.AcousticEngine.FrequencyResponseOutData res =
                                 AcousticEngine.FrequencyResponseWithPhase(point, resolution, el, Session.SpeakerPack.csysArrayPtrOnResolution[resolution],
-                                settings, filters, data.inputLevelMode, data.inputLevel, data.impulseSize, data.sampleRate,
-                                data.compensationMode, data.compensationDelay, input_cluster_filter, input_element_filter);
+                                settings, filters, (MISADEX.SM.AcousticEngine.InputLevelMode)data.inputLevelMode, data.inputLevel, data.impulseSize, data.sampleRate,
+                                (MISADEX.SM.AcousticEngine.DelayCompensationMode)data.compensationMode, data.compensationDelay, input_cluster_filter, input_element_filter);
 
                             // converting res to the return class
                             MicrophoneResponseData res1 = new MicrophoneResponseData();

@@ -573,7 +573,7 @@ namespace MISADEX.AE
                 // The optimiser receives the whole request and the pack, so all validation above
                 // must happen before this call.
                 var result = AutosplayOptimization.AcousticAutosplayOptimization(
-                    request, speakerPack, provider);
+                    request, speakerPack, provider, IoC.Get<LatitudeSystemManagerPlugin>());
 
                 string resultString = Newtonsoft.Json.JsonConvert.SerializeObject(result);
 

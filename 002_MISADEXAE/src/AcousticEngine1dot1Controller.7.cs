@@ -330,8 +330,8 @@ namespace MISADEX.AE
 
                     var res = AcousticEngine.ScalingSignal(resolution, allClusterList.ToArray(),
                         Session.SpeakerPack.csysArrayPtrOnResolution[resolution],
-                        settings, filters, signalShape, data.inputLevelMode, data.inputLevel,
-                        data.visualizationLevelMode, clusterFilters.ToArray(), clusterElementFilters.ToArray());
+                        settings, filters, signalShape, (MISADEX.SM.AcousticEngine.InputLevelMode)data.inputLevelMode, data.inputLevel,
+                        (MISADEX.SM.AcousticEngine.VisualizationLevelMode)data.visualizationLevelMode, clusterFilters.ToArray(), clusterElementFilters.ToArray());
 
                     var response = new ScalingSignalResponseData
                     {
@@ -547,8 +547,8 @@ namespace MISADEX.AE
 
                     var res = AcousticEngine.ScalingSignal(resolution, allClusterList.ToArray(),
                         Session.SpeakerPack.csysArrayPtrOnResolution[resolution],
-                        settings, filters, signalShape, data.inputLevelMode, data.inputLevel,
-                        data.visualizationLevelMode, clusterFilters.ToArray(), clusterElementFilters.ToArray());
+                        settings, filters, signalShape, (MISADEX.SM.AcousticEngine.InputLevelMode)data.inputLevelMode, data.inputLevel,
+                        (MISADEX.SM.AcousticEngine.VisualizationLevelMode)data.visualizationLevelMode, clusterFilters.ToArray(), clusterElementFilters.ToArray());
 
                     var response = new ScalingSignalResponseData
                     {

@@ -1,10 +1,7 @@
 using MISADEX.AE.Types;
 using MISADEX.AE.Types.Requests;
-using MISADEX.AE.Utilities;
 using MISADEX.SM;
-using MISADEX.SM.Filtering.Cache;
 using MISADEX.CR.CPL.SqLite;
-using MISADEX.SM.Storage;
 using MISADEX.SM.Types;
 using Newtonsoft.Json;
 using System;
@@ -23,9 +20,10 @@ using static MISADEX.SM.AcousticEngine;
 using static MISADEX.SM.LineArrayEngine;
 using static MISADEX.SM.SubWooferEngine;
 
+using WeightingCurveMode = MISADEX.SM.AcousticEngine.WeightingCurveMode;
+
 namespace MISADEX.AE
 {
-    [RoutePrefix("api/v1.1/acoustic-engines")]
     public partial class AcousticEngine1dot1Controller : ControllerBase
     {
         private void LoadSubwooferOnDemandFromRequest(SubWClusterSettings subWClusterSettings)
@@ -273,9 +271,9 @@ namespace MISADEX.AE
                         signalShapeData,
                         wMode,
                         weightingData,
-                        data.inputLevelMode,
+                        (MISADEX.SM.AcousticEngine.InputLevelMode)data.inputLevelMode,
                         data.inputLevel,
-                        data.visualizationLevelMode,
+                        (MISADEX.SM.AcousticEngine.VisualizationLevelMode)data.visualizationLevelMode,
                         multiFilters.ToArray(),
                         multiEQs.ToArray()
                     );

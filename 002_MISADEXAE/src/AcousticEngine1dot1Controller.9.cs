@@ -1,6 +1,5 @@
 using MISADEX.AE.Types.Requests;
 using MISADEX.CR.CPL;
-using MISADEX.CR.CPL.DTO;
 using MISADEX.SM;
 using MISADEX.SM.Types;
 using Newtonsoft.Json;
@@ -15,7 +14,6 @@ using System.Web.Http;
 
 namespace MISADEX.AE
 {
-    [RoutePrefix("api/v1.1/acoustic-engines")]
     public partial class AcousticEngine1dot1Controller : ControllerBase
     {
         [HttpPut]
@@ -195,7 +193,7 @@ namespace MISADEX.AE
 
                     foreach (var wMode_ in wMode)
                     {
-                        var weightedPoints = await AcousticEngine.CalcTotMapRealSPL2020(signalMap.ToArray(), lcList.ToArray(), weighting_spl_240, resolution, session.SpeakerPack.csysArrayPtrOnResolution[resolution], acousticSettings, filters, signalShape, wMode_, weightingData, data.inputLevelMode, data.inputLevel, data.visualizationLevelMode, clusterFilters.ToArray(), clusterElementFilters.ToArray());
+                        var weightedPoints = await AcousticEngine.CalcTotMapRealSPL2020(signalMap.ToArray(), lcList.ToArray(), weighting_spl_240, resolution, session.SpeakerPack.csysArrayPtrOnResolution[resolution], acousticSettings, filters, signalShape, wMode_, weightingData, (MISADEX.SM.AcousticEngine.InputLevelMode)data.inputLevelMode, data.inputLevel, (MISADEX.SM.AcousticEngine.VisualizationLevelMode)data.visualizationLevelMode, clusterFilters.ToArray(), clusterElementFilters.ToArray());
                         // The first weighting mode (Linear) seeds one output row per point. Later
                         // modes add their result to that row's weightedSPL under the mode's name,
                         // for example "A" or "C".
@@ -428,7 +426,7 @@ namespace MISADEX.AE
                     // Weighting uses the single curve selected by data.weightingMode. The value is
                     // cast directly to the enum, so it must match a defined WeightingCurveMode
                     // number.
-                    var weightedPoints = await AcousticEngine.CalcTotMapRealSPL2020(clusterMapDTO.signalMap.ToArray(), lcList.ToArray(), options_weighting_spl_240, resolution, session.SpeakerPack.csysArrayPtrOnResolution[resolution], acousticSettings, filters, signalShape, (AcousticEngine.WeightingCurveMode)data.weightingMode, weightingData, data.inputLevelMode, data.inputLevel, data.visualizationLevelMode, clusterFilters.ToArray(), clusterElementFilters.ToArray());
+                    var weightedPoints = await AcousticEngine.CalcTotMapRealSPL2020(clusterMapDTO.signalMap.ToArray(), lcList.ToArray(), options_weighting_spl_240, resolution, session.SpeakerPack.csysArrayPtrOnResolution[resolution], acousticSettings, filters, signalShape, (AcousticEngine.WeightingCurveMode)data.weightingMode, weightingData, (MISADEX.SM.AcousticEngine.InputLevelMode)data.inputLevelMode, data.inputLevel, (MISADEX.SM.AcousticEngine.VisualizationLevelMode)data.visualizationLevelMode, clusterFilters.ToArray(), clusterElementFilters.ToArray());
 
                     var db = new List<MultiWeightedPoint3DdB>();
 

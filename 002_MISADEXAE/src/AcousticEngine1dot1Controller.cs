@@ -20,7 +20,7 @@ using NLog;
 namespace MISADEX.AE
 {
     [RoutePrefix("api/v1.1/acoustic-engines")]
-    public class AcousticEngine1dot1Controller : ControllerBase
+    public partial class AcousticEngine1dot1Controller : ControllerBase
     {
         private readonly SessionProvider provider;
         private LatitudeSession Session => provider.GetSession(Token);
@@ -28,6 +28,7 @@ namespace MISADEX.AE
 
         public AcousticEngine1dot1Controller() => provider = IoC.Get<SessionProvider>();
 
+#if LATER_VERSION_QUICKMAP // quickmap and quickmap-matrix come from a later version: they read members (filters.AdditionalEarAngles on a filter array, settings.SmartClusterSettings, ClusterMap.Map) that this version has not; see README.
         [Route("quickmap")]
         [ResponseType(typeof(List<MultiWeightedPoint3DdB>))]
         [HttpPut]
@@ -232,6 +233,7 @@ namespace MISADEX.AE
             await RefreshToken(-1);
             return response;
         }
+#endif
 
         [Route("spl/{refineTag}")]
         [ResponseType(typeof(Dictionary<string, List<WeightedPoint3DdB>>))]

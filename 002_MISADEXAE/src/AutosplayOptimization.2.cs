@@ -1556,11 +1556,11 @@ namespace MISADEX.AE
                     AcousticSettingsConverter(data.acousticSettings),
                     inputFilters,
                     signalShape,
-                    data.weightingCurveMode,
+                    (MISADEX.SM.AcousticEngine.WeightingCurveMode)data.weightingCurveMode,
                     weightingData,
-                    data.inputLevelMode,
+                    (MISADEX.SM.AcousticEngine.InputLevelMode)data.inputLevelMode,
                     data.inputLevel,
-                    data.visualizationLevelMode,
+                    (MISADEX.SM.AcousticEngine.VisualizationLevelMode)data.visualizationLevelMode,
                     userEqClusterFilters.ToArray(),
                     userEqElementFilters.ToArray()
                 );

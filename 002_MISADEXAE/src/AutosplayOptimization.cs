@@ -1,16 +1,10 @@
 using System.Collections.Concurrent;
 using MISADEX.SM;
-using MISADEX.SM.Types.Responses;
 using MISADEX.CR.CPL;
-using MISADEX.CR.CPL.Services;
-using MISADEX.CR.CPL.Application;
 using MISADEX.CR.CPL.Types;
 using MISADEX.SM.Types;
-using MISADEX.SM.Services;
-using MISADEX.SM.Services.SmartArrayCalculations;
 using Newtonsoft.Json;
 using MISADEX.AE.Types.Responses;
-using MISADEX.AE.LogService;
 
 namespace MISADEX.AE
 {

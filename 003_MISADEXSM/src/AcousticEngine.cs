@@ -1,6 +1,4 @@
 using MISADEX.CR.CPL;
-using MISADEX.SM.Extensions;
-using MISADEX.SM.Interfaces;
 using MISADEX.SM.Marshallers;
 using MISADEX.SM.Types;
 using MISADEX.SM.Types.Dtos;
@@ -724,6 +722,23 @@ namespace MISADEX.SM
         }
 
         /// <summary>
+        /// CalcClusterMap with its inputs kept beside the maps it gives (signalMap).
+        /// </summary>
+        public static async Task<MISADEX.SM.CalcClusterMapDto> CalcClusterMapDto(Point3D[] points, int octo_fract, LatitudeCluster[] clusters, IntPtr emxArrayCsys_ptr, AcousticSettings acousticSettings, MultiChannelFilter[] filters, UserEqClusterFilter[] clusterUserEq, UserEqElementFilter[] elementsUserEq)
+        {
+            return new MISADEX.SM.CalcClusterMapDto
+            {
+                clustersToCalculate = clusters.ToList(),
+                filters = filters,
+                clusterFilters = clusterUserEq.ToList(),
+                clusterElementFilters = elementsUserEq.ToList(),
+                settings = acousticSettings,
+                resolution = octo_fract,
+                signalMap = await CalcClusterMap(points, octo_fract, clusters, emxArrayCsys_ptr, acousticSettings, filters, clusterUserEq, elementsUserEq)
+            };
+        }
+
+        /// <summary>
         /// Calc cluster maps
         /// </summary>
         public static async Task<List<ClusterMap>> CalcClusterMap(Point3D[] points, int octo_fract, LatitudeCluster[] clusters, IntPtr emxArrayCsys_ptr, AcousticSettings acousticSettings, MultiChannelFilter[] filters, UserEqClusterFilter[] clusterUserEq, UserEqElementFilter[] elementsUserEq)
@@ -1110,7 +1125,19 @@ namespace MISADEX.SM
             DWeighting = 4,
             DynamicDiffuseField = 5,
             DynamicDirectField = 6,
-            UserWeightingCurve = 7
+            UserWeightingCurve = 7,
+            // Names the later-version controllers use; M has no curve of its own above.
+            M = 8,
+            Z = ZWeighting,
+            Linear = ZWeighting,
+            SPL = ZWeighting,
+            A = AWeighting,
+            B = BWeighting,
+            C = CWeighting,
+            D = DWeighting,
+            DirectSound = DynamicDirectField,
+            Custom = UserWeightingCurve,
+            I = UserWeightingCurve
         }
 
         /// <summary>

@@ -569,7 +569,7 @@ namespace MISADEX.SM
 
                             var speaker = pack.jsons[elementName];
                             string speakerJson = string.Empty, speakerJson64 = string.Empty;
-                            var speakerJsonB64 = (speaker[DalResourceDataTypes.SpeakerJsonUTF8B64.ToString()]) as byte[];
+                            var speakerJsonB64 = (speaker[DalResourceDataTypes.speakers.ToString()]) as byte[];
                             Log.Debug("encoded speaker json @ {0} ms", parseWatch.ElapsedMilliseconds);
 
                             // The text is split on double quotes and the eighth piece is taken as
@@ -833,7 +833,7 @@ namespace MISADEX.SM
 
                             var speaker = pack.jsons[elementName];
                             string speakerJson = string.Empty, speakerJson64 = string.Empty;
-                            var speakerJsonB64 = (speaker[DalResourceDataTypes.SpeakerJsonUTF8B64.ToString()]) as byte[];
+                            var speakerJsonB64 = (speaker[DalResourceDataTypes.speakers.ToString()]) as byte[];
                             Log.Debug("encoded speaker json @ {0} ms", parseWatch.ElapsedMilliseconds);
 
                             speakerJson64 = System.Text.Encoding.UTF8.GetString(speakerJsonB64).Split('"')[7];
@@ -1012,7 +1012,7 @@ namespace MISADEX.SM
 
                         var speaker = pack.jsons[elementName];
                         string speakerJson = string.Empty, speakerJson64 = string.Empty;
-                        var speakerJsonB64 = (speaker[DalResourceDataTypes.SpeakerJsonUTF8B64.ToString()]) as byte[];
+                        var speakerJsonB64 = (speaker[DalResourceDataTypes.speakers.ToString()]) as byte[];
                         Log.Debug("encoded speaker json @ {0} ms", parseWatch.ElapsedMilliseconds);
 
                         speakerJson64 = System.Text.Encoding.UTF8.GetString(speakerJsonB64).Split('"')[7];
@@ -1116,7 +1116,7 @@ namespace MISADEX.SM
 
             var speaker = pack.jsons[systemName];
             string speakerJson = string.Empty, speakerJson64 = string.Empty;
-            var speakerJsonB64 = (speaker[DalResourceDataTypes.SpeakerJsonUTF8B64.ToString()]) as byte[];
+            var speakerJsonB64 = (speaker[DalResourceDataTypes.speakers.ToString()]) as byte[];
             Log.Debug("encoded speaker json @ {0} ms", parseWatch.ElapsedMilliseconds);
 
             speakerJson64 = System.Text.Encoding.UTF8.GetString(speakerJsonB64).Split('"')[7];

@@ -767,7 +767,7 @@ namespace MISADEX.SM
             IntPtr final_SPL_delta_ptr = Marshal.AllocHGlobal(sizeof(double));
             IntPtr stretch_fact_ptr = Marshal.AllocHGlobal(sizeof(double));
             IntPtr testpoints_ptr = Alloc_emxArray_real_T(new double[(int)testPointsNum, 3]);
-            IntPtr SPLs_ptr = Alloc_emxArray_real_T(new double[(int)testPointsNum]);
+            IntPtr SPLs_ptr = Common.Alloc_emxArray_real_T(new double[(int)testPointsNum]);
             IntPtr norm_FRs_ptr = Alloc_emxArray_real_T(new double[(int)testPointsNum, freqBands]);
 
 

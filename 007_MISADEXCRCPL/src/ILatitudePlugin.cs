@@ -25,14 +25,17 @@ namespace MISADEX.CR.CPL
 
 
     /// <summary>
-    /// Member names are lowercase, so their ToString output is lowercase.
+    /// The first four member names are lowercase, so their ToString output is lowercase.
     /// </summary>
     public enum DalResourceDataTypes
     {
         speakers,
         frames,
         configurations,
-        dsp
+        dsp,
+        System,
+        Bar,
+        Configuration
     }
 
 

@@ -1,4 +1,3 @@
-using SystemSetup;
 using System;
 using System.Runtime.InteropServices;
 using MISADEX.SM.Types;

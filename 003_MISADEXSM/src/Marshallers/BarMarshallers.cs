@@ -152,7 +152,7 @@ namespace MISADEX.SM.Marshallers
         /// Each bar's nested buffers are released before the BAR data block, size buffer and header
         /// that hold their pointers.
         /// </summary>
-        public static void emxArray_SYS_BAR_release(IntPtr ptr)
+        public static void emxArray_SYS_BAR_release(this IntPtr ptr)
         {
             emxArray_BAR value = (emxArray_BAR)Marshal.PtrToStructure(ptr, typeof(emxArray_BAR));
 

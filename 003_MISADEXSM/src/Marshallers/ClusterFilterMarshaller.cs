@@ -4,24 +4,6 @@ using System.Runtime.InteropServices;
 
 namespace MISADEX.SM.Marshallers
 {
-    /// <summary>
-    /// Must match the native struct layout field for field; do not reorder or add members.
-    /// </summary>
-    struct CLU_INP_FILT
-    {
-        public emxArray_creal_T FRs;
-    }
-    /// <summary>
-    /// The emxArray header layout, with fields data, size, allocatedSize and numDimensions in that
-    /// order; native code reads it by position.
-    /// </summary>
-    struct emxArray_CLU_INP_FILT
-    {
-        public IntPtr data;
-        public IntPtr size;
-        public int allocatedSize;
-        public int numDimensions;
-    };
 
     class ClusterFilterMarshaller
     {

@@ -43,7 +43,7 @@ namespace MISADEX.SM.Marshallers
         /// shape is 1 x length. Characters outside ASCII become a substitute byte rather than
         /// several bytes.
         /// </summary>
-        public static IntPtr Alloc_emxArray_char_T(string str)
+        public static IntPtr Alloc_emxArray_char_T(this string str)
         {
             byte[] raw = Encoding.ASCII.GetBytes(str);
             emxArray_char_T data = new emxArray_char_T();
@@ -109,7 +109,7 @@ namespace MISADEX.SM.Marshallers
             return ptr;
         }
 
-        public static IntPtr Alloc_emxArray_real_T(double[] raw)
+        public static IntPtr Alloc_emxArray_real_T(this double[] raw)
         {
             emxArray_real_T data = new emxArray_real_T();
             data.numDimensions = 2;
@@ -553,7 +553,7 @@ namespace MISADEX.SM.Marshallers
         /// Writes the dimension list as consecutive Int32 values, four bytes each. {2, 3} takes 8
         /// bytes. The block belongs to the header and is freed by Release_emxArray.
         /// </summary>
-        public static IntPtr Alloc_size(int[] size)
+        public static IntPtr Alloc_size(params int[] size)
         {
             IntPtr ptr = Marshal.AllocHGlobal(4 * size.Length);
             Marshal.Copy(size, 0, ptr, size.Length);
@@ -565,7 +565,7 @@ namespace MISADEX.SM.Marshallers
         /// leading fields. Frees size and data before the header itself, because those pointers are
         /// read out of the header. ptr must not be used after this call.
         /// </summary>
-        public static void Release_emxArray(IntPtr ptr)
+        public static void Release_emxArray(this IntPtr ptr)
         {
             emxArray_common common = (emxArray_common)Marshal.PtrToStructure(ptr, typeof(emxArray_common));
             Marshal.FreeHGlobal(common.size);
@@ -577,7 +577,7 @@ namespace MISADEX.SM.Marshallers
         /// Copies allocatedSize bytes, not rows * cols. allocatedSize must not exceed the bytes
         /// actually behind data.
         /// </summary>
-        public static string emxArray_char_T_toString(IntPtr ptr)
+        public static string emxArray_char_T_toString(this IntPtr ptr)
         {
             emxArray_char_T data = (emxArray_char_T)Marshal.PtrToStructure(ptr, typeof(emxArray_char_T));
             int[] size = new int[2];
@@ -593,7 +593,7 @@ namespace MISADEX.SM.Marshallers
         /// are copied, and indexing uses size. If allocatedSize is smaller than rows * cols, the
         /// loop throws.
         /// </summary>
-        public static double[,] emxArray_real_T_toDoubleMatrix(IntPtr ptr)
+        public static double[,] emxArray_real_T_toDoubleMatrix(this IntPtr ptr)
         {
             emxArray_real_T data = (emxArray_real_T)Marshal.PtrToStructure(ptr, typeof(emxArray_real_T));
             int[] size = new int[2];
@@ -651,7 +651,7 @@ namespace MISADEX.SM.Marshallers
         /// Returns the raw buffer in native column-major order, with allocatedSize elements. The
         /// shape is not applied.
         /// </summary>
-        public static double[] emxArray_real_T_toDoubleArray(IntPtr ptr)
+        public static double[] emxArray_real_T_toDoubleArray(this IntPtr ptr)
         {
             emxArray_real_T data = (emxArray_real_T)Marshal.PtrToStructure(ptr, typeof(emxArray_real_T));
             int[] size = new int[2];
@@ -662,7 +662,7 @@ namespace MISADEX.SM.Marshallers
             return d;
         }
 
-        public static float[,] emxArray_real32_TtoFloatMatrix(IntPtr ptr)
+        public static float[,] emxArray_real32_TtoFloatMatrix(this IntPtr ptr)
         {
             emxArray_real32_T data = (emxArray_real32_T)Marshal.PtrToStructure(ptr, typeof(emxArray_real32_T));
             int[] size = new int[2];
@@ -689,7 +689,7 @@ namespace MISADEX.SM.Marshallers
 
             return d;
         }
-        public static UInt16[,] emxArray_uint16_TtoUshortMatrix(IntPtr ptr)
+        public static UInt16[,] emxArray_uint16_TtoUshortMatrix(this IntPtr ptr)
         {
             emxArray_uint16_T data = (emxArray_uint16_T)Marshal.PtrToStructure(ptr, typeof(emxArray_uint16_T));
             int[] size = new int[2];
@@ -707,7 +707,7 @@ namespace MISADEX.SM.Marshallers
         /// Flattens in buffer order, which is column-major for a matrix. Only rows * cols of the
         /// copied elements are returned.
         /// </summary>
-        public static UInt16[] emxArray_uint16_TtoUshortArray(IntPtr ptr)
+        public static UInt16[] emxArray_uint16_TtoUshortArray(this IntPtr ptr)
         {
             emxArray_uint16_T data = (emxArray_uint16_T)Marshal.PtrToStructure(ptr, typeof(emxArray_uint16_T));
             int[] size = new int[2];
@@ -725,7 +725,7 @@ namespace MISADEX.SM.Marshallers
         /// matches the packing in Alloc_emxArray_char_T(string[]). allocatedSize must not exceed
         /// rows * cols, or the copy overruns t.
         /// </summary>
-        public static string[] emxArray_char_TtoStringArray(IntPtr ptr)
+        public static string[] emxArray_char_TtoStringArray(this IntPtr ptr)
         {
             emxArray_char_T data = (emxArray_char_T)Marshal.PtrToStructure(ptr, typeof(emxArray_char_T));
             int[] size = new int[2];
@@ -749,7 +749,7 @@ namespace MISADEX.SM.Marshallers
         /// The resulting LFR_32 has one row per element, with real in column 0 and imaginary in
         /// column 1. raw.size holds the same {rows, cols} array read from the header.
         /// </summary>
-        public static MISADEX.SM.Types.LFR_32 emxArray_creal32_TtoLFR(IntPtr ptr)
+        public static MISADEX.SM.Types.LFR_32 emxArray_creal32_TtoLFR(this IntPtr ptr)
         {
             emxArray_creal32_T data = (emxArray_creal32_T)Marshal.PtrToStructure(ptr, typeof(emxArray_creal32_T));
             int[] size = new int[2];
@@ -771,7 +771,7 @@ namespace MISADEX.SM.Marshallers
         /// <summary>
         /// Int16 components widen to float exactly, so no value is lost here.
         /// </summary>
-        public static MISADEX.SM.Types.LFR_32 emxArray_cint16_TtoLFR(IntPtr ptr)
+        public static MISADEX.SM.Types.LFR_32 emxArray_cint16_TtoLFR(this IntPtr ptr)
         {
             emxArray_cint16_T data = (emxArray_cint16_T)Marshal.PtrToStructure(ptr, typeof(emxArray_cint16_T));
             int[] size = new int[2];

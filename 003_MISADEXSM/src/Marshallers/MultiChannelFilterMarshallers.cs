@@ -1,4 +1,3 @@
-using MISADEX.SM.Functions;
 using MISADEX.SM.Types;
 using System;
 using System.Runtime.InteropServices;

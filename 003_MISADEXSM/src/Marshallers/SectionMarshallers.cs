@@ -276,7 +276,7 @@ namespace MISADEX.SM.Marshallers
         /// dist is released before points; both belong to each element and must go before data is
         /// freed.
         /// </summary>
-        public static void emxArray_C_SECT_release(IntPtr ptr)
+        public static void emxArray_C_SECT_release(this IntPtr ptr)
         {
             emxArray_C_SECT vec = (emxArray_C_SECT)Marshal.PtrToStructure(ptr, typeof(emxArray_C_SECT));
 

@@ -1,4 +1,3 @@
-using MISADEX.SASound;
 using MISADEX.SM.Types;
 using System;
 using System.Runtime.InteropServices;

@@ -1,4 +1,3 @@
-using MISADEX.SM.Singletons;
 using MISADEX.SM.Types;
 using NLog;
 using System;
@@ -671,7 +670,7 @@ namespace MISADEX.SM.Marshallers
             Marshal.FreeHGlobal(ptr);
         }
 
-        public static void emxArray_SYS_BOX_release(IntPtr ptr)
+        public static void emxArray_SYS_BOX_release(this IntPtr ptr)
         {
             var emxarray = (emxArray_BOX)
                 Marshal.PtrToStructure(ptr, typeof(emxArray_BOX));

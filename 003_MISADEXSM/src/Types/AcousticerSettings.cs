@@ -1,5 +1,4 @@
 using System;
-using MISADEX.SM.Types.ProcessModels;
 
 namespace MISADEX.SM.Types
 {

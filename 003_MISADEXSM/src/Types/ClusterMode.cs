@@ -7,6 +7,11 @@ namespace MISADEX.SM.Types
     {
         Flown = 0,
         Stack = 1,
-        Microphone = 4
+        Microphone = 4,
+        Float = 5,
+        Curved = 6,
+        Straight = 7,
+        LINE = 8,
+        flown = Flown
     }
 }

@@ -6,6 +6,8 @@ namespace MISADEX.SM.Types
     public enum ClusterState
     {
         Valid,
-        Changed
+        Changed,
+        NEW,
+        Persisted
     }
 }

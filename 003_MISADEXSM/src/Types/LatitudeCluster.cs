@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
 
 namespace MISADEX.SM.Types
@@ -25,5 +27,32 @@ namespace MISADEX.SM.Types
         /// </summary>
         [JsonIgnore]
         public ClusterState state;
+
+        /// <summary>
+        /// Input slots of the cluster; the later-version map routes set the first slot's gain.
+        /// </summary>
+        public List<ClusterSlot> Slots = new List<ClusterSlot> { new ClusterSlot() };
+
+        /// <summary>
+        /// One entry per element: its delay (null without sys_delays) and whether it is filtered
+        /// (null without element filters).
+        /// </summary>
+        [JsonIgnore]
+        public List<ClusterSpeaker> spkrs => Enumerable.Range(0, sys_ind?.Length ?? 0).Select(i => new ClusterSpeaker
+        {
+            delay = sys_delays != null && i < sys_delays.Length ? sys_delays[i] : (double?)null,
+            filter = elements_filter_YN ? (bool?)true : null
+        }).ToList();
+    }
+
+    public class ClusterSlot
+    {
+        public double InputGain { get; set; }
+    }
+
+    public class ClusterSpeaker
+    {
+        public bool? filter { get; set; }
+        public double? delay { get; set; }
     }
 }

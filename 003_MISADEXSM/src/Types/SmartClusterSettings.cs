@@ -2,7 +2,7 @@ using MISADEX.SM.Marshallers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System.Collections.Generic;
-using static MISADEX.SM.Types.SystemManagerController;
+using static MISADEX.SM.SystemManagerController;
 
 namespace MISADEX.SM.Types
 {

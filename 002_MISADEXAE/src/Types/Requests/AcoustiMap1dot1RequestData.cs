@@ -1,7 +1,6 @@
 namespace MISADEX.AE.Types.Requests
 {
     using System.Collections.Generic;
-    using MISADEX.CR.Utils;
     using MISADEX.SM.Types;
     using Newtonsoft.Json;
 

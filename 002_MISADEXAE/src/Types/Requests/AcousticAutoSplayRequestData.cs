@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using MISADEX.SM;
-using MISADEX.SM.Business.Mathematics.Statistics;
 using MISADEX.SM.Types;
-using MISADEX.SM.UserOperations;
 
 namespace MISADEX.AE.Types.Requests
 {

@@ -37,5 +37,13 @@ namespace MISADEX.AE.Types.Requests
         public WeightingData[] weightingDatas { get; set; }
         
         public VisualizationLevelMode visualizationLevelMode { get; set; }
+
+        // Read by the acoustic-map route (a later version): a map over points, with matrices.
+        public List<Point3D> points { get; set; }
+        public SmartClusterMatrix[] matrixes { get; set; }
+        public List<string> lcList { get; set; }
+        public bool[] weighting_spl_240 { get; set; }
+        public int weightingMode { get; set; }
+        public double inputGain { get; set; }
     }
 }

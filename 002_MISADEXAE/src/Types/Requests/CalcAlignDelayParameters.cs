@@ -1,7 +1,5 @@
 using MISADEX.SM;
-using MISADEX.SM.Business.Mathematics.Statistics;
 using MISADEX.SM.Types;
-using MISADEX.SM.UserOperations;
 
 namespace MISADEX.AE.Types.Requests
 {

@@ -1,7 +1,5 @@
 using System.Security.Policy;
-using MISADEX.CR.Utils;
 using Newtonsoft.Json;
-using Url = MISADEX.SM.Url;
 
 namespace MISADEX.AE.Types.Requests
 {

@@ -2,11 +2,9 @@ namespace MISADEX.AE.Types.Requests
 {
     using System;
     using System.Collections.Generic;
-    using MISADEX.CR.Utils;
     using MISADEX.SM;
     using MISADEX.SM.Types;
     using Newtonsoft.Json;
-    using Geometry = MISADEX.SM.Geometry; 
 
     /// <summary>
     /// Frequency response at listener points; properties and fields serialize the same way under

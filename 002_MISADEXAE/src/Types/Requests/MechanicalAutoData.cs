@@ -2,7 +2,6 @@ using MISADEX.SM.Types;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using MISADEX.SM;
-using MISADEX.SM.Truss;
 
 namespace MISADEX.AE.Types.Requests
 {

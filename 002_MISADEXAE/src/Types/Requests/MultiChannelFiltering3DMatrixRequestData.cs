@@ -1,11 +1,9 @@
 namespace MISADEX.AE.Types.Requests
 {
     using System.Collections.Generic;
-    using MISADEX.CR.Utils;
     using MISADEX.SM;
     using MISADEX.SM.Types;
     using Newtonsoft.Json;
-    using Geometry = MISADEX.SM.Geometry;
 
     /// <summary>
     /// Matrix variant of the filter optimisation request; it adds the SPL target fields that

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using MISADEX.CR.Utils;
 using MISADEX.SM;
 using MISADEX.SM.Types;
 using Newtonsoft.Json;
-using Geometry = MISADEX.SM.Geometry;
 
 namespace MISADEX.AE.Types.Requests
 {

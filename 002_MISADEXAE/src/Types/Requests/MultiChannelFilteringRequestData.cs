@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using MISADEX.SM;
-using MISADEX.SM.LineArrayEngine;
+using static MISADEX.SM.LineArrayEngine;
 using MISADEX.SM.Types;
 
 namespace MISADEX.AE.Types.Requests

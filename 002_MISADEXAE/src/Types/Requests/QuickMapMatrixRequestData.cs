@@ -36,5 +36,8 @@ namespace MISADEX.AE.Types.Requests
         public SplWeightingCurveMode weightingCurveMode;
         public WeightingData[] weightingDatas;
         public VisualizationLevelMode visualizationLevelMode;
+
+        // Read by the acoustic-quickmap route (a later version).
+        public double inputGain;
     }
 }
