@@ -61,10 +61,12 @@ namespace NorreTra.Common
         public bool? ShowCursor { get; set; }
         public bool IsStarted { get; set; }
 
-        // Handles of the running encoder on the board; not part of the saved settings.
-        public uint EncoderID { get; set; }
-        public uint DeskCapID { get; set; }
-        public uint DeviceID { get; set; }
         public string SerialNumber { get; set; }
+
+        // Handles of the running encoder on the board, filled in through out/ref arguments; not
+        // part of the saved settings.
+        public uint EncoderID;
+        public uint DeskCapID;
+        public uint DeviceID;
     }
 }

@@ -134,21 +134,29 @@ namespace NorreTra.Common
     /// </summary>
     public enum SourceType
     {
-        Undefined,
-        Input,
-        Image,
-        VLC,
-        HTML,
-        IPSource,
-        Application,
-        Desktop,
-        LIVE,
-        TRIGGER_SLIDESHOW,
-        // The other spellings the callers use for the kinds above.
-        None = Undefined,
-        Unknown = Undefined,
-        IP = IPSource,
-        Html = HTML,
+        // Explicit values; the callers' other spellings share them. In this ascending order the
+        // runtime's binary search for a value's name gives Undefined, Image, VLC, HTML, IPSource.
+        None = 0,
+        Undefined = 0,
+        Unknown = 0,
+        Input = 1,
+        Image = 2,
+        IMAGE = 2,
+        Video = 3,
+        VLC = 3,
+        VIDEO = 3,
+        Html = 4,
+        HTML = 4,
+        Page = 4,
+        WEBPAGE = 4,
+        IPSource = 5,
+        IP = 5,
+        Application = 6,
+        Desktop = 7,
+        LIVE = 8,
+        TRIGGER_SLIDESHOW = 9,
+        Group = 10,
+        EXTWEBPAGE = 11,
     }
 
     /// <summary>
@@ -188,28 +196,30 @@ namespace NorreTra.Common
     /// </summary>
     public enum TransitionStatus
     {
-        Unknown,
-        NotStarted,
-        Pending,
-        InProgress,
-        Finished,
-        StartError,
-        Paused,
-        Invalid,
-        Interrupted,
+        // Explicit values; TRANSST_* and the other spellings share them. Members are in ascending
+        // order so that ToString gives Unknown, Paused and Running for the shared values.
+        unknown = 0,
+        Unknown = 0,
+        Undefined = 0,
+        TRANSST_UNKNOWN = 0,
+        NotStarted = 1,
+        Pending = 2,
+        InProgress = 3,
+        Finished = 4,
+        StartError = 5,
+        TRANSST_PAUSED = 6,
+        Paused = 6,
+        Invalid = 7,
+        Interrupted = 8,
         // The video-wall library's transition states, as the controller reports them.
-        Idle,
-        Starting,
-        Running,
-        Stopping,
-        Reversing,
-        WaitStart,
-        WaitReverse,
-        unknown = Unknown,
-        Undefined = Unknown,
-        TRANSST_UNKNOWN = Unknown,
-        TRANSST_RUNNING = Running,
-        TRANSST_PAUSED = Paused,
+        Idle = 9,
+        Starting = 10,
+        Running = 11,
+        TRANSST_RUNNING = 11,
+        Stopping = 12,
+        Reversing = 13,
+        WaitStart = 14,
+        WaitReverse = 15,
     }
 
     /// <summary>

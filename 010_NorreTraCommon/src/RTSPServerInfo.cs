@@ -38,7 +38,7 @@ namespace NorreTra.Common
         public string URL { get; set; }
         public bool IsStarted { get; set; }
 
-        // Handle of the running stream output on the board; 0 when stopped.
-        public uint RTSPServerID { get; set; }
+        // Handle of the running stream output on the board, filled in through a ref argument; 0 when stopped.
+        public uint RTSPServerID;
     }
 }

@@ -35,7 +35,7 @@ namespace NorreTra.Common
         public string EncryptedPassword { get; set; }
         public bool IsStarted { get; set; }
 
-        // Handle of the running file output on the board; 0 when stopped.
-        public uint RecordingID { get; set; }
+        // Handle of the running file output on the board, filled in through a ref argument; 0 when stopped.
+        public uint RecordingID;
     }
 }

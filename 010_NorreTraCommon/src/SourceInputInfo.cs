@@ -16,12 +16,15 @@ namespace NorreTra.Common
         /// </summary>
         public enum ConnectionType
         {
+            // NONE and displayport are the callers' other spellings; in this ascending order
+            // ToString still gives UNDEFINED and DisplayPort.
+            NONE = 0,
             UNDEFINED = 0,
             HDMI = 1,
             DisplayPort = 2,
+            displayport = 2,
             SDI = 3,
             DVI = 4,
-            NONE = UNDEFINED, displayport = DisplayPort,
         }
 
         /// <summary>

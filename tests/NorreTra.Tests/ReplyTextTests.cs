@@ -28,5 +28,14 @@ namespace NorreTra.Tests
             Assert.Equal("Off", State.Disabled.ToString());
             Assert.Equal("On", State.ON.ToString());
         }
+
+        [Fact]
+        public void TransitionStatusFromTheControllerIsShownUnderItsName()
+        {
+            // The controller sets Running; the scheduler checks TRANSST_RUNNING; Transition shows it.
+            Assert.Equal(TransitionStatus.Running, TransitionStatus.TRANSST_RUNNING);
+            Assert.Equal("Running", TransitionStatus.TRANSST_RUNNING.ToString());
+            Assert.Equal("Paused", TransitionStatus.TRANSST_PAUSED.ToString());
+        }
     }
 }

@@ -16,6 +16,8 @@ namespace NorreTra.Common.Logging
 
     void Debug(object message);
     void Debug(object message, Exception exception);
+    // The format form the callers write as Debug("{0} - {1}", a, b); a lone string is logged as it is.
+    void Debug(string format, params object[] args);
     void DebugFormat(string format, params object[] args);
 
     void Info(object message);
@@ -28,6 +30,7 @@ namespace NorreTra.Common.Logging
 
     void Error(object message);
     void Error(object message, Exception exception);
+    void Error(string format, params object[] args);
     void ErrorFormat(string format, params object[] args);
 
     void Fatal(object message);

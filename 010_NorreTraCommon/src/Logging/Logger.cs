@@ -24,6 +24,7 @@ namespace NorreTra.Common.Logging
     public void Debug(object message) { log.Debug(message); }
     public void Debug(object message, Exception exception) { log.Debug(message, exception); }
     public void DebugFormat(string format, params object[] args) { log.DebugFormat(format, args); }
+    public void Debug(string format, params object[] args) { if (args == null || args.Length == 0) log.Debug(format); else log.DebugFormat(format, args); }
 
     public void Info(object message) { log.Info(message); }
     public void Info(object message, Exception exception) { log.Info(message, exception); }
@@ -36,6 +37,7 @@ namespace NorreTra.Common.Logging
     public void Error(object message) { log.Error(message); }
     public void Error(object message, Exception exception) { log.Error(message, exception); }
     public void ErrorFormat(string format, params object[] args) { log.ErrorFormat(format, args); }
+    public void Error(string format, params object[] args) { if (args == null || args.Length == 0) log.Error(format); else log.ErrorFormat(format, args); }
 
     public void Fatal(object message) { log.Fatal(message); }
     public void Fatal(object message, Exception exception) { log.Fatal(message, exception); }
