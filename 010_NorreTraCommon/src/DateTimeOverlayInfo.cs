@@ -30,6 +30,6 @@ namespace NorreTra.Common
         [NonSerialized]
         public int imageID;
         [NonSerialized]
-        public System.Drawing.Size imageSize;
+        public Size imageSize = new Size(0, 0);
     }
 }

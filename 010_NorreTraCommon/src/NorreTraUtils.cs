@@ -367,7 +367,7 @@ namespace NorreTra.Common
             }
         }
 
-        public static Image DrawText(String text, Font font, Color textColor, Color backColor, int? forceImageWidth, OverlayAlignment alignment = OverlayAlignment.MiddleCenter)
+        public static Image DrawText(String text, Font font, Color textColor, Color backColor, int? forceImageWidth = null, OverlayAlignment alignment = OverlayAlignment.MiddleCenter)
         {
             Image img = new Bitmap(1, 1);
             Graphics drawing = Graphics.FromImage(img);

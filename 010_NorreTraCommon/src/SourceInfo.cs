@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 
@@ -39,6 +40,43 @@ namespace NorreTra.Common
         public SourceInfo()
         {
 
+        }
+
+        /// <summary>
+        /// Takes over the settings that info carries, as SetSource sends only the ones given: a
+        /// member with a Has flag when the flag is up, a reference or nullable member when it is
+        /// not null, any other value when it is not its default; procamps part by part.
+        /// </summary>
+        public void Update(SourceInfo info)
+        {
+            Merge(this, info);
+        }
+
+        private static void Merge(object target, object source)
+        {
+            Type type = target.GetType();
+            foreach (PropertyInfo property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (!property.CanRead || !property.CanWrite || property.GetIndexParameters().Length > 0 || property.Name.StartsWith("Has"))
+                    continue;
+                object value = property.GetValue(source, null);
+                PropertyInfo has = type.GetProperty("Has" + property.Name);
+                if (has != null && has.PropertyType == typeof(bool))
+                {
+                    if (!(bool)has.GetValue(source, null))
+                        continue;
+                }
+                else if (value == null || (property.PropertyType.IsValueType && Nullable.GetUnderlyingType(property.PropertyType) == null &&
+                                           value.Equals(Activator.CreateInstance(property.PropertyType))))
+                {
+                    continue;
+                }
+                object current = property.GetValue(target, null);
+                if (value is ProcAmpInfo && current != null)
+                    Merge(current, value);
+                else
+                    property.SetValue(target, value, null);
+            }
         }
 
         [DataMember(IsRequired = true)]

@@ -119,7 +119,11 @@ namespace NorreTra.VideoWall.Native.VWLib
             VwAvConnectorType_DP = 6,          //!< DisplayPort
             VwAvConnectorType_SDI = 7,        //!< SDI
 
-            VwAvConnectorType_FORCE32 = 0x7FFFFFFF
+            VwAvConnectorType_FORCE32 = 0x7FFFFFFF,
+            AvConnectorTypeUndefined = VwAvConnectorType_UNKNOWN, AvConnectorTypeHdmi = VwAvConnectorType_HDMI,
+            AvConnectorTypeDisplayPort = VwAvConnectorType_DP, AvConnectorTypeSdi = VwAvConnectorType_SDI,
+            // Connectors the callers name that this list has no member for.
+            AvConnectorTypeDviI = 1, AvConnectorTypeCvbs = 2,
         };
 
         // Device type
@@ -165,7 +169,8 @@ namespace NorreTra.VideoWall.Native.VWLib
             VwDeviceType_DISPLAY = 27,             //!< Display
             VwDeviceType_EXT_IN = 28,
             VwDeviceType_AUDIO_STREAM = 29,   //!< Audio capture stream
-            VwDeviceType_FORCE32 = 0x7FFFFFFF //!< Unused; forces 32bit integer size
+            VwDeviceType_FORCE32 = 0x7FFFFFFF, //!< Unused; forces 32bit integer size
+            VW_DEVICE_UNKNOWN = VwDeviceType_UNKNOWN, VW_DEVICE_VIDEO_IN = VwDeviceType_AV_IN, VW_DEV_TYPE_VIDEO_STREAM_IN = VwDeviceType_VIDEO_STREAM,
         };
 
         /// <summary>
@@ -178,7 +183,8 @@ namespace NorreTra.VideoWall.Native.VWLib
             VwTransAction_LOOP = 1,
             VwTransAction_START_OTHER_TRANS = 2,
 
-            VwTransAction_FORCE32 = 0x7FFFFFFF
+            VwTransAction_FORCE32 = 0x7FFFFFFF,
+            VW_TRANS_ACTION_NONE = VwTransAction_NONE,
         };
 
         /// <summary>
@@ -192,7 +198,8 @@ namespace NorreTra.VideoWall.Native.VWLib
             VwTransCondition_ON_OTHER_START = 1,
             VwTransCondition_ON_OTHER_END = 2,
 
-            VwTransCondition_FORCE32 = 0x7FFFFFFF
+            VwTransCondition_FORCE32 = 0x7FFFFFFF,
+            VW_TRANS_COND_UNDEFINED = VwTransCondition_INDEPENDENT,
         };
 
         /// <summary>
@@ -232,7 +239,16 @@ namespace NorreTra.VideoWall.Native.VWLib
             VwTransEffect_WINDOW_HUE = 28,                  //!< Window hue effect (VwTransValueType_FLOAT).
             VwTransEffect_WINDOW_CONTRAST = 29,        //!< Window contrast effect (VwTransValueType_FLOAT).
 
-            VwTransEffect_FORCE32 = 0x7FFFFFFF                                    //!< Unused; forces 32bit integer size
+            VwTransEffect_FORCE32 = 0x7FFFFFFF,                                    //!< Unused; forces 32bit integer size
+            VW_TRANS_EFFECT_X = VwTransEffect_WINDOW_POS_X, VW_TRANS_EFFECT_Y = VwTransEffect_WINDOW_POS_Y,
+            VW_TRANS_EFFECT_W = VwTransEffect_WINDOW_WIDTH, VW_TRANS_EFFECT_H = VwTransEffect_WINDOW_HEIGHT,
+            VW_TRANS_EFFECT_OPACITY = VwTransEffect_WINDOW_ALPHA, VW_TRANS_EFFECT_LAYER_ORDER = VwTransEffect_WINDOW_Z_ORDER_RELATION,
+            VW_TRANS_EFFECT_SRCSECTION_ID = VwTransEffect_WINDOW_SOURCE, VW_TRANS_EFFECT_SRCSIZING = VwTransEffect_WINDOW_SRC_REGION_MODE,
+            VW_TRANS_EFFECT_SRCRECT_X = VwTransEffect_WINDOW_SRC_REGION_LEFT, VW_TRANS_EFFECT_SRCRECT_Y = VwTransEffect_WINDOW_SRC_REGION_TOP,
+            VW_TRANS_EFFECT_SRCRECT_W = VwTransEffect_WINDOW_SRC_REGION_RIGHT, VW_TRANS_EFFECT_SRCRECT_H = VwTransEffect_WINDOW_SRC_REGION_BOTTOM,
+            // Effects the callers name that this list has no member for.
+            VW_TRANS_EFFECT_CHROMAKEY_ENABLED = 100, VW_TRANS_EFFECT_CHROMAKEY_COLOR = 101, VW_TRANS_EFFECT_BORDER_COLOR = 102,
+            VW_TRANS_EFFECT_BORDER_LEFT = 103, VW_TRANS_EFFECT_BORDER_TOP = 104, VW_TRANS_EFFECT_BORDER_RIGHT = 105, VW_TRANS_EFFECT_BORDER_BOTTOM = 106,
         };
 
         /// <summary>
@@ -248,7 +264,8 @@ namespace NorreTra.VideoWall.Native.VWLib
             VwTransEvent_PAUSED = 8,
             VwTransEvent_RESUMED = 16,
 
-            VwTransEvent_FORCE32 = 0x7FFFFFFF
+            VwTransEvent_FORCE32 = 0x7FFFFFFF,
+            VW_TRANS_EVENT_COMPLETED = VwTransEvent_FINISHED,
         };
 
         /// <summary>
@@ -265,7 +282,11 @@ namespace NorreTra.VideoWall.Native.VWLib
             VwTransStatus_PAUSED = 5,
             VwTransStatus_INTERRUPTED = 6,
 
-            VwTransStatus_FORCE32 = 0x7FFFFFFF
+            VwTransStatus_FORCE32 = 0x7FFFFFFF,
+            VW_TRANS_STATUS_UNDEFINED = VwTransStatus_INVALID, VW_TRANS_STATUS_IDLE = VwTransStatus_NOT_STARTED,
+            VW_TRANS_STATUS_WAITSTART = VwTransStatus_PENDING, VW_TRANS_STATUS_RUNNING = VwTransStatus_IN_PROGRESS,
+            // States the callers name that this list has no member for.
+            VW_TRANS_STATUS_STARTING = 7, VW_TRANS_STATUS_STOPPING = 8, VW_TRANS_STATUS_REVERSING = 9, VW_TRANS_STATUS_WAITREVERSE = 10,
         };
 
         /// <summary>

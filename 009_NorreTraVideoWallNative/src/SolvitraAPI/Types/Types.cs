@@ -11,7 +11,9 @@ namespace NorreTra.VideoWall.Native.SolvitraAPI.Types
     {
         MTXAPI_CONFIG_USAGE_UNUSED = 0x00000001,
         MTXAPI_CONFIG_USAGE_DESKTOP = 0x00000002,
-        MTXAPI_CONFIG_USAGE_FEATURE = 0x00000004
+        MTXAPI_CONFIG_USAGE_FEATURE = 0x00000004,
+        // A usage the callers name that this list has no member for.
+        MTXAPI_CONFIG_USAGE_VGA_ONLY = 0x00000008,
     }
 
     /// <summary>
@@ -35,7 +37,9 @@ namespace NorreTra.VideoWall.Native.SolvitraAPI.Types
     {
         MTXAPI_OUTPUT_USAGE_UNUSED = 0x00000001,
         MTXAPI_OUTPUT_USAGE_DESKTOP = 0x00000002,
-        MTXAPI_OUTPUT_USAGE_FEATURE = 0x00000003
+        MTXAPI_OUTPUT_USAGE_FEATURE = 0x00000003,
+        // A usage the callers name that this list has no member for.
+        MTXAPI_OUTPUT_USAGE_CONSOLE = 0x00000004,
     }
     public enum MTXAPI_PIXEL_FORMAT
     {
@@ -71,8 +75,8 @@ namespace NorreTra.VideoWall.Native.SolvitraAPI.Types
         MTXAPI_RESULT_MODE_NOT_AVAILABLE_IN_STRETCH = -11,
         MTXAPI_RESULT_DISPLAYS_NOT_SEQUENTIAL = -12,
         MTXAPI_RESULT_REFRESH_RATE_MISMATCH_IN_STRETCH = -13,
-        MTXAPI_RESULT_REFRESH_RATE_MISMATCH_IN_CLONE = -14
-
+        MTXAPI_RESULT_REFRESH_RATE_MISMATCH_IN_CLONE = -14,
+        MTXAPISUCCESS = MTXAPI_RESULT_SUCCESS,
     }
 
     public enum MTXAPI_VIDEO_SIGNAL_STANDARD

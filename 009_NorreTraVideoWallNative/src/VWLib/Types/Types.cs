@@ -21,7 +21,9 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         VwBitDepth_UNDEFINED = 0,
         VwBitDepth_8 = 8,
         VwBitDepth_10 = 10,
-        VwBitDepth_FORCE32 = 0x7FFFFFFF
+        VwBitDepth_FORCE32 = 0x7FFFFFFF,
+        BitDepth8Bits = VwBitDepth_8, VW_BITDEPTH_8 = VwBitDepth_8, VW_BITDEPTH_8_BITS = VwBitDepth_8,
+        BiDepth10Bits = VwBitDepth_10, VW_BITDEPTH_10 = VwBitDepth_10, VW_BITDEPTH_10_BITS = VwBitDepth_10,
     }
 
     /// <summary>
@@ -37,7 +39,11 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         VwBlending_SRC_COLOR_KEY_ALPHA_TRANS = 0xa, /** SrcChromaKey flag must be enabled. */
         VwBlending_INV_SRC_COLOR_KEY = 0x10, /** DestChromaKey flag must be enabled. */
         VwBlending_INV_SRC_COLOR_KEY_ALPHA_TRANS = 0x12, /** DestChromaKey flag must be enabled. */
-        VwBlending_FORCE32 = 0x7FFFFFFF
+        VwBlending_FORCE32 = 0x7FFFFFFF,
+        None = VwBlending_SOLID, VwBlending_None = VwBlending_SOLID, AlphaBlending = VwBlending_ALPHA_TRANS,
+        ColorKey = VwBlending_SRC_COLOR_KEY, VwBlending_Chroma_Key = VwBlending_SRC_COLOR_KEY, ColorKeyedAlphaBlending = VwBlending_SRC_COLOR_KEY_ALPHA_TRANS,
+        // Blendings the callers name that this list has no member for.
+        ColorRange = 0x20, ColorRangeAlphaBlending = 0x22, VW_BLENDING_MANUAL = 0x40,
     }
 
     public enum VwBoardPerfCounter
@@ -68,6 +74,12 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         VwChromaSubsampling_422 = 422,
         VwChromaSubsampling_444 = 444,
         VwChromaSubsampling_FORCE32 = 0x7FFFFFFF,
+        _411 = VwChromaSubsampling_411, VW_CHROMASS_411 = VwChromaSubsampling_411,
+        _420 = VwChromaSubsampling_420, VW_CHROMASS_420 = VwChromaSubsampling_420, VW_CHROMA_SUBSAMPLING_420 = VwChromaSubsampling_420,
+        _422 = VwChromaSubsampling_422, VW_CHROMASS_422 = VwChromaSubsampling_422, VW_CHROMA_SUBSAMPLING_422 = VwChromaSubsampling_422,
+        _444 = VwChromaSubsampling_444, VW_CHROMASS_444 = VwChromaSubsampling_444, VW_CHROMA_SUBSAMPLING_444 = VwChromaSubsampling_444,
+        // Formats the callers name that this list has no member for.
+        _421 = 421, VW_CHROMASS_420_A = 1420,
     }
 
     /// <summary>
@@ -87,8 +99,9 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         VwColorKey_SRC = 0,
         VwColorKey_SRC_LOW = 1,
         VwColorKey_SRC_HIGH = 2,
-        VwColorKey_FORCE32 = 0x7FFFFFFF
-
+        VwColorKey_FORCE32 = 0x7FFFFFFF,
+        Single = VwColorKey_SRC, Fixed = VwColorKey_SRC, VwColorKey_Single = VwColorKey_SRC,
+        Low = VwColorKey_SRC_LOW, VwColorKey_Low = VwColorKey_SRC_LOW, High = VwColorKey_SRC_HIGH, VwColorKey_High = VwColorKey_SRC_HIGH,
     }
 
     public enum VwColorSpace
@@ -98,7 +111,10 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         VwColorSpace_RGB_LIMITED = 2,
         VwColorSpace_YCBCR_BT_601 = 3,
         VwColorSpace_YCBCR_BT_709 = 4,
-        VwColorSpace_FORCE32 = 0x7FFFFFFF
+        VwColorSpace_FORCE32 = 0x7FFFFFFF,
+        Rgb = VwColorSpace_RGB, Yuv = VwColorSpace_YCBCR_BT_601, YCC = VwColorSpace_YCBCR_BT_709,
+        // A colour space the callers name that this list has no member for.
+        ITUR2020 = 5,
     }
 
     public enum VwDebugData
@@ -109,7 +125,9 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         VwDebugData_DROPPED_FRAME_CNT_NETWORK = 3,
         VwDebugData_DROPPED_FRAME_CNT_REPEATED = 4,
         VwDebugData_DROPPED_FRAME_CNT_MISSING = 5,
-        VwDebugData_FORCE32 = 0x7FFFFFFF
+        VwDebugData_FORCE32 = 0x7FFFFFFF,
+        VW_DEBUG_VIDEO_90DEGREE_DROPPED_FRAME_COUNT = VwDebugData_DROPPED_FRAME_CNT_NO_BUFFER, VW_DEBUG_VIDEO_INPUT_DROPPED_FRAME_COUNT = VwDebugData_DROPPED_FRAME_CNT_INPUT,
+        VW_DEBUG_VIDEO_NETWORK_DROPPED_FRAME_COUNT = VwDebugData_DROPPED_FRAME_CNT_NETWORK, VW_DEBUG_VIDEO_REPEAT_DROPPED_FRAME_COUNT = VwDebugData_DROPPED_FRAME_CNT_REPEATED,
     }
 
 
@@ -122,8 +140,10 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         VwDeinterlacing_BOTTOM_FIELD_ONLY = 0x00000003,
         VwDeinterlacing_WEAVE = 0x00000004,
         VwDeinterlacing_MADI = 0x00000005,
-        VwDeinterlacing_FORCE32 = 0x7FFFFFFF
-
+        VwDeinterlacing_FORCE32 = 0x7FFFFFFF,
+        VwDeinterlacing_Off = VwDeinterlacing_DEFAULT, VwDeinterlacing_Weave = VwDeinterlacing_WEAVE,
+        VwDeinterlacing_AdaptiveFieldAdaptive = VwDeinterlacing_MADI, VwDeinterlacing_AdaptiveFieldField = VwDeinterlacing_MADI,
+        VwDeinterlacing_AdaptiveFrameAdaptive = VwDeinterlacing_MADI, VwDeinterlacing_AdaptiveFrameField = VwDeinterlacing_MADI,
     }
 
     //Enum
@@ -131,7 +151,8 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
     {
         VwFileFormat_UNDEFINED = 0x00000000,
         VwFileFormat_MP4 = 0x00000001,
-        VwFileFormat_FORCE32 = 0x7FFFFFFF
+        VwFileFormat_FORCE32 = 0x7FFFFFFF,
+        VW_FILE_FORMAT_MP4 = VwFileFormat_MP4,
     }
 
     public enum VwFileOutEvent
@@ -213,8 +234,9 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         VwH264EncStatus_ENCODING = 2,
         VwH264EncStatus_ERROR = 3,
         VwH264EncStatus_PENDING = 4,
-        VwH264EncStatus_FORCE32 = 0x7FFFFFFF
-
+        VwH264EncStatus_FORCE32 = 0x7FFFFFFF,
+        VW_H264_UNKNOWN = VwH264EncStatus_UNKNOWN, VW_H264_STOPPED = VwH264EncStatus_READY,
+        Encoding = VwH264EncStatus_ENCODING, VW_H264_ENCODING = VwH264EncStatus_ENCODING, VW_H264_WAIT_NEW_BUFFER = VwH264EncStatus_PENDING,
     }
 
     public enum VwH264EncodeMode //: Four-valued enumerator
@@ -223,8 +245,10 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         VwH264EncodeMode_HIGH_QUALITY = 0x00000001, /**< Mastering and archiving VBR encoding mode */
         VwH264EncodeMode_LOW_LATENCY = 0x00000002, /**< Mobile and low bandwidth VBR encoding mode */
         VwH264EncodeMode_DESKTOP = 0x00000003, /**< Full frame rate desktop screen encoding mode */
-        VwH264EncodeMode_FORCE32 = 0x7FFFFFFF
-
+        VwH264EncodeMode_FORCE32 = 0x7FFFFFFF,
+        VW_H264_ENCODE_NORMAL = VwH264EncodeMode_DEFAULT,
+        // Modes the callers name that this list has no member for.
+        VW_H264_ENCODE_FAST = 4, VW_H264_ENCODE_VERY_FAST = 5, VW_H264_ENCODE_LONG_TERM = 6,
     }
 
     /// <summary>
@@ -241,8 +265,12 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         VwH264Profile_HIGH_422 = 122, /**< H.264 high 422 profile */
         VwH264Profile_HIGH_444 = 244, /**< H.264 high 444 profile */
         VwH264Profile_CAVLC_444_INTRA = 44, /**< H.264 CAVLC 444 profile */
-        VwH264Profile_FORCE32 = 0x7FFFFFFF /**< VwH264Profile force winddword type. Padding only */
-
+        VwH264Profile_FORCE32 = 0x7FFFFFFF, /**< VwH264Profile force winddword type. Padding only */
+        VW_H264_PROFILE_BASELINE = VwH264Profile_BASELINE, VW_H264_PROFILE_MAIN = VwH264Profile_MAIN, VW_H264_PROFILE_HIGH = VwH264Profile_HIGH,
+        VW_H264_PROFILE_HIGH10 = VwH264Profile_HIGH_10, VW_H264_PROFILE_HIGH422 = VwH264Profile_HIGH_422, VW_H264_PROFILE_HIGH444 = VwH264Profile_HIGH_444,
+        VW_H264_PROFILE_CAVLC444 = VwH264Profile_CAVLC_444_INTRA,
+        // A profile the callers name that this list has no member for.
+        VW_H264_PROFILE_CQP = 1,
     }
 
     public enum VwH264RateControlMode
@@ -250,7 +278,10 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         VwH264RateControlMode_DEFAULT = 0x00000000, /**< VBR, variable bit rate, from target bitrate to max bitrate */
         VwH264RateControlMode_CBR = 0x00000001, /**< CBR, constant bit rate */
         VwH264RateControlMode_VBR = 0x00000002, /**< VBR, variable bit rate, from target bitrate to max bitrate */
-        VwH264RateControlMode_FORCE32 = 0x7FFFFFFF /**< VwH264RateControlMode force winddword type. Padding only */
+        VwH264RateControlMode_FORCE32 = 0x7FFFFFFF, /**< VwH264RateControlMode force winddword type. Padding only */
+        VW_H264_RC_MODE_CBR = VwH264RateControlMode_CBR, VW_H264_RC_MODE_VBR = VwH264RateControlMode_VBR,
+        // A mode the callers name that this list has no member for.
+        VW_H264_RC_MODE_QP = 3,
     }
 
     /// <summary>
@@ -288,8 +319,9 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         VwInitBkgFlag_WINDOW_TOPMOST = 0x00000002, /** Background window is always on top */
         VwInitBkgFlag_WINDOW_NOTTOPMOST = 0x00000004, /** Background window is definitively not top most */
         VwInitBkgFlag_DISABLE_RENDERING_ON_THIRD_PARTY_ADAPTERS = 8, /** Does not render on third party adapters */
-        VwInitBkgFlag_FORCE32 = 0x7FFFFFFF
-
+        VwInitBkgFlag_FORCE32 = 0x7FFFFFFF,
+        // Flags the callers name that this list has no member for.
+        VW_INIT_BKGFLAG_AREAS_CHROMAKEY = 0x10, VW_INIT_BKGFLAG_AREAS_DISABLED = 0x20, VW_INIT_BKGFLAG_CABINET = 0x40, VW_INIT_BKGFLAG_CABINET_DISABLED = 0x80,
     }
 
     /// <summary>
@@ -303,8 +335,10 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         VwIpConnectFlag_TRYMULTICAST = 0x00000002, /**< Perform a quick multicast capability check and try multicast before unicast as a fallback */
         VwIpConnectFlag_LOW_LATENCY = 0x00000004, /**< Work in low latency mode, if the stream allows it */
         VwIpConnectFlag_RTSP_INTERLEAVED = 0x00000008, /**< Use RTSP Interleaved mode, unicast only */
-        VwIpConnectFlag_FORCE32 = 0xFFFFFFFF
-
+        VwIpConnectFlag_FORCE32 = 0xFFFFFFFF,
+        VwIpConnectFlag_Multicast = VwIpConnectFlag_TRYMULTICAST, VwIpConnectFlag_LowLatency = VwIpConnectFlag_LOW_LATENCY, VwIpConnectFlag_RTSPInterleave = VwIpConnectFlag_RTSP_INTERLEAVED,
+        // Flags the callers name that this list has no member for.
+        VwIpConnectFlag_ForceStop = 0x10, VwIpConnectFlag_LargePacket = 0x20, VwIpConnectFlag_ExtendedMediaStreaming = 0x40,
     }
 
     /// <summary>
@@ -365,7 +399,7 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         VwIpStreamInEvent_CONNECTION_LOST = 0x00000004, /**< Connection was lost */
         VwIpStreamInEvent_AUTO_RECOVERY_STARTED = 0x00000008, /**< Auto recovery has started */
         VwIpStreamInEvent_AUTO_RECOVERY_FINISHED = 0x00000010, /**< Auto recovery has finished */
-        VwIpStreamInEvent_FORCE32 = 0xFFFFFFFF /**< Force winddword type. Padding only */
-
+        VwIpStreamInEvent_FORCE32 = 0xFFFFFFFF, /**< Force winddword type. Padding only */
+        VW_IP_STREAM_IN_EVENT_CONNECTED = VwIpStreamInEvent_CONNECT_ASYNC_RESULT,
     }
 }

@@ -38,6 +38,7 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         /// FORCE32 keeps the status a 32-bit value on both sides of the interop boundary.
         /// </summary>
         VwIpStreamOutStatus_FORCE32     = 0x7FFFFFFF,
+        Active = VwIpStreamOutStatus_STREAMING,
     }
 
     /// <summary>
@@ -54,5 +55,6 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         /// FORCE32 only fixes the protocol enum at 32 bits; never pass it as a protocol.
         /// </summary>
         VwIpStreamProtocol_FORCE32   = 0x7FFFFFFF,
+        Udp = VwIpStreamProtocol_RTP,
     }
 }

@@ -152,6 +152,7 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         /// C# either way, and NEGATIVE at -1 already depends on a signed 32-bit layout.
         /// </summary>
         VwPolarity_FORCE32 = 0x7FFFFF,
+        Negative = VwPolarity_NEGATIVE, Positive = VwPolarity_POSITIVE,
     }
 
     /// <summary>
@@ -240,6 +241,8 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         /// FORCE32 keeps the mode 32 bits wide for the native interface.
         /// </summary>
         VwRegionMode_FORCE32        = 0x7FFFFFFF,
+        // A mode the callers name that this list has no member for.
+        VW_REGION_MODE_EXCLUDE = 3,
     };
 
     /// <summary>
@@ -260,6 +263,7 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         /// value.
         /// </summary>
         VwRotation_FORCE32          = 0xFFFFFFFF,
+        NONE = VwRotation_NONE, CW = VwRotation_90, CW180 = VwRotation_180, CW270 = VwRotation_270,
     };
 
     /// <summary>
@@ -287,6 +291,7 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         /// FORCE32 is a width sentinel and not a scaling mode.
         /// </summary>
         VwScalingOpt_FORCE32            = 0x7FFFFFFF,
+        VwScalingOpt_Stretch = VwScalingOpt_FIT_TO_WINDOW,
     };
 
     /// <summary>
@@ -308,6 +313,7 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         /// FORCE32 is a width sentinel and not a scan order.
         /// </summary>
         VwScanOrder_FORCE32                     = 0x7FFFFFFF,
+        Progressive = VwScanOrder_PROGRESSIVE, TopFieldFirst = VwScanOrder_INTERLACED_TOP_FIELD_FIRST, BottomFieldFirst = VwScanOrder_INTERLACED_BOTTOM_FIELD_FIRST,
     };
 
     /// <summary>
@@ -497,6 +503,8 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         /// width.
         /// </summary>
         VwStatus_DISPLAY_NOT_SUPPORTED      = -601,
+        // A code the callers name that this list has no member for.
+        VW_STATUS_ERROR_NO_EFFECTS = -308,
     }
 
     /// <summary>
@@ -579,6 +587,7 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         /// FORCE32 sets every low bit, so never test it as an event flag.
         /// </summary>
         VwVideoStreamEvent_FORCE32 = 0x7FFFFFFF,
+        StreamSourceChanged = VwVideoStreamEvent_MODE_CHANGE,
     }
 
     /// <summary>
@@ -600,6 +609,7 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         VwVideoStreamStatus_UNAUTHORIZED = 2,
 
         VwVideoStreamStatus_FORCE32     = 0x7FFFFFFF,
+        Active = VwVideoStreamStatus_ACTIVE,
     }
 
     /// <summary>
@@ -665,7 +675,10 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         /// <summary>
         /// FORCE32 is a width sentinel and not a creation option.
         /// </summary>
-        VwWindowCreateNativeFlag_FORCE32            = 0x7FFFFFFF 
+        VwWindowCreateNativeFlag_FORCE32            = 0x7FFFFFFF,
+        VwWindowCreateNativeFlag_None = VwWindowCreateNativeFlag_NONE, VwWindowCreateNativeFlag_Generic = VwWindowCreateNativeFlag_NONE,
+        // A flag the callers name that this list has no member for.
+        VW_WINDOW_CREATE_NATIVE_FLAG_VISIBLE = 1<<2,
     }; 
 
     /// <summary>
@@ -711,6 +724,7 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         /// ABOVE and BELOW need a reference window, while TOP and BOTTOM place the window against
         /// the whole stack.
         /// </summary>
-        VwZOrderRelation_FORCE32    = 0x7FFFFFFF         
+        VwZOrderRelation_FORCE32    = 0x7FFFFFFF,
+        VW_ZORDER_POSITION_ABOVE = VwZOrderRelation_ABOVE,
     } 
 }
