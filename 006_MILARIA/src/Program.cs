@@ -52,6 +52,11 @@ namespace MILARIA
                 }
             }
 
+            // The chosen level applies to the rules of NLog.config.
+            foreach (var rule in LogManager.Configuration.LoggingRules)
+                rule.SetLoggingLevels(logLevel, LogLevel.Fatal);
+            LogManager.ReconfigExistingLoggers();
+
             string version = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
             logger.Info("Latitude WS v {0}", version);
             logger.Info("OS Platform {0}", Environment.OSVersion.Platform.ToString());
