@@ -7,8 +7,6 @@ namespace NorreTra.TerminalCommands.Common
     using System.Reflection;
     using System.Text;
     using NorreTra.Common;
-    using NorreTra.Common.Extensions;
-    using NorreTra.Common.Layout;
     using NorreTra.Common.Logging;
     using NorreTra.Remoting;
     using NorreTra.TerminalCommands.Common.TypeConverters;

@@ -394,21 +394,21 @@ namespace NorreTra.TerminalCommands.Common
     [AttributeUsage(AttributeTargets.Property, Inherited = false, AllowMultiple = false)]
     public class NorreTraParameterAttribute : Attribute
     {
-        public NorreTraParameterAttribute(int position, Type t)
+        public NorreTraParameterAttribute(int order, Type valueType)
         {
             ParseType = ParseType.Position;
-            Position = position;
-            ValueType = t;
+            Position = order;
+            ValueType = valueType;
             UseDelimiter = false;
         }
 
-        public NorreTraParameterAttribute(string token, Type t)
+        public NorreTraParameterAttribute(string valueStartID, Type valueType)
         {
             ParseType = ParseType.Token;
             // Token parameters have no position; -1 marks that the position is not used.
             Position = -1;
-            ValueType = t;
-            Token = token;
+            ValueType = valueType;
+            Token = valueStartID;
             UseDelimiter = false;
             ValidationType = DataValidation.None;
         }

@@ -2,8 +2,7 @@ using System;
 using System.Drawing;
 using NorreTra.TerminalCommands.Common;
 using NorreTra.TerminalCommands.Common.BaseCommands;
-using NorreTra.TerminalCommands.Common.DataTypes;
-using NorreTra.TerminalCommands.Common.Messages;
+using static NorreTra.TerminalCommands.Common.Messages;
 
 namespace NorreTra.TerminalCommands.Platform
 {

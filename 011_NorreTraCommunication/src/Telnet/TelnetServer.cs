@@ -7,7 +7,7 @@ using System.Threading;
 using System.Text;
 using NorreTra.Common;
 using NorreTra.Common.Logging;
-using NorreTra.TerminalCommands.Common.Messages;
+using static NorreTra.TerminalCommands.Common.Messages;
 using NorreTra.Communication.Terminal;
 
 namespace NorreTra.Communication.Telnet

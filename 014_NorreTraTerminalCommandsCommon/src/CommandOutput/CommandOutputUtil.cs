@@ -7,7 +7,7 @@ namespace NorreTra.TerminalCommands.Common.CommandOutput
 	/// </summary>
 	public static class CommandOutputUtil
 	{
-		public static void AddKeyValuePair(StringBuilder result, string key, string value)
+		public static void AddKeyValuePair(this StringBuilder result, string key, string value)
 		{
 			result.Append(string.Format(Messages.Labels.InfoMask, key, value));
 		}

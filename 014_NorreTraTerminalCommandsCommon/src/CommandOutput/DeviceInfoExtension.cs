@@ -1,6 +1,6 @@
 using NorreTra.Common;
 using System.Text;
-using Messages;
+using static NorreTra.TerminalCommands.Common.Messages;
 
 namespace NorreTra.TerminalCommands.Common.CommandOutput
 {

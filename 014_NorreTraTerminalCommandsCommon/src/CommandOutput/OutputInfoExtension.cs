@@ -1,5 +1,5 @@
 using NorreTra.Common;
-using Messages;
+using static NorreTra.TerminalCommands.Common.Messages;
 using System.Text;
 
 namespace NorreTra.TerminalCommands.Common.CommandOutput

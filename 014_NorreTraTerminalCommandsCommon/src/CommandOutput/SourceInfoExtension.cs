@@ -5,7 +5,7 @@ using System.Text;
 using NorreTra.Common;
 using System.Drawing;
 
-using NorreTra.TerminalCommands.Common.Messages;
+using static NorreTra.TerminalCommands.Common.Messages;
 
 namespace NorreTra.TerminalCommands.Common.CommandOutput
 {

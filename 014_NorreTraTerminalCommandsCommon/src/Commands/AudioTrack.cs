@@ -2,7 +2,6 @@ using NorreTra.TerminalCommands.Common.CommandOutput;
 using NorreTra.Common;
 using System.IO;
 
-using NorreTra.TerminalCommands.Common.Commands.Datavalidation;
 
 namespace NorreTra.TerminalCommands.Common.Commands
 {

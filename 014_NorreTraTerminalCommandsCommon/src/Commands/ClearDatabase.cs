@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using NorreTra.Common;
 using NorreTra.Common.Logging;
 
-using NorreTra.TerminalCommands.Common.XmlParser;
 using NorreTra.TerminalCommands.Common.Utilities;
 
 namespace NorreTra.TerminalCommands.Common.Commands

@@ -452,7 +452,7 @@ namespace NorreTra.TerminalCommands.Common.Commands
         {
             if (!ListSupportedExtension.Contains(file.Extension))
                 return false;
-            Image.FromFile(file.FullName);
+            System.Drawing.Image.FromFile(file.FullName);
             return true;
         }
 

@@ -2,7 +2,6 @@ using NorreTra.Common;
 using NorreTra.Common.Logging;
 
 using NorreTra.TerminalCommands.Common.Utilities;
-using NorreTra.TerminalCommands.Common.XmlParser;
 
 namespace NorreTra.TerminalCommands.Common.Commands
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using NorreTra.Common;
 using NorreTra.Common.Logging;
 
-using NorreTra.TerminalCommands.Common.XmlParser;
 
 namespace NorreTra.TerminalCommands.Common.Commands
 {

@@ -1,6 +1,6 @@
 using System;
 using NorreTra.Common;
-using NorreTra.TerminalCommands.Common.Messages;
+using static NorreTra.TerminalCommands.Common.Messages;
 
 namespace NorreTra.TerminalCommands.Common.Commands
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using NorreTra.Common;
 using NorreTra.Common.Logging;
-using NorreTra.TerminalCommands.Common.Messages;
+using static NorreTra.TerminalCommands.Common.Messages;
 
 namespace NorreTra.TerminalCommands.Common.Commands
 {

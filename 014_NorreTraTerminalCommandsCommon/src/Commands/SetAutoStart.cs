@@ -167,10 +167,10 @@ namespace NorreTra.TerminalCommands.Common.Commands
             // is sent as false.
             bool showIP = ShowIPState == State.Enabled ? true : false;
             bool waitOnIP = waitOnNetwork == State.Enabled ? true : false;
-            NorreTraResult result = NorreTraRemote.SetAutoStart(enableAutoStart: enable,
-                                                            mnuItemInstanceIP: showIP,
-                                                            waitOnIP: waitOnIP,
-                                                            startCommand: startCommandLine);
+            NorreTraResult result = NorreTraRemote.SetAutoStart(autoStartState: enable,
+                                                            showIPOnStart: showIP,
+                                                            waitOnValidNetwork: waitOnIP,
+                                                            autoStartArguements: startCommandLine);
             return result.ToString();
         }
         #endregion

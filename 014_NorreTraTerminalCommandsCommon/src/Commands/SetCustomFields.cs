@@ -65,13 +65,13 @@ namespace NorreTra.TerminalCommands.Common.Commands
             // Description is written first; if it fails, location is not attempted and the failing
             // result is returned.
             if(HasDescription)
-                result = statusInfo.SetControllerInfoFields(ControllerInfoField.customDescription, description);
+                result = statusInfo.SetControllerInfoFields(ControllerInfoField.UserDescription, description);
 
             if(result != NorreTraResult.Ok)
                 return result.ToString();
 
             if (HasLocation)
-                result = statusInfo.SetControllerInfoFields(ControllerInfoField.customLocation, location);
+                result = statusInfo.SetControllerInfoFields(ControllerInfoField.Location, location);
             
             if(result != NorreTraResult.Ok)
                 return result.ToString();

@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using Messages = NorreTra.TerminalCommands.Common.BaseCommand.Messages;
+using Messages = NorreTra.TerminalCommands.Common.Messages;
 using NorreTra.TerminalCommands.Common.Utilities;
 
 namespace NorreTra.TerminalCommands.Common.Commands

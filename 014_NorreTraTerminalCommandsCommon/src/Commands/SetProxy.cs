@@ -130,7 +130,7 @@ namespace NorreTra.TerminalCommands.Common.Commands
                         break;
 
                     case ProxyAction.Automatic:
-                        info.ProxyType = ProxyType.Automatic;
+                        info.ProxyType = ProxyType.System;
                         break;
 
                     case ProxyAction.RemoveAll:
@@ -138,12 +138,12 @@ namespace NorreTra.TerminalCommands.Common.Commands
                         break;
 
                     case ProxyAction.ConfigFile:
-                        info.ProxyType = ProxyType.ConfigFile;
+                        info.ProxyType = ProxyType.Script;
                         info.ConfigFilePath = configFilePath;
                         break;
 
                     case ProxyAction.ProxyServer:
-                        info.ProxyType = ProxyType.ProxyServer;
+                        info.ProxyType = ProxyType.Manual;
                         info.ProxyServer = this.proxyServer;
                         info.ProxyByPass = this.proxyByPass;
                         break;

@@ -50,7 +50,7 @@ namespace NorreTra.TerminalCommands.Common.Commands
             // At least three parts are needed at every level: the action, the schedule and at
             // least one command. Layout and window levels need one and two more parts, which the
             // later checks enforce.
-            string[] allParametersSplitted = SplitParameters(joinedParameters: this.parameters);
+            string[] allParametersSplitted = SplitParameters(input: this.parameters);
             if (allParametersSplitted.Length < 3)
             {
                 return NorreTraResult.NotSuccessful.ToString();
@@ -160,9 +160,9 @@ namespace NorreTra.TerminalCommands.Common.Commands
             foreach (string command in commandsToSet)
             {
                 scItem.Command = command;
-                result = NorreTraRemote.SetScheduleItem(scheduleItem: scItem,
-                                                           actionType: actionType,
-                                                           itemIndex: scIndexToModify);
+                result = NorreTraRemote.SetScheduleItem(scItem: scItem,
+                                                           scActionType: actionType,
+                                                           scIndex: scIndexToModify);
 
                 // if not error, just return the actual result (success or not successful)
                 if(result != NorreTraResult.Error)

@@ -1,7 +1,7 @@
 using System;
 using NorreTra.Common;
 using NorreTra.Common.Logging;
-using NorreTra.TerminalCommands.Common.Messages;
+using static NorreTra.TerminalCommands.Common.Messages;
 
 namespace NorreTra.TerminalCommands.Common.Commands
 {

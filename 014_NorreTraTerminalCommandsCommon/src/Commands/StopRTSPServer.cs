@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using NorreTra.Common;
-using NorreTra.TerminalCommands.Common.Messages;
+using static NorreTra.TerminalCommands.Common.Messages;
 
 namespace NorreTra.TerminalCommands.Common.Commands
 {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Text;
-using NorreTra.TerminalCommands.Common.Custom;
 using NorreTra.TerminalCommands.Common;
 using NorreTra.Common;
 using NorreTra.Common.Logging;

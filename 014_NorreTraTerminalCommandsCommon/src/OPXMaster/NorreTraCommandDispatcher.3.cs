@@ -1,8 +1,6 @@
 using NorreTra.Common;
 using NorreTra.TerminalCommands.Common;
 using NorreTra.TerminalCommands.Common.Commands;
-using NorreTra.TerminalCommands.Common.Definitions;
-using NorreTra.TerminalCommands.Common.NorreTraCommands;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using NorreTra.TerminalCommands.Common.Commands;
 using NorreTra.Common;
-using NorreTra.TerminalCommands.Common.Messages;
+using static NorreTra.TerminalCommands.Common.Messages;
 
 namespace NorreTra.TerminalCommands.Common.OPXMaster
 {

@@ -6,7 +6,7 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
         {
             // InternalError is preset so every early return, including a missing current wall,
             // reports it.
-            userResponse = NorreTra.Messages.ReturnCodes.InternalError;
+            userResponse = Messages.ReturnCodes.InternalError;
             NorreTra.Common.VirtualWallInfo virtualWallInfo = null;
             // All stored-layout updates apply to the wall named by CurrentVirtualWallName at the
             // time of post-processing.
@@ -18,7 +18,7 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             // Any non-empty reply other than Ok counts as an error, and the first one in list
             // order is reported. Null or empty replies count as success. The stored wall is only
             // changed when every unit agreed.
-            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != NorreTra.Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
             if (list != null && list.Count > 0)
             {
                 userResponse = list[0];
@@ -46,15 +46,15 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             // This is called only after all units have been updated, so it receives the complete
             // in-memory change in one step.
             this.SetVirtualWallMapping(virtualWallInfo);
-            userResponse = NorreTra.Messages.ReturnCodes.Ok;
+            userResponse = Messages.ReturnCodes.Ok;
         }
 
         private void PostProcessLayoutCommand(NorreTra.TerminalCommands.Common.Commands.Layout commandObject, System.Collections.Generic.List<NorreTraCommandDispatcher.DeviceCommand> deviceCommandList, out string userResponse)
         {
-            userResponse = NorreTra.Messages.ReturnCodes.InternalError;
+            userResponse = Messages.ReturnCodes.InternalError;
             // Only the listed codes are treated as errors. Unlike create, rename and delete, other
             // non-Ok replies fall through to the checks below.
-            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response == NorreTra.Messages.ReturnCodes.InvalidParameter || x.Response == NorreTra.Messages.ReturnCodes.Unsupported || x.Response == NorreTra.Messages.ReturnCodes.NotSupported || x.Response == NorreTra.Messages.ReturnCodes.InvalidCommand || x.Response == NorreTra.Messages.ReturnCodes.NotFound || x.Response == NorreTra.Messages.ReturnCodes.InvalidIndex || x.Response == NorreTra.Messages.ReturnCodes.NotStarted || x.Response == NorreTra.Messages.ReturnCodes.InternalError)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response == Messages.ReturnCodes.InvalidParameter || x.Response == Messages.ReturnCodes.Unsupported || x.Response == Messages.ReturnCodes.NotSupported || x.Response == Messages.ReturnCodes.InvalidCommand || x.Response == Messages.ReturnCodes.NotFound || x.Response == Messages.ReturnCodes.InvalidIndex || x.Response == Messages.ReturnCodes.NotStarted || x.Response == Messages.ReturnCodes.InternalError)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
             if (list != null && list.Count > 0)
             {
                 userResponse = list[0];
@@ -79,14 +79,14 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
 
         private void PostProcessRenameLayoutCommand(NorreTra.TerminalCommands.Common.Commands.RenameLayout commandObject, System.Collections.Generic.List<NorreTraCommandDispatcher.DeviceCommand> deviceCommandList, out string userResponse)
         {
-            userResponse = NorreTra.Messages.ReturnCodes.InternalError;
+            userResponse = Messages.ReturnCodes.InternalError;
             NorreTra.Common.VirtualWallInfo virtualWallInfo = null;
             NorreTraCommandDispatcher.Instance.VirtualWall(NorreTraCommandDispatcher.Instance.CurrentVirtualWallName, out virtualWallInfo);
             if (virtualWallInfo == null)
             {
                 return;
             }
-            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != NorreTra.Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
             if (list != null && list.Count > 0)
             {
                 userResponse = list[0];
@@ -128,19 +128,19 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                 enumerator.Dispose();
             }
             this.SetVirtualWallMapping(virtualWallInfo);
-            userResponse = NorreTra.Messages.ReturnCodes.Ok;
+            userResponse = Messages.ReturnCodes.Ok;
         }
 
         private void PostProcessCopyLayoutCommand(NorreTra.TerminalCommands.Common.Commands.CopyLayout commandObject, System.Collections.Generic.List<NorreTraCommandDispatcher.DeviceCommand> deviceCommandList, out string userResponse)
         {
-            userResponse = NorreTra.Messages.ReturnCodes.InternalError;
+            userResponse = Messages.ReturnCodes.InternalError;
             NorreTra.Common.VirtualWallInfo virtualWallInfo = null;
             NorreTraCommandDispatcher.Instance.VirtualWall(NorreTraCommandDispatcher.Instance.CurrentVirtualWallName, out virtualWallInfo);
             if (virtualWallInfo == null)
             {
                 return;
             }
-            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != NorreTra.Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
             if (list != null && list.Count > 0)
             {
                 userResponse = list[0];
@@ -178,19 +178,19 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                 enumerator.Dispose();
             }
             this.SetVirtualWallMapping(virtualWallInfo);
-            userResponse = NorreTra.Messages.ReturnCodes.Ok;
+            userResponse = Messages.ReturnCodes.Ok;
         }
 
         private void PostProcessDeleteLayoutCommand(NorreTra.TerminalCommands.Common.Commands.DeleteLayout commandObject, System.Collections.Generic.List<NorreTraCommandDispatcher.DeviceCommand> deviceCommandList, out string userResponse)
         {
-            userResponse = NorreTra.Messages.ReturnCodes.InternalError;
+            userResponse = Messages.ReturnCodes.InternalError;
             NorreTra.Common.VirtualWallInfo virtualWallInfo = null;
             NorreTraCommandDispatcher.Instance.VirtualWall(NorreTraCommandDispatcher.Instance.CurrentVirtualWallName, out virtualWallInfo);
             if (virtualWallInfo == null)
             {
                 return;
             }
-            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != NorreTra.Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
             if (list != null && list.Count > 0)
             {
                 userResponse = list[0];
@@ -212,7 +212,7 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                 enumerator.Dispose();
             }
             this.SetVirtualWallMapping(virtualWallInfo);
-            userResponse = NorreTra.Messages.ReturnCodes.Ok;
+            userResponse = Messages.ReturnCodes.Ok;
         }
 
         private void PostProcessRenameSourceCommand(NorreTra.TerminalCommands.Common.Commands.RenameSource commandObject, System.Collections.Generic.List<NorreTraCommandDispatcher.DeviceCommand> deviceCommandList, out string userResponse)
@@ -220,14 +220,14 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             // The filter is cached in a local and built lazily inside the loop. If the wall has no
             // layouts, it is never created.
             System.Func<NorreTra.Common.VirtualWallWindowMappingInfo, bool> sourceFilter = null;
-            userResponse = NorreTra.Messages.ReturnCodes.InternalError;
+            userResponse = Messages.ReturnCodes.InternalError;
             NorreTra.Common.VirtualWallInfo virtualWallInfo = null;
             NorreTraCommandDispatcher.Instance.VirtualWall(NorreTraCommandDispatcher.Instance.CurrentVirtualWallName, out virtualWallInfo);
             if (virtualWallInfo == null)
             {
                 return;
             }
-            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != NorreTra.Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
             if (list != null && list.Count > 0)
             {
                 userResponse = list[0];
@@ -282,20 +282,20 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                 enumerator.Dispose();
             }
             this.SetVirtualWallMapping(virtualWallInfo);
-            userResponse = NorreTra.Messages.ReturnCodes.Ok;
+            userResponse = Messages.ReturnCodes.Ok;
         }
 
         private void PostProcessDeleteSourceCommand(NorreTra.TerminalCommands.Common.Commands.DeleteSource commandObject, System.Collections.Generic.List<NorreTraCommandDispatcher.DeviceCommand> deviceCommandList, out string userResponse)
         {
             System.Func<NorreTra.Common.VirtualWallWindowMappingInfo, bool> sourceFilter = null;
-            userResponse = NorreTra.Messages.ReturnCodes.InternalError;
+            userResponse = Messages.ReturnCodes.InternalError;
             NorreTra.Common.VirtualWallInfo virtualWallInfo = null;
             NorreTraCommandDispatcher.Instance.VirtualWall(NorreTraCommandDispatcher.Instance.CurrentVirtualWallName, out virtualWallInfo);
             if (virtualWallInfo == null)
             {
                 return;
             }
-            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != NorreTra.Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
             if (list != null && list.Count > 0)
             {
                 userResponse = list[0];
@@ -349,7 +349,7 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                 enumerator.Dispose();
             }
             this.SetVirtualWallMapping(virtualWallInfo);
-            userResponse = NorreTra.Messages.ReturnCodes.Ok;
+            userResponse = Messages.ReturnCodes.Ok;
         }
 
         /// <summary>
@@ -359,11 +359,11 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
         /// </summary>
         private void PostProcessOutputCommand(System.Collections.Generic.List<NorreTraCommandDispatcher.DeviceCommand> deviceCommandList, out string userResponse)
         {
-            userResponse = NorreTra.Messages.ReturnCodes.InternalError;
+            userResponse = Messages.ReturnCodes.InternalError;
             // This error set differs from PostProcessLayoutCommand: NotFound and InvalidIndex are
             // not in it. A unit replying with those codes is treated as report text, not as an
             // error.
-            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response == NorreTra.Messages.ReturnCodes.InvalidParameter || x.Response == NorreTra.Messages.ReturnCodes.Unsupported || x.Response == NorreTra.Messages.ReturnCodes.NotSupported || x.Response == NorreTra.Messages.ReturnCodes.InvalidCommand || x.Response == NorreTra.Messages.ReturnCodes.NotStarted || x.Response == NorreTra.Messages.ReturnCodes.InternalError)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response == Messages.ReturnCodes.InvalidParameter || x.Response == Messages.ReturnCodes.Unsupported || x.Response == Messages.ReturnCodes.NotSupported || x.Response == Messages.ReturnCodes.InvalidCommand || x.Response == Messages.ReturnCodes.NotStarted || x.Response == Messages.ReturnCodes.InternalError)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
             if (list != null && list.Count > 0)
             {
                 userResponse = list[0];
@@ -395,12 +395,12 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                     // FindIndex returns -1 when no line starts with the Position label. The copy
                     // loop then runs zero times and the loop below starts at 0. The reply is
                     // copied whole after the wall position, with no per-unit position removed.
-                    int num2 = list2.FindIndex((string x) => x.StartsWith(NorreTra.Messages.Labels.Position));
+                    int num2 = list2.FindIndex((string x) => x.StartsWith(Messages.Labels.Position));
                     for (int i = 0; i < num2; i++)
                     {
                         // Display lines from the unit are dropped, because the header above
                         // numbers units by their order in deviceCommandList instead.
-                        if (!list2[i].StartsWith(NorreTra.Messages.Labels.Display))
+                        if (!list2[i].StartsWith(Messages.Labels.Display))
                         {
                             text = text + list2[i] + "\r\n";
                         }
@@ -410,14 +410,14 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                     // is not a key of DeviceInfoCollection.
                     string valueString = virtualWallInfo.DeviceInfoCollection[current.IPAddress].DisplayPosition.Left + "," + virtualWallInfo.DeviceInfoCollection[current.IPAddress].DisplayPosition.Top;
                     System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-                    NorreTra.TerminalCommands.Common.CommandOutput.CommandOutputUtil.AddKeyValuePair(stringBuilder, NorreTra.Messages.Labels.Position, valueString);
+                    NorreTra.TerminalCommands.Common.CommandOutput.CommandOutputUtil.AddKeyValuePair(stringBuilder, Messages.Labels.Position, valueString);
                     text = text + stringBuilder.ToString() + "\r\n";
                     // Copying stops at the next Display line. Any later section of the unit's
                     // reply is never included, so each unit contributes only its first display
                     // block.
                     for (int j = num2 + 1; j < list2.Count; j++)
                     {
-                        if (list2[j].StartsWith(NorreTra.Messages.Labels.Display))
+                        if (list2[j].StartsWith(Messages.Labels.Display))
                         {
                             break;
                         }
@@ -441,12 +441,12 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
         /// </summary>
         private void PostProcessGetMonitorPositionCommand(System.Collections.Generic.List<NorreTraCommandDispatcher.DeviceCommand> deviceCommandList, out string userResponse)
         {
-            userResponse = NorreTra.Messages.ReturnCodes.InternalError;
+            userResponse = Messages.ReturnCodes.InternalError;
             if (deviceCommandList.Count > 1)
             {
                 return;
             }
-            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response == NorreTra.Messages.ReturnCodes.InvalidParameter || x.Response == NorreTra.Messages.ReturnCodes.Unsupported || x.Response == NorreTra.Messages.ReturnCodes.NotSupported || x.Response == NorreTra.Messages.ReturnCodes.InvalidCommand || x.Response == NorreTra.Messages.ReturnCodes.InvalidIndex || x.Response == NorreTra.Messages.ReturnCodes.NotStarted || x.Response == NorreTra.Messages.ReturnCodes.InternalError)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response == Messages.ReturnCodes.InvalidParameter || x.Response == Messages.ReturnCodes.Unsupported || x.Response == Messages.ReturnCodes.NotSupported || x.Response == Messages.ReturnCodes.InvalidCommand || x.Response == Messages.ReturnCodes.InvalidIndex || x.Response == Messages.ReturnCodes.NotStarted || x.Response == Messages.ReturnCodes.InternalError)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
             if (list != null && list.Count > 0)
             {
                 userResponse = list[0];

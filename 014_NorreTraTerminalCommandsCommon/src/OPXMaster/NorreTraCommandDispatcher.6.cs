@@ -6,12 +6,8 @@ using System.Text;
 using System.Text.RegularExpressions;
 
 using NorreTra.Common;
-using NorreTra.Interfaces;
-using NorreTra.TelnetCommands.Base;
-using NorreTra.TelnetCommands.Implementation;
 using NorreTra.TerminalCommands.Common.Commands;
 using NorreTra.TerminalCommands.Common.CommandOutput;
-using NorreTra.TerminalCommands.Common.OPXMaster.PostCommandProcessing;
 
 using ServiceStack.Text;
 

@@ -2,7 +2,6 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
 {
     using NorreTra.Common;
     using NorreTra.TerminalCommands.Common.Commands;
-    using NorreTra.TerminalCommands.Common.Responses;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -125,7 +124,7 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             }
             else
             {
-                this.GetTargetWindowsMappingInfo(commandObject, "Window", out mappingInfo);
+                GetTargetWindowsMappingInfo(commandObject, "Window", out mappingInfo);
                 if (mappingInfo.Count == 0)
                 {
                     deviceCommandList.Add(new DeviceCommand(this.PrimaryIPAddress, telnetMessage));
@@ -219,7 +218,7 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             }
 
             List<VirtualWallWindowMappingInfo> mappingInfo = new List<VirtualWallWindowMappingInfo>();
-            this.GetTargetWindowsMappingInfo(commandObject, "DeleteWindow", out mappingInfo);
+            GetTargetWindowsMappingInfo(commandObject, "DeleteWindow", out mappingInfo);
             if (mappingInfo.Count == 0)
             {
                 deviceCommandList.Add(new DeviceCommand(this.PrimaryIPAddress, telnetMessage));
@@ -281,7 +280,7 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             }
 
             List<VirtualWallWindowMappingInfo> mappingInfo = new List<VirtualWallWindowMappingInfo>();
-            this.GetTargetWindowsMappingInfo(commandObject, "SetWindow", out mappingInfo);
+            GetTargetWindowsMappingInfo(commandObject, "SetWindow", out mappingInfo);
 
             // When no mapping is found for the window, the primary device receives the raw command
             // and gives the reply.
@@ -433,7 +432,7 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                 return zIndex;
             }
 
-            int virtualWallWindowCount = this.GetVirtualWallLayoutWindowCount(commandObject.Layout, virtualWallInfo);
+            int virtualWallWindowCount = GetVirtualWallLayoutWindowCount(commandObject.Layout, virtualWallInfo);
             if (virtualWallZIndexParam >= 0 && virtualWallZIndexParam < virtualWallWindowCount)
             {
                 IOrderedEnumerable<VirtualWallWindowMappingInfo> infoEnumeratorV = virtualWallInfo.DeviceInfoCollection[deviceIPAddress].VirtualWallLayoutInfoCollection[commandObject.Layout].WindowMappingInfoCollection.Values.OrderBy(x => x.VirtualWallZIndex);
@@ -525,7 +524,7 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
         {
             int result = -1;
 
-            int virtualWallWindowCount = this.GetVirtualWallLayoutWindowCount(commandObject.Layout, virtualWallInfo);
+            int virtualWallWindowCount = GetVirtualWallLayoutWindowCount(commandObject.Layout, virtualWallInfo);
 
             // Determines whether change the virtual wall Z-order for incoming 'SetWindow' command
             if (commandObject.ZIndex == null)

@@ -35,7 +35,7 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
 
         public virtual void OnNext(VirtualWallInfo currentInfo)
         {
-            ILog log = LogManager.GetLogger<VirtualWallSerializer>();
+            ILogger log = LogManager.GetLogger<VirtualWallSerializer>();
             // Every notification writes to disk, with no batching or change check.
             VirtualWallDatabase.SaveVirtualWallInfoToDisk(currentInfo);
         }
