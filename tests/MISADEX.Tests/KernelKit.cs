@@ -1,0 +1,184 @@
+using System.Collections.Generic;
+using System.Linq;
+using MISADEX.SM.Marshallers;
+using MISADEX.SM.Types;
+
+namespace MISADEX.Tests
+{
+    /// <summary>
+    /// Small made-up loudspeaker systems, bars, boxes and settings for the engine tests.
+    /// </summary>
+    internal static class KernelKit
+    {
+        public static DoubleComplex[,] Flat(int rows, int cols, double gain = 1)
+        {
+            var fr = new DoubleComplex[rows, cols];
+            for (int r = 0; r < rows; r++)
+                for (int c = 0; c < cols; c++)
+                    fr[r, c] = new DoubleComplex { re = gain, im = 0 };
+            return fr;
+        }
+
+        /// <summary>A rows x cols curve; value (re, im) of the element at column-major index i.</summary>
+        public static LFR_32 Lfr(int rows, int cols, double re, double im = 0)
+        {
+            var data = new float[rows * cols, 2];
+            for (int i = 0; i < rows * cols; i++)
+            {
+                data[i, 0] = (float)re;
+                data[i, 1] = (float)im;
+            }
+            return new LFR_32 { type = "single", size = new[] { rows, cols }, isComplex = 1, data = data };
+        }
+
+        public static Box Box(double height, double depth, double weight) => new Box
+        {
+            box_type = 1,
+            pivot_sup = new double[2],
+            pivot_inf = new double[2],
+            reg_point = new double[2],
+            mass_center_coord = new double[3],
+            height = height,
+            width = 1,
+            depth = depth,
+            weight = weight,
+            compat_sys = new Compat[0],
+            compat_bar = new Compat[0],
+            STL = new Stl[0],
+        };
+
+        public static LatitudeBar Bar(double weight, double[] holesY) => new LatitudeBar
+        {
+            name = "bar",
+            height = 0.1,
+            weight = weight,
+            mass_center_coord = new double[3],
+            pivot_sup = new double[2],
+            pivot_inf = new double[2],
+            reg_point = new double[2],
+            pullup_rig_coord = new double[2],
+            holes_N = (ushort)holesY.Length,
+            holes_name = holesY.Select((_, i) => "H" + i).ToArray(),
+            rig_holes_Y = holesY,
+            rig_holes_Z = new double[holesY.Length],
+            compat_sys = new Compat[0],
+            STL = new Stl[0],
+            front_tip = new[] { 0.5, 0 },
+            rear_tip = new[] { -0.5, 0 },
+            ballast_pos = new[] { -0.4, 0 },
+            ballast_max_weight = 200,
+            ballast_YN = 1,
+            payload_cases = new[] { "max" },
+            payload_values = new[] { 2000.0 },
+        };
+
+        /// <summary>n elements of box 1 under bar 1, every splay index 1 of the given splay (deg).</summary>
+        public static MechanicalArraySettings Mech(int n, double splay, double siteAngle = 0, byte flown = 1) => new MechanicalArraySettings
+        {
+            bar_inds = new ushort[] { 1 },
+            box_inds = new ushort[] { 1 },
+            box_N = new[] { (ushort)n },
+            Gel_N = (ushort)n,
+            flown_stack = flown,
+            main_bar_coord = new[] { 0, 10, siteAngle, 0, 0 },
+            allowed_splay = Enumerable.Range(0, n).Select(_ => new AllowedSplay { values = new[] { splay, 2 * splay, 0 } }).ToArray(),
+            splay_inds = Enumerable.Repeat((ushort)1, n).ToArray(),
+            Gpreset_inds = Enumerable.Repeat((ushort)1, n).ToArray(),
+        };
+
+        public static ElectronicalArraySettings Elec(int n, double gain) => new ElectronicalArraySettings
+        {
+            inp_gain_dB = gain,
+            inp_filter_ind = 1,
+            elements_filter_YN = false,
+            Gpreset_inds = Enumerable.Repeat((ushort)1, n).ToArray(),
+            Ipreset_inds = Enumerable.Repeat((ushort)1, n).ToArray(),
+            ampli_chann_inds = Enumerable.Range(1, n).Select(i => (ushort)i).ToArray(),
+            ampli_gains_dB = new double[n],
+            sys_gains_dB = new double[n],
+            sys_delays = new double[n],
+        };
+
+        /// <summary>A cluster of elements at the given (x, y, z) positions, all with the given gain.</summary>
+        public static LatitudeCluster Cluster(string name, double[][] positions, double gain)
+        {
+            int n = positions.Length;
+            var pos = new double[n, 6];
+            for (int i = 0; i < n; i++)
+                for (int k = 0; k < 3; k++)
+                    pos[i, k] = positions[i][k];
+            return new LatitudeCluster
+            {
+                name = name,
+                pos = new double[6],
+                sys_N = new[] { (ushort)n },
+                sys_ind = new ushort[] { 1 },
+                sys_pos = pos,
+                Gpreset_inds = Enumerable.Repeat((ushort)1, n).ToArray(),
+                Ipreset_inds = Enumerable.Repeat((ushort)1, n).ToArray(),
+                sys_gains = Enumerable.Repeat(gain, n).ToArray(),
+                sys_delays = new double[n],
+            };
+        }
+
+        /// <summary>
+        /// A one-source system with one balloon, on the 1/48-octave grid (480 bands): on-axis
+        /// response onAxis, directivity rows of DLFR real part dlfr (hundredths of dB).
+        /// </summary>
+        public static LatitudeSystem System(double onAxis, double dlfr)
+        {
+            const int bands = 480;
+            var ball = new Ballon
+            {
+                name = "b",
+                symm = 1,
+                ang = new double[,] { { 0 }, { 90 } },
+                on_axis_LFR = Lfr(1, bands, onAxis),
+                DLFRs = Lfr(2, bands, dlfr),
+            };
+            var source = new Source
+            {
+                name = "s",
+                nom_imp = 8,
+                input_steps = new ushort[] { 1, 2 },
+                sensLFR_bandlim = Lfr(1, bands, onAxis),
+                MIV_curve = new float[] { 1, 2, 3 },
+                impedance_curve = Enumerable.Range(0, bands).Select(_ => new FloatComplex { re = 8, im = 0 }).ToArray(),
+                ball = new[] { ball },
+            };
+            var filter = new InpFil { name = "f", LIR = new double[,] { { 1 } }, LFR = Lfr(1, bands, 1), band48 = new ushort[] { 4, 400 } };
+            return new LatitudeSystem
+            {
+                name = "sys",
+                box = Box(0.4, 0.5, 40),
+                nom_disp_ang = new double[] { 90, 10 },
+                source_N = new ushort[] { 1 },
+                source_names = new[] { "s" },
+                source_positions = new float[,] { { 0.1f, 0.2f, 0.3f } },
+                sou_band48 = new ushort[,] { { 4, 400 } },
+                source_flip = new bool[,] { { false, true } },
+                source_rot = new short[] { 0 },
+                source = new[] { source },
+                Gpreset_N = 1,
+                Gpreset_name = new[] { "g" },
+                Gsou_fil = new GSouFil[,] { { new GSouFil { name = "g", band_lim_LFR = Lfr(1, bands, 1) } } },
+                Gdir_preset = new ushort[,] { { 1 } },
+                Ginp_fil = new[] { filter },
+                Ipreset_N = new ushort[] { 1, 1 },
+                Ipreset_name = new[] { "i" },
+                Iinp_fil = new[] { filter },
+                Iext_set = new[]
+                {
+                    new SysExternalSet
+                    {
+                        filt_groups_N = 1, filt_groups = new ushort[] { 1 }, filt_groups_pos = new double[,] { { 0, 0, 0 } },
+                        filt_groups_names = new[] { "grp" }, groups_families_N = 1, groups_families = new ushort[] { 1 },
+                        groups_families_names = new[] { "fam" },
+                    },
+                },
+            };
+        }
+
+        public static List<LatitudeCluster> List(params LatitudeCluster[] c) => c.ToList();
+    }
+}
