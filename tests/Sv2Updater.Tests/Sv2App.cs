@@ -23,7 +23,9 @@ namespace Sv2Updater.Tests
             Folder = Path.Combine(Path.GetTempPath(), "sv2app-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
             Exec("cp", "-a \"" + BuiltFolder() + "/.\" \"" + Folder + "\"", null, 60);
-            Directory.Delete(Path.Combine(Folder, "boards"), true);
+            // Boards left by a run of the built program would carry its state into the test.
+            if (Directory.Exists(Path.Combine(Folder, "boards")))
+                Directory.Delete(Path.Combine(Folder, "boards"), true);
         }
 
         public string Folder { get; private set; }
