@@ -30,6 +30,18 @@ namespace NorreTra.Tests
         }
 
         [Fact]
+        public void EncoderSettingsKeepTheNamesSetEncoderMatches()
+        {
+            // SetEncoder compares the user's text with these names; the controller reads the
+            // same settings back under its own spellings.
+            Assert.Equal("ConstantBitRate", RateControlMode.Constant.ToString());
+            Assert.Equal("PeakConstrainedVBR", RateControlMode.Variable.ToString());
+            Assert.Equal("Hi444Pred", H264Profile.High444.ToString());
+            Assert.Equal("LossLess", H264Profile.CQP.ToString());
+            Assert.Equal(EncodingMode.LowLatency, EncodingMode.Fast);
+        }
+
+        [Fact]
         public void TransitionStatusFromTheControllerIsShownUnderItsName()
         {
             // The controller sets Running; the scheduler checks TRANSST_RUNNING; Transition shows it.

@@ -246,9 +246,9 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         VwH264EncodeMode_LOW_LATENCY = 0x00000002, /**< Mobile and low bandwidth VBR encoding mode */
         VwH264EncodeMode_DESKTOP = 0x00000003, /**< Full frame rate desktop screen encoding mode */
         VwH264EncodeMode_FORCE32 = 0x7FFFFFFF,
+        // The controller's names for the same modes.
         VW_H264_ENCODE_NORMAL = VwH264EncodeMode_DEFAULT,
-        // Modes the callers name that this list has no member for.
-        VW_H264_ENCODE_FAST = 4, VW_H264_ENCODE_VERY_FAST = 5, VW_H264_ENCODE_LONG_TERM = 6,
+        VW_H264_ENCODE_FAST = VwH264EncodeMode_LOW_LATENCY, VW_H264_ENCODE_VERY_FAST = VwH264EncodeMode_DESKTOP, VW_H264_ENCODE_LONG_TERM = VwH264EncodeMode_HIGH_QUALITY,
     }
 
     /// <summary>
