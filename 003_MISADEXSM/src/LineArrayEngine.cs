@@ -768,7 +768,7 @@ namespace MISADEX.SM
             IntPtr stretch_fact_ptr = Marshal.AllocHGlobal(sizeof(double));
             IntPtr testpoints_ptr = Alloc_emxArray_real_T(new double[(int)testPointsNum, 3]);
             IntPtr SPLs_ptr = Common.Alloc_emxArray_real_T(new double[(int)testPointsNum]);
-            IntPtr norm_FRs_ptr = Alloc_emxArray_real_T(new double[(int)testPointsNum, freqBands]);
+            IntPtr norm_FRs_ptr = Alloc_emxArray_real32_T(new float[(int)testPointsNum, freqBands]);
 
 
             // The native optimizer updates b_MECH_ARRAY_SET_ptr in place. The splay result is

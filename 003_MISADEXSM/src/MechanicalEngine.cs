@@ -595,10 +595,7 @@ namespace MISADEX.SM
             IntPtr boxes_array = SystemMarshaller.Alloc_emxArray_SYS_BOX(boxes);
 
 
-            // The engine's declaration takes box before bar, yet bars_array is passed in the box
-            // slot and boxes_array in the bar slot; the engine receives them in the order written
-            // here.
-            calc_ballast_weight(minBallast, maxBallast, ballastOk, mechanical_array_set, stability_angle_limit, bars_array , boxes_array );
+            calc_ballast_weight(minBallast, maxBallast, ballastOk, mechanical_array_set, stability_angle_limit, boxes_array, bars_array);
             double[] minBallast2 = new double[1];
             double ballastMin = 0.0;
             Marshal.Copy(minBallast, minBallast2, 0, 1);
@@ -644,11 +641,8 @@ namespace MISADEX.SM
             IntPtr bars_array = BarMarshallers.Alloc_emxArray_SYS_BAR(bars);
             IntPtr boxes_array = SystemMarshaller.Alloc_emxArray_SYS_BOX(boxes);
 
-            // As with the ballast call, bars_array goes into the box parameter and boxes_array
-            // into the bar parameter, matching the order written here rather than the parameter
-            // names.
             calc_stability_angles(front_angle_OK, rear_angle_OK, tot_weight, weight_OK,
-           mechanical_array_set, ballastWeight, stabilityAngleLimit, bars_array, boxes_array);
+           mechanical_array_set, ballastWeight, stabilityAngleLimit, boxes_array, bars_array);
             double[] tempDouble = new double[1];
             double tot_weight_v = 0.0;
             Marshal.Copy(tot_weight, tempDouble, 0, 1);

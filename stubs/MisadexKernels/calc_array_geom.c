@@ -213,8 +213,9 @@ void calc_targ_points(const void *b_C_SECT, double stretch_fact, void *targ_poin
     }
 }
 
-/* Splay that aims each element of the splayed range at its target point: the wanted tilt of
- * element e is the angle down from horizontal from its centre to target e; its splay index is
+/* Splay that aims each element of the splayed range at its target point, the top element at
+ * the farthest target and each next one at the next nearer target: the wanted tilt of an
+ * element is the angle down from horizontal from its centre to its target; its splay index is
  * the allowed splay nearest to the change of tilt from the previous element. With main_bar_meth
  * the site angle becomes the first element's wanted tilt rounded to main_bar_step. Outputs:
  * splay_inds and main_bar_coord (in MECH_ARRAY_SET), splay_fine_steps (index change),
@@ -227,7 +228,7 @@ static void do_autosplay(MECH_ARRAY_SET *m, void *splay_fine_steps, void *box2ve
     int n = array_geometry(m, bar, box, g, MAXEL);
     if (N <= 0 || n <= 0) { if (z_off) *z_off = 0; return; }
     double t0[3];
-    pt_get(targ, 0, t0);
+    pt_get(targ, N - 1, t0);
     if (main_bar_meth) {
         double want = atan2(g[first].zc - t0[2], t0[1] - g[first].yc) * 180.0 / M_PI;
         double step = main_bar_step > 0 ? main_bar_step : 1;
@@ -236,7 +237,7 @@ static void do_autosplay(MECH_ARRAY_SET *m, void *splay_fine_steps, void *box2ve
     for (int e = first; e < n && e - first < N; e++) {
         n = array_geometry(m, bar, box, g, MAXEL);
         double t[3];
-        pt_get(targ, e - first, t);
+        pt_get(targ, N - 1 - (e - first), t);
         double want = atan2(g[e].zc - t[2], t[1] - g[e].yc) * 180.0 / M_PI;
         double prev = e > 0 ? g[e - 1].ang : m->main_bar_coord[2];
         int na = emx_n(m->allowed_splay);
@@ -411,6 +412,8 @@ void autosplay_acou_z_wrap_2023(MECH_ARRAY_SET *b_MECH_ARRAY_SET, const ELEC_ARR
     (void)ELEC_ARRAY_SET; (void)b_C_SYS; (void)box2venue_ang_thres; (void)b_ACOU_METRICS_SET; (void)opt_steps_N;
     (void)targ_SPL_delta; (void)mode;
     double sf = stretch_factor_range ? 0.5 * (stretch_factor_range[0] + stretch_factor_range[1]) : 1;
+    /* the reference point the caller counts the test points from */
+    double ref[3] = { b_MECH_ARRAY_SET->main_bar_coord[0], b_MECH_ARRAY_SET->main_bar_coord[1], 0 };
     int G = 0;
     for (int s = 0; s < emx_n(b_SECT); s++) { int gi = EMX_AT(b_SECT, SECT, s)->group_inds; if (gi > G) G = gi; }
     /* compact sections built on the C side the same way convert_sect builds them */
@@ -441,7 +444,6 @@ void autosplay_acou_z_wrap_2023(MECH_ARRAY_SET *b_MECH_ARRAY_SET, const ELEC_ARR
         if (n > 0 && g[0].zt > max_top_height) b_MECH_ARRAY_SET->main_bar_coord[1] -= g[0].zt - max_top_height;
         if (n > 0 && g[n - 1].zc < min_bottom_height) b_MECH_ARRAY_SET->main_bar_coord[1] += min_bottom_height - g[n - 1].zc;
     }
-    double ref[3] = { b_MECH_ARRAY_SET->main_bar_coord[3], b_MECH_ARRAY_SET->main_bar_coord[0], 0 };
     front_points(b_AREAS_SEGM, points_res, first_dist, ref, testpoints, MAXEL);
     acoustic_points(CLU, b_AMBIENT_PARAM, oct_fract, testpoints, SPLs, norm_FRs);
     double mx = -1e300, mn = 1e300;

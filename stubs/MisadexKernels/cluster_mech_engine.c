@@ -195,9 +195,9 @@ void calc_ballast_weight(double *min_ballast_weight, double *max_ballast_weight,
     *ballast_OK = (uint8_T)(br && br->ballast_YN && need <= *max_ballast_weight);
 }
 
-/* Stability of the ground stack with the ballast given: the angles (deg) through which it can
- * lean forward / backward before its centre of gravity passes the front / rear tip must reach
- * the limit; tot_weight = elements + bar + ballast; weight_OK when the elements weigh no more
+/* Stability of the ground stack with the ballast given (lying at the bar's level, at
+ * ballast_pos): the angles (deg) through which it can lean forward / backward before the centre
+ * of gravity of stack and ballast passes the front / rear tip must reach the limit; tot_weight = elements + bar + ballast; weight_OK when the elements weigh no more
  * than the bar's largest payload value (or it has none). */
 void calc_stability_angles(uint8_T *front_angle_OK, uint8_T *rear_angle_OK, double *tot_weight, uint8_T *weight_OK,
                            const MECH_ARRAY_SET *b_MECH_ARRAY_SET, double ballast_weight, double stability_angle_limit, void *box, void *bar)
@@ -207,7 +207,9 @@ void calc_stability_angles(uint8_T *front_angle_OK, uint8_T *rear_angle_OK, doub
     const BAR *br = bar_at(bar, emx_n(b_MECH_ARRAY_SET->bar_inds) ? U16(b_MECH_ARRAY_SET->bar_inds)[0] : 1);
     double y0 = b_MECH_ARRAY_SET->main_bar_coord[0], z0 = b_MECH_ARRAY_SET->main_bar_coord[1];
     double yb = y0 + (br ? br->ballast_pos[0] : 0);
-    double M = c.mass + ballast_weight, cy = M > 0 ? (c.mass * c.cy + ballast_weight * yb) / M : c.cy, h = fabs(c.cz - z0) > 1e-9 ? fabs(c.cz - z0) : 1e-9;
+    double M = c.mass + ballast_weight, cy = M > 0 ? (c.mass * c.cy + ballast_weight * yb) / M : c.cy;
+    double h = M > 0 ? fabs(c.cz - z0) * c.mass / M : 0; /* the ballast lies at the bar's level */
+    if (h < 1e-9) h = 1e-9;
     double yf = y0 + (br ? br->front_tip[0] : 0), yr = y0 + (br ? br->rear_tip[0] : 0);
     double front = atan2(yf - cy, h) * 180.0 / M_PI, rear = atan2(cy - yr, h) * 180.0 / M_PI;
     *front_angle_OK = (uint8_T)(front >= stability_angle_limit);

@@ -72,20 +72,27 @@ static inline double interp(const void *xs, const void *ys, double x)
     return Y[n - 1];
 }
 
-/* Point i of a real_T array that holds points: the dimension of length 3 carries x, y, z
- * (the last one is tried first, then the first one). Returns the number of points. */
+/* Points of a real_T array: in a matrix each row is a point (x, y, z in its first three
+ * columns; a 3-row matrix with fewer than 3 columns holds one point per column); in a 3-D array
+ * the last dimension carries x, y, z. */
 static inline int pts_n(const void *p)
 {
-    int n = emx_n(p);
-    return n / 3;
+    int nd = emx_nd(p), n = emx_n(p);
+    if (n <= 0) return 0;
+    if (nd >= 3) return emx_dim(p, nd - 1) >= 3 ? n / emx_dim(p, nd - 1) : 0;
+    if (emx_dim(p, 1) >= 3) return emx_dim(p, 0);
+    return emx_dim(p, 0) == 3 ? emx_dim(p, 1) : 0;
 }
 static inline void pt_get(const void *p, int i, double *xyz)
 {
     int nd = emx_nd(p), n = emx_n(p);
     const double *d = D(p);
-    if (emx_dim(p, nd - 1) == 3 || emx_dim(p, 0) != 3) {
-        int stride = n / 3;
+    if (nd >= 3) {
+        int stride = n / emx_dim(p, nd - 1);
         for (int k = 0; k < 3; k++) xyz[k] = d[i + stride * k];
+    } else if (emx_dim(p, 1) >= 3) {
+        int rows = emx_dim(p, 0);
+        for (int k = 0; k < 3; k++) xyz[k] = d[i + rows * k];
     } else {
         for (int k = 0; k < 3; k++) xyz[k] = d[3 * i + k];
     }

@@ -111,5 +111,164 @@ namespace MISADEX.Tests
             Assert.Equal(-6, quiet.weightingSignalDb[0]);
             Assert.Equal(240, quiet.weightingSignalDb.Length);
         }
+
+        private static readonly LatitudeBar[] Bars = { KernelKit.Bar(50, new[] { -0.2, 0.0, 0.2, 0.4 }) };
+        private static readonly Box[] Boxes = { KernelKit.Box(0.4, 0.5, 40) };
+
+        [Fact]
+        public void ArrayGeometryAndClustersFollowSplaysBoxesAndSettings()
+        {
+            var geo2 = LineArrayEngine.CalcArrayGeometries(Bars, Boxes, KernelKit.Mech(4, 2));
+            var geo3 = LineArrayEngine.CalcArrayGeometries(Bars, Boxes, KernelKit.Mech(4, 3));
+            Assert.Equal(8, geo2.Y_Z_ang[3, 2], 6);
+            Assert.Equal(12, geo3.Y_Z_ang[3, 2], 6);
+            Assert.Equal(0.2 * (Math.Cos(2 * Math.PI / 180) + Math.Cos(4 * Math.PI / 180)), geo2.Y_Z_ang[0, 1] - geo2.Y_Z_ang[1, 1], 6);
+            Assert.Equal(1, geo2.whos[3, 0]);
+            Assert.Equal(4, geo2.whos[3, 1]);
+
+            var cluster = LineArrayEngine.CreateCluster("L", Bars, Boxes, KernelKit.Mech(4, 2), KernelKit.Elec(4, 3));
+            Assert.Equal(geo2.Y_Z_ang[2, 1], cluster.sys_pos[2, 2], 6);
+            Assert.Equal(geo2.Y_Z_ang[2, 0], cluster.sys_pos[2, 1], 6);
+            Assert.All(cluster.sys_gains, g => Assert.Equal(3, g));
+            Assert.Equal(-1.5, LineArrayEngine.CreateCluster("L", Bars, Boxes, KernelKit.Mech(4, 2), KernelKit.Elec(4, -1.5)).sys_gains[0]);
+
+            var left = KernelKit.Mech(4, 2);
+            var right = KernelKit.Mech(3, 2);
+            right.main_bar_coord = new double[] { 0, 10, 0, 6, 0 };
+            var matrix = LineArrayEngine.CreateClusterMatrix("M", new SmartClusterSettings[2], Bars, Boxes,
+                new Dictionary<string, MechanicalArraySettings> { ["a"] = left, ["b"] = right },
+                new Dictionary<string, ElectronicalArraySettings> { ["a"] = KernelKit.Elec(4, 0), ["b"] = KernelKit.Elec(3, 2) });
+            Assert.Equal(new ushort[] { 7 }, matrix.sys_N);
+            Assert.Equal(0, matrix.sys_pos[3, 0]);
+            Assert.Equal(6, matrix.sys_pos[4, 0]);
+            Assert.Equal(2, matrix.sys_gains[6]);
+
+            var ps = LineArrayEngine.CreatePointSource("P", Bars, Boxes,
+                new MechanicalPointSourceSettings { box_inds = new ushort[] { 1 }, box_N = new ushort[] { 2 }, main_ref_coord = new double[] { 1, 2, 3, 0, 0, 0 },
+                    sys_pos = new double[,] { { 0, 0, 0, 0, 0, 0 }, { 0, 0, -1, 0, 5, 0 } } },
+                new ElectronicalPointSourceSettings { inp_gain_dB = 4, invert_polarity_YN = true, Gpreset_inds = new ushort[] { 1, 1 }, Ipreset_inds = new ushort[] { 1, 1 },
+                    ampli_chann_inds = new ushort[] { 1, 2 }, ampli_gains_dB = new double[2], sys_gains_dB = new double[] { 0, -2 }, sys_delays = new double[] { 0, 1 } });
+            Assert.Equal(new[] { 1.0, 2, 2, 0, 5 }, Enumerable.Range(0, 5).Select(k => ps.sys_pos[1, k]));
+            Assert.Equal(new[] { 4.0, 2 }, ps.sys_gains);
+            Assert.Equal(new[] { 0.5, 1.5 }, ps.sys_delays);
+        }
+
+        [Fact]
+        public void AutoSplayAimsTheArrayAtTheVenue()
+        {
+            double TotalTilt(MechanicalArraySettings m) => m.main_bar_coord[2]
+                + Enumerable.Range(0, m.Gel_N).Sum(e => m.allowed_splay[e].values[m.splay_inds[e] - 1]);
+            var env = new AutosplayEnvironmentSettings();
+            var near = LineArrayEngine.AutoSplay(KernelKit.Mech(8, 2), Bars, Boxes, KernelKit.Venue(5, 20), 1, true, 0, 2, 1, env);
+            var far = LineArrayEngine.AutoSplay(KernelKit.Mech(8, 2), Bars, Boxes, KernelKit.Venue(30, 60), 1, true, 0, 2, 1, env);
+            Assert.True(TotalTilt(near) > TotalTilt(far) + 5, $"near {TotalTilt(near)} far {TotalTilt(far)}");
+            Assert.NotEqual(near.splay_inds, far.splay_inds);
+
+            var sections = LineArrayEngine.SectionBuilder(KernelKit.Venue(5, 20), new double[] { 0, 0, 0 }, env);
+            Assert.Equal(new ushort[] { 1, 2 }, sections.Select(s => s.group_inds));
+            Assert.Equal(20, sections[0].points[1, 1]);
+        }
+
+        [Fact]
+        public void AcousticAutosplayMaxFrequencyAndAlignmentFollowTheVenueAndClusters()
+        {
+            IntPtr csys = CsysArray(1, out _);
+            var areas = new AreaSegm[,] { { new AreaSegm { segm = KernelKit.Line(new double[] { 0, 5, 0 }, new double[] { 0, 25, 0 }) } } };
+            var result = LineArrayEngine.AcousticAutosplay(KernelKit.Mech(6, 2), KernelKit.Elec(6, 0), Bars, Boxes, KernelKit.Venue(5, 25), areas, 2,
+                KernelKit.Metrics(), new[] { 1.0, 2.0 }, 3, 0.5, new[] { 0.0 }, new[] { 0.0 }, 20, 0, false, 5, 2, 1, 0, true, 3, csys, Air,
+                new AutosplayEnvironmentSettings(), 3, 3, LineArrayEngine.AcousticAutosplayMode.OptimizeSpl);
+            // every 2 m from 5 to 25 m, less the two within 2 m of the reference (main bar Y, Z)
+            int n = result.Spls.Length;
+            Assert.Equal(9, n);
+            Assert.Equal(25, result.testpoints[n - 1, 1], 6);
+            Assert.True(result.Spls[0] > result.Spls[n - 1] + 6);
+            Assert.Equal(result.Spls.Max() - result.Spls.Min(), result.finalSplDelta, 6);
+            Assert.Equal(1.5, result.stretchFact);
+            Assert.Equal(30, result.normFrs.GetLength(1));
+            Assert.Equal(0, result.normFrs[0, 30 * 0 + (int)Math.Round(3 * Math.Log(1000 / 19.9725, 2))], 6);
+
+            var humid = new AcousticSettings { Humidity = 20 };
+            double nearMax = LineArrayEngine.CalcMaxFreq(KernelKit.Venue(5, 20), new double[] { 0, 0, 10 }, 1, -6, humid);
+            double farMax = LineArrayEngine.CalcMaxFreq(KernelKit.Venue(40, 120), new double[] { 0, 0, 10 }, 1, -6, humid);
+            Assert.True(nearMax > farMax * 1.5, $"near {nearMax} far {farMax}");
+
+            double c = 331.3 * Math.Sqrt(293.15 / 273.15);
+            var main = KernelKit.Cluster("main", new[] { new[] { 0.0, 0, 10 } }, 0);
+            var delay = KernelKit.Cluster("delay", new[] { new[] { 0.0, 20, 8 } }, 0);
+            var align = LineArrayEngine.CalcAlignDelay(main, delay, new double[] { 0, 30, 1.5 }, Air);
+            Assert.Equal(Math.Sqrt(900 + 8.5 * 8.5), align.pointToReferenceDist, 6);
+            Assert.Equal(Math.Sqrt(100 + 6.5 * 6.5), align.pointToCurrentDist, 6);
+            Assert.Equal((align.pointToReferenceDist - align.pointToCurrentDist) / c * 1000, align.currClusterDelay, 3);
+        }
+
+        [Fact]
+        public void SubwooferArraysAreLaidOutSpacedAndDelayedAlongTheirArc()
+        {
+            var straight = SubWooferEngine.CalcSubWGeometry(KernelKit.SubMech(3, 2, 1.5, 0), KernelKit.SubElec(3, 2, 2), Boxes, new double[0, 3]);
+            var arced = SubWooferEngine.CalcSubWGeometry(KernelKit.SubMech(3, 2, 1.5, 60), KernelKit.SubElec(3, 2, 2), Boxes, new double[0, 3]);
+            Assert.Equal(6, straight.XYZ_ang.GetLength(0));
+            Assert.Equal(new[] { -1.5, -1.5, 0, 0, 1.5, 1.5 }, Enumerable.Range(0, 6).Select(u => straight.XYZ_ang[u, 0]));
+            Assert.Equal(0.4, straight.XYZ_ang[1, 2] - straight.XYZ_ang[0, 2], 6);
+            Assert.Equal(180, straight.XYZ_ang[1, 3]);
+            Assert.All(Enumerable.Range(0, 6), u => Assert.Equal(2, straight.elec_G_D[u, 0]));
+            Assert.All(Enumerable.Range(0, 6), u => Assert.Equal(0, straight.elec_G_D[u, 1]));
+            double c = 343, r = 1.5 / Math.Sin(Math.PI / 6);
+            Assert.Equal(1.5 * 1.5 / (2 * r) / c * 1000, arced.elec_G_D[0, 1], 6);
+            Assert.Equal(0, arced.elec_G_D[2, 1], 6);
+            Assert.Equal(new ushort[] { 1, 3, 2, 1, 1 }, Enumerable.Range(0, 5).Select(j => straight.whos[5, j]));
+
+            var cluster = SubWooferEngine.CreateSubWArray(KernelKit.SubMech(3, 2, 1.5, 60), KernelKit.SubElec(3, 2, 2), Boxes, new double[0, 3]);
+            Assert.Equal(new ushort[] { 6 }, cluster.sys_N);
+            Assert.Equal(1.5, cluster.sys_pos[5, 0], 6);
+            Assert.Equal(2, cluster.pos[1]);
+            Assert.Equal(0, cluster.sys_pos[0, 1], 6);
+            Assert.Equal(arced.elec_G_D[0, 1], cluster.sys_delays[0], 6);
+            Assert.Equal(2, cluster.Gpreset_inds[0]);
+        }
+
+        [Fact]
+        public void RiggingBallastAndStabilityFollowTheWeightsAndTheCentreOfGravity()
+        {
+            var bar = new[] { KernelKit.Bar(50, new[] { -0.3, -0.1, 0.1, 0.3 }) };
+            var mech = KernelKit.Mech(6, 2, 5);
+            var auto = MechanicalEngine.MechanicalAutoRig(KernelKit.Frames(6), mech, Boxes, bar, MechanicalEngine.RigMode.OneRigPoint, 0,
+                new double[] { 0, 20 }, KernelKit.Ptg(30), MechanicalEngine.PullUpToGridMode.NoPullUpToGrid, MechanicalEngine.PinModeLoad.Pivot);
+            var cog = (double[])auto["centerOfGravityYZ"];
+            var holes = (double[,])auto["holesYz"];
+            int front = (int)auto["frontHoleId"];
+            Assert.Equal(4, holes.GetLength(0));
+            Assert.True(Enumerable.Range(0, 4).All(h => Math.Abs(holes[h, 0] - cog[0]) >= Math.Abs(holes[front, 0] - cog[0])));
+            Assert.Equal(290.0, (double)auto["frontWeight"], 6);
+            var borne = (double[])auto["borne_weights"];
+            Assert.Equal(new[] { 240.0, 200, 160, 120, 80, 40 }, borne);
+            Assert.Equal(6, ((List<object>)auto["elements"]).Count);
+
+            var manual = MechanicalEngine.MechanicalManualRig(KernelKit.Frames(6), mech, Boxes, bar, MechanicalEngine.RigMode.TwoRigPointOnBar,
+                new double[] { 0, 20 }, 1, 4, KernelKit.Ptg(30), MechanicalEngine.PullUpToGridMode.PullUpToGridWithTension, MechanicalEngine.PinModeLoad.Pivot, 1);
+            double fw = (double)manual["frontWeight"], rw = (double)manual["rearWeight"];
+            Assert.Equal(290.0, fw + rw, 6);
+            Assert.Equal((0.3 - cog[0]) / 0.6 * 290, fw, 6);
+            Assert.Equal(0.6, (double)manual["rigPointsDist"], 6);
+
+            // a ground stack of 8, upright or leaning 15 degrees forward, against a 20 degree limit
+            var upright = KernelKit.Mech(8, 0, 0, 0);
+            upright.main_bar_coord = new double[] { 0, 0, 0, 0, 0 };
+            var lean = KernelKit.Mech(8, 0, -15, 0);
+            lean.main_bar_coord = new double[] { 0, 0, -15, 0, 0 };
+            var none = MechanicalEngine.CalcBallastWeight(upright, 20, bar, Boxes);
+            var some = MechanicalEngine.CalcBallastWeight(lean, 20, bar, Boxes);
+            Assert.Equal(0, none.minBallastWeight);
+            Assert.InRange(some.minBallastWeight, 1, 200);
+            Assert.Equal(200, some.maxBallastWeight);
+            Assert.True(some.ballastOk);
+
+            var bare = MechanicalEngine.CalcStabilityAngles(lean, 20, 0, bar, Boxes);
+            var ballasted = MechanicalEngine.CalcStabilityAngles(lean, 20, some.minBallastWeight + 1, bar, Boxes);
+            Assert.Equal(370, bare.totWeight, 6);
+            Assert.Equal(371 + some.minBallastWeight, ballasted.totWeight, 6);
+            Assert.False(bare.frontAngleOk);
+            Assert.True(ballasted.frontAngleOk);
+            Assert.True(ballasted.weightOK);
+        }
     }
 }

@@ -179,6 +179,94 @@ namespace MISADEX.Tests
             };
         }
 
+        /// <summary>A straight venue segment from a to b, as the 1 x 2 x 3 point array the engines take.</summary>
+        public static double[,,] Line(double[] a, double[] b)
+        {
+            var s = new double[1, 2, 3];
+            for (int k = 0; k < 3; k++)
+            {
+                s[0, 0, k] = a[k];
+                s[0, 1, k] = b[k];
+            }
+            return s;
+        }
+
+        public static Segment[] Venue(double start, double end) => new[]
+        {
+            new Segment { segm = Line(new[] { 0, start, 0 }, new[] { 0, end, 0 }) },
+            new Segment { segm = Line(new[] { 0, end + 5, 5 }, new[] { 0, end + 15, 7 }) },
+        };
+
+        public static AcousticMetricsSet Metrics() => new AcousticMetricsSet
+        {
+            perc_ref = 50,
+            SPL_calc_band = new double[] { 500, 4000 },
+            FR_check_band = new double[] { 100, 10000 },
+            env_width = 3,
+        };
+
+        public static MechSubStackSet SubStack(int units) => new MechSubStackSet
+        {
+            units_N = (ushort)units,
+            sub_ind = Enumerable.Repeat((ushort)1, units).ToArray(),
+            reversed = Enumerable.Range(0, units).Select(u => u % 2 == 1).ToArray(),
+            Gpreset_inds = Enumerable.Repeat((ushort)1, units).ToArray(),
+        };
+
+        public static ElecSubStackSet ElecSubStack(int units) => new ElecSubStackSet
+        {
+            Gpreset_inds = Enumerable.Repeat((ushort)2, units).ToArray(),
+            Ipreset_inds = Enumerable.Repeat((ushort)1, units).ToArray(),
+            units_gains_dB = new double[units],
+            units_delays = new double[units],
+            units_pol_inv = new bool[units],
+        };
+
+        /// <summary>stacks stacks of units subwoofers (box 1), basic_spacing apart, electronic arc elecArc degrees.</summary>
+        public static MechSubWArraySet SubMech(int stacks, int units, double spacing, double elecArc) => new MechSubWArraySet
+        {
+            name = "subs",
+            center_coord = new double[] { 0, 2, 0, 0 },
+            confs_N = 1,
+            param_elec_arc = elecArc > 0,
+            elec_arc_ang = elecArc,
+            basic_spacing = spacing,
+            spacing_adjust = new double[stacks],
+            mech_subwconf_set = new[]
+            {
+                new MechSubWConfSet { type = 1, stacks_N = (ushort)stacks, dist1 = new double[] { 0 }, reversed = new bool[stacks],
+                    mech_subwstack_set1 = SubStack(units), mech_subwstack_set2 = SubStack(units) },
+            },
+        };
+
+        public static ElecSubWArraySet SubElec(int stacks, int units, double gain) => new ElecSubWArraySet
+        {
+            inp_gain_dB = gain,
+            confs_gains_dB = new double[] { 0 },
+            confs_delays = new double[] { 0 },
+            elec_subwconf_set = new[]
+            {
+                new ElecSubWConfSet { stacks_gains_dB = new double[stacks], stacks_delays = new double[stacks], stacks_polinv = new bool[stacks],
+                    elec_subwstack_set1 = ElecSubStack(units), elec_subwstack_set2 = ElecSubStack(units),
+                    ampli_channels = new ushort[] { 1 }, ampli_gains_dB = new double[] { 0 } },
+            },
+        };
+
+        public static SmartClusterSettings Frames(int n) => new SmartClusterSettings
+        {
+            clusterId = "L",
+            lineArrayElements = Enumerable.Range(0, n).Select(i => new SpeakerFrameSettings { model = "box" + i }).ToList(),
+        };
+
+        public static PullupToGridAssembly Ptg(double gridWeight) => new PullupToGridAssembly
+        {
+            Bot_Grid_Assy_Weight = gridWeight,
+            Total_Chain_Weight = 5,
+            Tension_Buffer = 100,
+            Minimum_Chain_Length = 1,
+            Maximum_Chain_Length = 30,
+        };
+
         public static List<LatitudeCluster> List(params LatitudeCluster[] c) => c.ToList();
     }
 }
