@@ -11,6 +11,7 @@
  *   SV2_BOARD_HOME      folder holding the boards (default ./boards)
  *   SV2_BOARD_PCBS      comma list of PCB numbers per board (default SV2-100-01; the last one repeats)
  *   SV2_BOARD_VERSIONS  comma list of installed firmware versions per board (default 1.00.00.001)
+ *   SV2_BOARD_FLASH_SECONDS  time a firmware install takes (default 1)
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>

@@ -146,6 +146,7 @@ namespace Sv2Updater.Tests
         public void CancelDuringAnUpdateAsksFirstAndExitsWithOneOnceConfirmed()
         {
             app.Boards(Sv2App.OldVersion);
+            app.Environment["SV2_BOARD_FLASH_SECONDS"] = "6";
 
             Result result = app.Drive("cancel");
 
