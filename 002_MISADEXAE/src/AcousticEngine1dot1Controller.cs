@@ -963,6 +963,7 @@ namespace MISADEX.AE
             var uplink = Session;
 
             result.resolution = (AcousticSettingsConverter(data.acousticSettings) != null) ? AcousticSettingsConverter(data.acousticSettings).Resolution : Session.AcousticSettings.Resolution;
+            var resolution = result.resolution;
 
             var pack = uplink.SpeakerPack;
 

@@ -883,7 +883,7 @@ namespace MISADEX.SM
 
                 var cl_inp_level_mode = (ushort)(int)inputLevelMode;
                 var cl_visualization_level_mode = (ushort)(int)visualiaztionMode;
-                var cl_wheighting_curve_mode = (ushort)(int)weightingCurveMode;
+                var cl_wheighting_curve_mode = (ushort)(byte)weightingCurveMode;
 
 
                 IntPtr weighted_dB_ptr = Marshallers.Common.Alloc_emxArray_real32_T(new int[] { pointsNumber, 1 });
@@ -1029,7 +1029,7 @@ namespace MISADEX.SM
 
                 var cl_inp_level_mode = (ushort)(int)inputLevelMode;
                 var cl_visualization_level_mode = (ushort)(int)visualiaztionMode;
-                var cl_wheighting_curve_mode = (ushort)(int)weightingCurveMode;
+                var cl_wheighting_curve_mode = (ushort)(byte)weightingCurveMode;
 
                 var weighted_dB_ptr = Marshallers.Common.Alloc_emxArray_real32_T(new int[] { pointsNumber, 1 });
 
@@ -1126,18 +1126,19 @@ namespace MISADEX.SM
             DynamicDiffuseField = 5,
             DynamicDirectField = 6,
             UserWeightingCurve = 7,
-            // Names the later-version controllers use; M has no curve of its own above.
+            // Names the later-version controllers use and send as weightedSPL keys (ToString), so
+            // each is its own value; its low byte is the curve passed on. M has no curve above.
             M = 8,
-            Z = ZWeighting,
-            Linear = ZWeighting,
-            SPL = ZWeighting,
-            A = AWeighting,
-            B = BWeighting,
-            C = CWeighting,
-            D = DWeighting,
-            DirectSound = DynamicDirectField,
-            Custom = UserWeightingCurve,
-            I = UserWeightingCurve
+            Z = ZWeighting + 0x100,
+            Linear = ZWeighting + 0x200,
+            SPL = ZWeighting + 0x300,
+            A = AWeighting + 0x100,
+            B = BWeighting + 0x100,
+            C = CWeighting + 0x100,
+            D = DWeighting + 0x100,
+            DirectSound = DynamicDirectField + 0x100,
+            Custom = UserWeightingCurve + 0x100,
+            I = UserWeightingCurve + 0x200
         }
 
         /// <summary>
@@ -1400,7 +1401,7 @@ namespace MISADEX.SM
 
             var cl_inp_level_mode = (ushort)(int)inputLevelMode;
             var cl_visualization_level_mode = (ushort)(int)visualizationMode;
-            var cl_wheighting_curve_mode = (ushort)(int)weightingCurveMode;
+            var cl_wheighting_curve_mode = (ushort)(byte)weightingCurveMode;
 
             IntPtr weighted_dB_ptr = Marshallers.Common.Alloc_emxArray_real32_T(new int[] { points.Length, 1 });
 
