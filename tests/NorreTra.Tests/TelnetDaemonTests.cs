@@ -31,6 +31,19 @@ namespace NorreTra.Tests
 
         public TelnetDaemonFixture()
         {
+            bool portTaken;
+            try
+            {
+                using (TelnetSession other = new TelnetSession())
+                    portTaken = true;
+            }
+            catch (SocketException)
+            {
+                portTaken = false;
+            }
+            if (portTaken)
+                throw new InvalidOperationException("Port 23 is already in use: stop the other telnet daemon first.");
+
             DaemonFolder = FindDaemonFolder();
 
             dataFolderExisted = Directory.Exists(DataFolder);
@@ -61,6 +74,7 @@ namespace NorreTra.Tests
                 for (int i = 0; i < 50 && Run("xdpyinfo", "-display :0") != 0; i++)
                     Thread.Sleep(100);
             }
+
 
             ProcessStartInfo start = new ProcessStartInfo("mono", "NorreTra.TelnetDaemon.exe")
             {

@@ -334,12 +334,12 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             {
                 this.Log().Debug($"{NorreTraUtils.GetCurrentMethodName()} - Entered");
 
-                // The stored database is renamed first; VirtualWallNotFound there still lets the
+                // The stored database is renamed first; NotFound there still lets the
                 // in-memory rename go ahead, so a wall with no database can be renamed. Any other
                 // database failure stops the rename and is returned.
                 NorreTraResult response = VirtualWallDatabase.RenameDatabase(oldName, newName);
                 if (response == NorreTraResult.Success ||
-                    response == NorreTraResult.VirtualWallNotFound)
+                    response == NorreTraResult.NotFound)
                 {
                     response = virtualWallManager.RenameVirtualWall(oldName, newName);
 
@@ -372,7 +372,7 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                 // manager; any other database failure is returned without touching the manager.
                 NorreTraResult response = VirtualWallDatabase.DeleteDatabase(virtualWallName);
                 if (response == NorreTraResult.Success ||
-                    response == NorreTraResult.VirtualWallNotFound)
+                    response == NorreTraResult.NotFound)
                 {
                     response = virtualWallManager.DeleteVirtualWall(virtualWallName);
                 }
