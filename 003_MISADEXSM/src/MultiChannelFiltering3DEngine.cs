@@ -247,7 +247,7 @@ namespace MISADEX.SM
             var resIndsArr = Common.emxArray_uint16_TtoUshortArray(resInds);
             for (int i = 0; i < totalAreasCount - audienceAvoidCount; i++)
             {
-                resIndsArr[i] = (ushort)areas[i].points.Length;
+                resIndsArr[i] = (ushort)areas[i].points.GetLength(0);
             }
 
             // Output buffers are sized from the filter count, the octave fraction, the sample rate
@@ -468,7 +468,7 @@ namespace MISADEX.SM
             var resIndsArr = Common.emxArray_uint16_TtoUshortArray(resInds);
             for (int i = 0; i < totalAreasCount - audienceAvoidCount; i++)
             {
-                resIndsArr[i] = (ushort)areas[i].points.Length;
+                resIndsArr[i] = (ushort)areas[i].points.GetLength(0);
             }
 
             IntPtr ptrMCF = MultiChannelFilterRealMarshallers.Alloc_MULTICHANNEL_FILTER(totalFiltersCount, (int)resolution2, sampleRate, tapsNumber);

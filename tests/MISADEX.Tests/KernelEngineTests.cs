@@ -270,5 +270,131 @@ namespace MISADEX.Tests
             Assert.True(ballasted.frontAngleOk);
             Assert.True(ballasted.weightOK);
         }
+
+        // Multichannel filtering: a column of 4 elements on two amplifier channels (top two, bottom two).
+        private static readonly LatitudeCluster Column = KernelKit.Cluster("col",
+            new[] { new[] { 0.0, 0, 10 }, new[] { 0.0, 0, 9.6 }, new[] { 0.0, 0, 9.2 }, new[] { 0.0, 0, 8.8 } }, 0);
+        private static readonly ushort[] Channels = { 1, 1, 2, 2 };
+
+        /// <summary>Distance of test point i from the column's top element.</summary>
+        private static double FromTop(double[,] p, int i) => Math.Sqrt(p[i, 0] * p[i, 0] + p[i, 1] * p[i, 1] + (p[i, 2] - 10) * (p[i, 2] - 10));
+
+        private static List<LatitudeSystem> TwoChannelSystem()
+        {
+            var system = KernelKit.System(1, 0);
+            system.Iext_set[0].filt_groups_N = 2;
+            return new List<LatitudeSystem> { system };
+        }
+
+        private static Tuple<MultiChannelFilterReal, PlotData> Sections(IntPtr csys, double intensity, double decayLaw) =>
+            MultiChannelFilteringSectionEngine.MultiChannelFiltering(TwoChannelSystem(), 1, 3, 20, 60, 101.325, Column, KernelKit.Mech(4, 2), csys,
+                true, 1, KernelKit.Venue(5, 25), 2, decayLaw, new short[] { 1, 1 }, 2, 1, KernelKit.Metrics(), new[] { 1.0, 2.0 }, 0.5, 3,
+                new double[0], new double[0], 3, 400, 0.5, 3, 2, FRTargetMode.AverageResponse, false, InputLevelMode.ClusterMax, 0,
+                WeightingCurveMode.ZWeighting, FiltersWeightingMode.KeepAsIs, SplTargetMode.DecayLaw, new MultiChannelTarget[0], new SignalShape[0],
+                Channels, DumpingMode.IntensityValue, intensity, 0, 0, 0, 0, 0, new ushort[] { 1 }, 48000, 64, 1, "test");
+
+        [Fact]
+        public void SectionFiltersFollowTheDecayLawAndTheGivenTargets()
+        {
+            IntPtr csys = CsysArray(1, out _);
+            var flat = Sections(csys, 0, 3);
+            var steep = Sections(csys, 1, 6);
+            var gentle = Sections(csys, 1, 3);
+
+            // floor 5..25 m every 2 m without the two points within 2 m of the main bar, plus the overshoot point; balcony 6 + 1
+            var plot = gentle.Item2;
+            Assert.Equal(new[] { 10, 7 }, plot.Areas.Select(a => a.testpoints_xyz.GetLength(0)));
+            Assert.Equal(19.9725 * Math.Pow(2, 1 / 3.0), plot.freqs[1], 6);
+            var floor = plot.Areas[0];
+            Assert.True(floor.SPL_neut[0] > floor.SPL_neut[8] + 6);
+            Assert.Equal(floor.SPL_targ_nom[0] - 3 * Math.Log(FromTop(floor.testpoints_xyz, 8) / FromTop(floor.testpoints_xyz, 0), 2), floor.SPL_targ_nom[8], 6);
+            Assert.All(flat.Item2.FRs_filters_dB.Cast<double>(), g => Assert.Equal(0, g, 9));
+            Assert.NotEqual(0, gentle.Item2.FRs_filters_dB[0, 0], 3);
+            Assert.NotEqual(gentle.Item2.FRs_filters_dB[1, 0], steep.Item2.FRs_filters_dB[1, 0], 3);
+            Assert.Equal(new[] { 2, 30 }, new[] { gentle.Item1.FRs.GetLength(0), gentle.Item1.FRs.GetLength(1) });
+            Assert.Equal(new[] { 2, 64 }, new[] { gentle.Item1.FIRs.GetLength(0), gentle.Item1.FIRs.GetLength(1) });
+            Assert.Equal(48000, gentle.Item1.sample_rate);
+            Assert.Equal(0, gentle.Item2.delays.Min(), 9);
+
+            Tuple<MultiChannelFilterReal, PlotData> Targets(double target) => MultiChannelFilteringSectionEngine.MultiChannelFilteringMultiSection(
+                TwoChannelSystem(), 1, 3, 20, 60, 101.325, Column, KernelKit.Mech(4, 2), csys, true, 1,
+                new[] { new AreaTestPointsSPL { points = new double[,] { { 0, 10, 0 }, { 0, 20, 0 }, { 0, 30, 0 } }, previousSPLs = new double[3],
+                    targetSPLs = new[] { target, target - 2, target - 4 }, isAudience = true } },
+                KernelKit.Metrics(), new double[0], new double[0], 3, 400, 0.5, FRTargetMode.AverageResponse, false, InputLevelMode.ClusterMax, 0,
+                WeightingCurveMode.ZWeighting, FiltersWeightingMode.KeepAsIs, new MultiChannelTarget[0], new SignalShape[0], Channels,
+                DumpingMode.IntensityValue, 1, 0, 0, new ushort[] { 1 }, 48000, 64, 1, 1, -20, 0, "test");
+            var loud = Targets(90);
+            var soft = Targets(80);
+            Assert.Equal(new[] { 90.0, 88, 86 }, loud.Item2.Areas[0].SPL_targ_nom);
+            Assert.Equal(20, loud.Item2.Areas[0].testpoints_xyz[1, 1]);
+            Assert.Equal(loud.Item2.FRs_filters_dB[0, 0] - 10, soft.Item2.FRs_filters_dB[0, 0], 6);
+        }
+
+        [Fact]
+        public void AutoShadeTurnsDownTheLowestElementsAndFirsScaleWithTheFilters()
+        {
+            IntPtr csys = CsysArray(1, out _);
+            Tuple<PlotDataAutoShadeV1, double[], int> Shade(double maxAtt) => MultiChannelFilteringSectionEngine.AutoShade(Column, 1, csys, Channels,
+                Air, 3, KernelKit.Venue(5, 25), 2, new short[] { 1, -1 }, KernelKit.Metrics(), 1, 6, 2, maxAtt, 2, new[] { 1.0, 1.0 }, 3,
+                MultiChannelFilteringSectionEngine.AutoShadeMode.SPLDeltaMatch);
+            var six = Shade(6);
+            var twelve = Shade(12);
+            Assert.Equal(new[] { 0.0, 0, -3, -6 }, six.Item2);
+            Assert.Equal(new[] { 0.0, 0, -6, -12 }, twelve.Item2);
+            Assert.Equal(0, six.Item3);
+            var plot = six.Item1;
+            Assert.Equal(11, plot.distances.Length);
+            Assert.Equal(5, plot.distances[0], 6);
+            Assert.Equal(plot.targ_SPLs[0] - 6, plot.targ_SPLs[10], 6);
+            Assert.True(twelve.Item1.SPLs_gains[0] < six.Item1.SPLs_gains[0]);
+            Assert.Equal(plot.neut_SPLs[0], Shade(0).Item1.SPLs_gains[0], 6);
+
+            var unit = new MultiChannelFilterReal { sys_type_inds = new ushort[] { 1 }, FRs = KernelKit.Flat(1, 30), delays = new double[] { 0 }, FIRs = new double[1, 32] };
+            var twice = new MultiChannelFilterReal { sys_type_inds = new ushort[] { 1 }, FRs = KernelKit.Flat(1, 30, 2), delays = new double[] { 0 }, FIRs = new double[1, 32] };
+            var fir1 = MultiChannelFilteringSectionEngine.FirGenerator(unit, 48000, 32, false);
+            var fir2 = MultiChannelFilteringSectionEngine.FirGenerator(twice, 48000, 32, false);
+            Assert.Equal(2 * fir1[0, 16], fir2[0, 16], 9);
+            Assert.NotEqual(0, fir1[0, 16]);
+            var plain = MultiChannelFilteringEngine.FirGenerator(new MultiChannelFilter { sys_type_inds = new ushort[] { 1 }, FRs = KernelKit.Flat(1, 30, 2),
+                delays = new double[] { 0.5 } }, 48000, 32, true);
+            var plainNoDelay = MultiChannelFilteringEngine.FirGenerator(new MultiChannelFilter { sys_type_inds = new ushort[] { 1 }, FRs = KernelKit.Flat(1, 30, 2),
+                delays = new double[] { 0.5 } }, 48000, 32, false);
+            Assert.Equal(fir2[0, 16], plainNoDelay[0, 16], 9);
+            Assert.NotEqual(plainNoDelay[0, 16], plain[0, 16], 6);
+        }
+
+        [Fact]
+        public void ThreeDimensionalFiltersAreDesignedOnTheGivenPoints()
+        {
+            IntPtr csys = CsysArray(1, out _);
+            var areas = new[]
+            {
+                new AreaTestPoints { points = new double[,] { { 0, 8, 0 }, { 0, 16, 0 }, { 0, 24, 0 }, { 0, 32, 0 } } },
+                new AreaTestPoints { points = new double[,] { { 0, 3, 0 }, { 0, 4, 0 } } },
+            };
+            var latitudeAreas = new List<LatitudeAudienceArea> { new LatitudeAudienceArea { idx = "a1", audienceMode = AudienceMode.Audience } };
+            var metrics = KernelKit.Metrics();
+            var avoid = new short[] { 1, -1 };
+            var lineArrays = MultiChannelFiltering3DEngine.MultiChannelFiltering3DLineArrays(TwoChannelSystem(), 1, 3, 20, 60, 101.325, Column,
+                KernelKit.Mech(4, 2), csys, true, 1, areas, 3, avoid, metrics, new double[0], new double[0], 3, 3, 2, FRTargetMode.AverageResponse,
+                false, InputLevelMode.ClusterMax, 0, WeightingCurveMode.ZWeighting, FiltersWeightingMode.KeepAsIs, SplTargetMode.DecayLaw,
+                new MultiChannelTarget[0], new SignalShape[0], DumpingMode.IntensityValue, 1, 0, 0, 0, 0, 0, new ushort[] { 1 }, 48000, 64, 0, false,
+                "test", latitudeAreas);
+            var matrix = MultiChannelFiltering3DEngine.MultiChannelFiltering3DMatrix(TwoChannelSystem(), 1, 3, 20, 60, 101.325, Column,
+                KernelKit.Mech(4, 2), csys, true, 1, areas, 3, avoid, metrics, new double[0], new double[0], 3, 3, 2, FRTargetMode.AverageResponse,
+                false, InputLevelMode.ClusterMax, 0, WeightingCurveMode.ZWeighting, FiltersWeightingMode.KeepAsIs, SplTargetMode.DecayLaw,
+                new MultiChannelTarget[0], new SignalShape[0], DumpingMode.IntensityValue, 1, 0, 0, 0, 0, 0, new ushort[] { 1 }, 48000, 64, 0, false,
+                "test", latitudeAreas);
+            var plot = matrix.Item2;
+            Assert.Single(plot.Areas);
+            Assert.Equal("a1", plot.Areas[0].idx);
+            Assert.Equal(new[] { 8.0, 16, 24, 32 }, Enumerable.Range(0, 4).Select(i => plot.Areas[0].testpoints_xyz[i, 1]));
+            Assert.Equal(plot.Areas[0].SPL_neut[0] - 3 * Math.Log(FromTop(plot.Areas[0].testpoints_xyz, 2) / FromTop(plot.Areas[0].testpoints_xyz, 0), 2),
+                plot.Areas[0].SPL_targ_nom[2], 6);
+            Assert.Equal(matrix.Item2.FRs_filters_dB[0, 0], 2 * lineArrays.Item2.FRs_filters_dB[0, 0], 6);
+            Assert.NotEqual(0, matrix.Item2.FRs_filters_dB[0, 0], 3);
+            Assert.True(plot.time_direct_problem >= 0 && plot.time_inverse_problem >= 0);
+            Assert.Equal(new[] { 2, 64 }, new[] { matrix.Item1.FIRs.GetLength(0), matrix.Item1.FIRs.GetLength(1) });
+        }
     }
 }
