@@ -40,7 +40,7 @@ namespace MISADEX.AE
                 // filter work starts.
                 _ = Session;
                 double[,] res = MultiChannelFilteringEngine.FirGenerator(data.filter, (uint)data.sampleRate,
-                    (uint)data.tapsNumber, data.includeDelay);
+                    (uint)data.tapsNumber, data.includeDelay, data.tukeyWinRation);
                 var response = new FirGeneratorResponseData();
                 response.firs = new FirFilter[res.GetLength(0)];
                 for (int i = 0; i < res.GetLength(0); i++)
