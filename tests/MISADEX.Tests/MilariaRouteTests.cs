@@ -117,6 +117,25 @@ namespace MISADEX.Tests
         }
     }
 
+    [Collection("milaria")]
+    public class OnDemandRouteTests
+    {
+        private readonly MilariaHost host;
+
+        public OnDemandRouteTests(RunningMilaria milaria) => host = milaria.Host;
+
+        [Fact]
+        public async Task ASystemIsLoadedWhenARouteNeedsItInModeD()
+        {
+            var session = await host.NewSession();
+            Assert.Equal("[]", await (await host.Send(HttpMethod.Get, "api/v1.1/acoustic-engines/systems-in-memory", session)).Content.ReadAsStringAsync());
+
+            var converted = await host.Send(HttpMethod.Post, "api/v1.1/multi-ballon/presets", session, "{\"element\":\"DA-8\",\"generalPresets\":[\"Standard\"],\"resolution\":24}");
+            Assert.Equal(HttpStatusCode.OK, converted.StatusCode);
+            Assert.Equal("[\"DA-8\"]", await (await host.Send(HttpMethod.Get, "api/v1.1/acoustic-engines/systems-in-memory", session)).Content.ReadAsStringAsync());
+        }
+    }
+
     public class MilariaStartupTests
     {
         [Fact]
