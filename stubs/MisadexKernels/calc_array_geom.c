@@ -18,7 +18,7 @@ void calc_array_geom_terminate(void) { geom_ready = 0; }
  * Y_Z_ang row e = [Y centre, Z centre, tilt (deg), Y top, Z top] (array_common.h). */
 void calc_array_geom_EP(ARRAY_GEOM *b_ARRAY_GEOM, void *bar, void *box, const MECH_ARRAY_SET *b_MECH_ARRAY_SET)
 {
-    static elgeo_t g[MAXEL];
+    elgeo_t *g = calloc(MAXEL, sizeof(elgeo_t));
     int n = array_geometry(b_MECH_ARRAY_SET, bar, box, g, MAXEL);
     int wr = emx_dim(b_ARRAY_GEOM->whos, 0), yr = emx_dim(b_ARRAY_GEOM->Y_Z_ang, 0);
     int intype = 0;
@@ -34,6 +34,7 @@ void calc_array_geom_EP(ARRAY_GEOM *b_ARRAY_GEOM, void *bar, void *box, const ME
             for (int k = 0; k < 5; k++) D(b_ARRAY_GEOM->Y_Z_ang)[e + yr * k] = v[k];
         }
     }
+    free(g);
 }
 
 /* Copies the name into the cluster when both have the same length. */
@@ -185,7 +186,7 @@ static int csect_points(const void *csect, double (*pts)[3], int max)
  * rows are [x, y, z, section number]. */
 void calc_targ_points(const void *b_C_SECT, double stretch_fact, void *targ_points)
 {
-    static double pts[MAXEL][3];
+    double (*pts)[3] = calloc(MAXEL, sizeof(double[3]));
     int np = csect_points(b_C_SECT, pts, MAXEL);
     int N = emx_dim(targ_points, 0), cols = emx_dim(targ_points, 1);
     double L = 0;
@@ -211,6 +212,7 @@ void calc_targ_points(const void *b_C_SECT, double stretch_fact, void *targ_poin
         for (int k = 0; k < 3 && k < cols; k++) D(targ_points)[t + N * k] = q[k];
         if (cols >= 4) D(targ_points)[t + N * 3] = sect;
     }
+    free(pts);
 }
 
 /* Splay that aims each element of the splayed range at its target point, the top element at
@@ -223,10 +225,10 @@ void calc_targ_points(const void *b_C_SECT, double stretch_fact, void *targ_poin
 static void do_autosplay(MECH_ARRAY_SET *m, void *splay_fine_steps, void *box2venue, double *z_off, uint8_T main_bar_meth,
                          double main_bar_step, const void *targ, const uint16_T *range, const void *bar, const void *box)
 {
-    static elgeo_t g[MAXEL];
+    elgeo_t *g = calloc(MAXEL, sizeof(elgeo_t));
     int N = emx_dim(targ, 0), first = range && range[0] ? range[0] - 1 : 0;
     int n = array_geometry(m, bar, box, g, MAXEL);
-    if (N <= 0 || n <= 0) { if (z_off) *z_off = 0; return; }
+    if (N <= 0 || n <= 0) { if (z_off) *z_off = 0; free(g); return; }
     double t0[3];
     pt_get(targ, N - 1, t0);
     if (main_bar_meth) {
@@ -257,6 +259,7 @@ static void do_autosplay(MECH_ARRAY_SET *m, void *splay_fine_steps, void *box2ve
         }
     }
     if (z_off) *z_off = t0[2] - g[first].zc;
+    free(g);
 }
 void autosplay(MECH_ARRAY_SET *b_MECH_ARRAY_SET, void *splay_fine_steps, void *box2venue_ang_dist, double *Z_1stpoint_offset,
                uint8_T main_bar_meth, double main_bar_step, void *targ_points, const uint16_T *sys_type_range, void *bar, void *box)
@@ -439,10 +442,11 @@ void autosplay_acou_z_wrap_2023(MECH_ARRAY_SET *b_MECH_ARRAY_SET, const ELEC_ARR
     double zoff;
     do_autosplay(b_MECH_ARRAY_SET, NULL, NULL, &zoff, main_bar_meth, 1.0, targ_points, sys_type_range, bar, box);
     if (height_YN) {
-        static elgeo_t g[MAXEL];
+        elgeo_t *g = calloc(MAXEL, sizeof(elgeo_t));
         int n = array_geometry(b_MECH_ARRAY_SET, bar, box, g, MAXEL);
         if (n > 0 && g[0].zt > max_top_height) b_MECH_ARRAY_SET->main_bar_coord[1] -= g[0].zt - max_top_height;
         if (n > 0 && g[n - 1].zc < min_bottom_height) b_MECH_ARRAY_SET->main_bar_coord[1] += min_bottom_height - g[n - 1].zc;
+        free(g);
     }
     front_points(b_AREAS_SEGM, points_res, first_dist, ref, testpoints, MAXEL);
     acoustic_points(CLU, b_AMBIENT_PARAM, oct_fract, testpoints, SPLs, norm_FRs);

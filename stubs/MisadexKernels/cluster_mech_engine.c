@@ -60,7 +60,7 @@ static double rig_common(MECH_ARRAY_SET *m, int front, int rear, int16_T *PB_OK_
                          double motor_width, uint16_T pin_load_mode, void *box, void *bar)
 {
     if (!mech_ready) mech_wrap_auto_initialize();
-    static elgeo_t g[MAXEL];
+    elgeo_t *g = calloc(MAXEL, sizeof(elgeo_t));
     cog_t c = array_cog(m, bar, box, g);
     const BAR *br = bar_at(bar, emx_n(m->bar_inds) ? U16(m->bar_inds)[0] : 1);
     int hr = emx_dim(holes_YZ, 0), nh = br ? br->holes_N : 0;
@@ -119,6 +119,7 @@ static double rig_common(MECH_ARRAY_SET *m, int front, int rear, int16_T *PB_OK_
             }
         }
     }
+    free(g);
     return tilt;
 }
 
@@ -132,7 +133,7 @@ void mech_wrap_auto(MECH_ARRAY_SET *b_MECH_ARRAY_SET, int16_T *PB_OK_PF, uint16_
                     uint16_T pin_load_mode, void *box, void *bar)
 {
     if (!mech_ready) mech_wrap_auto_initialize();
-    static elgeo_t g[MAXEL];
+    elgeo_t *g = calloc(MAXEL, sizeof(elgeo_t));
     cog_t c = array_cog(b_MECH_ARRAY_SET, bar, box, g);
     const BAR *br = bar_at(bar, emx_n(b_MECH_ARRAY_SET->bar_inds) ? U16(b_MECH_ARRAY_SET->bar_inds)[0] : 1);
     int nh = br ? br->holes_N : 0, best = 0;
@@ -143,6 +144,7 @@ void mech_wrap_auto(MECH_ARRAY_SET *b_MECH_ARRAY_SET, int16_T *PB_OK_PF, uint16_
         if (fabs(y - c.cy) < fabs(by - c.cy)) best = h;
     }
     int rear = (rig_type == 2 && nh > 1) ? (best + 1 < nh ? best + 1 : best - 1) : -1;
+    free(g);
     *front_hole_ind = (uint16_T)(nh ? best + 1 : 0);
     *rear_hole_ind = (uint16_T)(rear >= 0 ? rear + 1 : 0);
     double tilt = rig_common(b_MECH_ARRAY_SET, best, rear, PB_OK_PF, rig_points_dist, PTG_F_mag, PTG_F_ang, PB_top_YZ, PB_bot_YZ,
@@ -182,7 +184,7 @@ double mech_wrap_fixed(MECH_ARRAY_SET *b_MECH_ARRAY_SET, int16_T *PB_OK_PF, uint
 void calc_ballast_weight(double *min_ballast_weight, double *max_ballast_weight, uint8_T *ballast_OK, const MECH_ARRAY_SET *b_MECH_ARRAY_SET,
                          double stability_angle_limit, void *box, void *bar)
 {
-    static elgeo_t g[MAXEL];
+    elgeo_t *g = calloc(MAXEL, sizeof(elgeo_t));
     cog_t c = array_cog(b_MECH_ARRAY_SET, bar, box, g);
     const BAR *br = bar_at(bar, emx_n(b_MECH_ARRAY_SET->bar_inds) ? U16(b_MECH_ARRAY_SET->bar_inds)[0] : 1);
     double y0 = b_MECH_ARRAY_SET->main_bar_coord[0], z0 = b_MECH_ARRAY_SET->main_bar_coord[1];
@@ -193,6 +195,7 @@ void calc_ballast_weight(double *min_ballast_weight, double *max_ballast_weight,
     *min_ballast_weight = need;
     *max_ballast_weight = br ? br->ballast_max_weight : 0;
     *ballast_OK = (uint8_T)(br && br->ballast_YN && need <= *max_ballast_weight);
+    free(g);
 }
 
 /* Stability of the ground stack with the ballast given (lying at the bar's level, at
@@ -202,7 +205,7 @@ void calc_ballast_weight(double *min_ballast_weight, double *max_ballast_weight,
 void calc_stability_angles(uint8_T *front_angle_OK, uint8_T *rear_angle_OK, double *tot_weight, uint8_T *weight_OK,
                            const MECH_ARRAY_SET *b_MECH_ARRAY_SET, double ballast_weight, double stability_angle_limit, void *box, void *bar)
 {
-    static elgeo_t g[MAXEL];
+    elgeo_t *g = calloc(MAXEL, sizeof(elgeo_t));
     cog_t c = array_cog(b_MECH_ARRAY_SET, bar, box, g);
     const BAR *br = bar_at(bar, emx_n(b_MECH_ARRAY_SET->bar_inds) ? U16(b_MECH_ARRAY_SET->bar_inds)[0] : 1);
     double y0 = b_MECH_ARRAY_SET->main_bar_coord[0], z0 = b_MECH_ARRAY_SET->main_bar_coord[1];
@@ -218,4 +221,5 @@ void calc_stability_angles(uint8_T *front_angle_OK, uint8_T *rear_angle_OK, doub
     double cap = 0, elems = c.mass - (br ? br->weight + br->rig_added_weight : 0);
     for (int i = 0; br && i < emx_n(br->payload_values); i++) if (D(br->payload_values)[i] > cap) cap = D(br->payload_values)[i];
     *weight_OK = (uint8_T)(cap <= 0 || elems <= cap);
+    free(g);
 }
