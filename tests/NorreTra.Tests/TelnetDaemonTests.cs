@@ -26,6 +26,7 @@ namespace NorreTra.Tests
         private readonly Process xvfb;
         private readonly string fakeBin = Path.Combine(Path.GetTempPath(), "norretra-bin-" + Guid.NewGuid().ToString("N"));
         private readonly bool dataFolderExisted;
+        private readonly bool dataParentExisted;
         private readonly HashSet<string> dataEntries = new HashSet<string>();
         private readonly Dictionary<string, byte[]> savedFiles = new Dictionary<string, byte[]>();
 
@@ -46,6 +47,7 @@ namespace NorreTra.Tests
 
             DaemonFolder = FindDaemonFolder();
 
+            dataParentExisted = Directory.Exists(Path.GetDirectoryName(DataFolder));
             dataFolderExisted = Directory.Exists(DataFolder);
             if (dataFolderExisted)
             {
@@ -147,6 +149,8 @@ namespace NorreTra.Tests
             {
                 if (Directory.Exists(DataFolder))
                     Directory.Delete(DataFolder, true);
+                if (!dataParentExisted && Directory.Exists(Path.GetDirectoryName(DataFolder)))
+                    Directory.Delete(Path.GetDirectoryName(DataFolder), true);
             }
             else
             {
