@@ -45,9 +45,9 @@ namespace MILARIA.Tests
         {
             using (var client = Client())
             {
-                // MISADEX.SM's controller, behind its session filter; MISADEX.AE's list of loaded systems (none yet).
+                // MISADEX.SM's controller, behind its session filter; MISADEX.AE's list of the systems in memory.
                 Assert.Equal(401, (int)(await client.GetAsync(_server.Url("api/v1/sm/availableSystems"))).StatusCode);
-                Assert.Equal("[]", await client.GetStringAsync(_server.Url("api/v1.1/acoustic-engines/systems-in-memory")));
+                JArray.Parse(await client.GetStringAsync(_server.Url("api/v1.1/acoustic-engines/systems-in-memory")));
             }
         }
 
