@@ -1,0 +1,296 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace MISADEX.Tests
+{
+    /// <summary>
+    /// The acoustic-engine, line-array, subwoofer and multi-balloon routes of MISADEX.AE, called on
+    /// the running MILARIA under a session on the shipped pack: two bodies give two answers, and a
+    /// body the controller refuses gets its own error answer.
+    /// </summary>
+    [Collection("milaria")]
+    public class AcousticEngineRoutesTests
+    {
+        private const string AE = "api/v1.1/acoustic-engines/";
+        private readonly MilariaHost host;
+
+        public AcousticEngineRoutesTests(RunningMilaria milaria) => host = milaria.Host;
+
+        private static JObject J(object o) => JObject.FromObject(o);
+
+        private static object Settings(int resolution) => new
+        {
+            ambientSettings = new { temperature = 20, humidity = 50, pressure = 101.325 },
+            airAbsorption = false, transitionFrequency = 400, transitionWidth = 0.5, visualizationBand = new[] { 707, 1414 }, resolution
+        };
+
+        private static JObject Cluster(string id, double z, params double[] splays)
+        {
+            var elements = new List<object> { new { model = "DA-BAR", allowedSplay = new[] { 0.0 }, splayAngle = 0.0 } };
+            elements.AddRange(splays.Select(s => (object)new
+            {
+                model = "DA-12", splayAngle = s, allowedSplay = new[] { 0.0, 1, 2, 3, 5, 7, 10 }, generalPreset = "Standard", inputPreset = "Flat",
+                channelInd = 1, mcfSectionInd = 1, role = "VLASource"
+            }));
+            return J(new { clusterId = id, mode = "Flown", mainBarCoordinate = new[] { 0, 0, z, 0, 0, 0 }, inputGain = 0, inputDelay = 0, lineArrayElements = elements });
+        }
+
+        private static JArray Points(params double[][] p) => JArray.FromObject(p.Select((q, i) => new { x = q[0], y = q[1], z = q[2], idx = i }));
+
+        private static readonly JObject C1 = Cluster("Main", 8, 0, 3, 5), C2 = Cluster("Main", 10, 0, 2, 7, 7);
+        private static readonly JArray P1 = Points(new[] { 0.0, 5, 0 }, new[] { 2.0, 10, 0 }, new[] { -3.0, 20, 0 }), P2 = Points(new[] { 1.0, 8, 1 }, new[] { 0.0, 30, 0 });
+        private static readonly object Shape = new[] { 63, 250, 1000, 4000, 8000 }.Select(f => new { frequency = f, dB = f > 2000 ? -3 : 0 });
+        private static readonly object Metrics = new { average_percentiles = true, perc_ref = 50, pondFR_YN = true, pondSPL_YN = true, SPL_calc_band = new[] { 125, 4000 }, FR_check_band = new[] { 125, 8000 }, env_width = 3 };
+
+        /// <summary>A map or response request on one cluster; matrix = the cluster as the one element of matrix "M1".</summary>
+        private static JObject Map(JObject cluster, JArray points, bool matrix = false, int resolution = 24)
+        {
+            var b = J(new
+            {
+                acousticSettings = Settings(resolution), subs = new object[0], pointSources = new object[0], signalShape = Shape, inputLevelMode = 0, inputLevel = 0,
+                visualizationLevelMode = 0, weightingDatas = new object[0], excluded = new string[0], weightingCurveMode = 1, weightingMode = 1,
+                compensationMode = 3, compensationDelay = 0, sampleRate = 48000, impulseSize = 256, points,
+                surfaces = new[] { new { idx = "floor", points } }
+            });
+            if (matrix)
+            {
+                b["matrixes"] = JArray.FromObject(new[] { new { matrixId = "M1", matrixElements = new[] { cluster } } });
+                b["clusters"] = new JArray();
+            }
+            else
+                b["clusters"] = new JArray(cluster);
+            b["clustersFiltersMapping"] = new JObject { [matrix ? "M1" : (string)cluster["clusterId"]] = 0 };
+            return b;
+        }
+
+        private static JObject Segment(double y0, double y1, double z = 0) => J(new { idx = "s", points = Points(new[] { 0, y0, z }, new[] { 0, y1, z }) });
+
+        private static JObject Mcf(JObject cluster, params JObject[] segments) => J(new
+        {
+            maxOptHighFrequency = 8000, maxOptHighFrequencyWidth = 1, intensity = 1, inputLevelMode = 0, inputLevel = 0, splTargetMode = 1,
+            targetFunction = new[] { new { frequency = 100, dB = 0 }, new { frequency = 10000, dB = -3 } }, signalShape = Shape, weightingCurveMode = 0,
+            filtersWeightingMode = 1, cluster, sections = segments.Select((s, i) => new { idx = "a" + i, segments = new[] { s }, audienceMode = 1 }),
+            pointResolution = 1.0, ambientSettings = new { temperature = 20, humidity = 50, pressure = 101.325 }, resolution = 24, metricSet = Metrics,
+            visualizationSmoothing = 3, decayLaw = 3, autodelayStepsNumber = 2, dumpingFrequencies = new[] { 100, 1000 }, dumpingValues = new[] { 0, 0 },
+            dumpingMode = 1, gradientStepsNumber = 2, transitionFrequency = 400, transitionWidth = 0.5, firstDistance = 2, overshoot = 1,
+            stretchFactorRange = new[] { 1, 1 }, splFrSlider = 0.5, distanceDifferenceThreshold = 3, heightDifferenceThreshold = 2, targetMode = 1,
+            requestedMcfSections = new[] { 1 }, sampleRate = 48000, tapsNumber = 64, includeDelays = true, audienceWeight = 0.5
+        });
+
+        /// <summary>The 3-D and multi-section filtering requests: test-point areas instead of sections.</summary>
+        private static JObject Mcf3D(JObject cluster, bool matrix, params JArray[] areas)
+        {
+            var b = Mcf(cluster);
+            b["areas"] = JArray.FromObject(areas.Select((a, i) => new { idx = "ar" + i, testpoints = a, audienceMode = 1, isAudience = true,
+                previousSPLs = a.Select(p => 100.0), targetSPLs = a.Select(p => 97.0) }));
+            if (matrix)
+                b["matrix"] = J(new { matrixId = "M1", matrixElements = new[] { cluster } });
+            return b;
+        }
+
+        private static JObject Autosplay(JObject cluster, params JObject[] segments) => J(new
+        {
+            cluster, sections = segments.Select((s, i) => new { idx = "sec" + i, segments = new[] { s } }),
+            areas = segments.Select((s, i) => new { idx = "area" + i, sections = new[] { new { idx = "sec", segments = new[] { s } } }, priority = 1, areas_target_SPL = 100 }),
+            pointResolution = 1.0, metricSet = Metrics, stretchFactorRange = new[] { 1, 1.2 }, stretch_factor_steps_N = 2, SPL_FR_slider = 0.5, maxTopHeight = 20,
+            minBottomHeight = 2, heightYN = false, box2venueAngThres = 5, optimizationStepNum = 2, targetSplDelta = 3, mode = 1,
+            autosplaySettings = new { overshoot = 1, firstDistance = 2, sysTypesToSkip = 0, mainFrameMeth = false },
+            acousticSettings = Settings(24), autosplayEnvironmentSettings = new { distanceDifferenceThreshold = 3, heightDifferenceThreshold = 2, mainFrameStep = 0.1 }
+        });
+
+        private static JObject Shade(JObject cluster, params JObject[] segments)
+        {
+            var b = Mcf(cluster, segments);
+            b.Merge(J(new { acousticSettings = Settings(24), targetSplDelta = 3, separationDistance = 1, maxAttenuation = 6, maxAttenuationElementNum = 2,
+                attenuationRange = new[] { 0, 6 }, exponentStepNumber = 3, mode = 1 }));
+            return b;
+        }
+
+        private static JObject Optimisation(JObject cluster, double near, double far) => J(new
+        {
+            points = new[] { near, (near + far) / 2, far }.Select(y => new { x = 0, y, z = 0, avoid = false }),
+            decayData = new[] { new { decay = 0.0, distance = near }, new { decay = -3.0, distance = far } }, cluster, pointResolution = 1.0, metricSet = Metrics,
+            autosplaySettings = new { overshoot = 1, firstDistance = 2, sysTypesToSkip = 0, mainFrameMeth = false }, stretchFactorRange = new[] { 1, 1.2 },
+            optimizationSteps1 = 2, optimizationSteps2 = 2, optimizationSteps3 = 2, optimizeGain = false, angleOptimizationSteps = 2, acousticSettings = Settings(24),
+            optimizationTargetMode = new[] { 1, 1, 0.5 }, keepTopAngle = false, displayFrequencyResponse = false, inputLevel = 0, inputLevelMode = 0, signalShape = Shape,
+            startPointDZ = new { D = near, Z = 0 }, endPointDZ = new { D = far, Z = 0 }
+        });
+
+        private static JObject With(JObject body, string key, JToken value)
+        {
+            var b = (JObject)body.DeepClone();
+            b[key] = value;
+            return b;
+        }
+
+        private async Task<(HttpStatusCode, string)> Call(string session, HttpMethod method, string path, JToken body = null)
+        {
+            var response = await host.Send(method, path, session, body?.ToString());
+            return (response.StatusCode, await response.Content.ReadAsStringAsync());
+        }
+
+        /// <summary>Two bodies answer 200 with two answers; the refused body gets the controller's status and answer.</summary>
+        private async Task TwoAnswersAndARefusal(string session, HttpMethod method, string path, JToken first, JToken second, JToken refused, HttpStatusCode refusal, string refusalText = null)
+        {
+            var a = await Call(session, method, path, first);
+            var b = await Call(session, method, path, second);
+            Assert.True(a.Item1 == HttpStatusCode.OK, path + " " + a.Item1 + "\n" + host.Output.Substring(Math.Max(0, host.Output.Length - 3000)));
+            Assert.True(b.Item1 == HttpStatusCode.OK, path + " (second) " + b.Item1);
+            Assert.NotEqual(a.Item2, b.Item2);
+            var r = await Call(session, method, path, refused);
+            Assert.True(r.Item1 == refusal, path + " refused: " + r.Item1 + " " + r.Item2);
+            if (refusalText != null)
+                Assert.Contains(refusalText, r.Item2);
+        }
+
+        [Fact]
+        public async Task AcousticEngineRoutesAnswerFromTheirBodies()
+        {
+            var s = await host.NewSession();
+            var put = HttpMethod.Put;
+            var noClusters = J(new { points = P1, signalShape = Shape });
+            foreach (var matrix in new[] { false, true })
+            {
+                var m = matrix ? "-matrix" : "";
+                await TwoAnswersAndARefusal(s, put, AE + "calcclustermap" + m + "/t", Map(C1, P1, matrix), Map(C2, P2, matrix), J(new { surfaces = new object[0] }), HttpStatusCode.NoContent);
+                await TwoAnswersAndARefusal(s, put, AE + "spl" + m + "/t", Map(C1, P1, matrix), Map(C2, P2, matrix), J(new { surfaces = (object)null }), HttpStatusCode.InternalServerError);
+                foreach (var route in new[] { "frequency-response", "mic-response", "scaling-signal" })
+                    await TwoAnswersAndARefusal(s, put, AE + route + m, Map(C1, P1, matrix), Map(C2, P2, matrix), noClusters, HttpStatusCode.NotAcceptable, "clusters not found");
+            }
+            // A map at a resolution no cluster was built at before: the matrix map builds its clusters at it too.
+            Assert.Equal(HttpStatusCode.OK, (await Call(s, put, AE + "calcclustermap-matrix/t", Map(C1, P1, true, 12))).Item1);
+
+            foreach (var route in new[] { "multi/quickmap", "acoustic-quickmap", "acoustic-map?refineTag=t" })
+                await TwoAnswersAndARefusal(s, put, AE + route, Map(C1, P1, route == "acoustic-quickmap"), Map(C2, P2), noClusters, HttpStatusCode.NotFound, "Selected Cluster does not exist");
+            // The weighted levels are keyed by the curves' names; A-weighting lowers the level.
+            var quick = JArray.Parse((await Call(s, put, AE + "acoustic-quickmap", Map(C1, P1))).Item2);
+            Assert.True((double)quick[0]["weightedSPL"]["A"] < (double)quick[0]["weightedSPL"]["Z"]);
+
+            JObject Fir(int channels, double gain, double tukey) => J(new
+            {
+                sampleRate = 48000, tapsNumber = 32, includeDelay = true, tukeyWinRation = tukey, filter = new
+                {
+                    sys_type_inds = Enumerable.Range(1, channels),
+                    FRs = Enumerable.Range(0, channels).Select(c => Enumerable.Range(0, 8).Select(k => new { re = gain + c, im = 0.05 * k })),
+                    delays = Enumerable.Range(0, channels).Select(c => 0.001 * c)
+                }
+            });
+            await TwoAnswersAndARefusal(s, put, AE + "fir-generator", Fir(2, 1, 8), Fir(2, 1, 2), J(new { sampleRate = 48000, tapsNumber = 16 }), HttpStatusCode.InternalServerError);
+
+            var side = Cluster("Side", 6, 0, 2);
+            JObject Align(bool matrix, JObject current, params double[] point) => matrix
+                ? J(new { pointXYZ = point, refMatrix = new { matrixId = "R", matrixElements = new[] { C1 } }, currMatrix = new { matrixId = "C", matrixElements = new[] { current } }, acousticSettings = Settings(24) })
+                : J(new { pointXYZ = point, refCluster = C1, currCluster = current, acousticSettings = Settings(24) });
+            foreach (var matrix in new[] { false, true })
+                await TwoAnswersAndARefusal(s, put, AE + (matrix ? "calc-align-delay-matrix" : "calc-align-delay"), Align(matrix, side, 0, 15, 1.2), Align(matrix, C2, 4, 25, 1.2),
+                    Align(matrix, side, 0, 15), HttpStatusCode.NotAcceptable);
+
+            await TwoAnswersAndARefusal(s, put, AE + "multichannel-filtering", Mcf(C1, Segment(5, 25)), Mcf(C2, Segment(3, 15), Segment(15, 40, 2)),
+                With(Mcf(C1, Segment(5, 25)), "overshoot", 11), HttpStatusCode.Forbidden, "Overshoot out of range");
+            JArray A1 = Points(new[] { 0.0, 8, 0 }, new[] { 0.0, 14, 0 }), A2 = Points(new[] { 0.0, 5, 0 }, new[] { 1.0, 12, 0 }, new[] { 0.0, 30, 3 });
+            await TwoAnswersAndARefusal(s, put, AE + "multichannel-filtering-3d-line-arrays", Mcf3D(C1, false, A1), Mcf3D(C2, false, A1, A2),
+                With(Mcf3D(C1, false, A1), "requestedMcfSections", new JArray(7)), HttpStatusCode.BadRequest, "not coherent");
+            await TwoAnswersAndARefusal(s, put, AE + "multichannel-filtering-3d-matrix", Mcf3D(C1, true, A1), Mcf3D(C2, true, A1, A2),
+                Mcf3D(C1, true, new JArray()), HttpStatusCode.BadRequest, "requires test points");
+            await TwoAnswersAndARefusal(s, put, AE + "multichannel-filtering-multi-section", Mcf3D(C1, false, A1), Mcf3D(C2, false, A2),
+                Mcf3D(C1, false, new JArray()), HttpStatusCode.BadRequest, "requires test points");
+
+            await TwoAnswersAndARefusal(s, put, AE + "acoustic-autosplay2020", Autosplay(C1, Segment(5, 25)), Autosplay(C2, Segment(3, 15), Segment(15, 40, 2)),
+                With(Autosplay(C1, Segment(5, 25)), "acousticSettings", null), HttpStatusCode.BadRequest, "Missing acoustic settings");
+            await TwoAnswersAndARefusal(s, put, AE + "auto-shade", Shade(C1, Segment(5, 25)), Shade(C2, Segment(3, 15), Segment(15, 40, 2)),
+                With(Shade(C1, Segment(5, 25)), "acousticSettings", null), HttpStatusCode.BadRequest, "Missing acoustic settings");
+            Assert.Equal(HttpStatusCode.BadRequest, (await Call(s, put, AE + "acoustic-autosplay2025", With(Optimisation(C1, 5, 25), "autosplaySettings", null))).Item1);
+
+            Assert.Contains("DA-12", JArray.Parse((await Call(s, HttpMethod.Get, AE + "systems-in-memory")).Item2).Select(x => (string)x));
+            Assert.Equal(new[] { "DA-12", "DA-12x2", "DA-8", "DA-BAR" }, JArray.Parse((await Call(s, HttpMethod.Get, AE + "systems-in-database")).Item2).Select(x => (string)x));
+            Assert.Equal(HttpStatusCode.Unauthorized, (await Call(null, put, AE + "frequency-response", Map(C1, P1))).Item1);
+        }
+
+        [Fact]
+        public async Task LineArrayRoutesKeepTheClustersTheyBuild()
+        {
+            var s = await host.NewSession();
+            const string LA = "api/v1/line-array/";
+            var a = await Call(s, HttpMethod.Post, LA + "A", C1);
+            var b = await Call(s, HttpMethod.Post, LA + "B", C2);
+            Assert.Equal(HttpStatusCode.OK, a.Item1);
+            Assert.Equal(HttpStatusCode.OK, b.Item1);
+            Assert.Equal(3, JObject.Parse(a.Item2)["sys_pos"].Count());
+            Assert.Equal(4, JObject.Parse(b.Item2)["sys_pos"].Count());
+            Assert.Equal(HttpStatusCode.Forbidden, (await Call(s, HttpMethod.Post, LA + "A", C2)).Item1);
+            Assert.Equal(HttpStatusCode.NotAcceptable, (await Call(s, HttpMethod.Put, LA + "Z", C2)).Item1);
+
+            Assert.Equal(HttpStatusCode.OK, (await Call(s, HttpMethod.Put, LA + "A", C2)).Item1);
+            Assert.Equal(10, (double)JObject.Parse((await Call(s, HttpMethod.Get, LA + "A")).Item2)["mainBarCoordinate"][2]);
+            Assert.Equal(new[] { "A", "B" }, JObject.Parse((await Call(s, HttpMethod.Get, LA)).Item2).Properties().Select(p => p.Name).OrderBy(n => n));
+            Assert.Equal(HttpStatusCode.OK, (await Call(s, HttpMethod.Delete, LA + "B")).Item1);
+            Assert.Equal(HttpStatusCode.NotFound, (await Call(s, HttpMethod.Get, LA + "B")).Item1);
+            Assert.Equal(HttpStatusCode.OK, (await Call(s, HttpMethod.Delete, LA)).Item1);
+            Assert.Equal("{}", (await Call(s, HttpMethod.Get, LA)).Item2);
+        }
+
+        private static JObject Subwoofers(string name, int stacks, int units, double spacing)
+        {
+            object Stack() => new { units_N = units, sub_ind = Enumerable.Repeat(2, units), horiz_pack = false, hor_spacing = 0.0, reversed = new bool[units], Gpreset_inds = Enumerable.Repeat(1, units), calc_G_D = 0 };
+            object Elec() => new { Gpreset_inds = Enumerable.Repeat(1, units), Ipreset_inds = Enumerable.Repeat(1, units), units_gains_dB = new double[units], units_delays = new double[units], units_pol_inv = new bool[units] };
+            return J(new
+            {
+                MechSet = new
+                {
+                    name, center_coord = new[] { 0, 2, 0, 0 }, symmetry = false, confs_N = 1, param_phys_arc = false, param_elec_arc = false, phys_arc_ang = 0, elec_arc_ang = 0,
+                    elec_arc_mode = 0, basic_spacing = spacing, spacing_adjust = new double[stacks], orientation_mode = 0,
+                    mech_subwconf_set = new[] { new { type = 1, stacks_N = stacks, dist1 = Enumerable.Repeat(spacing, stacks), dist2 = 0, ang1 = 0, ang2 = 0, reversed = new bool[stacks],
+                        mech_subwstack_set1 = Stack(), mech_subwstack_set2 = Stack() } }
+                },
+                ElSet = new
+                {
+                    inp_gain_dB = 0, inp_delay = 0, inp_filter_ind = 0, confs_gains_dB = new[] { 0.0 }, confs_delays = new[] { 0.0 }, multi_filter_ind = 0,
+                    elec_subwconf_set = new[] { new { stacks_gains_dB = new double[stacks], stacks_delays = new double[stacks], stacks_polinv = new bool[stacks], multi_filter_ind = 0,
+                        elec_subwstack_set1 = Elec(), elec_subwstack_set2 = Elec(), ampli_channels = Enumerable.Repeat(1, stacks), ampli_gains_dB = new double[stacks] } }
+                },
+                XYAng = Enumerable.Repeat(new[] { 0, 0, 0 }, stacks * units)
+            });
+        }
+
+        [Fact]
+        public async Task SubwooferRoutesBuildTheArraysTheyAreGiven()
+        {
+            var s = await host.NewSession();
+            const string SW = "api/v1/subw/";
+            JObject w1 = Subwoofers("SubA", 2, 1, 1.2), w2 = Subwoofers("SubB", 4, 2, 0.8);
+            await TwoAnswersAndARefusal(s, HttpMethod.Put, SW + "calcGeometries", w1, w2, J(new { MechSet = (object)null }), HttpStatusCode.InternalServerError);
+
+            var a = await Call(s, HttpMethod.Post, SW + "S1", w1);
+            Assert.Equal(HttpStatusCode.OK, a.Item1);
+            Assert.Equal(2, JObject.Parse(a.Item2)["sys_pos"].Count());
+            Assert.Equal(HttpStatusCode.Forbidden, (await Call(s, HttpMethod.Post, SW + "S1", w2)).Item1);
+            Assert.Equal(HttpStatusCode.NotAcceptable, (await Call(s, HttpMethod.Put, SW + "Q", w2)).Item1);
+            Assert.Equal(HttpStatusCode.OK, (await Call(s, HttpMethod.Put, SW + "S1", w2)).Item1);
+            Assert.Equal(8, JObject.Parse((await Call(s, HttpMethod.Get, SW + "S1")).Item2)["sys_pos"].Count());
+            Assert.Equal(HttpStatusCode.OK, (await Call(s, HttpMethod.Delete, SW + "S1")).Item1);
+            Assert.Equal(HttpStatusCode.NotFound, (await Call(s, HttpMethod.Get, SW + "S1")).Item1);
+            Assert.Equal("{}", (await Call(s, HttpMethod.Get, SW)).Item2);
+        }
+
+        [Fact]
+        public async Task MultiBalloonPresetsFollowTheConversions()
+        {
+            var s = await host.NewSession();
+            const string BP = "api/v1.1/multi-ballon/presets";
+            JObject Presets(string element, params string[] presets) => J(new { element, generalPresets = presets, resolution = 24 });
+            await TwoAnswersAndARefusal(s, HttpMethod.Post, BP, Presets("DA-8", "Standard"), Presets("DA-8"), Presets("DA-12", null), HttpStatusCode.InternalServerError);
+            Assert.Equal("[]", (await Call(s, HttpMethod.Get, BP + "?element=DA-8")).Item2);
+            Assert.Equal("[\"Standard\"]", (await Call(s, HttpMethod.Put, BP, Presets("DA-8", "Standard"))).Item2);
+            Assert.Equal("[\"Standard\"]", (await Call(s, HttpMethod.Get, BP + "?element=DA-8")).Item2);
+            Assert.Equal("[]", (await Call(s, HttpMethod.Delete, BP, Presets("DA-8", "Standard"))).Item2);
+            Assert.Equal("[]", (await Call(s, HttpMethod.Get, BP + "?element=DA-8")).Item2);
+            Assert.Equal(HttpStatusCode.InternalServerError, (await Call(s, HttpMethod.Get, BP + "?element=NOPE")).Item1);
+        }
+    }
+}
