@@ -12,7 +12,7 @@ namespace NorreTra.Remoting
     /// <summary>
     /// The Externally exposed API for use by customer applications.
     /// </summary>
-    public class VwRemote : MarshalByRefObject
+    public class VwRemote : MarshalByRefObject, INorreTraRemote
     {             
         public VwRemote()
         {            

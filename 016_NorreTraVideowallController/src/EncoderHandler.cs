@@ -467,7 +467,7 @@ namespace NorreTra.VideowallController
 
             // The query result is not checked. If the call fails without setting the out value,
             // false is returned.
-            SourceFactory.VideoWall.IsEncoderEncoding(this.CurrentInfo.EncoderID, out isEncoding);
+            SourceFactory.VideoWall.IsEncoderEncoding(this.CurrentInfo.EncoderID, ref isEncoding);
 
             return isEncoding;
         }
@@ -487,7 +487,7 @@ namespace NorreTra.VideowallController
             }
 
             EncoderInfo temp = new EncoderInfo(this.CurrentInfo);
-            var result = SourceFactory.VideoWall.GetEncoderSettings(out temp);
+            var result = SourceFactory.VideoWall.GetEncoderSettings(ref temp);
             if (result != VideoWallResult.Success)
             {
                 return this.CurrentInfo;
@@ -540,11 +540,11 @@ namespace NorreTra.VideowallController
 
                         if (this.CurrentInfo.RegionType == EncodingRegionType.Display || input != null)
                         {
-                            res = SourceFactory.VideoWall.GetDeviceID(this.CurrentInfo.SerialNumber, out this.CurrentInfo.DeviceID);
+                            res = SourceFactory.VideoWall.GetDeviceID(this.CurrentInfo.SerialNumber, ref this.CurrentInfo.DeviceID);
                         }
                     }
                     
-                    res = SourceFactory.VideoWall.CreateEncoder(this.CurrentInfo.DeviceID, out this.CurrentInfo.EncoderID);
+                    res = SourceFactory.VideoWall.CreateEncoder(this.CurrentInfo.DeviceID, ref this.CurrentInfo.EncoderID);
 
                     if (res != VideoWallResult.Success)
                     {
@@ -601,7 +601,7 @@ namespace NorreTra.VideowallController
                         // Create the desk capture device if needed.
                         if (this.CurrentInfo.DeskCapID == 0)
                         {
-                            SourceFactory.VideoWall.CreateDeskCap(out this.CurrentInfo.DeskCapID);
+                            SourceFactory.VideoWall.CreateDeskCap(ref this.CurrentInfo.DeskCapID);
                             if (this.CurrentInfo.DeskCapID == 0)
                             {
                                 return NorreTraResult.CommandFailed;
@@ -786,7 +786,7 @@ namespace NorreTra.VideowallController
             if (input != null || this.CurrentInfo.RegionType == EncodingRegionType.Display)
             {
                 string sn = string.Empty;
-                res = SourceFactory.VideoWall.EncoderGetDeviceSerialNumber(this.CurrentInfo.EncoderID, out sn);
+                res = SourceFactory.VideoWall.EncoderGetDeviceSerialNumber(this.CurrentInfo.EncoderID, ref sn);
 
                 if (res == VideoWallResult.Success)
                 {

@@ -61,14 +61,14 @@ namespace NorreTra.VideowallController
             // The audio stream ID is looked up only once; after a nonzero ID is stored it is
             // reused on later calls.
             if (this.audioStreamID == 0)
-                this.Videowall.AvInGetAudioStreamID(this.Info.Index, out this.audioStreamID);
+                this.Videowall.AvInGetAudioStreamID(this.Info.Index, ref this.audioStreamID);
 
             if (this.audioStreamID == 0)
                 this.Info.AudioTrackExists = false;
             else
             {
                 var atr = false;
-                this.Videowall.IsAudioStreamAvailable(this.audioStreamID, out atr);
+                this.Videowall.IsAudioStreamAvailable(this.audioStreamID, ref atr);
                 this.Info.AudioTrackExists = atr;
             }
 

@@ -11,6 +11,7 @@ using NorreTra.VideowallController.Layouts;
 using NorreTra.VideowallController.Windows;
 using Xilium.CefGlue;
 using System.Drawing;
+using Rectangle = System.Drawing.Rectangle;
 using ServiceStack.Text;
 using ServiceStack.Text.Json;
 

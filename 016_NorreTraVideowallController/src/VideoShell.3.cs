@@ -5,22 +5,20 @@ namespace NorreTra.VideowallController
     using NorreTra.Common.Logging;
     using NorreTra.Remoting;
     using NorreTra.TerminalCommands.Common;
-    using NorreTra.VideowallController.Controllers;
     using NorreTra.VideowallController.Libraries;
     using NorreTra.VideowallController.Layouts;
-    using NorreTra.VideowallController.Geometries;
     using System;
     using System.Collections;
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Drawing;
+    using Rectangle = System.Drawing.Rectangle;
     using System.IO;
     using System.IO.MemoryMappedFiles;
     using System.Linq;
     using System.Runtime.InteropServices;
     using System.Windows.Forms;
     using Xilium.CefGlue;
-    using OpenCvSharp;
 
     /// <summary>
     /// Network API shell
@@ -396,7 +394,8 @@ namespace NorreTra.VideowallController
                 }
                 else
                 {
-                    videowall = new DWCVideoWallLib(startOptions);
+                    // DWCVideoWallLib (mtxvwd.dll) is not built: see the README.
+                    throw new NotSupportedException("DWCVideoWallLib is not part of this build.");
                 }
                 // The handler is attached before the executors are built so that native window
                 // changes are not missed.

@@ -282,8 +282,8 @@ namespace NorreTra.VideowallController.Layouts
           // (10,20,110,70).
           windowInfo.GeometricCoordinates = new RectangleF(windowInfo.Location.X, // Left
                                                            windowInfo.Location.Y, // Top
-                                                           windowInfo.Location.X + windowInfo.Size.Width, // Right
-                                                           windowInfo.Location.Y + windowInfo.Size.Height); // Bottom
+                                                           (float)(windowInfo.Location.X + windowInfo.Size.Width), // Right
+                                                           (float)(windowInfo.Location.Y + windowInfo.Size.Height)); // Bottom
         }
       }
 

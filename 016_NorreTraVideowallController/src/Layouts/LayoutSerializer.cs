@@ -2,6 +2,7 @@ namespace NorreTra.VideowallController.Layouts
 {
   using System;
   using System.IO;
+  using NorreTra.Common;
 
   /// <summary>
   ///     Listens for notifications of layout changes and writes the changes to disk.

@@ -10,7 +10,6 @@ using NorreTra.Common;
 using NorreTra.Common.Logging;
 using NorreTra.VideoWall.Native.VWLib;
 using NorreTra.VideoWall.Native.VWLib.Types;
-using Constants = NorreTra.Common.Constants;
 using VideoParams = NorreTra.Common.VideoParams;
 using NorreTra.VideowallController.VideoWallLibraries;
 

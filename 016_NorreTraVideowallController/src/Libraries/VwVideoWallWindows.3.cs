@@ -1,10 +1,9 @@
 using NorreTra.Common;
-using NorreTra.Common.DesktopInfo;
+using static NorreTra.Common.DesktopInfo;
 using NorreTra.Common.Logging;
 using NorreTra.VideoWall.Native.VWLib;
 using NorreTra.VideoWall.Native.VWLib.Types;
 using NorreTra.VideowallController.VideoWallLibraries;
-using NorreTra.VideowallController.VideoWallLibraries.Sources;
 using System;
 using System.Runtime.InteropServices.ComTypes;
 

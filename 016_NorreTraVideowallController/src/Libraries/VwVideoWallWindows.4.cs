@@ -12,7 +12,7 @@ using NorreTra;
 using NorreTra.Common;
 using NorreTra.Common.Logging;
 using NorreTra.VideoWall.Native.VWLib;
-using NorreTra.VideowallController.Logging;
+using Types = NorreTra.VideoWall.Native.VWLib.Types;
 using NorreTra.VideowallController.VideoWallLibraries;
 using NorreTra.VideowallController.SolvitraAPI;
 using NorreTra.VideowallController.Sources;

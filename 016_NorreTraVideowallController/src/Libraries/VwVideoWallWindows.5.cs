@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
+using Rectangle = System.Drawing.Rectangle;
 using System.Linq;
 using System.Media;
 using System.Windows.Forms;
@@ -263,9 +264,9 @@ namespace NorreTra.VideowallController.Libraries
         {
             ThrowWhenNotSuccess(VwLib.VwWindow_Destroy(windowID));
         }
-        public override PhysicalLibraries.VideoWallResult SetWindow(WindowInfo windowInfo, uint streamID)
+        public override VideoWallResult SetWindow(WindowInfo windowInfo, uint streamID)
         {
-            PhysicalLibraries.VideoWallResult result;
+            VideoWallResult result;
             if (windowInfo.Source != null)
             {
                 // The index is taken before SetWindowType runs, because that call can replace the
@@ -280,13 +281,13 @@ namespace NorreTra.VideowallController.Libraries
                     windowInfo.windowID = (int)windows[wind].WindowID;
                 }
                 result = SetWindowSource((uint)windowInfo.windowID, streamID);
-                if (result != NorreTra.VideowallController.PhysicalLibraries.VideoWallResult.Success) { return result; }
+                if (result != VideoWallResult.Success) { return result; }
             }
 
             if (windowInfo.HasBorder)
             {
                 result = SetWindowBorders((uint)windowInfo.windowID, windowInfo.BorderInfo);
-                if (result != PhysicalLibraries.VideoWallResult.Success)
+                if (result != VideoWallResult.Success)
                 {
                     return result;
                 }
@@ -299,7 +300,7 @@ namespace NorreTra.VideowallController.Libraries
             if (windowInfo.HasZIndex)
             {
                 result = SetWindowZIndex((uint)windowInfo.windowID, windowInfo.ZIndex);
-                if (result != PhysicalLibraries.VideoWallResult.Success)
+                if (result != VideoWallResult.Success)
                 {
                     return result;
                 }
@@ -325,7 +326,7 @@ namespace NorreTra.VideowallController.Libraries
             if (windowInfo.HasRegion || hasSourceRegion == true)
             {
                 result = SetWindowSrcRegion(windowInfo);
-                if (result != PhysicalLibraries.VideoWallResult.Success)
+                if (result != VideoWallResult.Success)
                 {
                     return result;
                 }
@@ -344,7 +345,7 @@ namespace NorreTra.VideowallController.Libraries
             if (containsInputSource)
             {
                 result = this.SetWindowSrcInactiveAction(windowInfo);
-                if (result != PhysicalLibraries.VideoWallResult.Success)
+                if (result != VideoWallResult.Success)
                 {
                     return result;
                 }
@@ -363,7 +364,7 @@ namespace NorreTra.VideowallController.Libraries
                     ApplyWindowTextOverlay((uint)windowInfo.windowID, text);
                 }
             }
-            return PhysicalLibraries.VideoWallResult.Success;
+            return VideoWallResult.Success;
         }
         /// <summary>
         /// Swaps the window object when the source kind changes. An application source needs a
@@ -400,7 +401,7 @@ namespace NorreTra.VideowallController.Libraries
         /// Creates the overlay sub-window once and keeps its ID in imageInfo, so later calls reuse
         /// it. With useSameImage set, only blending, alpha, color keys and position are reapplied.
         /// </summary>
-        public override PhysicalLibraries.VideoWallResult ApplyWindowImageOverlay(uint windowID, ImageOverlayInfo imageInfo, bool useSameImage = false)
+        public override VideoWallResult ApplyWindowImageOverlay(uint windowID, ImageOverlayInfo imageInfo, bool useSameImage = false)
         {
             VwStatus status = VwStatus.Success;
             if (imageInfo != null && imageInfo.isDisplayed == false)
@@ -516,7 +517,7 @@ namespace NorreTra.VideowallController.Libraries
                 // This flag makes later calls skip the overlay until it is cleared.
                 imageInfo.isDisplayed = true;
             }
-            return PhysicalLibraries.VideoWallResult.Success;
+            return VideoWallResult.Success;
         }
         private uint GetImageIDFromImageStream(Image img)
         {
@@ -541,7 +542,7 @@ namespace NorreTra.VideowallController.Libraries
         /// Image overlays are removed only when a sub-window exists. The overlay info is then set
         /// to null, and all text overlay sub-windows are removed before the list is cleared.
         /// </summary>
-        public override PhysicalLibraries.VideoWallResult ClearWindowOverlay(WindowInfo w)
+        public override VideoWallResult ClearWindowOverlay(WindowInfo w)
         {
             if (w.HasImageOverlayInfo)
             {
@@ -560,9 +561,9 @@ namespace NorreTra.VideowallController.Libraries
                 }
             }
             w.TextOverlayInfoList.Clear();
-            return PhysicalLibraries.VideoWallResult.Success;
+            return VideoWallResult.Success;
         }
-        public override PhysicalLibraries.VideoWallResult ReleaseImageOverlay(ImageOverlayInfo imageInfo)
+        public override VideoWallResult ReleaseImageOverlay(ImageOverlayInfo imageInfo)
         {
             // The ID is read before the reference is released. The native image is destroyed only
             // when the count drops to 0, so images shared between windows survive.
@@ -572,14 +573,14 @@ namespace NorreTra.VideowallController.Libraries
             {
                 ThrowWhenNotSuccess(VwLib.VwImage_Destroy(ImageID));
             }
-            return PhysicalLibraries.VideoWallResult.Success;
+            return VideoWallResult.Success;
         }
         /// <summary>
         /// Renders the text to a bitmap and shows it in a sub-window of the window. The dimension
         /// is set only when the sub-window is first created, so a later, longer text keeps the
         /// first size.
         /// </summary>
-        public override PhysicalLibraries.VideoWallResult ApplyWindowTextOverlay(uint windowID, TextOverlayInfo textInfo)
+        public override VideoWallResult ApplyWindowTextOverlay(uint windowID, TextOverlayInfo textInfo)
         {
             VwStatus status = VwStatus.Success;
             if (textInfo.isDisplayed == false)
@@ -622,13 +623,13 @@ namespace NorreTra.VideowallController.Libraries
                 }
                 if (f == null)
                 {
-                    return PhysicalLibraries.VideoWallResult.Failed;
+                    return VideoWallResult.Failed;
                 }
                 // An empty message is marked as displayed without creating any sub-window.
                 if (String.IsNullOrEmpty(textInfo.Message))
                 {
                     textInfo.isDisplayed = true;
-                    return PhysicalLibraries.VideoWallResult.Success;
+                    return VideoWallResult.Success;
                 }
 
                 int? desktopHorizontalResolution = null;
@@ -642,7 +643,7 @@ namespace NorreTra.VideowallController.Libraries
                 Image osdBitmap = NorreTraUtils.DrawText(textInfo.Message, f, Color.FromArgb(textInfo.TextColor), Color.FromArgb(textInfo.BackgroundColor), desktopHorizontalResolution, textInfo.Alignment);
                 if (osdBitmap == null)
                 {
-                    return PhysicalLibraries.VideoWallResult.Failed;
+                    return VideoWallResult.Failed;
                 }
                 NorreTra.Common.Size textSize = new NorreTra.Common.Size(0, 0);
                 VwSizeF subwindowSize;
@@ -696,7 +697,7 @@ namespace NorreTra.VideowallController.Libraries
                 ThrowWhenNotSuccess(status);
                 textInfo.isDisplayed = true;
             }
-            return PhysicalLibraries.VideoWallResult.Success;
+            return VideoWallResult.Success;
         }
     }
 }

@@ -6,30 +6,17 @@ using System.Globalization;
 using System.Timers;
 using NorreTra.VideoWall.Native.VWLib.Types;
 using NorreTra.Common;
-using NorreTra.Common.Core;
 using NorreTra.VideoWall.Native.VWLib;
 using NorreTra.Common.Logging;
 using NorreTra.VideowallController.VideoWallLibraries;
-using NorreTra.Common.Threading;
 using Timer = System.Timers.Timer;
 using System.Windows.Forms;
 using System.Threading;
 
 namespace NorreTra.VideowallController.Libraries
 {
-    public class VwVideoWallWindows : VwVideoWallBase
+    public partial class VwVideoWallWindows : VwVideoWallBase
     {
-        #region private variables
-
-        private Timer dateTimeTimer;
-        private FormNativeWindow formDateTime;
-        private FrameRateUpdater frameRateUpdater;
-
-        private AutoResetEvent dateTimeEvent;
-        private Point<int> desktopOffSet;
-
-        private object lockShowDateTimeMethod;
-        #endregion
         public override VideoWallResult HideDateTimeWindow(DateTimeOverlayInfo dateTimeOverlayInfo)
         {
             if (dateTimeTimer != null)

@@ -25,8 +25,8 @@ namespace NorreTra.VideowallController.Libraries
             {
                 return VideoWallResult.Failed;
             }
-            VwLib.VwBoardInfo boardInfo;
-            result = VwLib.VwBoard_GetInfo(boardID, out boardInfo);
+            VwLib.VwBoardInfo boardInfo = new VwLib.VwBoardInfo();
+            result = VwLib.VwBoard_GetInfo(boardID, ref boardInfo);
             if (result != VwStatus.VW_STAT_OK)
             {
                 return VideoWallResult.Failed;
@@ -61,16 +61,16 @@ namespace NorreTra.VideowallController.Libraries
             {
                 uint srcWidth = 0;
                 uint srcHeight = 0;
-                VwH264EncParams encoderParameters;
+                VwH264EncParams encoderParameters = new VwH264EncParams();
 
-                resultFile = VwLib.VwH264Enc_GetParams(encoderID, out encoderParameters);
+                resultFile = VwLib.VwH264Enc_GetParams(encoderID, ref encoderParameters);
                 if (resultFile != VwStatus.VW_STAT_OK)
                 {
                     return VideoWallResult.Failed;
                 }
 
                 VwLib.VwDeviceType type = VwLib.VwDeviceType.VW_DEVICE_UNKNOWN;
-                resultFile = VwLib.VwDevice_GetType(encoderParameters.hSrcID, out type);
+                resultFile = VwLib.VwDevice_GetType(encoderParameters.hSrcID, ref type);
                 // Cropping against a video mode only applies to video input devices. Any other
                 // source type, or a failed type query, fails the call before anything is changed.
                 if (resultFile != VwStatus.VW_STAT_OK || type != VwLib.VwDeviceType.VW_DEVICE_VIDEO_IN)
@@ -78,8 +78,8 @@ namespace NorreTra.VideowallController.Libraries
                     return VideoWallResult.Failed;
                 }
 
-                VwVideoMode vwVideoMode;
-                resultFile = VwLib.VwVideoStream_GetVideoMode(encoderParameters.hSrcID, out vwVideoMode);
+                VwVideoMode vwVideoMode = new VwVideoMode();
+                resultFile = VwLib.VwVideoStream_GetVideoMode(encoderParameters.hSrcID, ref vwVideoMode);
                 if (resultFile != VwStatus.VW_STAT_OK)
                 {
                     return VideoWallResult.Failed;
@@ -492,9 +492,9 @@ namespace NorreTra.VideowallController.Libraries
             {
                 return VideoWallResult.Failed;
             }
-            VwH264EncParams encodeParams;
+            VwH264EncParams encodeParams = new VwH264EncParams();
 
-            result = VwLib.VwH264Enc_GetParams(encoderInfo.EncoderID, out encodeParams);
+            result = VwLib.VwH264Enc_GetParams(encoderInfo.EncoderID, ref encodeParams);
             if (result != VwStatus.VW_STAT_OK)
             {
                 return VideoWallResult.Failed;
@@ -503,8 +503,8 @@ namespace NorreTra.VideowallController.Libraries
             //Region
             if (encoderInfo.DeskCapID != 0)
             {
-                VwRect desktopCaptureRegion;
-                result = VwLib.VwDeskCap_GetRect(encoderInfo.DeskCapID, out desktopCaptureRegion);
+                VwRect desktopCaptureRegion = new VwRect();
+                result = VwLib.VwDeskCap_GetRect(encoderInfo.DeskCapID, ref desktopCaptureRegion);
                 if (result != VwStatus.VW_STAT_OK)
                 {
                     return VideoWallResult.Failed;
@@ -523,8 +523,8 @@ namespace NorreTra.VideowallController.Libraries
                 Rectangle sourceRegion = new Rectangle();
                 uint sourceHeight = 0;
                 uint sourceWidth = 0;
-                VwVideoMode vwVideoMode;
-                result = VwLib.VwVideoStream_GetVideoMode(encodeParams.hSrcID, out vwVideoMode);
+                VwVideoMode vwVideoMode = new VwVideoMode();
+                result = VwLib.VwVideoStream_GetVideoMode(encodeParams.hSrcID, ref vwVideoMode);
                 if (result != VwStatus.VW_STAT_OK)
                 {
                     return VideoWallResult.Failed;
@@ -684,7 +684,7 @@ namespace NorreTra.VideowallController.Libraries
             }
             VwH264EncStatus encStatus = VwH264EncStatus.VW_H264_UNKNOWN;
 
-            result = VwLib.VwH264Enc_GetStatus(encoderID, out encStatus);
+            result = VwLib.VwH264Enc_GetStatus(encoderID, ref encStatus);
             if (result != VwStatus.VW_STAT_OK)
             {
                 return VideoWallResult.Failed;
@@ -710,7 +710,7 @@ namespace NorreTra.VideowallController.Libraries
                 bool isEncoding = false;
                 for (uint i = 0; !isEncoding && i < count; i++)
                 {
-                    result = VwLib.VwH264Enc_GetStatus(encoderID, out encStatus);
+                    result = VwLib.VwH264Enc_GetStatus(encoderID, ref encStatus);
                     if (result != VwStatus.VW_STAT_OK)
                     {
                         return VideoWallResult.Failed;

@@ -2,7 +2,6 @@ using Microsoft.Win32;
 using NorreTra.Common;
 using NorreTra.Common.Logging;
 using NorreTra.VideoWall.Native.VWLib;
-using NorreTra.VideoWall.Native.VWLib.Can;
 using NorreTra.VideoWall.Native.VWLib.Types;
 using NorreTra.VideowallController.SolvitraAPI;
 using NorreTra.VideowallController.VideoWallLibraries;
@@ -11,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using Rectangle = System.Drawing.Rectangle;
 using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -36,7 +36,7 @@ namespace NorreTra.VideowallController.Libraries
         private int trayWindow = 0;
         private int startButton = 0;
         private bool showBackground = false;
-        private FrameRateUpdater frameRateUpdater = new FrameRateUpdater();
+        private FrameRateUpdater frameRateUpdater = new FrameRateUpdater(0);
 
         private Thread drawingThread = null;
 

@@ -70,7 +70,7 @@ namespace NorreTra.VideowallController.SolvitraAPI {
 
           // The display configs are one contiguous array of structs, so entry i sits at
           // paoDisplays + i * sizeof(SolvitraDisplayConfig).
-          NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraDisplayConfig currDisplay = (NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraDisplayConfig)Marshal.PtrToStructure(new IntPtr(cfg.paoDisplays.ToInt64() + (i * sizeofDisplayConfig)), typeof(NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraDisplayConfig));
+          NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraDisplayConfig currDisplay = (NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraDisplayConfig)Marshal.PtrToStructure(new IntPtr((long)cfg.paoDisplays + (i * sizeofDisplayConfig)), typeof(NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraDisplayConfig));
           displays[i] = new SolvitraPDDisplayConfig();
           displays[i].IsPrimary = currDisplay.bIsPrimary;
           displays[i].OutputCount = currDisplay.uiOutputCount;
@@ -131,7 +131,7 @@ namespace NorreTra.VideowallController.SolvitraAPI {
         outputs = new SolvitraPDOutputConfig[cfg.uiOutputCount];
         int sizeofOutputConfig = Marshal.SizeOf(typeof(NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraOutputConfig));
         for (int i = 0; i < outputs.Length; i++) {
-          NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraOutputConfig currOutput = (NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraOutputConfig)Marshal.PtrToStructure(new IntPtr(cfg.paoOutputs.ToInt64() + (i * sizeofOutputConfig)), typeof(NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraOutputConfig));
+          NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraOutputConfig currOutput = (NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraOutputConfig)Marshal.PtrToStructure(new IntPtr((long)cfg.paoOutputs + (i * sizeofOutputConfig)), typeof(NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraOutputConfig));
           outputs[i] = new SolvitraPDOutputConfig();
           outputs[i].Bounds = new NorreTra.Common.Rectangle(currOutput.oBounds.iLeft, currOutput.oBounds.iTop, currOutput.oBounds.iRight, currOutput.oBounds.iBottom);
           outputs[i].Identifier = currOutput.szIdentifier;

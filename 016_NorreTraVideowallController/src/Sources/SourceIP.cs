@@ -145,7 +145,7 @@ namespace NorreTra.VideowallController.Sources
             this.UpdateWindowsSource();
 
             uint atr = 0;
-            this.Videowall.IPSourceGetAudioStreamID(this.ipStreamID, out atr);
+            this.Videowall.IPSourceGetAudioStreamID(this.ipStreamID, ref atr);
             this.audioStreamID = atr;
 
             // Audio that was meant to play before the connection came up is started now that an
@@ -228,14 +228,14 @@ namespace NorreTra.VideowallController.Sources
             else
             {
                 var atr = false;
-                this.Videowall.IsAudioStreamAvailable(this.audioStreamID, out atr);
+                this.Videowall.IsAudioStreamAvailable(this.audioStreamID, ref atr);
                 this.Info.AudioTrackExists = atr;
             }
 
             var active = false;
             // Without an IP stream the source is reported inactive.
             if(this.ipStreamID != 0)
-                this.Videowall.IPSourceIsConnected(this.ipStreamID, out active);
+                this.Videowall.IPSourceIsConnected(this.ipStreamID, ref active);
             this.Info.Active = active;
             // Save Info to Disk
             Database.SaveSourceInfoToDisk(this.Info);
