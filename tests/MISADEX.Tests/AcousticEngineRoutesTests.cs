@@ -166,8 +166,11 @@ namespace MISADEX.Tests
             // A map at a resolution no cluster was built at before: the matrix map builds its clusters at it too.
             Assert.Equal(HttpStatusCode.OK, (await Call(s, put, AE + "calcclustermap-matrix/t", Map(C1, P1, true, 12))).Item1);
 
+            // The second quick map has a subwoofer array beside the line array: two clusters in one map.
+            var withSub = With(Map(C2, P2), "subs", new JArray(Subwoofers("SubA", 2, 1, 1.2)));
+            withSub["clustersFiltersMapping"]["SubA"] = 0;
             foreach (var route in new[] { "multi/quickmap", "acoustic-quickmap", "acoustic-map?refineTag=t" })
-                await TwoAnswersAndARefusal(s, put, AE + route, Map(C1, P1, route == "acoustic-quickmap"), Map(C2, P2), noClusters, HttpStatusCode.NotFound, "Selected Cluster does not exist");
+                await TwoAnswersAndARefusal(s, put, AE + route, Map(C1, P1, route == "acoustic-quickmap"), withSub, noClusters, HttpStatusCode.NotFound, "Selected Cluster does not exist");
             // The weighted levels are keyed by the curves' names; A-weighting lowers the level.
             var quick = JArray.Parse((await Call(s, put, AE + "acoustic-quickmap", Map(C1, P1))).Item2);
             Assert.True((double)quick[0]["weightedSPL"]["A"] < (double)quick[0]["weightedSPL"]["Z"]);

@@ -48,7 +48,7 @@ namespace MISADEX.SM.Marshallers
         }
    
         /// <summary>
-        /// Merges several single-slice maps into one: points come from maps[0] only, and the third
+        /// Merges several maps into one: points come from maps[0] only, and the third
         /// dimension grows to the sum of every map's third dimension.
         /// </summary>
         public static IntPtr Alloc_CLUSTER_MAP(MISADEX.SM.Types.ClusterMap[] maps, int octoFract)
@@ -78,15 +78,15 @@ namespace MISADEX.SM.Marshallers
             // second dimension must not exceed it.
             FloatComplex[,,] allCVals = new FloatComplex[maps[0].lpoints.GetLength(0), octoFract * 10, pCount];
 
-            for (int i = 0; i < maps.Length; i++)
+            for (int i = 0, z0 = 0; i < maps.Length; z0 += maps[i].complex_values.GetLength(2), i++)
             {
                 for (int j = 0; j < maps[i].complex_values.GetLength(0); j++)
                 {
                     for (int k = 0; k < maps[i].complex_values.GetLength(1); k++)
                     {
-                        // Only slice 0 of each map is copied, into slot i; if a map has more than
-                        // one slice, pCount exceeds maps.Length and the extra slots stay null.
-                        allCVals[j, k, i] = maps[i].complex_values[j, k, 0];
+                        // Every slice of map i goes on from where the slices of the maps before it end.
+                        for (int z = 0; z < maps[i].complex_values.GetLength(2); z++)
+                            allCVals[j, k, z0 + z] = maps[i].complex_values[j, k, z];
                     }
                 }
             }
