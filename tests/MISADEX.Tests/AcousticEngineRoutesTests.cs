@@ -12,10 +12,10 @@ namespace MISADEX.Tests
     /// <summary>
     /// The acoustic-engine, line-array, subwoofer and multi-balloon routes of MISADEX.AE, called on
     /// the running MILARIA under a session on the shipped pack: two bodies give two answers, and a
-    /// body the controller refuses gets its own error answer.
+    /// body the controller refuses gets its own error answer. It has its own MILARIA: these routes load systems
+    /// and convert presets, which the shared one's tests count.
     /// </summary>
-    [Collection("milaria")]
-    public class AcousticEngineRoutesTests
+    public class AcousticEngineRoutesTests : IClassFixture<RunningMilaria>
     {
         private const string AE = "api/v1.1/acoustic-engines/";
         private readonly MilariaHost host;
