@@ -1,0 +1,202 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using NorreTra.Common;
+using NorreTra.VideowallController;
+using NorreTra.VideowallController.Layouts;
+using Xunit;
+
+namespace NorreTra.Tests
+{
+    /// <summary>
+    /// The controller keeps its layouts as "&lt;name&gt;.Layout" files in its database folder: the
+    /// LayoutSerializer writes every change LayoutNotifier makes, and a new LayoutNotifier (the
+    /// next start) reads them back.
+    /// </summary>
+    public class LayoutDatabaseTests : IDisposable
+    {
+        private readonly string databaseName = "TestDatabase-" + Guid.NewGuid().ToString("N");
+        private readonly Database database;
+
+        public LayoutDatabaseTests()
+        {
+            database = new Database(false, databaseName);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(database.Location, true);
+        }
+
+        [Fact]
+        public void LayoutWithTwoWindowsIsSavedAndReloadedInWindowOrder()
+        {
+            LayoutNotifier notifier = new LayoutNotifier();
+            notifier.Subscribe(new LayoutSerializer());
+            notifier.AddLayout(new LayoutInfo { Name = "Lobby" });
+            notifier.AddWindow("Lobby", new WindowInfo { Source = "Input 1", Caption = "Camera", Location = new Point<int>(0, 0), Size = new Size(960, 540) });
+            notifier.AddWindow("Lobby", new WindowInfo { Source = "Input 2", Caption = "Slides", Location = new Point<int>(960, 0), Size = new Size(960, 540) });
+
+            Assert.True(File.Exists(Path.Combine(database.Location, "Lobby.Layout")));
+
+            LayoutInfo reloaded = new LayoutNotifier().GetLayoutInfo("lobby");
+            Assert.NotNull(reloaded);
+            Assert.Equal(new[] { "Camera", "Slides" }, reloaded.Windows.Select(w => w.Caption));
+            Assert.Equal(new[] { "Input 1", "Input 2" }, reloaded.Windows.Select(w => w.Source));
+            // Each window added goes on top of the ones before it.
+            Assert.Equal(new[] { 0, 1 }, reloaded.Windows.Select(w => w.ZIndex));
+            Assert.Equal(960, reloaded.Windows[1].Location.X);
+            Assert.Equal(540, reloaded.Windows[1].Size.Height);
+        }
+    }
+
+    /// <summary>
+    /// The jobs of NorreTra.Manager through the telnet daemon, as a user types them: Start
+    /// launches the manager from the daemon's folder on the stand-in boards, Status and Output
+    /// read it over IPC remoting, Stop ends the process.
+    /// </summary>
+    [Collection("TelnetDaemon")]
+    public class ManagerJobTests : IDisposable
+    {
+        private readonly TelnetDaemonFixture daemon;
+
+        public ManagerJobTests(TelnetDaemonFixture daemon)
+        {
+            this.daemon = daemon;
+        }
+
+        public void Dispose()
+        {
+            // Leaves no manager behind for the next test.
+            using (TelnetSession session = new TelnetSession())
+                session.Send("Stop");
+            ManagerEnds();
+        }
+
+        /// <summary>
+        /// The processes running NorreTra.Manager.exe (under Mono their process name is mono's).
+        /// </summary>
+        private static int ManagerCount()
+        {
+            int count = 0;
+            foreach (string dir in Directory.GetDirectories("/proc"))
+            {
+                try
+                {
+                    if (File.ReadAllText(Path.Combine(dir, "cmdline")).Contains("NorreTra.Manager.exe"))
+                        count++;
+                }
+                catch (IOException) { }
+                catch (UnauthorizedAccessException) { }
+            }
+            return count;
+        }
+
+        private static bool ManagerRuns()
+        {
+            return ManagerCount() > 0;
+        }
+
+        /// <summary>
+        /// Stop does not wait for the process under Mono (the name it waits on is mono's): give the
+        /// manager the few seconds it takes to leave its message loop.
+        /// </summary>
+        private static bool ManagerEnds()
+        {
+            for (int i = 0; i < 100 && ManagerRuns(); i++)
+                Thread.Sleep(100);
+            return !ManagerRuns();
+        }
+
+        [Fact]
+        public void StartBringsTheManagerUpWithItsOptionsAndOutputs()
+        {
+            using (TelnetSession session = new TelnetSession())
+            {
+                Assert.Equal("Ok", session.Send("Start nolayout showid"));
+                Assert.True(ManagerRuns());
+
+                string status = session.Send("Status");
+                Assert.Contains("State:               Started", status);
+                Assert.Contains("ShowID:              True", status);
+                Assert.Contains("NoLayout:            True", status);
+                Assert.Contains("Scheduler:           Stopped", status);
+
+                string output = session.Send("Output");
+                Assert.Contains("OutputLayout:", output);
+                Assert.Contains("TotalSize:", output);
+            }
+        }
+
+        [Fact]
+        public void StartAgainAnswersAlreadyStartedAndKeepsOneManager()
+        {
+            using (TelnetSession session = new TelnetSession())
+            {
+                Assert.Equal("Ok", session.Send("Start"));
+                Assert.Equal("AlreadyStarted", session.Send("Start showid"));
+                Assert.Equal(1, ManagerCount());
+                Assert.Contains("ShowID:              False", session.Send("Status"));
+            }
+        }
+
+        [Fact]
+        public void StopEndsTheManagerAndStatusReportsStopped()
+        {
+            using (TelnetSession session = new TelnetSession())
+            {
+                Assert.Equal("Ok", session.Send("Start"));
+                Assert.Equal("Ok", session.Send("Stop"));
+                Assert.True(ManagerEnds());
+                Assert.Contains("State:               Ready", session.Send("Status"));
+                Assert.Equal("AlreadyStopped", session.Send("Stop"));
+            }
+        }
+
+        /// <summary>
+        /// The daemon waits up to 60 s for the manager's signal file; a manager that cannot run
+        /// (here its exe is missing from the daemon's folder) never writes it.
+        /// </summary>
+        [Fact]
+        public void StartWhenTheManagerCannotStartAnswersUnableToStart()
+        {
+            string exe = Path.Combine(daemon.DaemonFolder, "NorreTra.Manager.exe");
+            string aside = exe + ".aside";
+            File.Move(exe, aside);
+            try
+            {
+                using (TcpClient client = new TcpClient("127.0.0.1", 23))
+                {
+                    client.ReceiveTimeout = 90000;
+                    NetworkStream stream = client.GetStream();
+                    ReadPrompt(stream);
+                    byte[] line = Encoding.ASCII.GetBytes("Start\r");
+                    stream.Write(line, 0, line.Length);
+                    Assert.Contains("UnableToStart", ReadPrompt(stream));
+                }
+                Assert.False(ManagerRuns());
+            }
+            finally
+            {
+                File.Move(aside, exe);
+            }
+        }
+
+        private static string ReadPrompt(NetworkStream stream)
+        {
+            StringBuilder text = new StringBuilder();
+            byte[] buffer = new byte[1024];
+            while (!text.ToString().EndsWith(">"))
+            {
+                int count = stream.Read(buffer, 0, buffer.Length);
+                if (count == 0)
+                    break;
+                text.Append(Encoding.UTF8.GetString(buffer.Take(count).Where(b => b < 128).ToArray()));
+            }
+            return text.ToString();
+        }
+    }
+}
