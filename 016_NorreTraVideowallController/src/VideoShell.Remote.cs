@@ -406,7 +406,7 @@ namespace NorreTra.VideowallController
                     return NorreTraResult.SourceNotFound;
                 }
                 SourceBase source = this.sourceManager.GetSource(sourceName);
-                if (!source.IsSettable || sourceInfo == null || sourceInfo.Type != source.CurrentInfo.Type)
+                if (source is SourceNone || sourceInfo == null || sourceInfo.Type != source.CurrentInfo.Type)
                 {
                     this.Log().Debug(NorreTraUtils.GetCurrentMethodName() + " - " + "Exited");
                     return NorreTraResult.InvalidParameter;
@@ -698,12 +698,22 @@ namespace NorreTra.VideowallController
         }
 
         /// <summary>
-        /// Names of the sources changed since the last call, each once; the list is emptied.
+        /// Names of the sources changed since the last call (by a command or in the wall), each
+        /// once; the lists are emptied.
         /// </summary>
         public List<string> GetSourceChangedList()
         {
             lock (this.sourceChangedList)
             {
+                // Sources whose video stream the wall reported changed (VideoStreamChangedIDList).
+                lock (this.videowall)
+                {
+                    if (this.videowall.VideoStreamChangedIDList != null)
+                    {
+                        this.sourceChangedList.AddRange(this.sourceManager.GetSources().Where(s => s.StreamID != 0 && this.videowall.VideoStreamChangedIDList.Contains(s.StreamID)).Select(s => s.CurrentInfo.SourceName));
+                        this.videowall.VideoStreamChangedIDList.Clear();
+                    }
+                }
                 List<string> changed = this.sourceChangedList.Distinct(StringComparer.InvariantCultureIgnoreCase).ToList();
                 this.sourceChangedList.Clear();
                 return changed;

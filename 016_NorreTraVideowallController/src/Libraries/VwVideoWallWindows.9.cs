@@ -729,7 +729,8 @@ namespace NorreTra.VideowallController.Libraries
         }
 
         /// <summary>
-        /// Keeps the video streams whose mode changed, for the shell to tell its clients.
+        /// Keeps the video streams whose mode changed, for the shell to tell its clients, and
+        /// signals "sourceChanged" to them.
         /// </summary>
         private int vwLibSourceChanged(IntPtr pvUserData, uint hVideoStreamID, VwVideoStreamEvent eEvent, VwStatus eStatus)
         {
@@ -740,6 +741,9 @@ namespace NorreTra.VideowallController.Libraries
                 if (!VideoStreamChangedIDList.Contains(hVideoStreamID))
                     VideoStreamChangedIDList.Add(hVideoStreamID);
             }
+            // The telnet daemon asks for the changed sources once the event reaches it.
+            if (NorreTra.Common.Events.CrossProcessEventsManager.Instance.IsInit && NorreTra.Common.Events.CrossProcessEventsManager.Instance.EventExist("sourceChanged"))
+                NorreTra.Common.Events.CrossProcessEventsManager.Instance.SignalEvent("sourceChanged");
             return 1;
         }
         #endregion
