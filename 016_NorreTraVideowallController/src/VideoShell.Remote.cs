@@ -939,6 +939,8 @@ namespace NorreTra.VideowallController
                 EncoderInfo encoderInfo = new EncoderInfo(encoderName);
                 encoderInfo.SourceName = SourceName;
                 encoderInfo.Region = desktopRegion;
+                // CreateEncoder gives a source (/S:) or a desktop region (/D:).
+                encoderInfo.RegionType = SourceName != null ? EncodingRegionType.Input : EncodingRegionType.Desktop;
                 NorreTraResult result = this.encodingManager.CreateEncoder(encoderInfo);
                 this.Log().Debug(NorreTraUtils.GetCurrentMethodName() + " - " + "Exited");
                 return result;
