@@ -14,20 +14,19 @@ static double geom_default_height;
 void calc_array_geom_initialize(void) { geom_default_height = 0.3; geom_ready = 1; }
 void calc_array_geom_terminate(void) { geom_ready = 0; }
 
-/* whos row e = [type (1-based), element number within its type, box index];
- * Y_Z_ang row e = [Y centre, Z centre, tilt (deg), Y top, Z top] (array_common.h). */
+/* One row per element, bars included, in the order of the settings (array_common.h):
+ * whos row = [0 for a bar / 1 for a system, its bar / box index (1-based), its type (1-based)];
+ * Y_Z_ang row = [Y centre, Z centre, tilt (deg), Y top, Z top]. */
 void calc_array_geom_EP(ARRAY_GEOM *b_ARRAY_GEOM, void *bar, void *box, const MECH_ARRAY_SET *b_MECH_ARRAY_SET)
 {
     elgeo_t *g = calloc(MAXEL, sizeof(elgeo_t));
-    int n = array_geometry(b_MECH_ARRAY_SET, bar, box, g, MAXEL);
+    int n = array_geometry_all(b_MECH_ARRAY_SET, bar, box, g, MAXEL, 1);
     int wr = emx_dim(b_ARRAY_GEOM->whos, 0), yr = emx_dim(b_ARRAY_GEOM->Y_Z_ang, 0);
-    int intype = 0;
     for (int e = 0; e < n; e++) {
-        intype = (e > 0 && g[e].type == g[e - 1].type) ? intype + 1 : 1;
         if (e < wr && emx_dim(b_ARRAY_GEOM->whos, 1) >= 3) {
-            U16(b_ARRAY_GEOM->whos)[e] = (uint16_T)(g[e].type + 1);
-            U16(b_ARRAY_GEOM->whos)[e + wr] = (uint16_T)intype;
-            U16(b_ARRAY_GEOM->whos)[e + 2 * wr] = (uint16_T)g[e].box;
+            U16(b_ARRAY_GEOM->whos)[e] = (uint16_T)(g[e].bar ? 0 : 1);
+            U16(b_ARRAY_GEOM->whos)[e + wr] = (uint16_T)g[e].box;
+            U16(b_ARRAY_GEOM->whos)[e + 2 * wr] = (uint16_T)(g[e].type + 1);
         }
         if (e < yr && emx_dim(b_ARRAY_GEOM->Y_Z_ang, 1) >= 5) {
             double v[5] = { g[e].yc, g[e].zc, g[e].ang, g[e].yt, g[e].zt };
@@ -35,6 +34,12 @@ void calc_array_geom_EP(ARRAY_GEOM *b_ARRAY_GEOM, void *bar, void *box, const ME
         }
     }
     free(g);
+}
+/* Row r of a geometry is a system (not a bar, whos column 0 = 1). */
+static int geom_is_system(const ARRAY_GEOM *g, int r)
+{
+    int wr = emx_dim(g->whos, 0);
+    return r >= wr || U16(g->whos)[r] != 0;
 }
 
 /* Copies the name into the cluster when both have the same length. */
@@ -75,11 +80,13 @@ void fill_array_cluster(CLUSTER *CLU, const void *NAME, const ARRAY_GEOM *b_ARRA
     CLU->elements_filter_YN = b_ELEC_ARRAY_SET->elements_filter_YN;
     CLU->multi_filter_ind = b_ELEC_ARRAY_SET->multi_filter_ind;
     int yr = emx_dim(b_ARRAY_GEOM->Y_Z_ang, 0);
-    for (int e = 0; e < yr; e++) {
+    for (int r = 0, e = 0; r < yr; r++) {
         const double *g = D(b_ARRAY_GEOM->Y_Z_ang);
-        set_element(CLU, e, b_MECH_ARRAY_SET->main_bar_coord[3], g[e], g[e + yr], b_MECH_ARRAY_SET->main_bar_coord[4], g[e + 2 * yr],
+        if (!geom_is_system(b_ARRAY_GEOM, r)) continue;
+        set_element(CLU, e, b_MECH_ARRAY_SET->main_bar_coord[3], g[r], g[r + yr], b_MECH_ARRAY_SET->main_bar_coord[4], g[r + 2 * yr],
                     b_ELEC_ARRAY_SET->inp_gain_dB + at_or0(b_ELEC_ARRAY_SET->sys_gains_dB, e),
                     b_ELEC_ARRAY_SET->inp_delay + at_or0(b_ELEC_ARRAY_SET->sys_delays, e));
+        e++;
     }
 }
 
@@ -122,15 +129,18 @@ static void fill_multi(CLUSTER *CLU, const void *NAME, const void *geoms, const 
         const ARRAY_GEOM *g = EMX_AT(geoms, ARRAY_GEOM, a);
         const MECH_ARRAY_SET *m = EMX_AT(mechs, MECH_ARRAY_SET, a);
         const ELEC_ARRAY_SET *el = EMX_AT(elecs, ELEC_ARRAY_SET, a);
-        int yr = emx_dim(g->Y_Z_ang, 0);
-        for (int e = 0; e < yr; e++)
-            set_element(CLU, e0 + e, m->main_bar_coord[3], D(g->Y_Z_ang)[e], D(g->Y_Z_ang)[e + yr], m->main_bar_coord[4],
-                        D(g->Y_Z_ang)[e + 2 * yr], el->inp_gain_dB + at_or0(el->sys_gains_dB, e), el->inp_delay + at_or0(el->sys_delays, e));
-        if (!homo && a < emx_n(CLU->sys_N)) U16(CLU->sys_N)[a] = (uint16_T)yr;
+        int yr = emx_dim(g->Y_Z_ang, 0), ne = 0;
+        for (int r = 0; r < yr; r++) {
+            if (!geom_is_system(g, r)) continue;
+            set_element(CLU, e0 + ne, m->main_bar_coord[3], D(g->Y_Z_ang)[r], D(g->Y_Z_ang)[r + yr], m->main_bar_coord[4],
+                        D(g->Y_Z_ang)[r + 2 * yr], el->inp_gain_dB + at_or0(el->sys_gains_dB, ne), el->inp_delay + at_or0(el->sys_delays, ne));
+            ne++;
+        }
+        if (!homo && a < emx_n(CLU->sys_N)) U16(CLU->sys_N)[a] = (uint16_T)ne;
         if (!homo && a < emx_n(CLU->sys_ind) && emx_n(m->box_inds)) U16(CLU->sys_ind)[a] = U16(m->box_inds)[0];
         for (int i = 0; i < emx_n(el->Gpreset_inds) && gp < emx_n(CLU->Gpreset_inds); i++) U16(CLU->Gpreset_inds)[gp++] = U16(el->Gpreset_inds)[i];
         for (int i = 0; i < emx_n(el->Ipreset_inds) && ip < emx_n(CLU->Ipreset_inds); i++) U16(CLU->Ipreset_inds)[ip++] = U16(el->Ipreset_inds)[i];
-        e0 += yr;
+        e0 += ne;
     }
     if (homo && emx_n(CLU->sys_N)) U16(CLU->sys_N)[0] = (uint16_T)e0;
     if (homo && emx_n(CLU->sys_ind) && emx_n(mechs) && emx_n(EMX_AT(mechs, MECH_ARRAY_SET, 0)->box_inds))
@@ -241,15 +251,15 @@ static void do_autosplay(MECH_ARRAY_SET *m, void *splay_fine_steps, void *box2ve
         double t[3];
         pt_get(targ, N - 1 - (e - first), t);
         double want = atan2(g[e].zc - t[2], t[1] - g[e].yc) * 180.0 / M_PI;
-        double prev = e > 0 ? g[e - 1].ang : m->main_bar_coord[2];
-        int na = emx_n(m->allowed_splay);
-        if (na > 0 && e < emx_n(m->splay_inds)) {
-            const ALLOWED_SPLAY *a = EMX_AT(m->allowed_splay, ALLOWED_SPLAY, e < na ? e : na - 1);
-            int best = 1, old = U16(m->splay_inds)[e];
+        int na = emx_n(m->allowed_splay), k = g[e].k;
+        double prev = g[e].ang - mech_splay(m, k);
+        if (na > 0 && k < emx_n(m->splay_inds)) {
+            const ALLOWED_SPLAY *a = EMX_AT(m->allowed_splay, ALLOWED_SPLAY, k < na ? k : na - 1);
+            int best = 1, old = U16(m->splay_inds)[k];
             for (int i = 0; i < emx_n(a->values); i++)
                 if (fabs(D(a->values)[i] - (want - prev)) < fabs(D(a->values)[best - 1] - (want - prev))) best = i + 1;
-            U16(m->splay_inds)[e] = (uint16_T)best;
-            if (e < emx_n(splay_fine_steps)) I16(splay_fine_steps)[e] = (int16_T)(best - old);
+            U16(m->splay_inds)[k] = (uint16_T)best;
+            if (k < emx_n(splay_fine_steps)) I16(splay_fine_steps)[k] = (int16_T)(best - old);
         }
         n = array_geometry(m, bar, box, g, MAXEL);
         int br = emx_dim(box2venue, 0);

@@ -14,22 +14,20 @@ static int mech_ready;
 void mech_wrap_auto_initialize(void) { mech_g = 9.81; mech_ready = 1; }
 void mech_wrap_auto_terminate(void) { mech_ready = 0; }
 
-typedef struct { double mass, cy, cz; int n; } cog_t;
-/* Mass and centre of gravity (Y, Z) of the bar and the elements; element e's mass sits at
- * its front-face centre moved back half its depth. */
+typedef struct { double mass, cy, cz, bar_mass; int n; } cog_t;
+/* Mass and centre of gravity (Y, Z) of the elements, bars included (g gets one row per
+ * element, bar first, as the caller's per-element rows): a bar's mass (with its rig added
+ * weight) sits at its mass_center_coord from its top, a box's at its front-face centre moved
+ * back half its depth. */
 static cog_t array_cog(const MECH_ARRAY_SET *m, const void *bars, const void *boxes, elgeo_t *g)
 {
-    cog_t r = { 0, 0, 0, 0 };
-    r.n = array_geometry(m, bars, boxes, g, MAXEL);
-    const BAR *bar = bar_at(bars, emx_n(m->bar_inds) ? U16(m->bar_inds)[0] : 1);
-    if (bar) {
-        r.mass = bar->weight + bar->rig_added_weight;
-        r.cy = r.mass * (m->main_bar_coord[0] + bar->mass_center_coord[1]);
-        r.cz = r.mass * (m->main_bar_coord[1] + bar->mass_center_coord[2]);
-    }
+    cog_t r = { 0, 0, 0, 0, 0 };
+    r.n = array_geometry_all(m, bars, boxes, g, MAXEL, 1);
     for (int e = 0; e < r.n; e++) {
-        double a = g[e].ang * M_PI / 180.0;
-        double y = g[e].yc - 0.5 * g[e].depth * cos(a), z = g[e].zc - 0.5 * g[e].depth * sin(a);
+        double a = g[e].ang * M_PI / 180.0, y, z;
+        const BAR *bar = g[e].bar ? bar_at(bars, g[e].box) : NULL;
+        if (g[e].bar) { y = g[e].yt + (bar ? bar->mass_center_coord[1] : 0); z = g[e].zt + (bar ? bar->mass_center_coord[2] : 0); r.bar_mass += g[e].weight; }
+        else { y = g[e].yc - 0.5 * g[e].depth * cos(a); z = g[e].zc - 0.5 * g[e].depth * sin(a); }
         r.mass += g[e].weight; r.cy += g[e].weight * y; r.cz += g[e].weight * z;
     }
     if (r.mass > 0) { r.cy /= r.mass; r.cz /= r.mass; }
@@ -50,7 +48,7 @@ static void hole_yz(const MECH_ARRAY_SET *m, const BAR *bar, int h, double *y, d
  * pull-up-to-grid force = bottom grid weight * g plus the tension buffer with tension,
  * its angle from the vertical through the grid; status 0 ok, 1 no bottom grid, 3 / 4 chain
  * shorter / longer than the assembly allows (needed length = bottom Z - rig Z);
- * pins_load1 row e = [front pin N, rear pin N, borne kg, element kg, tilt, Yc, Zc, Y top,
+ * pins_load1 row e (one per element, bars included) = [front pin N, rear pin N, borne kg, element kg, tilt, Yc, Zc, Y top,
  * Z top, height]; pins_load2 [e, corner, (Z, Y)] = the element's 8 outline corners;
  * borne_weights[e] = mass of element e and all below it (kg). Returns the tilt. */
 static double rig_common(MECH_ARRAY_SET *m, int front, int rear, int16_T *PB_OK_PF, double *rig_points_dist, double *PTG_F_mag,
@@ -112,8 +110,8 @@ static double rig_common(MECH_ARRAY_SET *m, int front, int rear, int16_T *PB_OK_
             double u[8] = { 0, 1, 1, 1, 1, 0, 0, 0 }, v2[8] = { 0, 0, 1.0 / 3, 2.0 / 3, 1, 1, 2.0 / 3, 1.0 / 3 };
             for (int k = 0; k < 8; k++) {
                 double du = u[k] * g[e].depth, dv = v2[k] * g[e].h;
-                double y = g[e].yt - du * cos(a) - dv * sin(a) * (m->flown_stack ? 1 : -1);
-                double z = g[e].zt - du * sin(a) - dv * cos(a) * (m->flown_stack ? 1 : -1);
+                double y = g[e].yt - du * cos(a) - dv * sin(a) * (m->flown_stack ? -1 : 1);
+                double z = g[e].zt - du * sin(a) - dv * cos(a) * (m->flown_stack ? -1 : 1);
                 D(pins_load2)[e + br3 * k] = z;
                 D(pins_load2)[e + br3 * k + br3 * 8] = y;
             }
@@ -218,7 +216,7 @@ void calc_stability_angles(uint8_T *front_angle_OK, uint8_T *rear_angle_OK, doub
     *front_angle_OK = (uint8_T)(front >= stability_angle_limit);
     *rear_angle_OK = (uint8_T)(rear >= stability_angle_limit);
     *tot_weight = M;
-    double cap = 0, elems = c.mass - (br ? br->weight + br->rig_added_weight : 0);
+    double cap = 0, elems = c.mass - c.bar_mass;
     for (int i = 0; br && i < emx_n(br->payload_values); i++) if (D(br->payload_values)[i] > cap) cap = D(br->payload_values)[i];
     *weight_OK = (uint8_T)(cap <= 0 || elems <= cap);
     free(g);

@@ -208,7 +208,8 @@ namespace MISADEX.Tests
                 With(Autosplay(C1, Segment(5, 25)), "acousticSettings", null), HttpStatusCode.BadRequest, "Missing acoustic settings");
             await TwoAnswersAndARefusal(s, put, AE + "auto-shade", Shade(C1, Segment(5, 25)), Shade(C2, Segment(3, 15), Segment(15, 40, 2)),
                 With(Shade(C1, Segment(5, 25)), "acousticSettings", null), HttpStatusCode.BadRequest, "Missing acoustic settings");
-            Assert.Equal(HttpStatusCode.BadRequest, (await Call(s, put, AE + "acoustic-autosplay2025", With(Optimisation(C1, 5, 25), "autosplaySettings", null))).Item1);
+            await TwoAnswersAndARefusal(s, put, AE + "acoustic-autosplay2025", Optimisation(C1, 5, 25), Optimisation(C2, 10, 40),
+                With(Optimisation(C1, 5, 25), "autosplaySettings", null), HttpStatusCode.BadRequest, "Missing autosplay settings");
 
             Assert.Contains("DA-12", JArray.Parse((await Call(s, HttpMethod.Get, AE + "systems-in-memory")).Item2).Select(x => (string)x));
             Assert.Equal(new[] { "DA-12", "DA-12x2", "DA-8", "DA-BAR" }, JArray.Parse((await Call(s, HttpMethod.Get, AE + "systems-in-database")).Item2).Select(x => (string)x));
@@ -220,6 +221,11 @@ namespace MISADEX.Tests
         {
             var s = await host.NewSession();
             const string LA = "api/v1/line-array/";
+            // one row per element, the bar first, named from the pack's bars and systems
+            await TwoAnswersAndARefusal(s, HttpMethod.Put, LA + "calcArrayGeometries", C1, C2, With(C1, "mainBarCoordinate", new JArray(0, 0, 8)), HttpStatusCode.InternalServerError);
+            var rows = JArray.Parse((await Call(s, HttpMethod.Put, LA + "calcArrayGeometries", C2)).Item2);
+            Assert.Equal(new[] { "DA-BAR", "DA-12", "DA-12", "DA-12", "DA-12" }, rows.Select(r => (string)r["model"]));
+            Assert.Equal(new[] { 10.0, 10, 12, 19, 26 }, rows.Select(r => (double)r["verticalAngle"]));
             var a = await Call(s, HttpMethod.Post, LA + "A", C1);
             var b = await Call(s, HttpMethod.Post, LA + "B", C2);
             Assert.Equal(HttpStatusCode.OK, a.Item1);

@@ -120,15 +120,20 @@ namespace MISADEX.Tests
         {
             var geo2 = LineArrayEngine.CalcArrayGeometries(Bars, Boxes, KernelKit.Mech(4, 2));
             var geo3 = LineArrayEngine.CalcArrayGeometries(Bars, Boxes, KernelKit.Mech(4, 3));
-            Assert.Equal(8, geo2.Y_Z_ang[3, 2], 6);
-            Assert.Equal(12, geo3.Y_Z_ang[3, 2], 6);
-            Assert.Equal(0.2 * (Math.Cos(2 * Math.PI / 180) + Math.Cos(4 * Math.PI / 180)), geo2.Y_Z_ang[0, 1] - geo2.Y_Z_ang[1, 1], 6);
-            Assert.Equal(1, geo2.whos[3, 0]);
-            Assert.Equal(4, geo2.whos[3, 1]);
+            // one row per element, the bar first: [0 bar / 1 system, its 1-based index]
+            Assert.Equal(5, geo2.whos.GetLength(0));
+            Assert.Equal(new ushort[] { 0, 1 }, new[] { geo2.whos[0, 0], geo2.whos[0, 1] });
+            Assert.Equal(new ushort[] { 1, 1 }, new[] { geo2.whos[4, 0], geo2.whos[4, 1] });
+            Assert.Equal(10, geo2.Y_Z_ang[0, 4], 6);
+            Assert.Equal(10 - 0.1, geo2.Y_Z_ang[1, 4], 6);
+            Assert.Equal(8, geo2.Y_Z_ang[4, 2], 6);
+            Assert.Equal(12, geo3.Y_Z_ang[4, 2], 6);
+            Assert.Equal(0.2 * (Math.Cos(2 * Math.PI / 180) + Math.Cos(4 * Math.PI / 180)), geo2.Y_Z_ang[1, 1] - geo2.Y_Z_ang[2, 1], 6);
 
             var cluster = LineArrayEngine.CreateCluster("L", Bars, Boxes, KernelKit.Mech(4, 2), KernelKit.Elec(4, 3));
-            Assert.Equal(geo2.Y_Z_ang[2, 1], cluster.sys_pos[2, 2], 6);
-            Assert.Equal(geo2.Y_Z_ang[2, 0], cluster.sys_pos[2, 1], 6);
+            Assert.Equal(4, cluster.sys_pos.GetLength(0));
+            Assert.Equal(geo2.Y_Z_ang[3, 1], cluster.sys_pos[2, 2], 6);
+            Assert.Equal(geo2.Y_Z_ang[3, 0], cluster.sys_pos[2, 1], 6);
             Assert.All(cluster.sys_gains, g => Assert.Equal(3, g));
             Assert.Equal(-1.5, LineArrayEngine.CreateCluster("L", Bars, Boxes, KernelKit.Mech(4, 2), KernelKit.Elec(4, -1.5)).sys_gains[0]);
 
@@ -240,8 +245,8 @@ namespace MISADEX.Tests
             Assert.True(Enumerable.Range(0, 4).All(h => Math.Abs(holes[h, 0] - cog[0]) >= Math.Abs(holes[front, 0] - cog[0])));
             Assert.Equal(290.0, (double)auto["frontWeight"], 6);
             var borne = (double[])auto["borne_weights"];
-            Assert.Equal(new[] { 240.0, 200, 160, 120, 80, 40 }, borne);
-            Assert.Equal(6, ((List<object>)auto["elements"]).Count);
+            Assert.Equal(new[] { 290.0, 240, 200, 160, 120, 80, 40 }, borne);
+            Assert.Equal(7, ((List<object>)auto["elements"]).Count);
 
             var manual = MechanicalEngine.MechanicalManualRig(KernelKit.Frames(6), mech, Boxes, bar, MechanicalEngine.RigMode.TwoRigPointOnBar,
                 new double[] { 0, 20 }, 1, 4, KernelKit.Ptg(30), MechanicalEngine.PullUpToGridMode.PullUpToGridWithTension, MechanicalEngine.PinModeLoad.Pivot, 1);
@@ -251,9 +256,9 @@ namespace MISADEX.Tests
             Assert.Equal(0.6, (double)manual["rigPointsDist"], 6);
 
             // a ground stack of 8, upright or leaning 15 degrees forward, against a 20 degree limit
-            var upright = KernelKit.Mech(8, 0, 0, 0);
+            var upright = KernelKit.Mech(8, 0, 0, 1);
             upright.main_bar_coord = new double[] { 0, 0, 0, 0, 0 };
-            var lean = KernelKit.Mech(8, 0, -15, 0);
+            var lean = KernelKit.Mech(8, 0, -15, 1);
             lean.main_bar_coord = new double[] { 0, 0, -15, 0, 0 };
             var none = MechanicalEngine.CalcBallastWeight(upright, 20, bar, Boxes);
             var some = MechanicalEngine.CalcBallastWeight(lean, 20, bar, Boxes);

@@ -72,17 +72,21 @@ namespace MISADEX.Tests
             payload_values = new[] { 2000.0 },
         };
 
-        /// <summary>n elements of box 1 under bar 1, every splay index 1 of the given splay (deg).</summary>
-        public static MechanicalArraySettings Mech(int n, double splay, double siteAngle = 0, byte flown = 1) => new MechanicalArraySettings
+        /// <summary>
+        /// Bar 1 then n elements of box 1, as the settings converter makes them: the bar is element 0
+        /// (splay 0), each box has splay index 1 of the given splay (deg); mode 0 flown, 1 stacked (ClusterMode).
+        /// </summary>
+        public static MechanicalArraySettings Mech(int n, double splay, double siteAngle = 0, byte mode = 0) => new MechanicalArraySettings
         {
             bar_inds = new ushort[] { 1 },
             box_inds = new ushort[] { 1 },
             box_N = new[] { (ushort)n },
-            Gel_N = (ushort)n,
-            flown_stack = flown,
+            Gel_N = (ushort)(n + 1),
+            flown_stack = mode,
             main_bar_coord = new[] { 0, 10, siteAngle, 0, 0 },
-            allowed_splay = Enumerable.Range(0, n).Select(_ => new AllowedSplay { values = new[] { splay, 2 * splay, 0 } }).ToArray(),
-            splay_inds = Enumerable.Repeat((ushort)1, n).ToArray(),
+            allowed_splay = new[] { new AllowedSplay { values = new[] { 0.0 } } }
+                .Concat(Enumerable.Range(0, n).Select(_ => new AllowedSplay { values = new[] { splay, 2 * splay, 0 } })).ToArray(),
+            splay_inds = Enumerable.Repeat((ushort)1, n + 1).ToArray(),
             Gpreset_inds = Enumerable.Repeat((ushort)1, n).ToArray(),
         };
 
@@ -252,10 +256,11 @@ namespace MISADEX.Tests
             },
         };
 
+        /// <summary>The cluster's elements as the settings converter takes them: the bar, then n boxes.</summary>
         public static SmartClusterSettings Frames(int n) => new SmartClusterSettings
         {
             clusterId = "L",
-            lineArrayElements = Enumerable.Range(0, n).Select(i => new SpeakerFrameSettings { model = "box" + i }).ToList(),
+            lineArrayElements = Enumerable.Range(0, n + 1).Select(i => new SpeakerFrameSettings { model = i == 0 ? "bar" : "box" + i }).ToList(),
         };
 
         public static PullupToGridAssembly Ptg(double gridWeight) => new PullupToGridAssembly
