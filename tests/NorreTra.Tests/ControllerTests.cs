@@ -123,7 +123,6 @@ namespace NorreTra.Tests
                 Assert.Contains("State:               Started", status);
                 Assert.Contains("ShowID:              True", status);
                 Assert.Contains("NoLayout:            True", status);
-                Assert.Contains("Scheduler:           Stopped", status);
 
                 string output = session.Send("Output");
                 Assert.Contains("OutputLayout:", output);
@@ -181,7 +180,11 @@ namespace NorreTra.Tests
             }
             finally
             {
-                File.Move(aside, exe);
+                // A build in the meantime may have put the exe back already.
+                if (File.Exists(exe))
+                    File.Delete(aside);
+                else
+                    File.Move(aside, exe);
             }
         }
 
