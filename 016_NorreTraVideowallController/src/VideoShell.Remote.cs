@@ -2021,6 +2021,28 @@ namespace NorreTra.VideowallController
                     DeviceInfo deviceInfo = new DeviceInfo();
                     deviceInfo.SerialNumber = new string(boardInfo.szSerialNumber).Replace("\0", string.Empty);
                     deviceInfo.ProductName = new string(boardInfo.szProductName).Replace("\0", string.Empty);
+                    deviceInfo.Firmware = NorreTraUtils.ConvertCharArrayToString(boardInfo.szFirmwareVersion);
+                    float temperature = 0;
+                    if (VwLib.VwBoard_GetTemperature(boardID, ref temperature) == VwStatus.VwStatus_OK)
+                        deviceInfo.BoardTemperature = temperature;
+                    // The board's network adapter holds its addresses.
+                    uint adapterID = GetBoardNetAdapter(boardID);
+                    VwLib.VwNetAdapterIpConfig ipConfig = new VwLib.VwNetAdapterIpConfig();
+                    ipConfig.Init();
+                    uint dhcp = 0;
+                    if (adapterID != 0 && VwLib.VwNetAdapter_GetIpConfig(adapterID, ref ipConfig, ref dhcp) == VwStatus.VwStatus_OK)
+                    {
+                        VwLib.VwNetAdapterNetConfig netConfig = new VwLib.VwNetAdapterNetConfig();
+                        if (VwLib.VwNetAdapter_GetNetConfig(adapterID, ref netConfig) == VwStatus.VwStatus_OK)
+                            deviceInfo.networkInfo.MacAddress = NorreTraUtils.ConvertCharArrayToString(netConfig.MacAddress);
+                        deviceInfo.networkInfo.DHCP = dhcp != 0;
+                        deviceInfo.networkInfo.IPv4Address = NorreTraUtils.ConvertCharArrayToString(ipConfig.szIpv4Address);
+                        deviceInfo.networkInfo.IPv4NetMask = NorreTraUtils.ConvertCharArrayToString(ipConfig.szIpv4NetMask);
+                        deviceInfo.networkInfo.IPv4Gateway = NorreTraUtils.ConvertCharArrayToString(ipConfig.szIpv4Gateway);
+                        deviceInfo.networkInfo.IPv6Address = NorreTraUtils.ConvertCharArrayToString(ipConfig.szIpv6Address);
+                        deviceInfo.networkInfo.IPv6NetMask = NorreTraUtils.ConvertCharArrayToString(ipConfig.szIpv6NetMask);
+                        deviceInfo.networkInfo.IPv6Gateway = NorreTraUtils.ConvertCharArrayToString(ipConfig.szIpv6Gateway);
+                    }
                     deviceInfoList.Add(deviceInfo);
                 }
                 this.Log().Debug(NorreTraUtils.GetCurrentMethodName() + " - " + "Exited");
@@ -2034,25 +2056,70 @@ namespace NorreTra.VideowallController
         }
 
         /// <summary>
-        /// IP devices (network encoders and decoders) have no stand-in on this wall: no board
-        /// with that serial number is found.
+        /// Sets the addresses (or DHCP) of the network adapter of the board with that serial
+        /// number.
         /// </summary>
         public NorreTraResult SetIPDeviceInfo(string serialNumber, DeviceInfo.NetworkInfo networkInfo)
         {
             try
             {
                 this.Log().Debug(NorreTraUtils.GetCurrentMethodName() + " - " + "Entered");
-                List<DeviceInfo> devices;
-                GetDeviceInfoList(out devices);
-                DeviceInfo device = devices.Find(d => string.Equals(d.SerialNumber, serialNumber, StringComparison.InvariantCultureIgnoreCase));
+                uint count = 0, boardID = 0, adapterID = 0;
+                VwLib.VwBoard_GetCount(ref count);
+                for (uint i = 0; i < count && adapterID == 0; i++)
+                {
+                    VwLib.VwBoardInfo boardInfo = new VwLib.VwBoardInfo();
+                    if (VwLib.VwBoard_GetID(i, ref boardID) == VwStatus.VwStatus_OK && VwLib.VwBoard_GetInfo(boardID, ref boardInfo) == VwStatus.VwStatus_OK
+                        && string.Equals(NorreTraUtils.ConvertCharArrayToString(boardInfo.szSerialNumber), serialNumber, StringComparison.InvariantCultureIgnoreCase))
+                        adapterID = GetBoardNetAdapter(boardID);
+                }
+                if (adapterID == 0 || networkInfo == null)
+                {
+                    this.Log().Debug(NorreTraUtils.GetCurrentMethodName() + " - " + "Exited");
+                    return NorreTraResult.NotFound;
+                }
+                VwLib.VwNetAdapterIpConfig ipConfig = new VwLib.VwNetAdapterIpConfig();
+                ipConfig.Init();
+                uint dhcp = 0;
+                VwLib.VwNetAdapter_GetIpConfig(adapterID, ref ipConfig, ref dhcp);
+                if (!networkInfo.DHCP && networkInfo.IPv4Address != null)
+                {
+                    ipConfig.szIpv4Address = (networkInfo.IPv4Address + new string('\0', 16)).Substring(0, 16).ToCharArray();
+                    ipConfig.szIpv4NetMask = ((networkInfo.IPv4NetMask ?? string.Empty) + new string('\0', 16)).Substring(0, 16).ToCharArray();
+                    ipConfig.szIpv4Gateway = ((networkInfo.IPv4Gateway ?? string.Empty) + new string('\0', 16)).Substring(0, 16).ToCharArray();
+                }
+                if (!networkInfo.DHCP && networkInfo.IPv6Address != null)
+                {
+                    ipConfig.szIpv6Address = (networkInfo.IPv6Address + new string('\0', 46)).Substring(0, 46).ToCharArray();
+                    ipConfig.szIpv6NetMask = ((networkInfo.IPv6NetMask ?? string.Empty) + new string('\0', 46)).Substring(0, 46).ToCharArray();
+                    ipConfig.szIpv6Gateway = ((networkInfo.IPv6Gateway ?? string.Empty) + new string('\0', 46)).Substring(0, 46).ToCharArray();
+                }
+                VwStatus status = VwLib.VwNetAdapter_SetIpConfig(adapterID, ref ipConfig, networkInfo.DHCP ? 1u : 0u);
                 this.Log().Debug(NorreTraUtils.GetCurrentMethodName() + " - " + "Exited");
-                return device == null ? NorreTraResult.NotFound : NorreTraResult.NotSupported;
+                return status == VwStatus.VwStatus_OK ? NorreTraResult.OK : NorreTraResult.InvalidParameter;
             }
             catch (Exception ex)
             {
                 this.Log().Error("Application crashed. Call stack : " + ex.StackTrace + ".");
                 return NorreTraResult.OperationFailed;
             }
+        }
+
+        /// <summary>
+        /// The network adapter whose parent is the board, or 0.
+        /// </summary>
+        private static uint GetBoardNetAdapter(uint boardID)
+        {
+            uint count = 0;
+            VwLib.VwNetAdapter_GetCount(ref count);
+            for (uint i = 0; i < count; i++)
+            {
+                uint adapterID = 0, parentID = 0;
+                if (VwLib.VwNetAdapter_GetID(i, ref adapterID) == VwStatus.VwStatus_OK
+                    && VwLib.VwNetAdapter_GetParentDevice(adapterID, ref parentID) == VwStatus.VwStatus_OK && parentID == boardID)
+                    return adapterID;
+            }
+            return 0;
         }
 
         /// <summary>
