@@ -438,6 +438,8 @@ namespace MISADEX.AE
                 }
             }
 
+            var levels = await SplLevels(result, resolution, data.signalShape, data.weightingDatas, data.inputLevelMode, data.inputLevel, data.visualizationLevelMode);
+
             if (result.clustersToCalculate.Where(e => e.spkrs.Any(b => b.filter == null && b.delay == null) && e.name.Contains("Sub")).Any())
             {
                 result.clustersToCalculate = result.clustersToCalculate.Where(e => !(e.spkrs.Any(b => b.filter == null && b.delay == null) && e.name.Contains("Sub"))).ToList();
@@ -451,7 +453,7 @@ namespace MISADEX.AE
                     var strs2 = new List<WeightedPoint3DdB>();
                     for (int i = 0; i < result.surfacesClusterMap.lpoints.GetLength(0); i++)
                     {
-                        strs2.Add(new WeightedPoint3DdB() { point3d = new[] { (double)result.surfacesClusterMap.lpoints[i, 0], result.surfacesClusterMap.lpoints[i, 1], result.surfacesClusterMap.lpoints[i, 2] } });
+                        strs2.Add(new WeightedPoint3DdB() { point3d = new[] { (double)result.surfacesClusterMap.lpoints[i, 0], result.surfacesClusterMap.lpoints[i, 1], result.surfacesClusterMap.lpoints[i, 2] }, SPL = levels[i].SPL, weightedSPL = levels[i].weightedSPL });
                     }
                     strs[v.idx] = strs2;
                 }
@@ -705,6 +707,8 @@ namespace MISADEX.AE
                 }
             }
 
+            var levels = await SplLevels(result, resolution, data.signalShape, data.weightingDatas, data.inputLevelMode, data.inputLevel, data.visualizationLevelMode);
+
             if (result.clustersToCalculate.Where(e => e.spkrs.Any(b => b.filter == null && b.delay == null) && e.name.Contains("Sub")).Any())
             {
                 result.clustersToCalculate = result.clustersToCalculate.Where(e => !(e.spkrs.Any(b => b.filter == null && b.delay == null) && e.name.Contains("Sub"))).ToList();
@@ -718,7 +722,7 @@ namespace MISADEX.AE
                     var strs2 = new List<WeightedPoint3DdB>();
                     for (int i = 0; i < result.surfacesClusterMap.lpoints.GetLength(0); i++)
                     {
-                        strs2.Add(new WeightedPoint3DdB() { point3d = new[] { (double)result.surfacesClusterMap.lpoints[i, 0], result.surfacesClusterMap.lpoints[i, 1], result.surfacesClusterMap.lpoints[i, 2] } });
+                        strs2.Add(new WeightedPoint3DdB() { point3d = new[] { (double)result.surfacesClusterMap.lpoints[i, 0], result.surfacesClusterMap.lpoints[i, 1], result.surfacesClusterMap.lpoints[i, 2] }, SPL = levels[i].SPL, weightedSPL = levels[i].weightedSPL });
                     }
                     strs[v.idx] = strs2;
                 }
@@ -727,6 +731,24 @@ namespace MISADEX.AE
 
             await RefreshToken(-1);
             return response;
+        }
+
+        /// <summary>
+        /// The level at each point of the map the spl routes computed: SPL, and weightedSPL by the
+        /// request's weighting curve (weightingDatas), with its signal shape and input level.
+        /// </summary>
+        private async Task<WeightedPoint3DdB[]> SplLevels(CalcClusterMapDto result, int resolution, Types.Requests.SignalShape[] signalShape, WeightingData[] weightingDatas,
+            Types.Requests.InputLevelMode inputLevelMode, double inputLevel, VisualizationLevelMode visualizationLevelMode)
+        {
+            if (!result.clustersToCalculate.Any())
+                return new WeightedPoint3DdB[0];
+            return await AcousticEngine.CalcTotMapRealSPL2020(result.surfacesClusterMap, result.clustersToCalculate.ToArray(), result.enables, resolution,
+                Session.SpeakerPack.csysArrayPtrOnResolution[resolution], result.settings, result.filters,
+                (signalShape ?? new Types.Requests.SignalShape[0]).Select(x => new AcousticEngine.SignalShape { dB = x.dB, Frequency = x.frequency }).ToArray(),
+                AcousticEngine.WeightingCurveMode.UserWeightingCurve,
+                (weightingDatas ?? new WeightingData[0]).Select(x => new AcousticEngine.WeightingData { dB = x.dB, Frequency = x.frequency }).ToArray(),
+                (AcousticEngine.InputLevelMode)inputLevelMode, inputLevel, (AcousticEngine.VisualizationLevelMode)visualizationLevelMode,
+                result.clusterFilters.ToArray(), result.clusterElementFilters.ToArray());
         }
 
         private async Task<CalcClusterMapDto> CalcClusterMapInternal(AcousticMapRequestData data, string refineTag)

@@ -160,6 +160,15 @@ namespace MISADEX.Tests
                 var m = matrix ? "-matrix" : "";
                 await TwoAnswersAndARefusal(s, put, AE + "calcclustermap" + m + "/t", Map(C1, P1, matrix), Map(C2, P2, matrix), J(new { surfaces = new object[0] }), HttpStatusCode.NoContent);
                 await TwoAnswersAndARefusal(s, put, AE + "spl" + m + "/t", Map(C1, P1, matrix), Map(C2, P2, matrix), J(new { surfaces = (object)null }), HttpStatusCode.InternalServerError);
+                // the levels at the points fall with distance, follow the input level asked for and the weighting curve given
+                var atInput = With(With(Map(C1, P1, matrix), "inputLevelMode", 1), "inputLevel", 6);
+                atInput["weightingDatas"] = JArray.FromObject(new[] { new { frequency = 20, dB = -10 }, new { frequency = 20000, dB = -10 } });
+                var full = JObject.Parse((await Call(s, put, AE + "spl" + m + "/t", Map(C1, P1, matrix))).Item2)["floor"];
+                var given = JObject.Parse((await Call(s, put, AE + "spl" + m + "/t", atInput)).Item2)["floor"];
+                Assert.True((double)full[0]["SPL"] > (double)full[1]["SPL"] && (double)full[1]["SPL"] > (double)full[2]["SPL"], full.ToString());
+                Assert.True((double)given[0]["SPL"] < (double)full[0]["SPL"] - 1, given.ToString());
+                Assert.Equal((double)full[0]["SPL"] - (double)full[2]["SPL"], (double)given[0]["SPL"] - (double)given[2]["SPL"], 3);
+                Assert.Equal((double)given[1]["SPL"] - 10, (double)given[1]["weightedSPL"], 3);
                 foreach (var route in new[] { "frequency-response", "mic-response", "scaling-signal" })
                     await TwoAnswersAndARefusal(s, put, AE + route + m, Map(C1, P1, matrix), Map(C2, P2, matrix), noClusters, HttpStatusCode.NotAcceptable, "clusters not found");
             }
