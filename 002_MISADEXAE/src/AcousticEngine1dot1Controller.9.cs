@@ -18,7 +18,7 @@ namespace MISADEX.AE
     {
         [HttpPut]
         [Route("acoustic-quickmap", Name = "predict-quickmap-1.1")]
-        public async Task<HttpResponseMessage> QuickMapMatrix([FromBody] QuickMapMatrixRequestData data)
+        public async Task<HttpResponseMessage> AcousticQuickMap([FromBody] QuickMapMatrixRequestData data)
         {
             try
             {

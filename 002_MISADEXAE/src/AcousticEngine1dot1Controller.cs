@@ -28,7 +28,7 @@ namespace MISADEX.AE
 
         public AcousticEngine1dot1Controller() => provider = IoC.Get<SessionProvider>();
 
-#if LATER_VERSION_QUICKMAP // quickmap and quickmap-matrix come from a later version: they read members (filters.AdditionalEarAngles on a filter array, settings.SmartClusterSettings, ClusterMap.Map) that this version has not; see README.
+#if LATER_VERSION_QUICKMAP // quickmap and quickmap-matrix come from a later version: they read a listener and diffraction model (AdditionalEarAngles, DiffractionMetersPerRadian, DiffractionMode, TemperatureInFahrenheit on the filters), per-name sensitivities (NamedSensitivities, settings.SmartClusterSettings/SubWClusterSettings/PointSourcesSettings), Calc3DdB/Calc3DdBSub over a 9 x 10 ClusterMap.Map, and request types with surfaces, resolution, source and excluded, that nothing in this version has or fills; see README.
         [Route("quickmap")]
         [ResponseType(typeof(List<MultiWeightedPoint3DdB>))]
         [HttpPut]
