@@ -361,7 +361,9 @@ namespace NorreTra.VideowallController.Libraries
         #region IP sources
         public override void DestroyIPSource(uint resourceID)
         {
-            ThrowWhenNotSuccess(VwLib.VwIpStreamIn_Destroy(resourceID));
+            // An IP source no window has shown has no stream yet (0): nothing to destroy.
+            if (resourceID != 0)
+                ThrowWhenNotSuccess(VwLib.VwIpStreamIn_Destroy(resourceID));
         }
 
         public override uint GetIPSourceVideoStreamID(uint resourceID)
