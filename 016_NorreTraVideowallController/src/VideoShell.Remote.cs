@@ -1917,24 +1917,20 @@ namespace NorreTra.VideowallController
 
         #region CONTROLLER
         /// <summary>
-        /// Keeps the auto-start settings in AutoStart.cfg of the configuration folder, where the
-        /// device's start-up reads them.
+        /// Keeps the auto-start settings in AutoStart.txt of the NorreTra folder, which the telnet
+        /// daemon reads at its start (line 1 show IP ON/OFF, line 2 the start arguments, line 3 wait
+        /// for the network ON/OFF) and then runs start; disabling removes the file.
         /// </summary>
         public NorreTraResult SetAutoStart(bool autoStartState, bool showIPOnStart, bool waitOnValidNetwork, string autoStartArguements)
         {
             try
             {
                 this.Log().Debug(NorreTraUtils.GetCurrentMethodName() + " - " + "Entered");
-                string configLocation = NorreTraUtils.GetConfigDirLocation(Environment.OSVersion.Platform);
-                Directory.CreateDirectory(configLocation);
-                var settings = new Dictionary<string, string>
-                {
-                    { "AutoStart", autoStartState.ToString() },
-                    { "ShowIPOnStart", showIPOnStart.ToString() },
-                    { "WaitOnValidNetwork", waitOnValidNetwork.ToString() },
-                    { "Arguments", autoStartArguements ?? string.Empty },
-                };
-                File.WriteAllText(Path.Combine(configLocation, "AutoStart.cfg"), JsonSerializer.SerializeToString(settings), System.Text.Encoding.UTF8);
+                string autoStartFile = Path.Combine(NorreTraUtils.GetNorreTraDirLocation(Environment.OSVersion.Platform), "AutoStart.txt");
+                if (!autoStartState)
+                    File.Delete(autoStartFile);
+                else
+                    File.WriteAllLines(autoStartFile, new[] { showIPOnStart ? "ON" : "OFF", autoStartArguements ?? string.Empty, waitOnValidNetwork ? "ON" : "OFF" });
                 this.Log().Debug(NorreTraUtils.GetCurrentMethodName() + " - " + "Exited");
                 return NorreTraResult.OK;
             }
@@ -1951,6 +1947,8 @@ namespace NorreTra.VideowallController
             {
                 this.Log().Debug(NorreTraUtils.GetCurrentMethodName() + " - " + "Entered");
                 NorreTraResult result = Database.SetControllerClientData(clientID, name, value);
+                if (result == NorreTraResult.Success)
+                    Database.SaveControllerDataClientInfoToDisk();
                 this.Log().Debug(NorreTraUtils.GetCurrentMethodName() + " - " + "Exited");
                 return result;
             }
@@ -1984,6 +1982,8 @@ namespace NorreTra.VideowallController
             {
                 this.Log().Debug(NorreTraUtils.GetCurrentMethodName() + " - " + "Entered");
                 NorreTraResult result = Database.DeleteControllerClientData(clientID, name);
+                if (result == NorreTraResult.Success)
+                    Database.SaveControllerDataClientInfoToDisk();
                 this.Log().Debug(NorreTraUtils.GetCurrentMethodName() + " - " + "Exited");
                 return result;
             }

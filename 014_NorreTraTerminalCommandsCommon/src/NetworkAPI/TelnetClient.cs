@@ -113,11 +113,11 @@ namespace NetworkAPI
                     return false;
                 }
 
-                // On Linux the state must read Closed, not Established, for this to report
-                // connected; keep both branches when changing the platform check.
+                // On Linux an older Mono reads the kernel's ESTABLISHED (1) as Closed, a newer one
+                // as Established; either means connected.
                 if (IsLinux)
                 {
-                    return matchingConnection.State == TcpState.Closed;
+                    return matchingConnection.State == TcpState.Closed || matchingConnection.State == TcpState.Established;
                 }
                 else
                 {

@@ -118,7 +118,6 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                 userResponse = negativeResultList[0];
                 foreach (DeviceCommand command in deviceCommandList.Where<DeviceCommand>(x => x.Response == Messages.ReturnCodes.Ok))
                 {
-                    VirtualWallDeviceInfo deviceInfo = virtualWall.DeviceInfoCollection[commandObject.IPAddress];
                     SendCommand("DeleteVirtualWallDevice \"" + commandObject.VirtualWallName + "\" " + commandObject.IPAddress + " secondary", command.IPAddress, out message);
                 }
             }

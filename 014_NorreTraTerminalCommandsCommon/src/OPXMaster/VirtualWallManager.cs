@@ -246,6 +246,11 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                     return NorreTraResult.AlreadyExist;
                 }
 
+                // A device joins as the primary does when the wall is created (the whole output at
+                // 0,0, layout 1x1) until SetVirtualWallDevice places it: every device has a position.
+                virtualWallDeviceInfo.DisplayPosition = virtualWallDeviceInfo.DisplayPosition ?? new Rectangle(0, 0, info.OutputWidth ?? 0, info.OutputHeight ?? 0);
+                virtualWallDeviceInfo.OutputLayoutWidth = virtualWallDeviceInfo.OutputLayoutWidth ?? 1;
+                virtualWallDeviceInfo.OutputLayoutHeight = virtualWallDeviceInfo.OutputLayoutHeight ?? 1;
                 info.DeviceInfoCollection[virtualWallDeviceInfo.IPAddress] = (VirtualWallDeviceInfo)virtualWallDeviceInfo.Clone();
             }
 
