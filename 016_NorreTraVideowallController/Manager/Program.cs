@@ -42,12 +42,13 @@ namespace NorreTra.Manager
                 }
 
                 // Clients reach the shell at ipc://MyIpcChannel/RemoteAccess.rem; out/ref parameters
-                // and events need the full type filter.
+                // and events need the full type filter. The channel is a client too: the scheduler
+                // runs its commands in this process, and they reach the shell through the same URL.
                 BinaryServerFormatterSinkProvider provider = new BinaryServerFormatterSinkProvider();
                 provider.TypeFilterLevel = TypeFilterLevel.Full;
                 Hashtable properties = new Hashtable();
                 properties["portName"] = "MyIpcChannel";
-                ChannelServices.RegisterChannel(new IpcServerChannel(properties, provider), false);
+                ChannelServices.RegisterChannel(new IpcChannel(properties, null, provider), false);
                 RemotingConfiguration.RegisterWellKnownServiceType(typeof(VwRemote), "RemoteAccess.rem", WellKnownObjectMode.Singleton);
 
                 string signalFile = NorreTraUtils.GetSignalFileLocation(Environment.OSVersion.Platform);
