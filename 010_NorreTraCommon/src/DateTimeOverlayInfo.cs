@@ -13,6 +13,9 @@ namespace NorreTra.Common
         {
             Alignment = OverlayAlignment.MiddleCenter;
             BackGroundMode = BackgroundMode.Transparent;
+            // Without /F: and /FS: ShowLayoutDateTime uses the default font at size 14.
+            FaceName = System.Drawing.FontFamily.GenericSansSerif.Name;
+            FontSize = 14;
         }
 
         public OverlayAlignment Alignment { get; set; }

@@ -118,7 +118,6 @@ namespace NorreTra.Common
         NORRETRA_ERR_QUALITY_LEVEL_INVALID,
         NORRETRA_ERR_SHOWCURSOR_INVALID,
         NORRETRA_FAIL,
-        NO_SITEMANAGER_DATABASE,
         NameAlreadyExists,
         NoEffect,
         NoImageOverlayInfo,
@@ -153,5 +152,7 @@ namespace NorreTra.Common
         WrongCommand,
         NORRETRA_NO_IMAGES,
         API_ERROR_NO_IMAGES = NORRETRA_NO_IMAGES,
+        // The name VideoShell.Image lets through for an images folder without images.
+        NO_SITEMANAGER_DATABASE = NORRETRA_NO_IMAGES,
     }
 }

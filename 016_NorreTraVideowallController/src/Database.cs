@@ -43,6 +43,8 @@ namespace NorreTra.VideowallController
 
 
             Location = DatabaseLocation;
+            // The files are written with their types (IncludeTypeInfo); ServiceStack.Text reads nested typed values back only from allowed namespaces.
+            JsConfig.AllowRuntimeTypeInTypesWithNamespaces.Add("NorreTra.Common");
             InitializeLayouts();
             InitializeCurrentState();
         }

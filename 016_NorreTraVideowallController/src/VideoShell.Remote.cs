@@ -1828,11 +1828,6 @@ namespace NorreTra.VideowallController
             try
             {
                 this.Log().Debug(NorreTraUtils.GetCurrentMethodName() + " - " + "Entered");
-                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
-                {
-                    this.Log().Debug(NorreTraUtils.GetCurrentMethodName() + " - " + "Exited");
-                    return NorreTraResult.NotSupported;
-                }
                 this.UIThread.Send(_ =>
                 {
                     System.Windows.Forms.Cursor.Position = new System.Drawing.Point(xCoordinate + this.videowall.DesktopOffset.X, yCoordinate + this.videowall.DesktopOffset.Y);

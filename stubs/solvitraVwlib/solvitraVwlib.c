@@ -964,7 +964,8 @@ EXPORT VwStatus VwAvOut_GetPosition(uint32_t id, VwPoint *pos)
 EXPORT VwStatus VwAvOut_GetActiveVideoParameters(uint32_t id, VwVideoParams *p)
 {
     ENTER(); CHECKPTR(p); OUT_OR_FAIL(o, id);
-    if (!o->u.out.connected) RET(VW_NO_SIGNAL);
+    /* an output switched off (VwAvOut_SetState 0, e.g. outside a smaller output layout) drives no mode */
+    if (!o->u.out.connected || !o->u.out.enabled) RET(VW_NO_SIGNAL);
     *p = o->u.out.active;
     RET(VW_OK);
 }
@@ -972,6 +973,15 @@ EXPORT VwStatus VwAvOut_GetActiveVideoParameters(uint32_t id, VwVideoParams *p)
 EXPORT VwStatus VwAvOut_SetActiveVideoParameters(uint32_t id, VwVideoParams *p)
 {
     ENTER(); CHECKPTR(p); OUT_OR_FAIL(o, id);
+    /* Forced timings (ForceMode) give the mode: the active area, and the refresh from the pixel clock over the totals. */
+    if (p->oMode.oResolution.uWidth == 0 && p->oMode.oResolution.uHeight == 0) {
+        const VwVideoTimings *t = &p->oTimings;
+        p->oMode.oResolution.uWidth = t->uiHActive; p->oMode.oResolution.uHeight = t->uiVActive;
+        if (p->oMode.oRefresh.uiNum == 0 || p->oMode.oRefresh.uiDenum == 0) {
+            p->oMode.oRefresh.uiNum = t->uiPixelClock_kHz * 1000u;
+            p->oMode.oRefresh.uiDenum = (t->uiHActive + t->uiHFPorch + t->uiHSync + t->uiHBPorch) * (t->uiVActive + t->uiVFPorch + t->uiVSync + t->uiVBPorch);
+        }
+    }
     if (p->oMode.oResolution.uWidth == 0 || p->oMode.oResolution.uHeight == 0 || p->oMode.oResolution.uWidth > 8192 ||
         p->oMode.oResolution.uHeight > 8192 || p->oMode.oRefresh.uiNum == 0 || p->oMode.oRefresh.uiDenum == 0)
         RET(VW_INVALID_PARAM);

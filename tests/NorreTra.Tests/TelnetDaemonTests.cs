@@ -18,7 +18,7 @@ namespace NorreTra.Tests
     /// The files the daemon writes where the code says (its data folder, ControllerInfo.xml beside
     /// the exe) are put back as they were afterwards.
     /// </summary>
-    public sealed class TelnetDaemonFixture : IDisposable
+    public class TelnetDaemonFixture : IDisposable
     {
         public const string DataFolder = "/var/lib/Matrox/NorreTra";
 
@@ -31,6 +31,12 @@ namespace NorreTra.Tests
         private readonly Dictionary<string, byte[]> savedFiles = new Dictionary<string, byte[]>();
 
         public TelnetDaemonFixture()
+            : this("MURA-IPX")
+        {
+        }
+
+        /// <param name="boards">The stand-in boards (VWLIB_BOARDS) the daemon and the manager it starts see.</param>
+        protected TelnetDaemonFixture(string boards)
         {
             bool portTaken;
             try
@@ -86,7 +92,7 @@ namespace NorreTra.Tests
                 RedirectStandardError = true
             };
             start.EnvironmentVariables["PATH"] = fakeBin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
-            start.EnvironmentVariables["VWLIB_BOARDS"] = "MURA-IPX";
+            start.EnvironmentVariables["VWLIB_BOARDS"] = boards;
             daemon = Process.Start(start);
             daemon.OutputDataReceived += (s, e) => { if (e.Data != null) DaemonOutput.AppendLine(e.Data); };
             daemon.ErrorDataReceived += (s, e) => { if (e.Data != null) DaemonOutput.AppendLine(e.Data); };

@@ -40,12 +40,14 @@ namespace NorreTra.TerminalCommands.Common.CommandOutput
 
             AddKeyValuePair(result, Messages.Labels.Source, windowInfo.Source);
 
+            // A window without a streaming region (Region null: the whole source) prints 0,0,0,0.
+            NorreTra.Common.Rectangle region = windowInfo.Region ?? new NorreTra.Common.Rectangle(0, 0, 0, 0);
             AddKeyValuePair(result, Messages.Labels.StreamingRegion,
                 string.Format("{0},{1},{2},{3}",
-                                windowInfo.Region.Left.ToString(),
-                                windowInfo.Region.Top.ToString(),
-                                windowInfo.Region.Right.ToString(),
-                                windowInfo.Region.Bottom.ToString()));
+                                region.Left.ToString(),
+                                region.Top.ToString(),
+                                region.Right.ToString(),
+                                region.Bottom.ToString()));
 
             AddKeyValuePair(result, Messages.Labels.Caption, windowInfo.Caption);
             AddKeyValuePair(result, Messages.Labels.ZOrder, windowInfo.ZIndex.ToString());
