@@ -1,7 +1,11 @@
 using System;
+using System.Collections;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
 using System.Text;
 using System.Threading;
 using NorreTra.Common;
@@ -77,16 +81,20 @@ namespace NorreTra.Tests
         }
 
         /// <summary>
-        /// The processes running NorreTra.Manager.exe (under Mono their process name is mono's).
+        /// The processes running this daemon's NorreTra.Manager.exe (Start launches it by its full
+        /// path; under Mono their process name is mono's), in this network namespace (the one of
+        /// the daemon on localhost:23).
         /// </summary>
-        private static int ManagerCount()
+        private int ManagerCount()
         {
+            string manager = Path.Combine(daemon.DaemonFolder, "NorreTra.Manager.exe");
+            string ownNamespace = ReadLink("/proc/self/ns/net");
             int count = 0;
             foreach (string dir in Directory.GetDirectories("/proc"))
             {
                 try
                 {
-                    if (File.ReadAllText(Path.Combine(dir, "cmdline")).Contains("NorreTra.Manager.exe"))
+                    if (File.ReadAllText(Path.Combine(dir, "cmdline")).Contains(manager) && ReadLink(Path.Combine(dir, "ns", "net")) == ownNamespace)
                         count++;
                 }
                 catch (IOException) { }
@@ -95,7 +103,17 @@ namespace NorreTra.Tests
             return count;
         }
 
-        private static bool ManagerRuns()
+        private static string ReadLink(string path)
+        {
+            using (Process readlink = Process.Start(new ProcessStartInfo("readlink", path) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                string target = readlink.StandardOutput.ReadToEnd().Trim();
+                readlink.WaitForExit();
+                return target;
+            }
+        }
+
+        private bool ManagerRuns()
         {
             return ManagerCount() > 0;
         }
@@ -104,7 +122,7 @@ namespace NorreTra.Tests
         /// Stop does not wait for the process under Mono (the name it waits on is mono's): give the
         /// manager the few seconds it takes to leave its message loop.
         /// </summary>
-        private static bool ManagerEnds()
+        private bool ManagerEnds()
         {
             for (int i = 0; i < 100 && ManagerRuns(); i++)
                 Thread.Sleep(100);
@@ -156,15 +174,16 @@ namespace NorreTra.Tests
         }
 
         /// <summary>
-        /// The daemon waits up to 60 s for the manager's signal file; a manager that cannot run
-        /// (here its exe is missing from the daemon's folder) never writes it.
+        /// The daemon waits up to 60 s for the manager's signal file; a manager that cannot serve
+        /// its IPC channel (here another program holds "MyIpcChannel") exits without writing it.
         /// </summary>
         [Fact]
         public void StartWhenTheManagerCannotStartAnswersUnableToStart()
         {
-            string exe = Path.Combine(daemon.DaemonFolder, "NorreTra.Manager.exe");
-            string aside = exe + ".aside";
-            File.Move(exe, aside);
+            Hashtable properties = new Hashtable();
+            properties["portName"] = "MyIpcChannel";
+            IpcServerChannel taken = new IpcServerChannel(properties, null);
+            ChannelServices.RegisterChannel(taken, false);
             try
             {
                 using (TcpClient client = new TcpClient("127.0.0.1", 23))
@@ -176,15 +195,11 @@ namespace NorreTra.Tests
                     stream.Write(line, 0, line.Length);
                     Assert.Contains("UnableToStart", ReadPrompt(stream));
                 }
-                Assert.False(ManagerRuns());
+                Assert.True(ManagerEnds());
             }
             finally
             {
-                // A build in the meantime may have put the exe back already.
-                if (File.Exists(exe))
-                    File.Delete(aside);
-                else
-                    File.Move(aside, exe);
+                ChannelServices.UnregisterChannel(taken);
             }
         }
 
