@@ -165,7 +165,8 @@ namespace NorreTra.Tests
                 badge.Save(Path.Combine(images, "badge.png"), ImageFormat.Png);
             Assert.Equal("Ok", Session.Send("SetWindowImageOverlay Walls 0 5,5 badge.png /BT:SrcColorKey /SCK:0x00FF00"));
             Assert.Equal("ImageNotFound", Session.Send("SetWindowImageOverlay Walls 0 5,5 none.png"));
-            Assert.Equal("Ok", Session.Send("AddWindowTextOverlay Walls 0 \"Hello wall\" /A:TopLeft /FS:30"));
+            Assert.Equal("Ok", Session.Send("AddWindowTextOverlay Walls 0 \"Hello wall\" /A:TopLeft /FS:30 /S:5"));
+            Assert.Equal("InvalidParameters", Session.Send("AddWindowTextOverlay Walls 0 Hello /S:-5"));
             Assert.Equal("ErrorWindowIndexOutOfRange", Session.Send("AddWindowTextOverlay Walls 9 Hello"));
             first = Session.Send("Window Walls 0");
             Assert.Contains("OverlayImage:        5,5,badge.png,SrcColorKey,255,0x0000FF00,0x00000000", first);

@@ -118,7 +118,7 @@ namespace NorreTra.TerminalCommands.Common.Commands
 			}
 		}
 
-		[NorreTraParameter("/S:", typeof(int), UseDelimiter = false)]
+		[NorreTraParameter("/S:", typeof(uint), UseDelimiter = false)]
 		public uint ScrollSpeed
 		{
 			set
