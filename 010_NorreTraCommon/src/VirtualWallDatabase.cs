@@ -21,6 +21,8 @@ namespace NorreTra.Common
         /// </summary>
         public VirtualWallDatabase()
         {
+            // The saved walls name their types (IncludeTypeInfo); ServiceStack reads such types back only when allowed.
+            JsConfig.AllowRuntimeTypeInTypesWithNamespaces.Add("NorreTra.Common");
             // Creation (if necessary) of the directory to save the virtual wall databases
             DatabaseLocation = Path.Combine(NorreTraUtils.GetNorreTraDirLocation(Environment.OSVersion.Platform), "DatabaseVirtualWalls");
             try
