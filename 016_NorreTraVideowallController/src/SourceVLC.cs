@@ -146,6 +146,7 @@ namespace NorreTra.VideowallController
                 vlc.libvlc_media_player_play(mediaPlayer);
             if (this.Info.AudioVolume.HasValue)
                 vlc.libvlc_audio_set_volume(mediaPlayer, this.Info.AudioVolume.Value);
+            this.Info.State = state;
         }
 
         private uint OnFormat(ref IntPtr opaque, ref uint chroma, ref uint width, ref uint height, IntPtr pitches, IntPtr lines)
