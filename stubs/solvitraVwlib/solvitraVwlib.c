@@ -726,7 +726,8 @@ static void *worker(void *arg)
 EXPORT VwStatus VwApi_Init(uint32_t uiSdkVersion, VwLibOptions *poLibOptions)
 {
     LOCK();
-    if (g_init) RET(VW_ALREADY_INITIALIZED);
+    /* nested inits are counted: each caller's VwApi_Release ends only its own use */
+    if (g_init) { g_init++; RET(VW_ALREADY_INITIALIZED); }
     if (uiSdkVersion == 0 || uiSdkVersion > 104) RET(VW_SDK_VERSION_NOT_SUPPORTED);
     CHECKPTR(poLibOptions);
     memset(g_objs, 0, sizeof g_objs);
@@ -744,6 +745,7 @@ EXPORT VwStatus VwApi_Init(uint32_t uiSdkVersion, VwLibOptions *poLibOptions)
 EXPORT VwStatus VwApi_Release(void)
 {
     ENTER();
+    if (--g_init > 0) RET(VW_OK);
     g_init = 0;
     g_thread_run = 0;
     pthread_t t = g_thread;
