@@ -203,4 +203,255 @@ namespace NorreTra.Tests
             }
         }
     }
+
+    /// <summary>
+    /// Two telnet daemons on stand-in OPX boards, each in its own network and mount namespace
+    /// (own port 23, /tmp, /var/lib/Matrox, /var/volatile and Xvfb :0): the primary at 10.77.0.1
+    /// and, behind a veth pair, the secondary at 10.77.0.2, the address the virtual-wall commands
+    /// are given. Port 23 is fixed in the code, so the second daemon needs its own namespace.
+    /// Everything lives in one PID namespace that ends with the fixture. Needs root (CI runs so).
+    /// Sessions reach the primary by entering its network namespace (setns) on the thread that
+    /// opens the socket; files of both are read through /proc/PID/root.
+    /// </summary>
+    public sealed class OpxPairFixture : IDisposable
+    {
+        private readonly Process namespaces;
+        private readonly string scripts;
+
+        public OpxPairFixture()
+        {
+            DirectoryInfo testFolder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            string daemonFolder = Path.Combine(testFolder.Parent.Parent.Parent.Parent.FullName, "013_NorreTraTelnetDaemon", "bin", testFolder.Name);
+            scripts = Path.Combine(testFolder.FullName, "opx-pair-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(scripts);
+            File.WriteAllText(Path.Combine(scripts, "secondary.sh"),
+                "ip link set lo up; mount --make-rprivate /\n" +
+                "mount --bind /tmp/sec/matrox /var/lib/Matrox; mount --bind /tmp/sec/volatile /var/volatile; mount --bind /tmp/sec/tmp /tmp\n" +
+                "Xvfb :0 -nolisten tcp >/dev/null 2>&1 &\n" +
+                "while ! ip link show vB >/dev/null 2>&1; do sleep 0.1; done\n" +
+                "ip addr add 10.77.0.2/24 dev vB; ip link set vB up\n" +
+                "cd '" + daemonFolder + "' && mono NorreTra.TelnetDaemon.exe >/dev/null 2>&1\n");
+            File.WriteAllText(Path.Combine(scripts, "primary.sh"),
+                "ip link set lo up; mount --make-rprivate /\n" +
+                "for d in /tmp /var/lib/Matrox /var/volatile; do mkdir -p $d; mount -t tmpfs tmpfs $d; done\n" +
+                // /var/volatile/tmp: where an OPX keeps the cross-process events socket.
+                "mkdir -p /var/volatile/tmp /tmp/sec/matrox /tmp/sec/volatile/tmp /tmp/sec/tmp\n" +
+                "export DISPLAY=:0 VWLIB_BOARDS=MURA-IPX-O\n" +
+                "Xvfb :0 -nolisten tcp >/dev/null 2>&1 &\n" +
+                "unshare --net --mount bash '" + Path.Combine(scripts, "secondary.sh") + "' &\n" +
+                "sleep 1; ip link add vA type veth peer name vB netns $!; ip addr add 10.77.0.1/24 dev vA; ip link set vA up\n" +
+                // The primary daemon; /tmp/restart ends it and starts it again (its next start).
+                "cd '" + daemonFolder + "'\n" +
+                "while true; do mono NorreTra.TelnetDaemon.exe >/dev/null 2>&1 & D=$!\n" +
+                "  while [ ! -f /tmp/restart ]; do sleep 0.2; done; kill $D; wait $D; sleep 3; rm /tmp/restart; done\n");
+            namespaces = Process.Start(new ProcessStartInfo("unshare", "--pid --fork --kill-child --mount-proc --net --mount bash '" + Path.Combine(scripts, "primary.sh") + "'") { UseShellExecute = false });
+            for (int i = 0; i < 600 && !(Answers("10.77.0.2") && Answers("127.0.0.1")); i++)
+                Thread.Sleep(100);
+        }
+
+        /// <summary>
+        /// A path as the daemons' namespaces see it (the secondary's files are under /tmp/sec).
+        /// </summary>
+        public string Root(string path)
+        {
+            return "/proc/" + namespaces.Id + "/root" + path;
+        }
+
+        /// <summary>
+        /// A session with the primary daemon, opened from inside its network namespace.
+        /// </summary>
+        public TelnetSession Session()
+        {
+            TelnetSession session = null;
+            InNamespace(() => session = new TelnetSession());
+            return session;
+        }
+
+        /// <summary>
+        /// Runs an action on a thread that entered the primary's network namespace: the sockets it
+        /// opens belong to that namespace.
+        /// </summary>
+        private void InNamespace(Action action)
+        {
+            Exception error = null;
+            Thread thread = new Thread(() =>
+            {
+                int fd = open("/proc/" + namespaces.Id + "/ns/net", 0);
+                try
+                {
+                    if (fd < 0 || setns(fd, 0x40000000) != 0)
+                        throw new InvalidOperationException("setns failed: " + Marshal.GetLastWin32Error());
+                    action();
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+                finally
+                {
+                    close(fd);
+                }
+            });
+            thread.Start();
+            thread.Join();
+            if (error != null)
+                throw error;
+        }
+
+        /// <summary>
+        /// Ends the primary daemon and starts it again, as a device's next start does.
+        /// </summary>
+        public void RestartPrimary()
+        {
+            File.WriteAllText(Root("/tmp/restart"), string.Empty);
+            Thread.Sleep(1000);
+            for (int i = 0; i < 600 && (File.Exists(Root("/tmp/restart")) || !Answers("127.0.0.1")); i++)
+                Thread.Sleep(100);
+        }
+
+        /// <summary>
+        /// The daemon at host:23 greets with its prompt (read before closing: a client gone before
+        /// the greeting ends the daemon).
+        /// </summary>
+        private bool Answers(string host)
+        {
+            bool answers = false;
+            try
+            {
+                InNamespace(() =>
+                {
+                    using (System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient(host, 23))
+                    {
+                        client.ReceiveTimeout = 5000;
+                        byte[] buffer = new byte[256];
+                        for (int count; !answers && (count = client.GetStream().Read(buffer, 0, buffer.Length)) > 0; )
+                            answers = Array.IndexOf(buffer, (byte)'>', 0, count) >= 0;
+                    }
+                });
+            }
+            catch (Exception)
+            {
+            }
+            return answers;
+        }
+
+        public void Dispose()
+        {
+            if (!namespaces.HasExited)
+            {
+                namespaces.Kill();
+                namespaces.WaitForExit(10000);
+            }
+            namespaces.Dispose();
+            Directory.Delete(scripts, true);
+        }
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int open(string path, int flags);
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int setns(int fd, int nstype);
+
+        [DllImport("libc")]
+        private static extern int close(int fd);
+    }
+
+    /// <summary>
+    /// Virtual walls on two OPX daemons: configured on the primary, sent on to the secondary over
+    /// telnet with their replies merged, and the wall started in primary mode; auto-start at the
+    /// daemon's next start.
+    /// </summary>
+    [Collection("TelnetDaemon")]
+    public class OpxSystemCommandsTests : IClassFixture<OpxPairFixture>
+    {
+        private readonly OpxPairFixture pair;
+
+        public OpxSystemCommandsTests(OpxPairFixture pair)
+        {
+            this.pair = pair;
+        }
+
+        private string SecondaryWall(string name)
+        {
+            string file = pair.Root("/tmp/sec/matrox/NorreTra/DatabaseVirtualWalls/" + name.ToLowerInvariant() + ".vw");
+            return File.Exists(file) ? File.ReadAllText(file) : null;
+        }
+
+        [Fact]
+        public void AVirtualWallIsSentToItsSecondaryAndStartsThereInPrimaryMode()
+        {
+            using (TelnetSession primary = pair.Session())
+            {
+                Assert.Equal("Ok", primary.Send("CreateVirtualWall Lobby 1920x1080@50"));
+                Assert.Equal("InvalidParameters", primary.Send("CreateVirtualWall Bad 19x10@60"));
+                Assert.Equal("AlreadyExist", primary.Send("CreateVirtualWall lobby 1920x1080@60"));
+                Assert.Equal("Ok", primary.Send("AddVirtualWallDevice Lobby 10.77.0.2"));
+                Assert.Equal("InvalidParameters", primary.Send("AddVirtualWallDevice Lobby 127.0.0.1"));
+                Assert.Equal("Ok", primary.Send("SetVirtualWallDevice Lobby 10.77.0.2 /P:1920,0 /OL:1x1"));
+                Assert.Equal("InvalidParameters", primary.Send("SetVirtualWallDevice Lobby 10.77.0.2 /P:x"));
+                Assert.Equal("Ok", primary.Send("SetVirtualWall Lobby /M:1920x1080@60 /HB:10 /VB:20"));
+                Assert.Equal("Ok", primary.Send("RenameVirtualWall Lobby Hall"));
+                Assert.Equal("VirtualWallNotOpen", primary.Send("RenameVirtualWall Nope Other"));
+                Assert.Equal("Hall", primary.Send("VirtualWall"));
+                Assert.Equal(
+                    "IPAddress:           10.77.0.1\r\nPosition:            0,0\r\nOutputLayout:        1x1\r\n" +
+                    "IPAddress:           10.77.0.2\r\nPosition:            1920,0\r\nOutputLayout:        1x1",
+                    primary.Send("VirtualWall Hall /ALL"));
+                Assert.Null(SecondaryWall("Lobby"));
+                string secondaryWall = SecondaryWall("Hall");
+                Assert.Contains("\"OutputWidth\":1920,\"OutputHeight\":1080,\"OutputRefreshRate\":60,\"HorizontalBezel\":10,\"VerticalBezel\":20", secondaryWall);
+                Assert.Contains("\"10.77.0.1\":", secondaryWall);
+                Assert.Contains("\"10.77.0.2\":", secondaryWall);
+                Assert.Contains("\"DisplayPosition\":{\"__type\":\"NorreTra.Common.Rectangle, NorreTra.Common\",\"Left\":1920,\"Top\":0", secondaryWall);
+
+                // In primary mode each command is split between the devices.
+                Assert.Equal("Ok", primary.Send("Start /primary:Hall"));
+                Assert.Equal("Ok", primary.Send("CreateLayout Main"));
+                string secondaryLayout = pair.Root("/tmp/sec/matrox/NorreTra/VW_Hall/Main.Layout");
+                for (int i = 0; i < 50 && !File.Exists(secondaryLayout); i++)
+                    Thread.Sleep(100);
+                Assert.True(File.Exists(secondaryLayout));
+                Assert.Equal("\"Main\"", primary.Send("Layout"));
+                Assert.Equal("InvalidCommand", primary.Send("GetScheduleItems"));
+                Assert.Equal("Ok", primary.Send("Stop"));
+                Assert.Contains("State:               Ready", primary.Send("Status"));
+
+                Assert.Equal("Ok", primary.Send("DeleteVirtualWallDevice Hall 10.77.0.2"));
+                Assert.Equal("NotFound", primary.Send("DeleteVirtualWallDevice Hall 10.77.0.2"));
+                Assert.Null(SecondaryWall("Hall"));
+                Assert.Equal("Ok", primary.Send("DeleteVirtualWall Hall"));
+                Assert.Equal("NotFound", primary.Send("VirtualWall"));
+            }
+        }
+
+        [Fact]
+        public void SetAutoStartMakesTheDaemonStartTheControllerAtItsNextStart()
+        {
+            using (TelnetSession primary = pair.Session())
+            {
+                Assert.Equal("NotStarted", primary.Send("SetAutoStart Enabled"));
+                Assert.Equal("Ok", primary.Send("Start"));
+                Assert.Equal("Ok", primary.Send("SetAutoStart Enabled /ARG:\"nolayout showid\""));
+                Assert.Equal("InvalidParameters", primary.Send("SetAutoStart Enabled /ARG:nobackground"));
+                Assert.Equal("OFF\nnolayout showid\nOFF\n", File.ReadAllText(pair.Root("/var/lib/Matrox/NorreTra/AutoStart.txt")));
+                Assert.Equal("Ok", primary.Send("Stop"));
+            }
+
+            pair.RestartPrimary();
+            using (TelnetSession primary = pair.Session())
+            {
+                string status = string.Empty;
+                for (int i = 0; i < 100 && !status.Contains("State:               Started"); i++)
+                {
+                    Thread.Sleep(300);
+                    status = primary.Send("Status");
+                }
+                Assert.Contains("ShowID:              True", status);
+                Assert.Contains("NoLayout:            True", status);
+                Assert.Equal("Ok", primary.Send("SetAutoStart Disabled"));
+                Assert.False(File.Exists(pair.Root("/var/lib/Matrox/NorreTra/AutoStart.txt")));
+                Assert.Equal("Ok", primary.Send("Stop"));
+            }
+        }
+    }
 }
