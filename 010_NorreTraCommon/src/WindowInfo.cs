@@ -6,7 +6,8 @@ namespace NorreTra.Common
     /// <summary>
     /// One window of a layout. Each setter raises its Has flag, so an instance sent as a change
     /// says which values it carries; the constructor's defaults raise none. The Has flags are
-    /// not saved (ShouldSerialize), and windowID is the running controller's handle.
+    /// not saved, nor the values they say are unset (ShouldSerialize), and windowID is the
+    /// running controller's handle.
     /// </summary>
     [Serializable]
     public class WindowInfo : ICloneable
@@ -261,10 +262,16 @@ namespace NorreTra.Common
             }
         }
 
-        // The Has flags are not saved.
+        // The Has flags are not saved; a value whose Has flag is down is not saved either, so that a
+        // window read back (the next start, a layout copy) carries the values it was given, no more.
         public bool? ShouldSerialize(string fieldName)
         {
-            return !fieldName.StartsWith("Has");
+            if (fieldName.StartsWith("Has"))
+                return false;
+            if (fieldName == "SrcColorKeyLow" || fieldName == "SrcColorKeyHigh")
+                return HasSrcColorKeyRange;
+            System.Reflection.PropertyInfo has = typeof(WindowInfo).GetProperty(fieldName == "WindowFiltering" ? "HasFiltering" : "Has" + fieldName);
+            return has == null || (bool)has.GetValue(this, null);
         }
 
         public object Clone()

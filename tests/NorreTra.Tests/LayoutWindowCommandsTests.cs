@@ -134,6 +134,8 @@ namespace NorreTra.Tests
             Assert.StartsWith("BackgroundColor:     0x000A141E\r\nBackgroundImage:     10,20,\"logo.png\"", lobby);
             Assert.Contains("VideoBorder:         THIN,4,0x00FF0000", lobby);
             Assert.Contains("Caption:             Cam", lobby);
+            // What the window was not given stays unset (no background colour of its own).
+            Assert.Contains("BackgroundColor:     None", Session.Send("Window Lobby Cam"));
             Assert.Equal("\"a value\"", Session.Send("GetLayoutClientData Lobby app key"));
             Assert.Equal("Ok", Session.Send("DeleteLayoutClientData Lobby app key"));
             Assert.Equal("LAYOUT_NOT_FOUND", Session.Send("GetLayoutClientData Lobby app key"));
