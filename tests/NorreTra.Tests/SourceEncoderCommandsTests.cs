@@ -19,46 +19,27 @@ namespace NorreTra.Tests
     /// <summary>
     /// The source, encoder, recording, RTSP server and IP device commands as a user types them:
     /// `Start` brings NorreTra.Manager up on the stand-in boards (an IPX here), each command goes
-    /// through the daemon and the IPC proxy to VideoShell and its managers. Every test stops the
-    /// manager and deletes what it made.
+    /// through the daemon and the IPC proxy to VideoShell and its managers. Every test deletes what
+    /// it made and stops the manager.
     /// </summary>
     [Collection("TelnetDaemon")]
-    public class SourceEncoderCommandsTests : IDisposable
+    public class SourceEncoderCommandsTests : ManagerSessionTests
     {
-        private readonly TelnetDaemonFixture daemon;
         private readonly string files = Path.Combine(Path.GetTempPath(), "norretra-sources-" + Guid.NewGuid().ToString("N"));
         private readonly List<string> cleanup = new List<string>();
 
         public SourceEncoderCommandsTests(TelnetDaemonFixture daemon)
+            : base(daemon)
         {
-            this.daemon = daemon;
             Directory.CreateDirectory(files);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            using (TelnetSession session = new TelnetSession())
-            {
-                foreach (string line in cleanup)
-                    session.Send(line);
-                session.Send("Stop");
-            }
-            // Under Mono, Stop does not wait for the manager's process (its name is mono's).
-            for (int i = 0; i < 100 && Directory.GetDirectories("/proc").Any(ManagerProcess); i++)
-                Thread.Sleep(100);
+            foreach (string line in cleanup)
+                Session.Send(line);
+            base.Dispose();
             Directory.Delete(files, true);
-        }
-
-        private static bool ManagerProcess(string dir)
-        {
-            try
-            {
-                return File.ReadAllText(Path.Combine(dir, "cmdline")).Contains("NorreTra.Manager.exe");
-            }
-            catch (Exception)
-            {
-                return false;
-            }
         }
 
         private string Png(string name, int width, int height)
@@ -73,9 +54,8 @@ namespace NorreTra.Tests
         public void SourcesOfEachTypeAreCreatedSetRenamedAndDeleted()
         {
             string picture = Png("picture.png", 64, 48);
-            using (TelnetSession session = new TelnetSession())
+            TelnetSession session = Session;
             {
-                Assert.Equal("Ok", session.Send("Start"));
                 foreach (string type in new[] { "Image", "IP", "Video", "Html", "Application" })
                 {
                     cleanup.Add("DeleteSource S16" + type);
@@ -123,9 +103,8 @@ namespace NorreTra.Tests
         public void SourceOverlaysAndClientDataAreKeptWithTheSource()
         {
             string overlay = Png("overlay.png", 32, 32);
-            using (TelnetSession session = new TelnetSession())
+            TelnetSession session = Session;
             {
-                Assert.Equal("Ok", session.Send("Start"));
                 cleanup.Add("DeleteSource S16Slide");
                 Assert.Equal("Ok", session.Send("CreateSource S16Slide Image"));
 
@@ -161,9 +140,8 @@ namespace NorreTra.Tests
         [Fact]
         public void SourceShownInAWindowConnectsAndItsChangeReachesAMonitoringSession()
         {
-            using (TelnetSession session = new TelnetSession())
+            TelnetSession session = Session;
             {
-                Assert.Equal("Ok", session.Send("Start"));
                 cleanup.Add("DeleteLayout S16Wall");
                 cleanup.Add("DeleteSource S16Camera");
                 Assert.Equal("Ok", session.Send("CreateSource S16Camera IP"));
@@ -196,9 +174,8 @@ namespace NorreTra.Tests
         [Fact]
         public void EncoderRecordingAndRtspCommandsAreRefusedOffWindows()
         {
-            using (TelnetSession session = new TelnetSession())
+            TelnetSession session = Session;
             {
-                Assert.Equal("Ok", session.Send("Start"));
                 Assert.Equal("NotSupported", session.Send("Encoder /ALL"));
                 Assert.Equal("InvalidCommand", session.Send("CreateEncoder E16 /S:\"Input 1\""));
                 Assert.Equal("NotSupported", session.Send("SetEncoder E16 /TBR:4000000 /RCM:ConstantBitRate"));
@@ -233,8 +210,6 @@ namespace NorreTra.Tests
         [Fact]
         public void EncodersRecordingsAndRtspServersRunInTheStartedManager()
         {
-            using (TelnetSession session = new TelnetSession())
-                Assert.Equal("Ok", session.Send("Start"));
             INorreTraRemote manager = Remote();
             try
             {
@@ -287,9 +262,8 @@ namespace NorreTra.Tests
         [Fact]
         public void IpDevicesShowTheBoardsAndTakeNewAddresses()
         {
-            using (TelnetSession session = new TelnetSession())
+            TelnetSession session = Session;
             {
-                Assert.Equal("Ok", session.Send("Start"));
                 Assert.Equal("VW00000001", session.Send("IPXDevice"));
                 string device = session.Send("IPXDevice VW00000001");
                 Assert.Contains("ProductName:         MURA-IPX", device);
@@ -326,6 +300,52 @@ namespace NorreTra.Tests
                 text.Append(Encoding.UTF8.GetString(buffer.Take(count).Where(b => b < 128).ToArray()));
             }
             return text.ToString();
+        }
+    }
+
+    /// <summary>
+    /// The audio commands on a stand-in OPX (on an IPX off Windows they answer NotSupported), and
+    /// SetIPDevice's OPX path, which answers before the address changes.
+    /// </summary>
+    [Collection("OpxTelnetDaemon")]
+    public class AudioAndOpxDeviceCommandsTests : ManagerSessionTests
+    {
+        public AudioAndOpxDeviceCommandsTests(OpxTelnetDaemonFixture daemon)
+            : base(daemon)
+        {
+        }
+
+        [Fact]
+        public void AudioTracksTakeASourceVolumeAndMuteAndOnePlaysBehindTheLayouts()
+        {
+            Assert.Contains("AudioTrackDefault", Session.Send("AudioTrack").Split(new[] { "\r\n" }, StringSplitOptions.None));
+            Assert.Equal("Ok", Session.Send("SetAudioTrack A16Lobby /S:\"Input 1\" /V:40"));
+            string track = Session.Send("AudioTrack A16Lobby");
+            Assert.Contains("Source:              Input 1", track);
+            Assert.Contains("Volume:              40", track);
+            Assert.Contains("Mute:                NotMute", track);
+            Assert.Equal("Ok", Session.Send("SetAudioTrack A16Lobby /V:60 /Mute:Mute"));
+            track = Session.Send("AudioTrack A16Lobby");
+            Assert.Contains("Volume:              60", track);
+            Assert.Contains("Mute:                Mute", track);
+            Assert.Equal("InvalidParameters", Session.Send("SetAudioTrack A16Lobby /V:300"));
+            Assert.Equal("SourceNotFound", Session.Send("SetAudioTrack A16Other /S:S16Nothing"));
+            Assert.Equal("NotFound", Session.Send("AudioTrack A16Other"));
+
+            Assert.Equal("Ok", Session.Send("SetBackgroundAudio /A:A16Lobby"));
+            Assert.Contains("Status:              Active", Session.Send("AudioTrack A16Lobby"));
+            Assert.Contains("AudioTrack:          A16Lobby", Session.Send("Status"));
+            Assert.Equal("NotFound", Session.Send("SetBackgroundAudio /A:A16Other"));
+        }
+
+        [Fact]
+        public void SetIpDeviceAnswersBeforeTheOpxAddressChanges()
+        {
+            Assert.Contains("ProductName:         MURA-IPX-O", Session.Send("IPXDevice /ALL"));
+            Assert.Equal("IPPossiblyChanged", Session.Send("SetIPDevice VW00000001 /IPv4:10.1.2.4 /IPv4Mask:255.255.255.0 /IPv4Gateway:10.1.2.1"));
+            Thread.Sleep(1000);
+            Assert.Contains("IPv4:                10.1.2.4", Session.Send("IPXDevice /ALL"));
+            Assert.Equal("InvalidIP", Session.Send("SetIPDevice VW00000001 /IPv4:10.1.2"));
         }
     }
 }
