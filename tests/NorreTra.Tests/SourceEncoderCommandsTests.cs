@@ -188,19 +188,6 @@ namespace NorreTra.Tests
             }
         }
 
-        private static INorreTraRemote remote;
-
-        /// <summary>The IPC proxy the commands reach the manager through.</summary>
-        private static INorreTraRemote Remote()
-        {
-            if (remote == null)
-            {
-                ChannelServices.RegisterChannel(new IpcClientChannel(), false);
-                remote = (INorreTraRemote)Activator.GetObject(typeof(INorreTraRemote), "ipc://MyIpcChannel/RemoteAccess.rem");
-            }
-            return remote;
-        }
-
         /// <summary>
         /// What those commands hand the manager (a Windows controller sends the same calls):
         /// EncodingManager builds the encoder on an input, the recording writes its file through
@@ -210,7 +197,11 @@ namespace NorreTra.Tests
         [Fact]
         public void EncodersRecordingsAndRtspServersRunInTheStartedManager()
         {
-            INorreTraRemote manager = Remote();
+            // The IPC proxy the commands reach the manager through, over a client channel of this
+            // test's own (other tests register channels of their own in this process).
+            IpcClientChannel channel = new IpcClientChannel(new System.Collections.Hashtable { ["name"] = "SourceEncoderCommandsTests" }, null);
+            ChannelServices.RegisterChannel(channel, false);
+            INorreTraRemote manager = (INorreTraRemote)Activator.GetObject(typeof(INorreTraRemote), "ipc://MyIpcChannel/RemoteAccess.rem");
             try
             {
                 Assert.Equal(NorreTraResult.Ok, manager.CreateEncoder("E16", "Input 2", null));
@@ -256,6 +247,7 @@ namespace NorreTra.Tests
             finally
             {
                 manager.ClearDatabase_Encoders();
+                ChannelServices.UnregisterChannel(channel);
             }
         }
 
