@@ -13,7 +13,7 @@ namespace NorreTra.Tests
     /// <summary>
     /// Starts NorreTra.Manager with the telnet Start command and stops it again, as a user does
     /// around the commands of one group; Stop does not wait for the process under Mono, so the
-    /// next Start waits until the manager of the daemon's folder has left.
+    /// next Start waits until the manager the fixture's daemon started has left.
     /// </summary>
     public abstract class ManagerSessionTests : IDisposable
     {
