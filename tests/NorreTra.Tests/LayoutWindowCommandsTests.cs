@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -17,6 +15,11 @@ namespace NorreTra.Tests
     /// </summary>
     public abstract class ManagerSessionTests : IDisposable
     {
+        /// <summary>
+        /// A 2x2 red PNG, for the controller's images folder.
+        /// </summary>
+        protected static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAEElEQVR4nGP4z8AARAwQCgAf7gP9i18U1AAAAABJRU5ErkJggg==");
+
         protected ManagerSessionTests(TelnetDaemonFixture daemon)
         {
             Daemon = daemon;
@@ -112,8 +115,7 @@ namespace NorreTra.Tests
             Assert.Contains("CurrentLayout:       Lobby", Session.Send("Status"));
 
             string images = Session.Send("Image /P").Trim('"');
-            using (Bitmap logo = new Bitmap(32, 16))
-                logo.Save(Path.Combine(images, "logo.png"), ImageFormat.Png);
+            File.WriteAllBytes(Path.Combine(images, "logo.png"), Png);
             Assert.Equal("logo.png", Session.Send("Image"));
             Assert.Equal("Ok", Session.Send("SetLayoutImage Lobby 10,20 logo.png"));
             Assert.Equal("ImageNotFound", Session.Send("SetLayoutImage Lobby 10,20 none.png"));
@@ -163,8 +165,7 @@ namespace NorreTra.Tests
             Assert.Equal("Ok", Session.Send("SetWindowBordersOverride Walls 0 /T:BORD_SOLID /S:2 /C:0x00FF00"));
             Assert.Equal("ErrorWindowIndexOutOfRange", Session.Send("SetWindowBordersOverride Walls 7 /T:BORD_SOLID"));
             string images = Session.Send("Image /P").Trim('"');
-            using (Bitmap badge = new Bitmap(8, 8))
-                badge.Save(Path.Combine(images, "badge.png"), ImageFormat.Png);
+            File.WriteAllBytes(Path.Combine(images, "badge.png"), Png);
             Assert.Equal("Ok", Session.Send("SetWindowImageOverlay Walls 0 5,5 badge.png /BT:SrcColorKey /SCK:0x00FF00"));
             Assert.Equal("ImageNotFound", Session.Send("SetWindowImageOverlay Walls 0 5,5 none.png"));
             Assert.Equal("Ok", Session.Send("AddWindowTextOverlay Walls 0 \"Hello wall\" /A:TopLeft /FS:30 /S:5"));
@@ -228,8 +229,7 @@ namespace NorreTra.Tests
             string images = Session.Send("Image /P").Trim('"');
             Assert.Equal(Path.Combine(TelnetDaemonFixture.DataFolder, "Images"), images);
             Assert.Equal("InvalidParameters", Session.Send("Image /Q"));
-            using (Bitmap picture = new Bitmap(4, 4))
-                picture.Save(Path.Combine(images, "b.png"), ImageFormat.Png);
+            File.WriteAllBytes(Path.Combine(images, "b.png"), Png);
             Assert.Contains("b.png", Session.Send("Image").Split(new[] { "\r\n" }, StringSplitOptions.None));
 
             string[] folder = Session.Send("Dir " + TelnetDaemonFixture.DataFolder).Split(new[] { "\r\n" }, StringSplitOptions.None);
