@@ -1435,7 +1435,7 @@ EXPORT VwStatus VwWindow_CreateSub(uint32_t *id, uint32_t parent)
 EXPORT VwStatus VwWindow_CreateFromNativeHandle(uint32_t *id, void *handle, int32_t flags)
 {
     ENTER(); CHECKPTR(id); CHECKPTR(handle);
-    if (flags & ~3) RET(VW_INVALID_PARAM);
+    if (flags & ~7) RET(VW_INVALID_PARAM);   /* ALPHA_CHANNEL, MANUAL_RES_CTRL, VISIBLE (009's VwWindowCreateNativeFlag) */
     Obj *w = new_window(0);
     if (!w) RET(VW_OUT_OF_RESOURCES);
     w->u.win.native = handle;

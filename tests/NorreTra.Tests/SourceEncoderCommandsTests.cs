@@ -134,8 +134,9 @@ namespace NorreTra.Tests
         }
 
         /// <summary>
-        /// An IP source shown in a window connects on the stand-in boards; the wall's stream event
-        /// reaches a monitoring session as the "sourceChanged" notice (the daemon waits 5 s).
+        /// An IP source shown in a window connects on the stand-in boards (an application beside it
+        /// gets a native window); the wall's stream event reaches a monitoring session as the
+        /// "sourceChanged" notice (the daemon waits 5 s).
         /// </summary>
         [Fact]
         public void SourceShownInAWindowConnectsAndItsChangeReachesAMonitoringSession()
@@ -144,10 +145,14 @@ namespace NorreTra.Tests
             {
                 cleanup.Add("DeleteLayout S16Wall");
                 cleanup.Add("DeleteSource S16Camera");
+                cleanup.Add("DeleteSource S16Desk");
                 Assert.Equal("Ok", session.Send("CreateSource S16Camera IP"));
                 Assert.Equal("Ok", session.Send("SetSource S16Camera IP /URL:rtsp://127.0.0.1/camera"));
+                Assert.Equal("Ok", session.Send("CreateSource S16Desk Application"));
                 Assert.Equal("Ok", session.Send("CreateLayout S16Wall"));
                 Assert.Equal("0", session.Send("AddWindow S16Wall 0,0,640,360 S16Camera /C:camera"));
+                // An application gets a native window of its own.
+                Assert.Equal("1", session.Send("AddWindow S16Wall 640,0,640,360 S16Desk /C:desk"));
 
                 using (TcpClient monitor = new TcpClient("127.0.0.1", 23))
                 {
@@ -158,11 +163,12 @@ namespace NorreTra.Tests
                     ReadUntil(stream, "mode...\r\n");
 
                     Assert.Equal("Ok", session.Send("ApplyLayout S16Wall"));
-                    Assert.Contains("Source,Changed,\"S16Camera\"", ReadUntil(stream, "Source,Changed,\"S16Camera\"\r\n"));
+                    Assert.Contains("Source,Changed,\"S16Camera\"\r\n", ReadUntil(stream, "Source,Changed,\"S16Camera\"\r\n"));
                     Write(stream, "StopEventMonitoring");
                     ReadUntil(stream, ">");
                 }
                 Assert.Contains("Connected:           YES", session.Send("Source S16Camera"));
+                Assert.Equal("Ok", session.Send("DeleteLayout S16Wall"));
             }
         }
 
@@ -284,7 +290,7 @@ namespace NorreTra.Tests
         {
             StringBuilder text = new StringBuilder();
             byte[] buffer = new byte[1024];
-            while (!text.ToString().EndsWith(end))
+            while (!text.ToString().Contains(end))
             {
                 int count = stream.Read(buffer, 0, buffer.Length);
                 if (count == 0)

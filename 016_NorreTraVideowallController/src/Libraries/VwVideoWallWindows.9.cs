@@ -659,7 +659,10 @@ namespace NorreTra.VideowallController.Libraries
         private void ConfigureWindow(WindowInfo w, uint streamID)
         {
             uint windowID = (uint)w.windowID;
-            ThrowWhenNotSuccess(VwLib.VwWindow_SetSource(windowID, streamID));
+            // An application's native window shows the application: its stream ID (counted down
+            // from uint.MaxValue by SourceApplication) is no library stream.
+            if (!(sourceManager.GetSource(w.Source) is SourceApplication))
+                ThrowWhenNotSuccess(VwLib.VwWindow_SetSource(windowID, streamID));
             if (streamID == 0)
                 SetWindowFill(windowID);
             SetWindowSettings(w);
