@@ -130,24 +130,24 @@ namespace NorreTra.Common
 
     /// <summary>
     /// Kind of content a source provides, passed to CreateSource. Undefined (0) is the value of an
-    /// unset field.
+    /// unset field; None is a source that shows nothing.
     /// </summary>
     public enum SourceType
     {
-        // Explicit values; the callers' other spellings share them. In this ascending order the
-        // runtime's binary search for a value's name gives Undefined, Image, VLC, HTML, IPSource.
-        None = 0,
-        Undefined = 0,
+        // Explicit values; the callers' other spellings share them. In this ascending order (the
+        // spellings of one value in this order too) the runtime's binary search for a value's name
+        // gives Undefined, Image, VLC, HTML, IPSource.
         Unknown = 0,
+        Undefined = 0,
         Input = 1,
-        Image = 2,
         IMAGE = 2,
+        Image = 2,
         Video = 3,
-        VLC = 3,
         VIDEO = 3,
+        VLC = 3,
         Html = 4,
-        HTML = 4,
         Page = 4,
+        HTML = 4,
         WEBPAGE = 4,
         IPSource = 5,
         IP = 5,
@@ -157,6 +157,7 @@ namespace NorreTra.Common
         TRIGGER_SLIDESHOW = 9,
         Group = 10,
         EXTWEBPAGE = 11,
+        None = 12,
     }
 
     /// <summary>

@@ -151,6 +151,22 @@ namespace NorreTra.Common
     [Serializable]
     [XmlRoot(ElementName = "SourceInfo")]
     [DataContract]
+    public class SourceNoneInfo : SourceInfo
+    {
+        public SourceNoneInfo(string name) : base(name) { }
+
+        public SourceNoneInfo() { }
+
+        [DataMember(IsRequired = true)]
+        public override SourceType Type
+        {
+            get { return SourceType.None; }
+        }
+    }
+
+    [Serializable]
+    [XmlRoot(ElementName = "SourceInfo")]
+    [DataContract]
     public class SourceApplicationInfo : SourceInfo
     {
         string command;

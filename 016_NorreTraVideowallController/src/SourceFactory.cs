@@ -37,7 +37,7 @@ namespace NorreTra.VideowallController
                 case SourceType.Application:
                     return new SourceApplication(info as SourceApplicationInfo, VideoWall);
                 case SourceType.None:
-                    return new SourceNone(VideoWall);
+                    return new SourceNone(VideoWall) { CurrentInfo = info };
                 default:
                     throw new NotSupportedException("Unknown source type " + info.Type);
             }

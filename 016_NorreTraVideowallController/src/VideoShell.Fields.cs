@@ -99,7 +99,7 @@ namespace NorreTra.VideowallController
 
                 foreach (SourceInfo info in savedSources)
                 {
-                    if (info is SourceInputInfo || info.Type == SourceType.None || sourceManager.SourceExists(info.SourceName))
+                    if (info is SourceInputInfo || info.Type == SourceType.Undefined || sourceManager.SourceExists(info.SourceName))
                         continue;
                     sourceManager.UpdateSource(SourceFactory.CreateSource(info));
                 }

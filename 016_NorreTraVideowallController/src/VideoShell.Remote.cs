@@ -452,6 +452,7 @@ namespace NorreTra.VideowallController
                     case SourceType.HTML: info = new SourceHTMLInfo(sourceName); break;
                     case SourceType.IPSource: info = new SourceIPInfo(sourceName); break;
                     case SourceType.Application: info = new SourceApplicationInfo(sourceName); break;
+                    case SourceType.None: info = new SourceNoneInfo(sourceName); break;
                     default:
                         this.Log().Debug(NorreTraUtils.GetCurrentMethodName() + " - " + "Exited");
                         return NorreTraResult.NotSupported;

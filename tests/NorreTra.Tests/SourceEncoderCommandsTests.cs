@@ -63,9 +63,10 @@ namespace NorreTra.Tests
                 }
                 cleanup.Add("DeleteSource S16Picture");
                 Assert.Equal("SourceAlreadyExists", session.Send("CreateSource S16Image Image"));
-                // Inputs come from the boards; None is no type the command takes.
+                // Inputs come from the boards; a None source shows nothing.
                 Assert.Equal("NotSupported", session.Send("CreateSource S16Input Input"));
-                Assert.Equal("InvalidParameters", session.Send("CreateSource S16None None"));
+                cleanup.Add("DeleteSource S16None");
+                Assert.Equal("Ok", session.Send("CreateSource S16None None"));
                 Assert.Contains("\"Input 1\"\r\n\"Input 2\"", session.Send("Source"));
                 Assert.Contains("\"S16Html\"", session.Send("Source"));
 
