@@ -81,6 +81,19 @@ static inline void even_points(const void *geom, int n, double (*out)[3])
     for (int i = 0; i < n; i++) poly_at(geom, n > 1 ? L * i / (n - 1) : 0, out[i]);
 }
 
+/* Test points of a venue segment: every point_res metres along it, kept when at least
+ * first_dist (horizontally) from ref_point, plus one overshoot point when overshoot > 0. */
+static inline int segm_count(const void *segm, double res, double first_dist, double overshoot, const double *ref)
+{
+    int n = 0, np = poly_points_n(segm, res);
+    for (int i = 0; i < np; i++) {
+        double q[3];
+        poly_at(segm, i * res, q);
+        if (hypot(q[0] - ref[0], q[1] - ref[1]) >= first_dist) n++;
+    }
+    return n + (overshoot > 0 && n > 0 ? 1 : 0);
+}
+
 /* Response of channel ch at point p, band k: sum of its elements (gains, delays of the cluster). */
 static inline c64_t chan_resp(const mcf_in_t *in, int ch, int nch, const double *p, double f, const double *extra_gain_dB,
                               const double *extra_delay_ms)

@@ -12,18 +12,6 @@ static double mcf_default_band[2];
 void multichannel_filtering_initialize(void) { mcf_default_band[0] = 125; mcf_default_band[1] = 8000; mcf_ready = 1; }
 void multichannel_filtering_terminate(void) { mcf_ready = 0; }
 
-/* Test points of a venue segment: every point_res metres along it, kept when at least
- * first_dist (horizontally) from ref_point, plus one overshoot point when overshoot > 0. */
-static int segm_count(const void *segm, double res, double first_dist, double overshoot, const double *ref)
-{
-    int n = 0, np = poly_points_n(segm, res);
-    for (int i = 0; i < np; i++) {
-        double q[3];
-        poly_at(segm, i * res, q);
-        if (hypot(q[0] - ref[0], q[1] - ref[1]) >= first_dist) n++;
-    }
-    return n + (overshoot > 0 && n > 0 ? 1 : 0);
-}
 void calc_testpoints_dim_EP(void *testpoints_dim, const void *AREAS_SEGM_, double point_res, double first_dist, const double *ref_point)
 {
     for (int a = 0; a < emx_n(testpoints_dim) && a < emx_n(AREAS_SEGM_); a++)

@@ -13,18 +13,7 @@ static double mcfs_default_band[2];
 void multichannel_filtering_initialize(void) { mcfs_default_band[0] = 125; mcfs_default_band[1] = 8000; mcfs_ready = 1; }
 void multichannel_filtering_terminate(void) { mcfs_ready = 0; }
 
-/* Test points of a venue segment: every points_res metres along it, kept when at least
- * first_dist (horizontally) from ref_point, plus one overshoot point when overshoot > 0. */
-static int segm_count(const void *segm, double res, double first_dist, double overshoot, const double *ref)
-{
-    int n = 0, np = poly_points_n(segm, res);
-    for (int i = 0; i < np; i++) {
-        double q[3];
-        poly_at(segm, i * res, q);
-        if (hypot(q[0] - ref[0], q[1] - ref[1]) >= first_dist) n++;
-    }
-    return n + (overshoot > 0 && n > 0 ? 1 : 0);
-}
+/* The test points segm_count (mcf_common.h) counts, without the overshoot point, up to max of them into out. */
 static int segm_points(const void *segm, double res, double first_dist, const double *ref, double (*out)[3], int max)
 {
     int n = 0, np = poly_points_n(segm, res);
