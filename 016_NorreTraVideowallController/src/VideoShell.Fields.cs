@@ -137,19 +137,15 @@ namespace NorreTra.VideowallController
         /// </summary>
         private bool IsSourceNameUsedByAnyScheduleItem(string sourceName)
         {
-            List<BaseScheduleItem> items = new List<BaseScheduleItem>(LoadControllerScheduleItems());
-            foreach (LayoutInfo layout in AllLayouts())
+            bool used = false;
+            UpdateScheduleItems(item =>
             {
-                if (layout.LayoutScheduleItems != null)
-                    items.AddRange(layout.LayoutScheduleItems);
-                foreach (WindowInfo window in layout.Windows)
-                {
-                    if (window.WindowScheduleItems != null)
-                        items.AddRange(window.WindowScheduleItems);
-                }
-            }
-            return items.Any(item => item.Command != null
-                && item.Command.Split(new[] { ' ', '"' }, StringSplitOptions.RemoveEmptyEntries).Any(word => word.Equals(sourceName, StringComparison.InvariantCultureIgnoreCase)));
+                if (item.Command != null
+                    && item.Command.Split(new[] { ' ', '"' }, StringSplitOptions.RemoveEmptyEntries).Any(word => word.Equals(sourceName, StringComparison.InvariantCultureIgnoreCase)))
+                    used = true;
+                return false;
+            });
+            return used;
         }
 
         private IEnumerable<LayoutInfo> AllLayouts()
@@ -203,6 +199,20 @@ namespace NorreTra.VideowallController
         }
 
         /// <summary>
+        /// The word (ignoring case) standing alone in a schedule command, quoted or not.
+        /// </summary>
+        private static string CommandWordPattern(string word)
+        {
+            return "(?<=^|[\\s\"])" + System.Text.RegularExpressions.Regex.Escape(word) + "(?=$|[\\s\"])";
+        }
+
+        private static bool CommandNamesWord(string command, string word)
+        {
+            return !string.IsNullOrEmpty(command) && !string.IsNullOrEmpty(word)
+                && System.Text.RegularExpressions.Regex.IsMatch(command, CommandWordPattern(word), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+        }
+
+        /// <summary>
         /// Replaces the word oldWord (ignoring case, quoted or not) by newWord in a schedule
         /// command; true when it changed.
         /// </summary>
@@ -210,8 +220,7 @@ namespace NorreTra.VideowallController
         {
             if (string.IsNullOrEmpty(item.Command) || string.IsNullOrEmpty(oldWord))
                 return false;
-            string pattern = "(?<=^|[\\s\"])" + System.Text.RegularExpressions.Regex.Escape(oldWord) + "(?=$|[\\s\"])";
-            string command = System.Text.RegularExpressions.Regex.Replace(item.Command, pattern, newWord.Replace("$", "$$"), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            string command = System.Text.RegularExpressions.Regex.Replace(item.Command, CommandWordPattern(oldWord), newWord.Replace("$", "$$"), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             if (command == item.Command)
                 return false;
             item.Command = command;
@@ -233,8 +242,7 @@ namespace NorreTra.VideowallController
             {
                 if (item.WindowReference != null && caption.Equals(item.WindowReference.Caption, StringComparison.InvariantCultureIgnoreCase))
                     used = true;
-                BaseScheduleItem copy = (BaseScheduleItem)item.Clone();
-                if (ReplaceCommandWord(copy, caption, caption + "\0"))
+                if (CommandNamesWord(item.Command, caption))
                     used = true;
                 return false;
             });
