@@ -28,7 +28,6 @@ namespace MISADEX.AE
 
         public AcousticEngine1dot1Controller() => provider = IoC.Get<SessionProvider>();
 
-#if LATER_VERSION_QUICKMAP // quickmap and quickmap-matrix come from a later version: they read a listener and diffraction model (AdditionalEarAngles, DiffractionMetersPerRadian, DiffractionMode, TemperatureInFahrenheit on the filters), per-name sensitivities (NamedSensitivities, settings.SmartClusterSettings/SubWClusterSettings/PointSourcesSettings), Calc3DdB/Calc3DdBSub over a 9 x 10 ClusterMap.Map, and request types with surfaces, resolution, source and excluded, that nothing in this version has or fills; see README.
         [Route("quickmap")]
         [ResponseType(typeof(List<MultiWeightedPoint3DdB>))]
         [HttpPut]
@@ -88,7 +87,7 @@ namespace MISADEX.AE
                 var ls_sensitivities_elements = new List<NamedSensitivities>();
                 for (int i = 0; i < result.settings.PointSourcesSettings.Count; i++)
                 {
-                    foreach (var sp in result.settings.PointSourcesSettings[i].PointSourceArrayElements)
+                    foreach (var sp in result.settings.PointSourcesSettings[i].pointSourceArrayElements)
                     {
                         if (!data.excluded.Contains(sp.Name))
                         {
@@ -107,10 +106,10 @@ namespace MISADEX.AE
                         strResultsPerlpoint.point3d = new[] { (double)result.surfacesClusterMap.lpoints[j, 0], (double)result.surfacesClusterMap.lpoints[j, 1], (double)result.surfacesClusterMap.lpoints[j, 2] };
 
                         thisMap.strTime = $"0.{t}T";
-                        thisMap.AdditionalEarAngles = result.filters.AdditionalEarAngles;
-                        thisMap.DiffractionMetersPerRadian = result.filters.DiffractionMetersPerRadian;
-                        thisMap.DiffractionMode = result.filters.DiffractionMode;
-                        thisMap.TemperatureInFahrenheit = result.filters.TemperatureInFahrenheit;
+                        thisMap.AdditionalEarAngles = result.settings.AdditionalEarAngles;
+                        thisMap.DiffractionMetersPerRadian = result.settings.DiffractionMetersPerRadian;
+                        thisMap.DiffractionMode = result.settings.DiffractionMode;
+                        thisMap.TemperatureInFahrenheit = result.settings.TemperatureInFahrenheit;
                         for (int l = 0; l < 9; l++)
                         {
                             for (int o = 0; o < 10; o++)
@@ -185,7 +184,7 @@ namespace MISADEX.AE
                 var ls_sensitivities_elements = new List<NamedSensitivities>();
                 for (int i = 0; i < result.settings.PointSourcesSettings.Count; i++)
                 {
-                    foreach (var sp in result.settings.PointSourcesSettings[i].PointSourceArrayElements)
+                    foreach (var sp in result.settings.PointSourcesSettings[i].pointSourceArrayElements)
                     {
                         if (!data.excluded.Contains(sp.Name))
                         {
@@ -203,10 +202,10 @@ namespace MISADEX.AE
                         thisMap.lpoints = new float[,] { { j, j, j } };
                         strResultsPerlpoint.point3d = new[] { (double)result.surfacesClusterMap.lpoints[j, 0], (double)result.surfacesClusterMap.lpoints[j, 1], (double)result.surfacesClusterMap.lpoints[j, 2] };
                         thisMap.strTime = $"0.{t}T";
-                        thisMap.AdditionalEarAngles = result.filters.AdditionalEarAngles;
-                        thisMap.DiffractionMetersPerRadian = result.filters.DiffractionMetersPerRadian;
-                        thisMap.DiffractionMode = result.filters.DiffractionMode;
-                        thisMap.TemperatureInFahrenheit = result.filters.TemperatureInFahrenheit;
+                        thisMap.AdditionalEarAngles = result.settings.AdditionalEarAngles;
+                        thisMap.DiffractionMetersPerRadian = result.settings.DiffractionMetersPerRadian;
+                        thisMap.DiffractionMode = result.settings.DiffractionMode;
+                        thisMap.TemperatureInFahrenheit = result.settings.TemperatureInFahrenheit;
                         for (int l = 0; l < 9; l++)
                         {
                             for (int o = 0; o < 10; o++)
@@ -233,8 +232,6 @@ namespace MISADEX.AE
             await RefreshToken(-1);
             return response;
         }
-#endif
-
         [Route("spl/{refineTag}")]
         [ResponseType(typeof(Dictionary<string, List<WeightedPoint3DdB>>))]
         [HttpPut]
@@ -819,6 +816,10 @@ namespace MISADEX.AE
                 data.pointSources = new PointSourcesSettings[0];
             }
 
+            result.settings.SmartClusterSettings = data.clusters.ToList();
+            result.settings.SubWClusterSettings = data.subs.ToList();
+            result.settings.PointSourcesSettings = data.pointSources.ToList();
+
             var clusters =
                  LineArrayEngine.CreateClusters(data.clusters, result.resolution, pack);
 
@@ -1028,6 +1029,10 @@ namespace MISADEX.AE
             {
                 data.pointSources = new PointSourcesSettings[0];
             }
+
+            result.settings.SmartClusterSettings = data.clusters.Concat(data.matrixes.SelectMany(matrix => matrix.matrixElements)).ToList();
+            result.settings.SubWClusterSettings = data.subs.ToList();
+            result.settings.PointSourcesSettings = data.pointSources.ToList();
 
             var matrixClusters =
                 LineArrayEngine.CreateClustersMatrix(data.matrixes, resolution, pack);

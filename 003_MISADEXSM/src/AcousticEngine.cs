@@ -1733,5 +1733,66 @@ namespace MISADEX.SM
                 return _dummyFilterHelper;
             }
         }
+
+        /// <summary>
+        /// Readies the pack's systems of each cluster at the resolution (as CreateClusters does) when
+        /// readyAtResolution is set, after checking that clustersFiltersMapping gives each cluster its
+        /// multichannel filter: a cluster without one is refused with ArgumentException.
+        /// </summary>
+        public static void SetupMultipleFilters(SmartClusterSettings[] clusters, Dictionary<string, int> clustersFiltersMapping, int resolution, SpeakerPack pack, bool readyAtResolution)
+        {
+            foreach (var cluster in clusters ?? new SmartClusterSettings[0])
+            {
+                if (clustersFiltersMapping == null || !clustersFiltersMapping.ContainsKey(cluster.clusterId))
+                    throw new ArgumentException($"No multichannel filter is mapped for cluster {cluster.clusterId}");
+                if (readyAtResolution)
+                    lock (pack.locker)
+                        LatitudeDataProvider.CsysResolutionHelper(cluster, null, pack, resolution);
+            }
+        }
+
+        /// <summary>
+        /// The levels of quick-map cells from the sources listed: each source adds the cell's level (the
+        /// energetic mean of its Map) raised by its sensitivity, summed energetically; no source leaves
+        /// negative infinity. AWeight does the same after A-weighting each Map column, a column per
+        /// octave of the ten-octave axis from 19.9725 Hz that the cluster maps are computed on.
+        /// </summary>
+        public static void Calc3DdB(ClusterMap[] maps, int resolution, NamedSensitivities[] list)
+        {
+            foreach (var map in maps)
+            {
+                map.dBValue = SourcesLevel(map, list, false);
+                map.AWeight = SourcesLevel(map, list, true);
+            }
+        }
+
+        /// <summary>
+        /// Adds the sources listed to the levels Calc3DdB gave the cells, energetically.
+        /// </summary>
+        public static void Calc3DdBSub(ClusterMap[] maps, int resolution, NamedSensitivities[] list)
+        {
+            foreach (var map in maps)
+            {
+                map.dBValue = 10 * Math.Log10(Math.Pow(10, map.dBValue / 10) + Math.Pow(10, SourcesLevel(map, list, false) / 10));
+                map.AWeight = 10 * Math.Log10(Math.Pow(10, map.AWeight / 10) + Math.Pow(10, SourcesLevel(map, list, true) / 10));
+            }
+        }
+
+        private static double SourcesLevel(ClusterMap map, NamedSensitivities[] list, bool aWeighted)
+        {
+            double energy = 0;
+            for (var row = 0; row < map.Map.GetLength(0); row++)
+            {
+                for (var octave = 0; octave < map.Map.GetLength(1); octave++)
+                {
+                    // The A-weighting (IEC 61672) at the octave's centre.
+                    var f2 = Math.Pow(19.9725 * Math.Pow(2, octave + 0.5), 2);
+                    var a = 20 * Math.Log10(12194.0 * 12194.0 * f2 * f2 / ((f2 + 20.6 * 20.6) * Math.Sqrt((f2 + 107.7 * 107.7) * (f2 + 737.9 * 737.9)) * (f2 + 12194.0 * 12194.0))) + 2.0;
+                    energy += Math.Pow(10, (map.Map[row, octave] + (aWeighted ? a : 0)) / 10);
+                }
+            }
+            var level = 10 * Math.Log10(energy / map.Map.Length);
+            return 10 * Math.Log10(list.Sum(source => Math.Pow(10, (level + source.Sensitivity) / 10)));
+        }
     }
 }

@@ -183,6 +183,17 @@ namespace MISADEX.Tests
             // The weighted levels are keyed by the curves' names; A-weighting lowers the level.
             var quick = JArray.Parse((await Call(s, put, AE + "acoustic-quickmap", Map(C1, P1))).Item2);
             Assert.True((double)quick[0]["weightedSPL"]["A"] < (double)quick[0]["weightedSPL"]["Z"]);
+            // quickmap(-matrix): a level and an A-weighted level per cluster and bin at each point; a cluster left out by name no longer adds its level.
+            var twoClusters = With(Map(C2, P2), "clusters", new JArray(C2, Cluster("Side", 6, 0, 2)));
+            twoClusters["clustersFiltersMapping"]["Side"] = 0;
+            await TwoAnswersAndARefusal(s, put, AE + "quickmap", Map(C1, P1), twoClusters, noClusters, HttpStatusCode.InternalServerError);
+            await TwoAnswersAndARefusal(s, put, AE + "quickmap-matrix", Map(C1, P1, true), Map(C2, P2, true), With(Map(C1, P1), "clustersFiltersMapping", new JObject()),
+                HttpStatusCode.InternalServerError, "No multichannel filter is mapped for cluster Main");
+            var both = JArray.Parse((await Call(s, put, AE + "quickmap", twoClusters)).Item2);
+            var withoutSide = JArray.Parse((await Call(s, put, AE + "quickmap", With(twoClusters, "excluded", new JArray("Side")))).Item2);
+            Assert.Equal(2 * 24, both[0]["values"].Count());
+            Assert.Equal((double)both[0]["values"][0] - 10 * Math.Log10(2), (double)withoutSide[0]["values"][0], 3);
+            Assert.True((double)both[0]["lweight"][0] < (double)both[0]["values"][0]);
 
             JObject Fir(int channels, double gain, double tukey) => J(new
             {

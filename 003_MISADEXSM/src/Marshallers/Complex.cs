@@ -12,6 +12,8 @@ namespace MISADEX.SM.Marshallers
         public float re;
         public float im;
 
+        [Newtonsoft.Json.JsonIgnore] public double Magnitude => Math.Sqrt(re * re + im * im);
+
         public static bool operator ==(FloatComplex obj1, FloatComplex obj2)
         {
             return obj1.re == obj2.re && obj1.im == obj2.im;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace MISADEX.SM.Types
 {
@@ -29,6 +30,15 @@ namespace MISADEX.SM.Types
         public double TransWidth { get; set; }
         public double[] Visband { get; set; }
         public UInt16 Resolution { get; set; }
+
+        // The listener a quick map is computed for, and the sources of the map (filled by the map calculations).
+        public double[] AdditionalEarAngles { get; set; } = new double[0];
+        public double DiffractionMetersPerRadian { get; set; }
+        public UInt16 DiffractionMode { get; set; }
+        public double TemperatureInFahrenheit => Temperature * 9 / 5 + 32;
+        public List<SmartClusterSettings> SmartClusterSettings { get; set; } = new List<SmartClusterSettings>();
+        public List<SubWClusterSettings> SubWClusterSettings { get; set; } = new List<SubWClusterSettings>();
+        public List<PointSourcesSettings> PointSourcesSettings { get; set; } = new List<PointSourcesSettings>();
     }
 
     /// <summary>

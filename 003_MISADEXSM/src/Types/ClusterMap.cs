@@ -10,6 +10,17 @@ namespace MISADEX.SM.Types
     {
         public Single[,] lpoints;
         public FloatComplex[,,] complex_values;
+
+        // A quick-map cell (AcousticEngine.Calc3DdB): levels in dB by row and octave column, what it was
+        // computed under, and the levels that come out.
+        public Single[,] Map;
+        public string strTime;
+        public double[] AdditionalEarAngles;
+        public double DiffractionMetersPerRadian;
+        public UInt16 DiffractionMode;
+        public double TemperatureInFahrenheit;
+        public double dBValue;
+        public double AWeight;
     }
 
     /// <summary>

@@ -30,6 +30,10 @@ namespace MISADEX.SM
     {
         public double SPL { get; set; }
         public Dictionary<string, double> weightedSPL { get; set; } = new Dictionary<string, double>();
+        // The quickmap routes' answer: the point, and a level and an A-weighted level per source and bin.
+        public double[] point3d { get; set; }
+        public List<double> values { get; set; }
+        public List<double> lweight { get; set; }
     }
 }
 

@@ -9,8 +9,10 @@ namespace MISADEX.SM.Types
     /// <summary>
     /// mode is written to JSON as the enum name, not as a number.
     /// </summary>
-    public class SmartClusterSettings
+    public class SmartClusterSettings : NamedSensitivities
     {
+        [JsonIgnore] public override string Name => clusterId;
+        [JsonIgnore] public override double Sensitivity => inputGain;
         public double[] mainBarCoordinate { get; set; }
         public double inputGain { get; set; }
         public double inputDelay { get; set; }

@@ -7,8 +7,10 @@ namespace MISADEX.SM.Types
     /// <summary>
     /// Bundles the mechanical and electronic subwoofer settings with an XYAng position table.
     /// </summary>
-    public class SubWClusterSettings
+    public class SubWClusterSettings : NamedSensitivities
     {
+        [Newtonsoft.Json.JsonIgnore] public override string Name => MechSet.name;
+        [Newtonsoft.Json.JsonIgnore] public override double Sensitivity => ElSet.inp_gain_dB;
         public MechSubWArraySet MechSet { get; set; }
         public ElecSubWArraySet ElSet { get; set; }
         public Double[,] XYAng { get; set; }

@@ -7,8 +7,10 @@ namespace MISADEX.SM.Types
     /// <summary>
     /// Settings for one point-source element. The JSON name of UserFilter is userFilter.
     /// </summary>
-    public class PointSourceSettings : IElementSettings
+    public class PointSourceSettings : NamedSensitivities, IElementSettings
     {
+        [JsonIgnore] public override string Name => model;
+        [JsonIgnore] public override double Sensitivity => gain;
         public string model { get; set; }
         public string generalPreset { get; set; }
         public string inputPreset { get; set; }

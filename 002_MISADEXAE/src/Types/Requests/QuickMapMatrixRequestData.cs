@@ -39,5 +39,21 @@ namespace MISADEX.AE.Types.Requests
 
         // Read by the acoustic-quickmap route (a later version).
         public double inputGain;
+
+        // Read by the quickmap-matrix route: the resolution its clusters are readied at, the sources taken, and the names of those left out.
+        public int resolution = 24;
+        public FilterMode source;
+        public List<string> excluded = new List<string>();
+
+        /// <summary>
+        /// The quick map's points as the one surface of a map request.
+        /// </summary>
+        public static implicit operator AcousticMapMatrixRequestData(QuickMapMatrixRequestData data) => new AcousticMapMatrixRequestData
+        {
+            surfaces = new List<Geometry> { new Geometry { idx = "points", points = data.points } },
+            filters = data.filters, acousticSettings = data.acousticSettings, matrixes = data.matrixes, clusters = data.clusters, subs = data.subs,
+            pointSources = data.pointSources, clustersFiltersMapping = data.clustersFiltersMapping, excluded = data.excluded, signalShape = data.signalShape,
+            inputLevelMode = data.inputLevelMode, inputLevel = data.inputLevel, weightingDatas = data.weightingDatas, visualizationLevelMode = data.visualizationLevelMode
+        };
     }
 }

@@ -44,5 +44,21 @@ namespace MISADEX.AE.Types.Requests
         public WeightingData[] weightingDatas;
         
         public VisualizationLevelMode visualizationLevelMode;
+
+        // Read by the quickmap route: the refine tag, the sources taken, and the names of those left out.
+        public int resolution = 24;
+        public FilterMode source;
+        public List<string> excluded = new List<string>();
+
+        /// <summary>
+        /// The quick map's points as the one surface of a map request.
+        /// </summary>
+        public static implicit operator AcousticMapRequestData(QuickMapRequestData data) => new AcousticMapRequestData
+        {
+            surfaces = new List<Geometry> { new Geometry { idx = "points", points = data.points } },
+            filters = data.filters, acousticSettings = data.acousticSettings, clusters = data.clusters, subs = data.subs, pointSources = data.pointSources,
+            clustersFiltersMapping = data.clustersFiltersMapping, excluded = data.excluded, signalShape = data.signalShape, inputLevelMode = data.inputLevelMode,
+            inputLevel = data.inputLevel, weightingDatas = data.weightingDatas, visualizationLevelMode = data.visualizationLevelMode
+        };
     }
 }
