@@ -1781,15 +1781,17 @@ namespace MISADEX.SM
         private static double SourcesLevel(ClusterMap map, NamedSensitivities[] list, bool aWeighted)
         {
             double energy = 0;
-            for (var row = 0; row < map.Map.GetLength(0); row++)
+            for (var octave = 0; octave < map.Map.GetLength(1); octave++)
             {
-                for (var octave = 0; octave < map.Map.GetLength(1); octave++)
+                double a = 0;
+                if (aWeighted)
                 {
                     // The A-weighting (IEC 61672) at the octave's centre.
                     var f2 = Math.Pow(19.9725 * Math.Pow(2, octave + 0.5), 2);
-                    var a = 20 * Math.Log10(12194.0 * 12194.0 * f2 * f2 / ((f2 + 20.6 * 20.6) * Math.Sqrt((f2 + 107.7 * 107.7) * (f2 + 737.9 * 737.9)) * (f2 + 12194.0 * 12194.0))) + 2.0;
-                    energy += Math.Pow(10, (map.Map[row, octave] + (aWeighted ? a : 0)) / 10);
+                    a = 20 * Math.Log10(12194.0 * 12194.0 * f2 * f2 / ((f2 + 20.6 * 20.6) * Math.Sqrt((f2 + 107.7 * 107.7) * (f2 + 737.9 * 737.9)) * (f2 + 12194.0 * 12194.0))) + 2.0;
                 }
+                for (var row = 0; row < map.Map.GetLength(0); row++)
+                    energy += Math.Pow(10, (map.Map[row, octave] + a) / 10);
             }
             var level = 10 * Math.Log10(energy / map.Map.Length);
             return 10 * Math.Log10(list.Sum(source => Math.Pow(10, (level + source.Sensitivity) / 10)));
