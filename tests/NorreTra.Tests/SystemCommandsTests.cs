@@ -206,7 +206,7 @@ namespace NorreTra.Tests
 
     /// <summary>
     /// Two telnet daemons on stand-in OPX boards, each in its own network and mount namespace
-    /// (own port 23, /tmp, /var/lib/Matrox, /var/volatile and Xvfb :0): the primary at 10.77.0.1
+    /// (own port 23, temp folder, /var/lib/Matrox, /var/volatile and Xvfb :0): the primary at 10.77.0.1
     /// and, behind a veth pair, the secondary at 10.77.0.2, the address the virtual-wall commands
     /// are given. Port 23 is fixed in the code, so the second daemon needs its own namespace.
     /// Everything lives in one PID namespace that ends with the fixture. Needs root (CI runs so).
@@ -226,31 +226,33 @@ namespace NorreTra.Tests
             Directory.CreateDirectory(scripts);
             File.WriteAllText(Path.Combine(scripts, "secondary.sh"),
                 "ip link set lo up; mount --make-rprivate /\n" +
-                "mount --bind /tmp/sec/matrox /var/lib/Matrox; mount --bind /tmp/sec/volatile /var/volatile; mount --bind /tmp/sec/tmp /tmp\n" +
-                "Xvfb :0 -nolisten tcp >/dev/null 2>&1 &\n" +
+                "mount --bind /run/opx/sec/matrox /var/lib/Matrox; mount --bind /run/opx/sec/volatile /var/volatile; mount --bind /run/opx/sec/x11 /tmp/.X11-unix\n" +
+                "export TMPDIR=/run/opx/sec/tmp; Xvfb :0 -nolock -nolisten tcp >/dev/null 2>&1 &\n" +
                 "while ! ip link show vB >/dev/null 2>&1; do sleep 0.1; done\n" +
                 "ip addr add 10.77.0.2/24 dev vB; ip link set vB up\n" +
                 "cd '" + daemonFolder + "' && mono NorreTra.TelnetDaemon.exe >/dev/null 2>&1\n");
             File.WriteAllText(Path.Combine(scripts, "primary.sh"),
                 "ip link set lo up; mount --make-rprivate /\n" +
-                "for d in /tmp /var/lib/Matrox /var/volatile; do mkdir -p $d; mount -t tmpfs tmpfs $d; done\n" +
+                // Own X socket folder (not all of /tmp, which may hold the checkout), own temp folder
+                // (TMPDIR: the IPC channel's socket) and the fixture's files in /run/opx.
+                "for d in /tmp/.X11-unix /var/lib/Matrox /var/volatile /run/opx; do mkdir -p $d; mount -t tmpfs tmpfs $d; done\n" +
                 // /var/volatile/tmp: where an OPX keeps the cross-process events socket.
-                "mkdir -p /var/volatile/tmp /tmp/sec/matrox /tmp/sec/volatile/tmp /tmp/sec/tmp\n" +
-                "export DISPLAY=:0 VWLIB_BOARDS=MURA-IPX-O\n" +
-                "Xvfb :0 -nolisten tcp >/dev/null 2>&1 &\n" +
+                "mkdir -p /var/volatile/tmp /run/opx/tmp /run/opx/sec/matrox /run/opx/sec/volatile/tmp /run/opx/sec/tmp /run/opx/sec/x11\n" +
+                "export DISPLAY=:0 VWLIB_BOARDS=MURA-IPX-O TMPDIR=/run/opx/tmp\n" +
+                "Xvfb :0 -nolock -nolisten tcp >/dev/null 2>&1 &\n" +
                 "unshare --net --mount bash '" + Path.Combine(scripts, "secondary.sh") + "' &\n" +
                 "sleep 1; ip link add vA type veth peer name vB netns $!; ip addr add 10.77.0.1/24 dev vA; ip link set vA up\n" +
-                // The primary daemon; /tmp/restart ends it and starts it again (its next start).
+                // The primary daemon; /run/opx/restart ends it and starts it again (its next start).
                 "cd '" + daemonFolder + "'\n" +
                 "while true; do mono NorreTra.TelnetDaemon.exe >/dev/null 2>&1 & D=$!\n" +
-                "  while [ ! -f /tmp/restart ]; do sleep 0.2; done; kill $D; wait $D; sleep 3; rm /tmp/restart; done\n");
+                "  while [ ! -f /run/opx/restart ]; do sleep 0.2; done; kill $D; wait $D; sleep 3; rm /run/opx/restart; done\n");
             namespaces = Process.Start(new ProcessStartInfo("unshare", "--pid --fork --kill-child --mount-proc --net --mount bash '" + Path.Combine(scripts, "primary.sh") + "'") { UseShellExecute = false });
             for (int i = 0; i < 600 && !(Answers("10.77.0.2") && Answers("127.0.0.1")); i++)
                 Thread.Sleep(100);
         }
 
         /// <summary>
-        /// A path as the daemons' namespaces see it (the secondary's files are under /tmp/sec).
+        /// A path as the daemons' namespaces see it (the secondary's files are under /run/opx/sec).
         /// </summary>
         public string Root(string path)
         {
@@ -303,9 +305,9 @@ namespace NorreTra.Tests
         /// </summary>
         public void RestartPrimary()
         {
-            File.WriteAllText(Root("/tmp/restart"), string.Empty);
+            File.WriteAllText(Root("/run/opx/restart"), string.Empty);
             Thread.Sleep(1000);
-            for (int i = 0; i < 600 && (File.Exists(Root("/tmp/restart")) || !Answers("127.0.0.1")); i++)
+            for (int i = 0; i < 600 && (File.Exists(Root("/run/opx/restart")) || !Answers("127.0.0.1")); i++)
                 Thread.Sleep(100);
         }
 
@@ -373,7 +375,7 @@ namespace NorreTra.Tests
 
         private string SecondaryWall(string name)
         {
-            string file = pair.Root("/tmp/sec/matrox/NorreTra/DatabaseVirtualWalls/" + name.ToLowerInvariant() + ".vw");
+            string file = pair.Root("/run/opx/sec/matrox/NorreTra/DatabaseVirtualWalls/" + name.ToLowerInvariant() + ".vw");
             return File.Exists(file) ? File.ReadAllText(file) : null;
         }
 
@@ -407,7 +409,7 @@ namespace NorreTra.Tests
                 // In primary mode each command is split between the devices.
                 Assert.Equal("Ok", primary.Send("Start /primary:Hall"));
                 Assert.Equal("Ok", primary.Send("CreateLayout Main"));
-                string secondaryLayout = pair.Root("/tmp/sec/matrox/NorreTra/VW_Hall/Main.Layout");
+                string secondaryLayout = pair.Root("/run/opx/sec/matrox/NorreTra/VW_Hall/Main.Layout");
                 for (int i = 0; i < 50 && !File.Exists(secondaryLayout); i++)
                     Thread.Sleep(100);
                 Assert.True(File.Exists(secondaryLayout));
