@@ -31,6 +31,7 @@ namespace X3Launcher.Tests
         {
             using (var run = new LauncherRun(LauncherRun.NewHome()))
             {
+                run.WaitFor("    About X3 Editor");
                 run.WaitFor("    Save  Cmd+S  (disabled)");
                 run.WaitFor("    Save As...  Shift+Cmd+S");
                 run.WaitFor("    Close Project  (hidden)");
@@ -41,6 +42,11 @@ namespace X3Launcher.Tests
                 run.Type("click View > Show Grid");
                 run.WaitFor("editor: menu clicked: ShowGrid");
                 run.WaitFor("menu View > Show Grid: unchecked");
+                run.Type("click NationalInstruments.X3.Launcher.Mac > About X3 Editor");
+                run.WaitFor("editor: menu clicked: About");
+                run.Type("key Cmd+Q");
+                Assert.True(run.WaitForExit());
+                Assert.Contains("editor: shutdown requested", run.Output);
             }
         }
 

@@ -91,10 +91,11 @@ namespace MonoMac.AppKit
 
 		static NSMenu CreateStandardMainMenu (string appName)
 		{
+			// The application menu as the app's main-menu nib titles it: the app retitles the prefixed items and handles About.
 			var appMenu = new NSMenu (appName);
-			appMenu.AddItem (new NSMenuItem ("About " + appName) { Action = () => Console.WriteLine ("application: " + appName) });
+			appMenu.AddItem (new NSMenuItem ("SL_IMPLEMENTED_About") { Action = () => Console.WriteLine ("application: " + appName) });
 			appMenu.AddItem (NSMenuItem.SeparatorItem);
-			appMenu.AddItem (new NSMenuItem ("Quit " + appName, "q") { Action = () => SharedApplication.Terminate (SharedApplication) });
+			appMenu.AddItem (new NSMenuItem ("SL_LOCALIZED_Quit", "q") { Action = () => SharedApplication.Terminate (SharedApplication) });
 			var appItem = new NSMenuItem (appName) { Submenu = appMenu };
 			var main = new NSMenu ("MainMenu");
 			main.AddItem (appItem);
