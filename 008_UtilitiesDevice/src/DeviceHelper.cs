@@ -339,6 +339,9 @@ namespace Utilities.Device
             }
             else if (pr.WaitForExit((int)timeout.TotalMilliseconds))
             {
+              // The timed wait does not wait for the redirected streams: this one does, so a failed
+              // process's error text is read before it is classified.
+              pr.WaitForExit();
               exitCode = pr.ExitCode;
               Log.Debug(string.Format("[{0}/{1}] End of process \"{2} {3}\" Result = {4}.",
                                       "DeviceHelper", "ExecuteProcess", processPath, args, exitCode));
