@@ -1753,7 +1753,8 @@ namespace MISADEX.SM
 
         /// <summary>
         /// The levels of quick-map cells from the sources listed: each source adds the cell's level (the
-        /// energetic mean of its Map) raised by its sensitivity, summed energetically; no source leaves
+        /// energetic mean of its Map, which holds the source's input gain already: the kernels' element
+        /// gains carry it), summed energetically; no source leaves
         /// negative infinity. AWeight does the same after A-weighting each Map column, a column per
         /// octave of the ten-octave axis from 19.9725 Hz that the cluster maps are computed on.
         /// </summary>
@@ -1794,7 +1795,7 @@ namespace MISADEX.SM
                     energy += Math.Pow(10, (map.Map[row, octave] + a) / 10);
             }
             var level = 10 * Math.Log10(energy / map.Map.Length);
-            return 10 * Math.Log10(list.Sum(source => Math.Pow(10, (level + source.Sensitivity) / 10)));
+            return 10 * Math.Log10(list.Sum(source => Math.Pow(10, level / 10)));
         }
     }
 }

@@ -1,7 +1,8 @@
 /* Line-array geometry shared by the stand-ins for calc_array_geom and cluster_mech_engine.
  * Rule: the elements hang from the main bar (flown_stack 0, downwards) or stand on it
- * (flown_stack 1, upwards; the values of ClusterMode Flown and Stack that the settings pass) in the vertical plane x = main_bar_coord[3]. main_bar_coord is
- * read as [Y, Z, site angle (deg), X, azimuth (deg)]. The elements are listed as the settings
+ * (flown_stack 1, upwards; the values of ClusterMode Flown and Stack that the settings pass) in the vertical plane x = main_bar_coord[0]. main_bar_coord is
+ * read as 002/003 fill it from mainBarCoordinate: [X, Y, Z (height), azimuth (deg, only passed on
+ * into the clusters' sys_pos), site angle (deg)]. The elements are listed as the settings
  * converter lists them: for each type j, the bar bar_inds[j] when it is not 0, then box_N[j]
  * boxes of box box_inds[j]. Element k (bar or box) has the splay
  * allowed_splay[k].values[splay_inds[k] - 1] (deg), its tilt is the site angle plus the splays
@@ -46,7 +47,7 @@ typedef struct { double yc, zc, ang, yt, zt, h, depth, weight; int box, type, k,
 static inline int array_geometry_all(const MECH_ARRAY_SET *m, const void *bars, const void *boxes, elgeo_t *out, int max, int with_bars)
 {
     double dir = m->flown_stack ? 1.0 : -1.0;
-    double y = m->main_bar_coord[0], z = m->main_bar_coord[1], a = m->main_bar_coord[2];
+    double y = m->main_bar_coord[1], z = m->main_bar_coord[2], a = m->main_bar_coord[4];
     int types = emx_n(m->box_N), all = mech_box_n(m) == 0, n = 0, k = 0;
     if (all) types = 1;
     for (int j = 0; j < types; j++) {

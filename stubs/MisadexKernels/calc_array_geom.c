@@ -65,7 +65,7 @@ static void set_element(CLUSTER *c, int e, double x, double y, double z, double 
 }
 static double at_or0(const void *a, int i) { return i < emx_n(a) ? D(a)[i] : 0; }
 
-/* Cluster of one line array: element positions from the geometry (x = main_bar_coord[3]),
+/* Cluster of one line array: element positions from the geometry (x = main_bar_coord[0]),
  * gains = input gain + element gain (dB), delays = input delay + element delay (ms), types
  * and presets from the mechanical and electrical settings. */
 void fill_array_cluster(CLUSTER *CLU, const void *NAME, const ARRAY_GEOM *b_ARRAY_GEOM, const MECH_ARRAY_SET *b_MECH_ARRAY_SET,
@@ -83,7 +83,7 @@ void fill_array_cluster(CLUSTER *CLU, const void *NAME, const ARRAY_GEOM *b_ARRA
     for (int r = 0, e = 0; r < yr; r++) {
         const double *g = D(b_ARRAY_GEOM->Y_Z_ang);
         if (!geom_is_system(b_ARRAY_GEOM, r)) continue;
-        set_element(CLU, e, b_MECH_ARRAY_SET->main_bar_coord[3], g[r], g[r + yr], b_MECH_ARRAY_SET->main_bar_coord[4], g[r + 2 * yr],
+        set_element(CLU, e, b_MECH_ARRAY_SET->main_bar_coord[0], g[r], g[r + yr], b_MECH_ARRAY_SET->main_bar_coord[3], g[r + 2 * yr],
                     b_ELEC_ARRAY_SET->inp_gain_dB + at_or0(b_ELEC_ARRAY_SET->sys_gains_dB, e),
                     b_ELEC_ARRAY_SET->inp_delay + at_or0(b_ELEC_ARRAY_SET->sys_delays, e));
         e++;
@@ -132,7 +132,7 @@ static void fill_multi(CLUSTER *CLU, const void *NAME, const void *geoms, const 
         int yr = emx_dim(g->Y_Z_ang, 0), ne = 0;
         for (int r = 0; r < yr; r++) {
             if (!geom_is_system(g, r)) continue;
-            set_element(CLU, e0 + ne, m->main_bar_coord[3], D(g->Y_Z_ang)[r], D(g->Y_Z_ang)[r + yr], m->main_bar_coord[4],
+            set_element(CLU, e0 + ne, m->main_bar_coord[0], D(g->Y_Z_ang)[r], D(g->Y_Z_ang)[r + yr], m->main_bar_coord[3],
                         D(g->Y_Z_ang)[r + 2 * yr], el->inp_gain_dB + at_or0(el->sys_gains_dB, ne), el->inp_delay + at_or0(el->sys_delays, ne));
             ne++;
         }
@@ -244,7 +244,7 @@ static void do_autosplay(MECH_ARRAY_SET *m, void *splay_fine_steps, void *box2ve
     if (main_bar_meth) {
         double want = atan2(g[first].zc - t0[2], t0[1] - g[first].yc) * 180.0 / M_PI;
         double step = main_bar_step > 0 ? main_bar_step : 1;
-        m->main_bar_coord[2] = step * round((want - (g[first].ang - m->main_bar_coord[2])) / step);
+        m->main_bar_coord[4] = step * round((want - (g[first].ang - m->main_bar_coord[4])) / step);
     }
     for (int e = first; e < n && e - first < N; e++) {
         n = array_geometry(m, bar, box, g, MAXEL);
@@ -454,8 +454,8 @@ void autosplay_acou_z_wrap_2023(MECH_ARRAY_SET *b_MECH_ARRAY_SET, const ELEC_ARR
     if (height_YN) {
         elgeo_t *g = calloc(MAXEL, sizeof(elgeo_t));
         int n = array_geometry(b_MECH_ARRAY_SET, bar, box, g, MAXEL);
-        if (n > 0 && g[0].zt > max_top_height) b_MECH_ARRAY_SET->main_bar_coord[1] -= g[0].zt - max_top_height;
-        if (n > 0 && g[n - 1].zc < min_bottom_height) b_MECH_ARRAY_SET->main_bar_coord[1] += min_bottom_height - g[n - 1].zc;
+        if (n > 0 && g[0].zt > max_top_height) b_MECH_ARRAY_SET->main_bar_coord[2] -= g[0].zt - max_top_height;
+        if (n > 0 && g[n - 1].zc < min_bottom_height) b_MECH_ARRAY_SET->main_bar_coord[2] += min_bottom_height - g[n - 1].zc;
         free(g);
     }
     front_points(b_AREAS_SEGM, points_res, first_dist, ref, testpoints, MAXEL);

@@ -36,8 +36,8 @@ static cog_t array_cog(const MECH_ARRAY_SET *m, const void *bars, const void *bo
 /* Hole h (0-based) of the bar in array coordinates. */
 static void hole_yz(const MECH_ARRAY_SET *m, const BAR *bar, int h, double *y, double *z)
 {
-    *y = m->main_bar_coord[0] + (bar && h < emx_n(bar->rig_holes_Y) ? D(bar->rig_holes_Y)[h] : 0);
-    *z = m->main_bar_coord[1] + (bar && h < emx_n(bar->rig_holes_Z) ? D(bar->rig_holes_Z)[h] : 0);
+    *y = m->main_bar_coord[1] + (bar && h < emx_n(bar->rig_holes_Y) ? D(bar->rig_holes_Y)[h] : 0);
+    *z = m->main_bar_coord[2] + (bar && h < emx_n(bar->rig_holes_Z) ? D(bar->rig_holes_Z)[h] : 0);
 }
 
 /* Outputs common to the automatic and the fixed rig.
@@ -87,7 +87,7 @@ static double rig_common(MECH_ARRAY_SET *m, int front, int rear, int16_T *PB_OK_
     int n = c.n;
     if (PB_top_YZ && rig_point_coord) { PB_top_YZ[0] = rig_point_coord[0]; PB_top_YZ[1] = rig_point_coord[1]; }
     if (PB_bot_YZ && n > 0) { PB_bot_YZ[0] = 2 * g[n - 1].yc - g[n - 1].yt; PB_bot_YZ[1] = 2 * g[n - 1].zc - g[n - 1].zt; }
-    double bottom_z = n > 0 ? 2 * g[n - 1].zc - g[n - 1].zt : m->main_bar_coord[1];
+    double bottom_z = n > 0 ? 2 * g[n - 1].zc - g[n - 1].zt : m->main_bar_coord[2];
     *status = 0;
     if (PTG_YN != 0) {
         double chain = fz - bottom_z;
@@ -185,7 +185,7 @@ void calc_ballast_weight(double *min_ballast_weight, double *max_ballast_weight,
     elgeo_t *g = calloc(MAXEL, sizeof(elgeo_t));
     cog_t c = array_cog(b_MECH_ARRAY_SET, bar, box, g);
     const BAR *br = bar_at(bar, emx_n(b_MECH_ARRAY_SET->bar_inds) ? U16(b_MECH_ARRAY_SET->bar_inds)[0] : 1);
-    double y0 = b_MECH_ARRAY_SET->main_bar_coord[0], z0 = b_MECH_ARRAY_SET->main_bar_coord[1];
+    double y0 = b_MECH_ARRAY_SET->main_bar_coord[1], z0 = b_MECH_ARRAY_SET->main_bar_coord[2];
     double yf = y0 + (br ? br->front_tip[0] : 0), yb = y0 + (br ? br->ballast_pos[0] : 0);
     double yeff = c.cy + fabs(c.cz - z0) * tan(stability_angle_limit * M_PI / 180.0);
     double need = 0;
@@ -206,7 +206,7 @@ void calc_stability_angles(uint8_T *front_angle_OK, uint8_T *rear_angle_OK, doub
     elgeo_t *g = calloc(MAXEL, sizeof(elgeo_t));
     cog_t c = array_cog(b_MECH_ARRAY_SET, bar, box, g);
     const BAR *br = bar_at(bar, emx_n(b_MECH_ARRAY_SET->bar_inds) ? U16(b_MECH_ARRAY_SET->bar_inds)[0] : 1);
-    double y0 = b_MECH_ARRAY_SET->main_bar_coord[0], z0 = b_MECH_ARRAY_SET->main_bar_coord[1];
+    double y0 = b_MECH_ARRAY_SET->main_bar_coord[1], z0 = b_MECH_ARRAY_SET->main_bar_coord[2];
     double yb = y0 + (br ? br->ballast_pos[0] : 0);
     double M = c.mass + ballast_weight, cy = M > 0 ? (c.mass * c.cy + ballast_weight * yb) / M : c.cy;
     double h = M > 0 ? fabs(c.cz - z0) * c.mass / M : 0; /* the ballast lies at the bar's level */

@@ -73,23 +73,24 @@ static inline double interp(const void *xs, const void *ys, double x)
 }
 
 /* Points of a real_T array: in a matrix each row is a point (x, y, z in its first three
- * columns; a 3-row matrix with fewer than 3 columns holds one point per column); in a 3-D array
- * the last dimension carries x, y, z. */
+ * columns; a 3-row matrix with fewer than 3 columns holds one point per column); a 3-D array
+ * holds segments [segment, x/y/z, 0 begin / 1 end], as 002 builds a venue section's segm
+ * (new double[n, 3, 2]): point 2s is the begin and 2s + 1 the end of segment s. */
 static inline int pts_n(const void *p)
 {
     int nd = emx_nd(p), n = emx_n(p);
     if (n <= 0) return 0;
-    if (nd >= 3) return emx_dim(p, nd - 1) >= 3 ? n / emx_dim(p, nd - 1) : 0;
+    if (nd >= 3) return emx_dim(p, 1) >= 3 ? n / emx_dim(p, 1) : 0;
     if (emx_dim(p, 1) >= 3) return emx_dim(p, 0);
     return emx_dim(p, 0) == 3 ? emx_dim(p, 1) : 0;
 }
 static inline void pt_get(const void *p, int i, double *xyz)
 {
-    int nd = emx_nd(p), n = emx_n(p);
+    int nd = emx_nd(p);
     const double *d = D(p);
     if (nd >= 3) {
-        int stride = n / emx_dim(p, nd - 1);
-        for (int k = 0; k < 3; k++) xyz[k] = d[i + stride * k];
+        int segs = emx_dim(p, 0), ends = pts_n(p) / segs, s = i / ends, e = i % ends;
+        for (int k = 0; k < 3; k++) xyz[k] = d[s + segs * k + segs * emx_dim(p, 1) * e];
     } else if (emx_dim(p, 1) >= 3) {
         int rows = emx_dim(p, 0);
         for (int k = 0; k < 3; k++) xyz[k] = d[i + rows * k];
@@ -97,12 +98,18 @@ static inline void pt_get(const void *p, int i, double *xyz)
         for (int k = 0; k < 3; k++) xyz[k] = d[3 * i + k];
     }
 }
-/* Length of the polyline through the points of p, and the point at arc length s along it. */
+/* Points i - 1 and i are joined: always in a matrix, within one segment in a 3-D array. */
+static inline int pt_joined(const void *p, int i)
+{
+    return emx_nd(p) < 3 || i % (pts_n(p) / emx_dim(p, 0)) != 0;
+}
+/* Length of the polyline through the points of p (segments laid end to end), and the point
+ * at arc length s along it. */
 static inline double poly_len(const void *p)
 {
     double a[3], b[3], L = 0;
     int n = pts_n(p);
-    for (int i = 1; i < n; i++) { pt_get(p, i - 1, a); pt_get(p, i, b); L += dist3(a, b); }
+    for (int i = 1; i < n; i++) if (pt_joined(p, i)) { pt_get(p, i - 1, a); pt_get(p, i, b); L += dist3(a, b); }
     return L;
 }
 static inline void poly_at(const void *p, double s, double *out)
@@ -112,6 +119,7 @@ static inline void poly_at(const void *p, double s, double *out)
     if (n <= 0) { out[0] = out[1] = out[2] = 0; return; }
     pt_get(p, 0, out);
     for (int i = 1; i < n; i++) {
+        if (!pt_joined(p, i)) continue;
         pt_get(p, i - 1, a); pt_get(p, i, b);
         double l = dist3(a, b);
         if (s <= l || i == n - 1) {

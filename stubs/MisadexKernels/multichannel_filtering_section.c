@@ -172,7 +172,8 @@ void FRs_to_FIRs(const MULTICHANNEL_FILTER_REAL *MULTICH_FILTER, uint16_T SR, ui
 /* Auto-shading: the audience test points (calc_audience_testpoints_N_fd, reference = the
  * cluster position); the lowest max_att_el_N elements (they cover the nearest seats) are
  * turned down by max_att_dB * (rank / max_att_el_N)^x, x = the middle of att_exp_range,
- * rank 1 for the highest of them; plot data: distances from the cluster, neutral and shaded
+ * rank 1 for the highest of them, and gains gets them as linear factors (the caller takes
+ * 20 log10 of each); plot data: distances from the cluster, neutral and shaded
  * SPL (SPL band of the metrics) and responses, target = nearest neutral SPL minus
  * targ_SPL_delta spread linearly to the farthest point. error_code 0, or 1 without points. */
 void autoshade(PLOT_DATA_AUTOSHADEv1 *PLOT_DATA_, const CLUSTER *CLU, uint8_T flown_stack, void *b_C_SYS, void *ampli_channel_inds,
@@ -194,7 +195,7 @@ void autoshade(PLOT_DATA_AUTOSHADEv1 *PLOT_DATA_, const CLUSTER *CLU, uint8_T fl
     double x = att_exp_range ? 0.5 * (att_exp_range[0] + att_exp_range[1]) : 1;
     double *g = calloc(ne + 1, sizeof(double));
     for (int e = ne - na; e < ne; e++) g[e] = -max_att_dB * pow((double)(e - (ne - na) + 1) / (na ? na : 1), x);
-    for (int e = 0; e < emx_n(gains) && e < ne; e++) D(gains)[e] = g[e];
+    for (int e = 0; e < emx_n(gains) && e < ne; e++) D(gains)[e] = pow(10.0, g[e] / 20.0);
     /* a one-channel-per-element view of the cluster gives the shaded responses */
     double dmin = 1e300, dmax = 0, sref = 0;
     int P = emx_n(PLOT_DATA_->distances);

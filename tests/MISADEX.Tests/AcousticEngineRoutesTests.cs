@@ -69,7 +69,7 @@ namespace MISADEX.Tests
             return b;
         }
 
-        private static JObject Segment(double y0, double y1, double z = 0) => J(new { idx = "s", points = Points(new[] { 0, y0, z }, new[] { 0, y1, z }) });
+        private static JObject Segment(double y0, double y1, double z = 0, double rise = 0) => J(new { idx = "s", points = Points(new[] { 0, y0, z }, new[] { 0, y1, z + rise }) });
 
         private static JObject Mcf(JObject cluster, params JObject[] segments) => J(new
         {
@@ -180,9 +180,10 @@ namespace MISADEX.Tests
             withSub["clustersFiltersMapping"]["SubA"] = 0;
             foreach (var route in new[] { "multi/quickmap", "acoustic-quickmap", "acoustic-map?refineTag=t" })
                 await TwoAnswersAndARefusal(s, put, AE + route, Map(C1, P1, route == "acoustic-quickmap"), withSub, noClusters, HttpStatusCode.NotFound, "Selected Cluster does not exist");
-            // The weighted levels are keyed by the curves' names; A-weighting lowers the level.
+            // The weighted levels are keyed by the curves' names; A-weighting changes the level (Z leaves it).
             var quick = JArray.Parse((await Call(s, put, AE + "acoustic-quickmap", Map(C1, P1))).Item2);
-            Assert.True((double)quick[0]["weightedSPL"]["A"] < (double)quick[0]["weightedSPL"]["Z"]);
+            Assert.NotEqual((double)quick[0]["weightedSPL"]["A"], (double)quick[0]["weightedSPL"]["Z"], 2);
+            Assert.Equal((double)quick[0]["SPL"], (double)quick[0]["weightedSPL"]["Z"], 6);
             // quickmap(-matrix): a level and an A-weighted level per cluster and bin at each point; a cluster left out by name no longer adds its level.
             var twoClusters = With(Map(C2, P2), "clusters", new JArray(C2, Cluster("Side", 6, 0, 2)));
             twoClusters["clustersFiltersMapping"]["Side"] = 0;
@@ -194,6 +195,11 @@ namespace MISADEX.Tests
             Assert.Equal(2 * 24, both[0]["values"].Count());
             Assert.Equal((double)both[0]["values"][0] - 10 * Math.Log10(2), (double)withoutSide[0]["values"][0], 3);
             Assert.True((double)both[0]["lweight"][0] < (double)both[0]["values"][0]);
+            // a cluster's input gain raises its quick map by as much, as it raises its cluster map
+            var plain = JArray.Parse((await Call(s, put, AE + "quickmap", Map(C1, P1))).Item2);
+            var louder = (JObject)C1.DeepClone();
+            louder["inputGain"] = 6;
+            Assert.Equal((double)plain[0]["values"][0] + 6, (double)JArray.Parse((await Call(s, put, AE + "quickmap", Map(louder, P1))).Item2)[0]["values"][0], 3);
 
             JObject Fir(int channels, double gain, double tukey) => J(new
             {
@@ -211,11 +217,25 @@ namespace MISADEX.Tests
                 ? J(new { pointXYZ = point, refMatrix = new { matrixId = "R", matrixElements = new[] { C1 } }, currMatrix = new { matrixId = "C", matrixElements = new[] { current } }, acousticSettings = Settings(24) })
                 : J(new { pointXYZ = point, refCluster = C1, currCluster = current, acousticSettings = Settings(24) });
             foreach (var matrix in new[] { false, true })
+            {
                 await TwoAnswersAndARefusal(s, put, AE + (matrix ? "calc-align-delay-matrix" : "calc-align-delay"), Align(matrix, side, 0, 15, 1.2), Align(matrix, C2, 4, 25, 1.2),
                     Align(matrix, side, 0, 15), HttpStatusCode.NotAcceptable);
+                // a delay cluster 15 m further along Y (mainBarCoordinate[1]) waits for the main one's sound
+                var align = JObject.Parse((await Call(s, put, AE + (matrix ? "calc-align-delay-matrix" : "calc-align-delay"),
+                    Align(matrix, With(side, "mainBarCoordinate", new JArray(0, 15, 6, 0, 0, 0)), 0, 30, 1.2))).Item2);
+                double nearer = (double)align["pointToReferenceDist"] - (double)align["pointToCurrentDist"];
+                Assert.True(nearer > 14, align.ToString());
+                Assert.InRange((double)align["currClusterDelay"], nearer / 345 * 1000, nearer / 341 * 1000);
+            }
 
             await TwoAnswersAndARefusal(s, put, AE + "multichannel-filtering", Mcf(C1, Segment(5, 25)), Mcf(C2, Segment(3, 15), Segment(15, 40, 2)),
                 With(Mcf(C1, Segment(5, 25)), "overshoot", 11), HttpStatusCode.Forbidden, "Overshoot out of range");
+            // test points along each section (every metre, plus the overshoot point); the filter follows the venue
+            var hall = JObject.Parse((await Call(s, put, AE + "multichannel-filtering", Mcf(C1, Segment(5, 25), Segment(26, 40, 3, 3)))).Item2)["plotData"];
+            var close = JObject.Parse((await Call(s, put, AE + "multichannel-filtering", Mcf(C1, Segment(3, 12)))).Item2)["plotData"];
+            Assert.Equal(new[] { 22, 16 }, hall["Areas"].Select(a => a["testpoints_xyz"].Count()));
+            Assert.Equal(new[] { 0.0, 26, 3 }, hall["Areas"][1]["testpoints_xyz"][0].Select(v => (double)v));
+            Assert.NotEqual((double)hall["FRs_filters_dB"][0][0], (double)close["FRs_filters_dB"][0][0], 3);
             JArray A1 = Points(new[] { 0.0, 8, 0 }, new[] { 0.0, 14, 0 }), A2 = Points(new[] { 0.0, 5, 0 }, new[] { 1.0, 12, 0 }, new[] { 0.0, 30, 3 });
             await TwoAnswersAndARefusal(s, put, AE + "multichannel-filtering-3d-line-arrays", Mcf3D(C1, false, A1), Mcf3D(C2, false, A1, A2),
                 With(Mcf3D(C1, false, A1), "requestedMcfSections", new JArray(7)), HttpStatusCode.BadRequest, "not coherent");
@@ -226,8 +246,20 @@ namespace MISADEX.Tests
 
             await TwoAnswersAndARefusal(s, put, AE + "acoustic-autosplay2020", Autosplay(C1, Segment(5, 25)), Autosplay(C2, Segment(3, 15), Segment(15, 40, 2)),
                 With(Autosplay(C1, Segment(5, 25)), "acousticSettings", null), HttpStatusCode.BadRequest, "Missing acoustic settings");
+            // non-zero splays that follow the venue: flat or rising
+            async Task<double[]> Splays(JObject body) => JObject.Parse((await Call(s, put, AE + "acoustic-autosplay2020", body)).Item2)["cluster"]["lineArrayElements"]
+                .Skip(1).Select(e => (double)e["splayAngle"]).ToArray();
+            var flat = await Splays(Autosplay(C1, Segment(5, 30)));
+            Assert.Contains(flat, a => a != 0);
+            Assert.NotEqual(flat, await Splays(Autosplay(C1, Segment(5, 30, 0, 10))));
             await TwoAnswersAndARefusal(s, put, AE + "auto-shade", Shade(C1, Segment(5, 25)), Shade(C2, Segment(3, 15), Segment(15, 40, 2)),
                 With(Shade(C1, Segment(5, 25)), "acousticSettings", null), HttpStatusCode.BadRequest, "Missing acoustic settings");
+            // the lowest elements turned down by finite gains (dB)
+            var shaded = JObject.Parse((await Call(s, put, AE + "auto-shade", Shade(C2, Segment(5, 25)))).Item2);
+            Assert.Equal(0, (int)shaded["errorCode"]);
+            var gains = shaded["cluster"]["lineArrayElements"].Skip(1).Select(e => (double)e["gain"]).ToArray();
+            Assert.All(gains, g => Assert.False(double.IsNaN(g) || double.IsInfinity(g), string.Join(",", gains)));
+            Assert.True(gains.Last() < 0, string.Join(",", gains));
             await TwoAnswersAndARefusal(s, put, AE + "acoustic-autosplay2025", Optimisation(C1, 5, 25), Optimisation(C2, 10, 40),
                 With(Optimisation(C1, 5, 25), "autosplaySettings", null), HttpStatusCode.BadRequest, "Missing autosplay settings");
 
@@ -245,7 +277,11 @@ namespace MISADEX.Tests
             await TwoAnswersAndARefusal(s, HttpMethod.Put, LA + "calcArrayGeometries", C1, C2, With(C1, "mainBarCoordinate", new JArray(0, 0, 8)), HttpStatusCode.InternalServerError);
             var rows = JArray.Parse((await Call(s, HttpMethod.Put, LA + "calcArrayGeometries", C2)).Item2);
             Assert.Equal(new[] { "DA-BAR", "DA-12", "DA-12", "DA-12", "DA-12" }, rows.Select(r => (string)r["model"]));
-            Assert.Equal(new[] { 10.0, 10, 12, 19, 26 }, rows.Select(r => (double)r["verticalAngle"]));
+            // the bar hangs from mainBarCoordinate[2] (Z) tilted by [4]; each splay adds to the tilt below it
+            Assert.Equal(10, (double)rows[0]["pivotToNextZ"], 6);
+            Assert.Equal(new[] { 0.0, 0, 2, 9, 16 }, rows.Select(r => (double)r["verticalAngle"]));
+            var tilted = JArray.Parse((await Call(s, HttpMethod.Put, LA + "calcArrayGeometries", With(C2, "mainBarCoordinate", new JArray(0, 0, 10, 0, -4, 0)))).Item2);
+            Assert.Equal(new[] { -4.0, -4, -2, 5, 12 }, tilted.Select(r => (double)r["verticalAngle"]));
             var a = await Call(s, HttpMethod.Post, LA + "A", C1);
             var b = await Call(s, HttpMethod.Post, LA + "B", C2);
             Assert.Equal(HttpStatusCode.OK, a.Item1);

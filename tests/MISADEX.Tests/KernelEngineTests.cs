@@ -128,6 +128,7 @@ namespace MISADEX.Tests
             Assert.Equal(10 - 0.1, geo2.Y_Z_ang[1, 4], 6);
             Assert.Equal(8, geo2.Y_Z_ang[4, 2], 6);
             Assert.Equal(12, geo3.Y_Z_ang[4, 2], 6);
+            Assert.Equal(5 + 8, LineArrayEngine.CalcArrayGeometries(Bars, Boxes, KernelKit.Mech(4, 2, 5)).Y_Z_ang[4, 2], 6);
             Assert.Equal(0.2 * (Math.Cos(2 * Math.PI / 180) + Math.Cos(4 * Math.PI / 180)), geo2.Y_Z_ang[1, 1] - geo2.Y_Z_ang[2, 1], 6);
 
             var cluster = LineArrayEngine.CreateCluster("L", Bars, Boxes, KernelKit.Mech(4, 2), KernelKit.Elec(4, 3));
@@ -139,7 +140,7 @@ namespace MISADEX.Tests
 
             var left = KernelKit.Mech(4, 2);
             var right = KernelKit.Mech(3, 2);
-            right.main_bar_coord = new double[] { 0, 10, 0, 6, 0 };
+            right.main_bar_coord = new double[] { 6, 0, 10, 0, 0, 0 };
             var matrix = LineArrayEngine.CreateClusterMatrix("M", new SmartClusterSettings[2], Bars, Boxes,
                 new Dictionary<string, MechanicalArraySettings> { ["a"] = left, ["b"] = right },
                 new Dictionary<string, ElectronicalArraySettings> { ["a"] = KernelKit.Elec(4, 0), ["b"] = KernelKit.Elec(3, 2) });
@@ -161,7 +162,7 @@ namespace MISADEX.Tests
         [Fact]
         public void AutoSplayAimsTheArrayAtTheVenue()
         {
-            double TotalTilt(MechanicalArraySettings m) => m.main_bar_coord[2]
+            double TotalTilt(MechanicalArraySettings m) => m.main_bar_coord[4]
                 + Enumerable.Range(0, m.Gel_N).Sum(e => m.allowed_splay[e].values[m.splay_inds[e] - 1]);
             var env = new AutosplayEnvironmentSettings();
             var near = LineArrayEngine.AutoSplay(KernelKit.Mech(8, 2), Bars, Boxes, KernelKit.Venue(5, 20), 1, true, 0, 2, 1, env);
@@ -182,9 +183,9 @@ namespace MISADEX.Tests
             var result = LineArrayEngine.AcousticAutosplay(KernelKit.Mech(6, 2), KernelKit.Elec(6, 0), Bars, Boxes, KernelKit.Venue(5, 25), areas, 2,
                 KernelKit.Metrics(), new[] { 1.0, 2.0 }, 3, 0.5, new[] { 0.0 }, new[] { 0.0 }, 20, 0, false, 5, 2, 1, 0, true, 3, csys, Air,
                 new AutosplayEnvironmentSettings(), 3, 3, LineArrayEngine.AcousticAutosplayMode.OptimizeSpl);
-            // every 2 m from 5 to 25 m, less the two within 2 m of the reference (main bar Y, Z)
+            // every 2 m from 5 to 25 m, all more than 2 m from the reference (main bar X, Y)
             int n = result.Spls.Length;
-            Assert.Equal(9, n);
+            Assert.Equal(11, n);
             Assert.Equal(25, result.testpoints[n - 1, 1], 6);
             Assert.True(result.Spls[0] > result.Spls[n - 1] + 6);
             Assert.Equal(result.Spls.Max() - result.Spls.Min(), result.finalSplDelta, 6);
@@ -257,9 +258,9 @@ namespace MISADEX.Tests
 
             // a ground stack of 8, upright or leaning 15 degrees forward, against a 20 degree limit
             var upright = KernelKit.Mech(8, 0, 0, 1);
-            upright.main_bar_coord = new double[] { 0, 0, 0, 0, 0 };
+            upright.main_bar_coord = new double[] { 0, 0, 0, 0, 0, 0 };
             var lean = KernelKit.Mech(8, 0, -15, 1);
-            lean.main_bar_coord = new double[] { 0, 0, -15, 0, 0 };
+            lean.main_bar_coord = new double[] { 0, 0, 0, 0, -15, 0 };
             var none = MechanicalEngine.CalcBallastWeight(upright, 20, bar, Boxes);
             var some = MechanicalEngine.CalcBallastWeight(lean, 20, bar, Boxes);
             Assert.Equal(0, none.minBallastWeight);
@@ -306,9 +307,9 @@ namespace MISADEX.Tests
             var steep = Sections(csys, 1, 6);
             var gentle = Sections(csys, 1, 3);
 
-            // floor 5..25 m every 2 m without the two points within 2 m of the main bar, plus the overshoot point; balcony 6 + 1
+            // floor 5..25 m every 2 m (none within 2 m of the main bar's X, Y), plus the overshoot point; balcony 6 + 1
             var plot = gentle.Item2;
-            Assert.Equal(new[] { 10, 7 }, plot.Areas.Select(a => a.testpoints_xyz.GetLength(0)));
+            Assert.Equal(new[] { 12, 7 }, plot.Areas.Select(a => a.testpoints_xyz.GetLength(0)));
             Assert.Equal(19.9725 * Math.Pow(2, 1 / 3.0), plot.freqs[1], 6);
             var floor = plot.Areas[0];
             Assert.True(floor.SPL_neut[0] > floor.SPL_neut[8] + 6);
@@ -344,8 +345,9 @@ namespace MISADEX.Tests
                 MultiChannelFilteringSectionEngine.AutoShadeMode.SPLDeltaMatch);
             var six = Shade(6);
             var twelve = Shade(12);
-            Assert.Equal(new[] { 0.0, 0, -3, -6 }, six.Item2);
-            Assert.Equal(new[] { 0.0, 0, -6, -12 }, twelve.Item2);
+            // linear factors, as the auto-shade route reads them
+            Assert.Equal(new[] { 0.0, 0, -3, -6 }, six.Item2.Select(g => Math.Round(20 * Math.Log10(g), 9)));
+            Assert.Equal(new[] { 0.0, 0, -6, -12 }, twelve.Item2.Select(g => Math.Round(20 * Math.Log10(g), 9)));
             Assert.Equal(0, six.Item3);
             var plot = six.Item1;
             Assert.Equal(11, plot.distances.Length);

@@ -74,7 +74,8 @@ namespace MISADEX.Tests
 
         /// <summary>
         /// Bar 1 then n elements of box 1, as the settings converter makes them: the bar is element 0
-        /// (splay 0), each box has splay index 1 of the given splay (deg); mode 0 flown, 1 stacked (ClusterMode).
+        /// (splay 0), each box has splay index 1 of the given splay (deg); mode 0 flown, 1 stacked (ClusterMode);
+        /// main_bar_coord is the request's mainBarCoordinate (X, Y, Z = 10 m, -, site angle, -).
         /// </summary>
         public static MechanicalArraySettings Mech(int n, double splay, double siteAngle = 0, byte mode = 0) => new MechanicalArraySettings
         {
@@ -83,7 +84,7 @@ namespace MISADEX.Tests
             box_N = new[] { (ushort)n },
             Gel_N = (ushort)(n + 1),
             flown_stack = mode,
-            main_bar_coord = new[] { 0, 10, siteAngle, 0, 0 },
+            main_bar_coord = new[] { 0, 0, 10, 0, siteAngle, 0 },
             allowed_splay = new[] { new AllowedSplay { values = new[] { 0.0 } } }
                 .Concat(Enumerable.Range(0, n).Select(_ => new AllowedSplay { values = new[] { splay, 2 * splay, 0 } })).ToArray(),
             splay_inds = Enumerable.Repeat((ushort)1, n + 1).ToArray(),
@@ -183,14 +184,14 @@ namespace MISADEX.Tests
             };
         }
 
-        /// <summary>A straight venue segment from a to b, as the 1 x 2 x 3 point array the engines take.</summary>
+        /// <summary>A straight venue segment from a to b, as the controllers build a section's segm: [segment, x/y/z, begin/end].</summary>
         public static double[,,] Line(double[] a, double[] b)
         {
-            var s = new double[1, 2, 3];
+            var s = new double[1, 3, 2];
             for (int k = 0; k < 3; k++)
             {
-                s[0, 0, k] = a[k];
-                s[0, 1, k] = b[k];
+                s[0, k, 0] = a[k];
+                s[0, k, 1] = b[k];
             }
             return s;
         }

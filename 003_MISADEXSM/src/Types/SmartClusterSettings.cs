@@ -12,7 +12,6 @@ namespace MISADEX.SM.Types
     public class SmartClusterSettings : NamedSensitivities
     {
         [JsonIgnore] public override string Name => clusterId;
-        [JsonIgnore] public override double Sensitivity => inputGain;
         public double[] mainBarCoordinate { get; set; }
         public double inputGain { get; set; }
         public double inputDelay { get; set; }

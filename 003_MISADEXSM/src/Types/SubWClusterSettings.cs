@@ -10,7 +10,6 @@ namespace MISADEX.SM.Types
     public class SubWClusterSettings : NamedSensitivities
     {
         [Newtonsoft.Json.JsonIgnore] public override string Name => MechSet.name;
-        [Newtonsoft.Json.JsonIgnore] public override double Sensitivity => ElSet.inp_gain_dB;
         public MechSubWArraySet MechSet { get; set; }
         public ElecSubWArraySet ElSet { get; set; }
         public Double[,] XYAng { get; set; }

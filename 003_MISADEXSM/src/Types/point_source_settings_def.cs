@@ -10,7 +10,6 @@ namespace MISADEX.SM.Types
     public class PointSourceSettings : NamedSensitivities, IElementSettings
     {
         [JsonIgnore] public override string Name => model;
-        [JsonIgnore] public override double Sensitivity => gain;
         public string model { get; set; }
         public string generalPreset { get; set; }
         public string inputPreset { get; set; }
