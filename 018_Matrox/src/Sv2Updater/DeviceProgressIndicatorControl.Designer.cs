@@ -43,6 +43,7 @@ namespace Sv2Updater
             this.labelIdentifier.TabIndex = 0;
             this.labelIdentifier.Text = "Identifier";
             this.labelIdentifier.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+            this.labelIdentifier.Click += new System.EventHandler(this.progressBar_Click);
             // 
             // progressBar
             // 
@@ -51,6 +52,7 @@ namespace Sv2Updater
             this.progressBar.Name = "progressBar";
             this.progressBar.Size = new System.Drawing.Size(202, 20);
             this.progressBar.TabIndex = 1;
+            this.progressBar.Click += new System.EventHandler(this.progressBar_Click);
             // 
             // labelVersion
             // 
@@ -72,6 +74,7 @@ namespace Sv2Updater
             this.labelUpdateStatus.Size = new System.Drawing.Size(189, 14);
             this.labelUpdateStatus.TabIndex = 4;
             this.labelUpdateStatus.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+            this.labelUpdateStatus.Click += new System.EventHandler(this.progressBar_Click);
             // 
             // DeviceProgressIndicator
             // 

@@ -579,7 +579,7 @@ namespace Sv2Updater
                 // with returnErrorLevel.
                 if (!hasParent)
                 {
-                    buttonUpdate.Invoke(new MethodInvoker(() => SetControlText(buttonUpdate, MatroxCommon.GetResourceString("Close"))));
+                    buttonUpdate.Invoke(new MethodInvoker(() => { SetControlText(buttonUpdate, MatroxCommon.GetResourceString("Close")); SetControlEnabled(buttonUpdate, true); }));
                 }
             }
 
@@ -1045,7 +1045,7 @@ namespace Sv2Updater
             {
                 if (!hasParent)
                 {
-                    buttonUpdate.Invoke(new MethodInvoker(() => SetControlText(buttonUpdate, MatroxCommon.GetResourceString("Close"))));
+                    buttonUpdate.Invoke(new MethodInvoker(() => { SetControlText(buttonUpdate, MatroxCommon.GetResourceString("Close")); SetControlEnabled(buttonUpdate, true); }));
                 }
             }
         }
@@ -1064,7 +1064,8 @@ namespace Sv2Updater
         /// <summary>
         /// Polls every 100 ms while the form runs. During an update the "updating" text is written
         /// only once, and the upToDateStatus latch prevents repeats. Otherwise the "selected" text
-        /// and the Update button refresh when the count changes or right after an update ends.
+        /// and the Update button (enabled with a selection, or while it reads Close) refresh when the
+        /// count changes or right after an update ends.
         /// </summary>
         private void backgroundWorkerCheckSelection_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -1113,7 +1114,7 @@ namespace Sv2Updater
                         oldSelectedCount = newSelectedCount;
                         labelStatus.Invoke(new MethodInvoker(() => SetLabelText(labelStatus, statusText.Replace("%number%", 
                             newSelectedCount.ToString()).Replace("%plural%", newSelectedCount == 1 ? "" : "s"))));
-                        buttonUpdate.Invoke(new MethodInvoker(() => SetControlEnabled(buttonUpdate, newSelectedCount > 0)));
+                        buttonUpdate.Invoke(new MethodInvoker(() => SetControlEnabled(buttonUpdate, newSelectedCount > 0 || buttonUpdate.Text == MatroxCommon.GetResourceString("Close"))));
                     }
 
                     // Resetting the latch lets the next update rewrite the status once.
