@@ -40,13 +40,25 @@ namespace Sv2Updater.Tests
         }
 
         [Fact]
-        public void SelectingBoardsUpdatesTheSelectedCountLabel()
+        public void ClickingABoardsRowTogglesItsSelectionAndCloseEndsTheProgram()
         {
-            app.Boards(Sv2App.OldVersion + "," + Sv2App.OldVersion);
+            app.Boards(Sv2App.OldVersion + "," + Sv2App.NewVersion + "," + Sv2App.OldVersion, "SV2-100-01,SV2-100-01,SV2-900-01");
 
-            Result result = app.Drive("select SV2SB0001 SV2SB0001");
+            Result result = app.Drive("select SV2SB0001:progressBar SV2SB0001:labelIdentifier SV2SB0001:labelUpdateStatus SV2SB0001:progressBar");
 
-            Assert.Equal(new[] { "2 devices selected", "1 device selected", "2 devices selected" }, result.Values("label"));
+            Assert.True(result.ExitCode == 0, result.Output);
+            Assert.Equal(new[]
+            {
+                "1 device selected|Update|enabled=True", "0 devices selected|Update|enabled=False", "1 device selected|Update|enabled=True",
+                "0 devices selected|Update|enabled=False", "1 device selected|Update|enabled=True", "0 devices selected|Close|enabled=True",
+            }, result.Values("selection"));
+            Assert.Equal(Sv2App.NewVersion, app.BoardFile(1, "/rw/firmware/version"));
+
+            app.Environment["SV2_BOARD_COUNT"] = "0";
+            result = app.Drive("close");
+
+            Assert.True(result.ExitCode == 0, result.Output);
+            Assert.Equal(new[] { "0 devices selected|Close|enabled=True" }, result.Values("selection"));
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -13,6 +14,7 @@ static class UiDriver
 {
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
     static Form form;
+    static readonly IntPtr display = XOpenDisplay(null);
 
     static int Main(string[] args)
     {
@@ -23,8 +25,9 @@ static class UiDriver
         ui.Start();
 
         form = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "FirmwareUpdaterUI"), "window");
-        // Rows appear once the detection worker runs; it clears detectionRunning when every board is checked.
-        Wait(() => Rows().Count > 0 && !Field<bool>("detectionRunning"), "detection");
+        // Rows appear once the detection worker runs; it clears detectionRunning when every board is checked. With no
+        // board found the Update button reads Close instead.
+        Wait(() => (Rows().Count > 0 || On(() => Control("buttonUpdate").Text) == "Close") && !Field<bool>("detectionRunning"), "detection");
         Thread.Sleep(500);
 
         switch (args[0])
@@ -36,15 +39,27 @@ static class UiDriver
                 PrintRows();
                 break;
             case "select":
-                Print("label", On(() => Control("labelStatus").Text));
-                foreach (string identifier in args.Skip(1))
+                // select ID:PART...: clicks PART (a control of the row) of the board ID, then Update, then Close.
+                PrintSelection();
+                foreach (string[] click in args.Skip(1).Select(a => a.Split(':')))
                 {
-                    Control row = Rows().First(r => Get<string>(r, "Identifier") == identifier);
-                    On(() => row.GetType().GetMethod("progressBar_Click", Any).Invoke(row, new object[] { row, EventArgs.Empty }));
-                    Thread.Sleep(600);
-                    Print("label", On(() => Control("labelStatus").Text));
+                    Control row = Rows().First(r => Get<string>(r, "Identifier") == click[0]);
+                    Click((Control)row.GetType().GetField(click[1], Any).GetValue(row));
+                    PrintSelection();
                 }
-                PrintRows();
+                Click(Control("buttonUpdate"));
+                Wait(() => On(() => !Field<bool>("updateInProgress") && Control("buttonUpdate").Text == "Close"), "update end");
+                goto case "close";
+            case "close":
+                Thread.Sleep(500);
+                PrintSelection();
+                Console.Out.Flush();
+                // Close ends the process with the program's exit code; a click that does nothing leaves it open.
+                Click(Control("buttonUpdate"));
+                Thread.Sleep(5000);
+                Print("still open", "True");
+                Console.Out.Flush();
+                Environment.Exit(98);
                 break;
             case "update":
                 On(() => ((Button)Control("buttonUpdate")).PerformClick());
@@ -83,6 +98,41 @@ static class UiDriver
         Console.Out.Flush();
         Environment.Exit(0);
         return 0;
+    }
+
+    static void PrintSelection()
+    {
+        Print("selection", On(() => Control("labelStatus").Text + "|" + Control("buttonUpdate").Text + "|enabled=" + Control("buttonUpdate").Enabled));
+    }
+
+    [DllImport("libX11.so.6")]
+    static extern IntPtr XOpenDisplay(string name);
+    [DllImport("libX11.so.6")]
+    static extern int XSendEvent(IntPtr display, IntPtr window, bool propagate, long mask, IntPtr xevent);
+    [DllImport("libX11.so.6")]
+    static extern int XFlush(IntPtr display);
+
+    /// <summary>A left click as the X server delivers it: ButtonPress and ButtonRelease on the control's own window,
+    /// sent from a connection of our own, so that the program's event loop turns them into its mouse messages.</summary>
+    static void Click(Control control)
+    {
+        IntPtr window = On(() => control.Handle), e = Marshal.AllocHGlobal(192);
+        foreach (int type in new[] { 4, 5 })
+        {
+            Marshal.Copy(new byte[192], 0, e, 192);
+            Marshal.WriteInt32(e, 0, type);                       // XButtonEvent: type, ..., window at 32, time at 56,
+            Marshal.WriteInt64(e, 32, window.ToInt64());          // x and y at 64, 68, button at 84, same_screen at 88
+            Marshal.WriteInt64(e, 56, Environment.TickCount & int.MaxValue);
+            Marshal.WriteInt32(e, 64, 3);
+            Marshal.WriteInt32(e, 68, 3);
+            Marshal.WriteInt32(e, 84, 1);
+            Marshal.WriteInt32(e, 88, 1);
+            XSendEvent(display, window, false, type == 4 ? 1L << 2 : 1L << 3, e);
+        }
+        XFlush(display);
+        Marshal.FreeHGlobal(e);
+        // Past the double-click time, and for the selection poller (100 ms) to follow.
+        Thread.Sleep(800);
     }
 
     static void PrintRows()
