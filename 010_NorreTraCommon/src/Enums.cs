@@ -228,14 +228,17 @@ namespace NorreTra.Common
     /// </summary>
     public enum TransitionTrigger
     {
+        // "S:" and "E:" of SetTransition are two values, each spelt three ways (the parser's,
+        // the printer's and the wall's); in this ascending order the runtime's binary search
+        // names them WhenStarting and WhenStopping (the names the saved layouts hold).
         Unknown,
         Immediate,
-        WhenStarting,
-        WhenStopping,
         Synchronous,
-        Event,
-        Frame,
-        ElapsedTimeInSeconds,
+        WhenStarting = Synchronous,
+        Frame = Synchronous,
+        WhenStopping,
+        Event = WhenStopping,
+        ElapsedTimeInSeconds = WhenStopping,
         // An unset trigger, as SetTransition names it.
         None = Unknown,
     }

@@ -30,7 +30,8 @@ namespace NorreTra.VideowallController
                 this.Log().Debug(NorreTraUtils.GetCurrentMethodName() + " - " + "Entered");
                 layouts = this.layoutNotifier.LayoutNames;
                 this.Log().Debug(NorreTraUtils.GetCurrentMethodName() + " - " + "Exited");
-                return NorreTraResult.OK;
+                // No layout: NotFound, as the Layout command answers for /all.
+                return layouts.Length == 0 ? NorreTraResult.NotFound : NorreTraResult.OK;
             }
             catch (Exception ex)
             {

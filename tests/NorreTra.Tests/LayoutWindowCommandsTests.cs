@@ -176,6 +176,9 @@ namespace NorreTra.Tests
             Assert.Contains("OverlayText:         \"Hello wall\",TopLeft,", first);
             Assert.Equal("Ok", Session.Send("ClearWindowOverlay Walls 0"));
             Assert.Contains("OverlayImage:        None", Session.Send("Window Walls 0"));
+            // Each blending name reaches the wall as one of the library's own blendings.
+            Assert.Equal("Ok", Session.Send("SetWindowImageOverlay Walls 0 5,5 badge.png /BT:alphachannel /SCK:0x00FF00"));
+            Assert.Contains("OverlayImage:        5,5,badge.png,alphachannel,", Session.Send("Window Walls 0"));
 
             Assert.Equal("Ok", Session.Send("SetWindowClientData Walls Right app key 42"));
             Assert.Equal("\"42\"", Session.Send("GetWindowClientData Walls 1 app key"));
@@ -212,13 +215,32 @@ namespace NorreTra.Tests
             Assert.Equal("Ok", Session.Send("StopTransition Show Slide"));
             Assert.Equal("Ok", Session.Send("StartTransition Show /ALL"));
             Assert.Equal("Ok", Session.Send("StopTransition Show /ALL"));
+
+            // S: and E: follow another transition: With starts with First, Next waits for First's end.
+            Assert.Equal("Ok", Session.Send("SetTransition Show First Main I,2000 D:1500 /BA:0,255"));
+            Assert.Equal("Ok", Session.Send("SetTransition Show With Main S:First E:First /BA:255,0"));
+            Assert.Equal("Ok", Session.Send("SetTransition Show Next Main E:First D:500 /BA:0,255"));
+            Assert.StartsWith("WindowIndex:         0\r\nStart:               S:First,0\r\nEnd:                 E:First\r\n", Session.Send("Transition Show With"));
+            Assert.Contains("Start:               E:First,0\r\nEnd:                 D:500", Session.Send("Transition Show /ALL"));
+            Assert.Equal("Ok", Session.Send("StartTransition Show First"));
+            Assert.Equal("Ok", Session.Send("StartTransition Show Next"));
+            Assert.Matches(@"Status:\s+WaitStart", Session.Send("Transition Show Next"));
+            string next = string.Empty;
+            for (int i = 0; i < 50 && (next == string.Empty || next.Contains("WaitStart")); i++)
+            {
+                Thread.Sleep(100);
+                next = Session.Send("Transition Show Next");
+            }
+            Assert.DoesNotContain("WaitStart", next);
+            Assert.DoesNotContain("WaitStart", Session.Send("Transition Show First"));
+
             Assert.Equal("LayoutNotFound", Session.Send("StartTransition Nowhere Slide"));
             Assert.Equal("Ok", Session.Send("SuspendAutoTransitionStart /Stop"));
             Assert.Equal("Ok", Session.Send("ResumeAutoTransitionStart /Restart"));
             Assert.Equal("InvalidParameters", Session.Send("ResumeAutoTransitionStart /Later"));
 
             Assert.Equal("Ok", Session.Send("DeleteTransition Show Slide"));
-            Assert.Equal("\"Fade\"", Session.Send("Transition Show"));
+            Assert.Equal("\"Fade\"\r\n\"First\"\r\n\"Next\"\r\n\"With\"", Session.Send("Transition Show"));
             Assert.Equal("Ok", Session.Send("DeleteTransition Show /ALL"));
             Assert.Equal("NotExist", Session.Send("Transition Show"));
         }
@@ -246,6 +268,7 @@ namespace NorreTra.Tests
 
             Assert.Equal("Ok", Session.Send("CreateLayout Spare"));
             Assert.Equal("Ok", Session.Send("ClearDatabase /Layouts"));
+            Assert.Equal("NotFound", Session.Send("Layout"));
             Assert.Equal("LayoutNotFound", Session.Send("Layout Spare"));
             Assert.Equal("Ok", Session.Send("ClearDatabase /Images"));
             Assert.Equal("NoImages", Session.Send("Image"));

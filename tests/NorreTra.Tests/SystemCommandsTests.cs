@@ -310,8 +310,7 @@ namespace NorreTra.Tests
         }
 
         /// <summary>
-        /// The daemon at host:23 greets with its prompt (read before closing: a client gone before
-        /// the greeting ends the daemon).
+        /// The daemon at host:23 greets with its prompt.
         /// </summary>
         private bool Answers(string host)
         {
@@ -412,6 +411,12 @@ namespace NorreTra.Tests
                     Thread.Sleep(100);
                 Assert.True(File.Exists(secondaryLayout));
                 Assert.Equal("\"Main\"", primary.Send("Layout"));
+                // A window wholly on the secondary (placed at 1920,0, one output) is created there alone.
+                primary.Send("AddWindow Main 2000,100,2600,500 \"Input 1\" /C:Far");
+                for (int i = 0; i < 50 && !File.ReadAllText(secondaryLayout).Contains("\"Far\""); i++)
+                    Thread.Sleep(100);
+                Assert.Contains("\"Far\"", File.ReadAllText(secondaryLayout));
+                Assert.DoesNotContain("\"Far\"", File.ReadAllText(pair.Root("/var/lib/Matrox/NorreTra/VW_Hall/Main.Layout")));
                 Assert.Equal("InvalidCommand", primary.Send("GetScheduleItems"));
                 Assert.Equal("Ok", primary.Send("Stop"));
                 Assert.Contains("State:               Ready", primary.Send("Status"));

@@ -104,8 +104,6 @@ namespace NorreTra.Tests
             {
                 try
                 {
-                    // The probe reads the greeting before it closes: the daemon sends it unguarded,
-                    // and a client gone before that ends the daemon.
                     using (TelnetSession probe = new TelnetSession())
                         break;
                 }
@@ -434,11 +432,20 @@ namespace NorreTra.Tests
         {
             using (TelnetSession session = new TelnetSession())
             {
+                // Port probes that leave (reset) before the greeting end only their own sessions.
+                for (int i = 0; i < 5; i++)
+                {
+                    using (TcpClient probe = new TcpClient("127.0.0.1", 23))
+                        probe.LingerState = new LingerOption(true, 0);
+                }
+                Thread.Sleep(1000);
                 Assert.Contains("State:               Ready", session.Send("Status"));
                 Assert.Equal("NotStarted", session.Send("AddWindow Main 0,0,100,100 Src"));
                 Assert.Equal("AlreadyStopped", session.Send("Stop"));
                 Assert.Contains("State:               Ready", session.Send("Status"));
             }
+            using (TelnetSession next = new TelnetSession())
+                Assert.Contains("State:               Ready", next.Send("Status"));
         }
 
         [Fact]

@@ -53,7 +53,8 @@ namespace NorreTra.Communication.Telnet
             {
                 Socket clientSocket = tcpListener.AcceptSocket ();
 
-                Thread clientThread = new Thread (new ParameterizedThreadStart (HandleClientComm));
+                // A client gone before the greeting (a port probe) ends its own session only.
+                Thread clientThread = new Thread (c => { try { HandleClientComm (c); } catch (SocketException) { ((Socket)c).Close (); } });
                 clientList.Add (clientSocket, new ClientSession ());
                 clientThread.Start (clientSocket);
             }

@@ -196,6 +196,10 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                 info.OutputRefreshRate = virtualWallInfo.OutputRefreshRate ?? info.OutputRefreshRate;
                 info.HorizontalBezel = virtualWallInfo.HorizontalBezel ?? info.HorizontalBezel;
                 info.VerticalBezel = virtualWallInfo.VerticalBezel ?? info.VerticalBezel;
+                foreach (VirtualWallDeviceInfo device in info.DeviceInfoCollection.Values)
+                {
+                    SetDeviceSize(info, device);
+                }
             }
 
             Notify(info);
@@ -303,10 +307,22 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                 device.DisplayPosition = virtualWallDeviceInfo.DisplayPosition ?? device.DisplayPosition;
                 device.OutputLayoutWidth = virtualWallDeviceInfo.OutputLayoutWidth ?? device.OutputLayoutWidth;
                 device.OutputLayoutHeight = virtualWallDeviceInfo.OutputLayoutHeight ?? device.OutputLayoutHeight;
+                SetDeviceSize(info, device);
             }
 
             Notify(info);
             return NorreTraResult.Success;
+        }
+
+        /// <summary>
+        /// A device covers its output layout from its position: its outputs in the wall's mode,
+        /// with the wall's bezels between them (the dispatcher sends it what intersects that area).
+        /// </summary>
+        private static void SetDeviceSize(VirtualWallInfo info, VirtualWallDeviceInfo device)
+        {
+            int horizontalBezel = info.HorizontalBezel ?? 0, verticalBezel = info.VerticalBezel ?? 0;
+            device.DisplayPosition.Right = device.DisplayPosition.Left + (int)(device.OutputLayoutWidth ?? 1) * ((info.OutputWidth ?? 0) + horizontalBezel) - horizontalBezel;
+            device.DisplayPosition.Bottom = device.DisplayPosition.Top + (int)(device.OutputLayoutHeight ?? 1) * ((info.OutputHeight ?? 0) + verticalBezel) - verticalBezel;
         }
 
         private VirtualWallInfo Find(string virtualWallName)

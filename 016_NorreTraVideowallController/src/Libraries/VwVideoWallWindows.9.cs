@@ -50,12 +50,22 @@ namespace NorreTra.VideowallController.Libraries
             return color;
         }
 
+        /// <summary>
+        /// Every name to the library's own blending; the lower-case names as the image overlays
+        /// take them (VwVideoWallWindows.5), alpha and none solid. The keys are set beside it.
+        /// </summary>
         private static VwBlending ToVwBlending(BlendingType blendingType)
         {
             switch (blendingType)
             {
                 case BlendingType.Alpha:
+                case BlendingType.blend:
                     return VwBlending.VwBlending_ALPHA_TRANS;
+                case BlendingType.colorkey:
+                case BlendingType.colorkeyrange:
+                case BlendingType.alphachannel:
+                case BlendingType.colorkeyrangealphablending:
+                case BlendingType.SourceColorKeyContrast:
                 case BlendingType.ColorSingle:
                 case BlendingType.ColorSingleOver:
                 case BlendingType.ColorRange:
@@ -68,6 +78,27 @@ namespace NorreTra.VideowallController.Libraries
                 case BlendingType.SourceColorKeyAlpha:
                 case BlendingType.SrcColorKeyAlpha:
                 case BlendingType.SrcColorKeyRangeAlpha:
+                case BlendingType.colorkeyblend:
+                case BlendingType.colorkeyrangeblend:
+                case BlendingType.alphablending:
+                case BlendingType.colorrangeblend:
+                case BlendingType.SourceColorKeyContrastAlpha:
+                case BlendingType.SrcColorKeyRangeBlend:
+                case BlendingType.SrcColorKeyRangeBlendWithLightSaber:
+                case BlendingType.SrcColorKeyRangeBlendLightSaber2Frames:
+                case BlendingType.SrcColorKeyRangeBlendLightSaber2FramesGlobalSaberColor:
+                case BlendingType.SrcColorKeyRangeBlendWithLightSaber2Frames:
+                case BlendingType.SrcColorKeyRangeBlendWithLightSaber2FramesGlobalSaberColor:
+                case BlendingType.GlobalSrcColorKeyRangeBlend:
+                case BlendingType.GlobalSrcColorKeyRangeBlendWithLightSaber:
+                case BlendingType.AdvancedFixedColorKeyAlphaBlend:
+                case BlendingType.AdvancedFixedColorKeyAlphaBlendForStaticBG:
+                case BlendingType.AdvancedRangeKeyAlphaBlendWithGlobalAlpha:
+                case BlendingType.AdvancedRangeColorKeyAlphaBlendWithGlobalAlphaForStaticBG:
+                case BlendingType.PerPixelColorKeyAndAlphaBlend:
+                case BlendingType.PerPixelColorKeyAndAlphaBlendForStaticBG:
+                case BlendingType.PerPixelColorKeyAlphaBlendWithGlobalAlpha:
+                case BlendingType.PerPixelColorKeyAlphaBlendWithGlobalAlphaForStaticBG:
                     return VwBlending.VwBlending_SRC_COLOR_KEY_ALPHA_TRANS;
                 case BlendingType.ColorSingleReversed:
                 case BlendingType.ColorSingleOverReversed:

@@ -42,8 +42,10 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         VwBlending_FORCE32 = 0x7FFFFFFF,
         None = VwBlending_SOLID, VwBlending_None = VwBlending_SOLID, AlphaBlending = VwBlending_ALPHA_TRANS,
         ColorKey = VwBlending_SRC_COLOR_KEY, VwBlending_Chroma_Key = VwBlending_SRC_COLOR_KEY, ColorKeyedAlphaBlending = VwBlending_SRC_COLOR_KEY_ALPHA_TRANS,
-        // Blendings the callers name that this list has no member for.
-        ColorRange = 0x20, ColorRangeAlphaBlending = 0x22, VW_BLENDING_MANUAL = 0x40,
+        // A colour range is a source colour key whose low and high keys the colour-key call sets.
+        ColorRange = VwBlending_SRC_COLOR_KEY, ColorRangeAlphaBlending = VwBlending_SRC_COLOR_KEY_ALPHA_TRANS,
+        // A blending the callers name that this list has no member for.
+        VW_BLENDING_MANUAL = 0x40,
     }
 
     public enum VwBoardPerfCounter
