@@ -1795,7 +1795,7 @@ namespace MISADEX.SM
                     energy += Math.Pow(10, (map.Map[row, octave] + a) / 10);
             }
             var level = 10 * Math.Log10(energy / map.Map.Length);
-            return 10 * Math.Log10(list.Sum(source => Math.Pow(10, level / 10)));
+            return level + 10 * Math.Log10(list.Length);
         }
     }
 }
