@@ -79,7 +79,10 @@ namespace NationalInstruments.X3.LauncherCore
 				WindowTitle = "Untitled - X3 Editor",
 				LocalizedEditorHasCrashedString = "The editor has stopped unexpectedly.",
 				Menus = menus,
-				MacApplicationMenuTagsToTitles = new List<MenuTagTitle> { new MenuTagTitle { Key = "About", Value = "_About X3 Editor" } }
+				MacApplicationMenuTagsToTitles = new List<MenuTagTitle> {
+					new MenuTagTitle { Key = "About", Value = "_About X3 Editor" },
+					new MenuTagTitle { Key = "Quit", Value = "_Quit X3 Editor" }
+				}
 			});
 		}
 

@@ -32,6 +32,7 @@ namespace X3Launcher.Tests
             using (var run = new LauncherRun(LauncherRun.NewHome()))
             {
                 run.WaitFor("    About X3 Editor");
+                run.WaitFor("    Quit X3 Editor  Cmd+Q");
                 run.WaitFor("    Save  Cmd+S  (disabled)");
                 run.WaitFor("    Save As...  Shift+Cmd+S");
                 run.WaitFor("    Close Project  (hidden)");
