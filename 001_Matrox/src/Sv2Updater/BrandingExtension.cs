@@ -78,10 +78,13 @@ namespace Sv2Updater {
         public static void SetPower(string address, string userName, string password, bool enableWOL, bool enablePowerButton, int autoStart) {
             Reboot(address, userName, password, true);
             Thread.Sleep(20 * 1000);
-            var jsonMessage = "{\"WakeOnLan\":" + enableWOL + ",\"PowerDownButton\":" + enablePowerButton + ",\"PowerOnBehavior\":" + autoStart + "}";
+            var jsonMessage = "{\"WakeOnLan\":" + (enableWOL ? "true" : "false") + ",\"PowerDownButton\":" + (enablePowerButton ? "true" : "false") + ",\"PowerOnBehavior\":" + autoStart + "}";
             string response = string.Empty;
             while (!response.Contains("Success")) {
                 response = WebServicePost("https://" + address + "/api/shared/power", jsonMessage, userName, password);
+                if (!response.Contains("Success")) {
+                    Thread.Sleep(1000);
+                }
             }
             Reboot(address, userName, password, false);
             Thread.Sleep(20 * 1000);
@@ -103,7 +106,7 @@ namespace Sv2Updater {
                     Object obj = null;
                     obj = Convert.ToBase64String(ASCIIEncoding.ASCII.GetBytes(userName + ":" + password));
                     hwrWebRequest.Headers[HttpRequestHeader.Authorization] = String.Format("Basic {0}", obj);
-                    ServicePointManager.ServerCertificateValidationCallback = (RemoteCertificateValidationCallback)Delegate.Combine(ServicePointManager.ServerCertificateValidationCallback, new RemoteCertificateValidationCallback(delegate (Object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors) { return true; }));
+                    hwrWebRequest.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(delegate (Object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors) { return true; });
                     byte[] bSendMessage = new ASCIIEncoding().GetBytes(message);
                     hwrWebRequest.ContentLength = bSendMessage.Length;
                     using (Stream stream = hwrWebRequest.GetRequestStream()) {
