@@ -799,9 +799,9 @@ namespace MISADEX.AE
                             switch (clusterInTM5.type)
                             {
                                 case TM5ClusterType.location:
-                                    // Only the first excitation location in the session model is
-                                    // edited, whichever request cluster named it.
-                                    var location = this.Session.CurrentModel.clusters.ConnectedClusters.FirstOrDefault(x => x is LatitudeLocation && (x as LatitudeLocation).properties.type == LocationType.excitation);
+                                    // The excitation location in the session model with the
+                                    // request cluster's name is edited.
+                                    var location = this.Session.CurrentModel.clusters.ConnectedClusters.FirstOrDefault(x => x is LatitudeLocation && (x as LatitudeLocation).properties.type == LocationType.excitation && x.name == clusterInTM5.name);
                                     var bar = (location is LatitudeLocation) ? ((location as LatitudeLocation).model as LatitudeBar) : null;
                                         var system = (location is LatitudeLocation) ? ((location as LatitudeLocation).model as LatitudeSystem) : null;
                                         var elementId = elementIndex;
@@ -879,10 +879,10 @@ namespace MISADEX.AE
                                             
                                             if (type != null)
                                             {
-                                                var model = multi.availableSpeakerTypes.Where(x => x.name == elem.model);
+                                                var model = multi.availableSpeakerTypes.Where(x => x.name == elem.model).FirstOrDefault();
                                                 if (model != null)
                                                 {
-                                                    multi.SetSpeakerTypeInPosition(type, elementIndex);
+                                                    multi.SetSpeakerTypeInPosition(model, elementIndex);
                                                     // Once any element is set, the cluster is marked
                                                     // custom.
                                                     multi.clusterType = MultiArrayClusterType.custom;
@@ -1039,8 +1039,8 @@ namespace MISADEX.AE
                     this.Log.Info($"[PUT] Calc ClusterFrequencyResponsePlustClusterPhaseResponse DONE for tag {refineTag}");
 
                     // Restores the modifications on every excitation bar or system source, again
-                    // by using a predicate that always returns false. This runs only on success.
-                    // After an exception the catch skips it.
+                    // by using a predicate that always returns false. This runs on success.
+                    // After an exception the catch restores them as well.
                     this.Session.CurrentModel.clusters.ConnectedClusters.Where(x => x is LatitudeLocation && (x as LatitudeLocation).properties.type == LocationType.excitation).FirstOrDefault((cl) =>
                     {
                         LatitudeBar barFound = ((cl as LatitudeLocation).model as LatitudeBar);
@@ -1073,9 +1073,25 @@ namespace MISADEX.AE
             catch (Exception ex)
             {
                 this.Log.Error("[PATCH] FrequencyResponse Exception: {0}", ex.ToString());
+                if (this.Session != null && this.Session.CurrentModel != null)
+                    RestoreExcitationSources();
                 return new HttpResponseMessage(HttpStatusCode.BadRequest);
             }
 
+        }
+
+        private void RestoreExcitationSources()
+        {
+            foreach (var cl in this.Session.CurrentModel.clusters.ConnectedClusters.Where(x => x is LatitudeLocation && (x as LatitudeLocation).properties.type == LocationType.excitation).ToList())
+            {
+                LatitudeBar barFound = ((cl as LatitudeLocation).model as LatitudeBar);
+                if (barFound != null)
+                    (this.Session.CurrentModel.clusters.ConnectedClusters.FirstOrDefault(x => barFound.unique_id == x.unique_id) as BarSourceModel)?.RestoreModifications();
+
+                LatitudeSystem systemFound = ((cl as LatitudeLocation).model as LatitudeSystem);
+                if (systemFound != null)
+                    (this.Session.CurrentModel.clusters.ConnectedClusters.FirstOrDefault(x => systemFound.unique_id == x.unique_id) as SystemSourceModel)?.RestoreModifications();
+            }
         }
 
         /// <summary>
