@@ -99,6 +99,8 @@ namespace MISADEX.AE
                 var isArrayItem = new Dictionary<int, bool>();
                 var duplicateSystems = new Dictionary<string, bool>();
                 var hasAnyArrayAndLineArrayItems = false;
+                // With no sections requested, section 1 is computed: the first non-bar model's.
+                var defaultSectionModel = parameters.cluster.lineArrayElements.FirstOrDefault(e => spPack.bars.FirstOrDefault(x => x != null && x.name == e.model) == null)?.model;
                 int x1 = 0;
                 int y = 1;
 
@@ -115,7 +117,7 @@ namespace MISADEX.AE
                     else
                     {
                         var lsys = spPack.sys.FirstOrDefault(x => x != null && x.name == elem.model);
-                        if (lsys != null && parameters.requestedMcfSections.Contains(elem.mcfSectionInd))
+                        if (lsys != null && (parameters.requestedMcfSections?.Contains(elem.mcfSectionInd) ?? elem.model == defaultSectionModel))
                         {
                             requestedSystems.Add(lsys);
                             isArrayItem[x1] = false;
@@ -405,6 +407,8 @@ namespace MISADEX.AE
                 var isArrayItem = new Dictionary<int, bool>();
                 var duplicateSystems = new Dictionary<string, bool>();
                 var hasAnyArrayAndLineArrayItems = false;
+                // With no sections requested, section 1 is computed: the first non-bar model's.
+                var defaultSectionModel = parameters.cluster.lineArrayElements.FirstOrDefault(e => spPack.bars.FirstOrDefault(x => x != null && x.name == e.model) == null)?.model;
                 int x1 = 0;
                 int y = 1;
 
@@ -421,7 +425,7 @@ namespace MISADEX.AE
                     else
                     {
                         var lsys = spPack.sys.FirstOrDefault(x => x != null && x.name == elem.model);
-                        if (lsys != null && parameters.requestedMcfSections.Contains(elem.mcfSectionInd))
+                        if (lsys != null && (parameters.requestedMcfSections?.Contains(elem.mcfSectionInd) ?? elem.model == defaultSectionModel))
                         {
                             requestedSystems.Add(lsys);
                             isArrayItem[x1] = false;
