@@ -102,6 +102,8 @@ namespace MISADEX.AE
                 int clustersIndex = 0;
 
                 int sub1Ind = 1;
+                // With no sections requested, section 1 is computed: the first non-bar model's.
+                string defaultSectionModel = parameters.cluster.lineArrayElements.FirstOrDefault(e => speakerPack.bars.FirstOrDefault(x => x != null && x.name == e.model) == null)?.model;
 
                 foreach (SpeakerFrameSettings elem in parameters.cluster.lineArrayElements)
                 {
@@ -120,7 +122,7 @@ namespace MISADEX.AE
                         // requestedMcfSections is still in request numbering here, because the
                         // minInd offset is added further down. A system is added once for every
                         // matching element, so a model used twice appears twice in systems.
-                        if (system != null && parameters.requestedMcfSections.Contains(elem.mcfSectionInd))
+                        if (system != null && (parameters.requestedMcfSections?.Contains(elem.mcfSectionInd) ?? elem.model == defaultSectionModel))
                         {
                             systems.Add(system);
                             clusterIndsLASubSystem[clustersIndex] = false;
@@ -476,6 +478,8 @@ namespace MISADEX.AE
                     int clustersIndex = 0;
 
                     int sub1Ind = 1;
+                    // With no sections requested, section 1 is computed: the models named before the second bar.
+                    List<string> defaultSectionModels = scs.lineArrayElements.TakeWhile((e, i) => scs.lineArrayElements.Take(i + 1).Count(b => speakerPack.bars.Any(x => x != null && x.name == b.model)) < 2).Select(e => e.model).ToList();
 
                     foreach (SpeakerFrameSettings elem in scs.lineArrayElements)
                     {
@@ -491,7 +495,7 @@ namespace MISADEX.AE
                         {
                             LatitudeSystem system = speakerPack.sys.FirstOrDefault(x => x != null && x.name == elem.model);
 
-                            if (system != null && parameters.requestedMcfSections.Contains(elem.mcfSectionInd))
+                            if (system != null && (parameters.requestedMcfSections?.Contains(elem.mcfSectionInd) ?? defaultSectionModels.Contains(elem.model)))
                             {
                                 systems.Add(system);
                                 clusterIndsLASubSystem[clustersIndex] = false;
