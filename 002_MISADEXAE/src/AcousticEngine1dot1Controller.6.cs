@@ -353,10 +353,13 @@ namespace MISADEX.AE
 
                 // SEGMENTS
                 var segm = new Segment[parameters.sections.Count()];
-                // The area grid is sized by the first area's section count. Every area must have
-                // at most that many sections, or filling the grid throws and the call ends as 500.
-                // An empty areas list throws here for the same reason.
-                var areas = new AreaSegm[parameters.areas.Count(), parameters.areas[0].sections.Count()];
+                // The area grid is sized by the largest section count among the areas.
+                // An empty areas list throws here and the call ends as 500.
+                var areas = new AreaSegm[parameters.areas.Count(), parameters.areas.Max(x => x.sections.Count())];
+                // A cell past an area's own sections holds a section without segments.
+                for (int j = 0; j < areas.GetLength(0); j++)
+                    for (int jj = 0; jj < areas.GetLength(1); jj++)
+                        areas[j, jj] = new AreaSegm { segm = new double[0, 3, 2] };
 
                 var c = parameters.cluster;
 
