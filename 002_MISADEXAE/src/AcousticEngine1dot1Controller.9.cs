@@ -423,7 +423,7 @@ namespace MISADEX.AE
                         wMode.Add(AcousticEngine.WeightingCurveMode.I);
 
 
-                    // Weighting uses the single curve selected by data.weightingMode. The value is
+                    // The seeded SPL uses the single curve selected by data.weightingMode. The value is
                     // cast directly to the enum, so it must match a defined WeightingCurveMode
                     // number.
                     var weightedPoints = await AcousticEngine.CalcTotMapRealSPL2020(clusterMapDTO.signalMap.ToArray(), lcList.ToArray(), options_weighting_spl_240, resolution, session.SpeakerPack.csysArrayPtrOnResolution[resolution], acousticSettings, filters, signalShape, (AcousticEngine.WeightingCurveMode)data.weightingMode, weightingData, (MISADEX.SM.AcousticEngine.InputLevelMode)data.inputLevelMode, data.inputLevel, (MISADEX.SM.AcousticEngine.VisualizationLevelMode)data.visualizationLevelMode, clusterFilters.ToArray(), clusterElementFilters.ToArray());
@@ -455,14 +455,15 @@ namespace MISADEX.AE
 
 
 
-                            // The row's position in db is used as the index into weightedPoints,
+                            var modePoints = await AcousticEngine.CalcTotMapRealSPL2020(clusterMapDTO.signalMap.ToArray(), lcList.ToArray(), options_weighting_spl_240, resolution, session.SpeakerPack.csysArrayPtrOnResolution[resolution], acousticSettings, filters, signalShape, wMode_, weightingData, (MISADEX.SM.AcousticEngine.InputLevelMode)data.inputLevelMode, data.inputLevel, (MISADEX.SM.AcousticEngine.VisualizationLevelMode)data.visualizationLevelMode, clusterFilters.ToArray(), clusterElementFilters.ToArray());
+                            // The row's position in db is used as the index into modePoints,
                             // so both lists must keep the same order and length. IndexOf scans
                             // from the start for every row, so n points cost about n²/2
                             // comparisons per mode.
                             db = new List<MultiWeightedPoint3DdB>(db.Select((point) =>
                             {
                                 int idx = db.IndexOf(point);
-                                point.weightedSPL[wMode_.ToString()] = weightedPoints[idx].weightedSPL;
+                                point.weightedSPL[wMode_.ToString()] = modePoints[idx].weightedSPL;
                                 return point;
                             }));
                         }
