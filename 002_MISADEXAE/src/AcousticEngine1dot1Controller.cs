@@ -195,7 +195,7 @@ namespace MISADEX.AE
 
                 for (int k = 0; k < result.surfacesClusterMap.complex_values.GetLength(2); k++)
                 {
-                    for (int t = 0; t < resolution; t++)
+                    for (int t = 0; t < result.resolution; t++)
                     {
                         var thisMap = new ClusterMap();
                         thisMap.Map = new float[9, 10];
@@ -752,12 +752,12 @@ namespace MISADEX.AE
         {
             CalcClusterMapDto result = new CalcClusterMapDto();
 
-            foreach (var system in data.clusters)
+            foreach (var system in data.clusters ?? new SmartClusterSettings[0])
             {
                 LoadSystemsOnDemandFromRequest(system);
             }
 
-            foreach (var sub in data.subs)
+            foreach (var sub in data.subs ?? new SubWClusterSettings[0])
             {
                 LoadSubwooferOnDemandFromRequest(sub);
             }
@@ -953,7 +953,7 @@ namespace MISADEX.AE
         {
             CalcClusterMapDto result = new CalcClusterMapDto();
 
-            foreach (var matrix in data.matrixes)
+            foreach (var matrix in data.matrixes ?? new SmartClusterMatrix[0])
             {
                 foreach (var system in matrix.matrixElements)
                 {
@@ -961,12 +961,12 @@ namespace MISADEX.AE
                 }
             }
 
-            foreach (var system in data.clusters)
+            foreach (var system in data.clusters ?? new SmartClusterSettings[0])
             {
                 LoadSystemsOnDemandFromRequest(system);
             }
 
-            foreach (var sub in data.subs)
+            foreach (var sub in data.subs ?? new SubWClusterSettings[0])
             {
                 LoadSubwooferOnDemandFromRequest(sub);
             }
