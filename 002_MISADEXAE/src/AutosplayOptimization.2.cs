@@ -114,18 +114,12 @@ namespace MISADEX.AE
             // preprocessing on end point for step 1
             if (request.startPointDZ == null || request.endPointDZ == null)
             {
-                // With no start or end given, both are taken from request.points in their original
-                // order, not the sorted order, seen from a fixed offset point.
+                // A missing start or end is taken from request.points in their original order, not
+                // the sorted order, seen from the array origin. A supplied point is kept.
                 PointXYZ firstPoint = Point3DToPointXYZ(request.points[0]);
                 PointXYZ lastPoint = Point3DToPointXYZ(request.points[request.points.Count - 1]);
-                PointXYZ XYZOffsetPoint4 = new()
-                {
-                    X = 0,
-                    Y = 5,
-                    Z = 20
-                };
-                request.startPointDZ = PointXYZToPointDZ(XYZOffsetPoint4, firstPoint);
-                request.endPointDZ = PointXYZToPointDZ(XYZOffsetPoint4, lastPoint);
+                request.startPointDZ ??= PointXYZToPointDZ(arrayOriginXYZ, firstPoint);
+                request.endPointDZ ??= PointXYZToPointDZ(arrayOriginXYZ, lastPoint);
             }
 
             // apply overshoot:
@@ -513,6 +507,7 @@ namespace MISADEX.AE
                 // Apply best found successful move
                 if (bestNewAngles != null && bestMan < objIter - AutosplayOptimizationParameters.ImprovementThreshold)
                 {
+                    ApplyAnglesToArray(bestNewAngles, array);
                     SetRow(angles, iteration + 1, bestNewAngles);
                     objectives[iteration + 1] = bestMan;
                     angleErr[iteration + 1] = bestNewAngles.Zip(Enumerable.Range(0, numberOfElements),
@@ -1240,9 +1235,14 @@ namespace MISADEX.AE
                     // distance, starting from 0 dB at the first breakpoint.
                     return (-decays[iDecay].decay * Math.Log(d / decays[iDecay].distance, 2));
                 }
-                // Beyond a later breakpoint, this segment's slope is added to the drop the
-                // previous segment built up between its own breakpoint and this one.
-                return (-decays[iDecay].decay * Math.Log(d / decays[iDecay].distance, 2) - decays[iDecay - 1].decay * Math.Log(decays[iDecay].distance / decays[iDecay - 1].distance, 2));
+                // Beyond a later breakpoint, this segment's slope is added to the drops all
+                // earlier segments built up between their own breakpoints.
+                double priorDrop = 0;
+                for (int k = 1; k <= iDecay; k++)
+                {
+                    priorDrop += decays[k - 1].decay * Math.Log(decays[k].distance / decays[k - 1].distance, 2);
+                }
+                return (-decays[iDecay].decay * Math.Log(d / decays[iDecay].distance, 2) - priorDrop);
             }).ToArray();
 
             distanceToClusterForTracing = distanceToCluster;
