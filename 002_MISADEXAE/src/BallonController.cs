@@ -64,7 +64,8 @@ namespace MISADEX.AE
             }
             catch (Exception ex)
             {
-                return Utils.JsonToHttpResponseFormatter(ex.Data.ToString(), HttpStatusCode.InternalServerError);
+                Log.Error(ex);
+                return Utils.JsonToHttpResponseFormatter(ex.Message, HttpStatusCode.InternalServerError);
             }
         }
 
@@ -111,7 +112,8 @@ namespace MISADEX.AE
             }
             catch (Exception ex)
             {
-                return Utils.JsonToHttpResponseFormatter(ex.Data.ToString(), HttpStatusCode.InternalServerError);
+                Log.Error(ex);
+                return Utils.JsonToHttpResponseFormatter(ex.Message, HttpStatusCode.InternalServerError);
             }
         }
 
@@ -148,7 +150,8 @@ namespace MISADEX.AE
             }
             catch (Exception ex)
             {
-                return Utils.JsonToHttpResponseFormatter(ex.Data.ToString(), HttpStatusCode.InternalServerError);
+                Log.Error(ex);
+                return Utils.JsonToHttpResponseFormatter(ex.Message, HttpStatusCode.InternalServerError);
             }
         }
 
