@@ -511,7 +511,7 @@ namespace MISADEX.SM
         /// <summary>
         /// Rows are filled in stack order from the flattened UserFilters. Each row has to have
         /// resolution * 10 bins, and the total must not exceed the sum of sys_N. Rows with no stack
-        /// entry stay default rather than 1+0i.
+        /// entry are set to 1+0i.
         /// </summary>
         public static UserEqElementFilter GetSubwElementUserEqFilter(LatitudeCluster cluster, SubWClusterSettings subCluster, SpeakerPack pack, int resolution)
         {
@@ -519,7 +519,7 @@ namespace MISADEX.SM
             int allSysElementNumber = cluster.sys_N.Sum(x => (int)x);
             UserEqElementFilter userEqElementFilter = new UserEqElementFilter();
             var userFilters = new Marshallers.DoubleComplex[allSysElementNumber, Gdir_preset_range];
-            var elTypes = subCluster.ElSet.elec_subwconf_set.SelectMany(element => element.elec_subwstack_set1.UserFilters);
+            var elTypes = subCluster.ElSet.elec_subwconf_set.Where(element => element.elec_subwstack_set1.UserFilters != null).SelectMany(element => element.elec_subwstack_set1.UserFilters);
 
             var j = 0;
 
@@ -532,6 +532,15 @@ namespace MISADEX.SM
                     userFilters[j, i].im = Ul[i].im;
                 }
                 j++;
+            }
+            for (; j < allSysElementNumber; j++)
+            {
+                for (int i = 0; i < Gdir_preset_range; i++)
+                {
+                    userFilters[j, i] = new Marshallers.DoubleComplex();
+                    userFilters[j, i].re = 1;
+                    userFilters[j, i].im = 0;
+                }
             }
             userEqElementFilter.FrequencyResponse = userFilters;
             return userEqElementFilter;
