@@ -97,17 +97,22 @@ namespace MISADEX.SM
                 mechSettings.box_inds[i] = 1;
             }
 
-            // Positions are copied from the first nonCabCount entries by list order, so this
-            // assumes bar entries do not precede box entries in the list, or the wrong rows are
-            // taken.
+            // Positions are copied from the box entries in list order, skipping bar entries.
             mechSettings.sys_pos = new double[nonCabCount, 6];
 
-            for (int i = 0; i < nonCabCount; i++)
+            int posRow = 0;
+            foreach (var posEl in settings.pointSourceArrayElements)
             {
+                if (boxes.FirstOrDefault(x => x.name == posEl.model) == null)
+                {
+                    continue;
+                }
+
                 for (int j = 0; j < 6; j++)
                 {
-                    mechSettings.sys_pos[i, j] = settings.pointSourceArrayElements[i].sysPos[j];
+                    mechSettings.sys_pos[posRow, j] = posEl.sysPos[j];
                 }
+                posRow++;
             }
 
             mechSettings.box_N = new ushort[boxesCount];
@@ -237,7 +242,7 @@ namespace MISADEX.SM
             var currentBoxName = string.Empty;
             int singleBarModeCount = 0;
             // Counts how many elements are bars; a non-zero count disables the extra slot reserved
-            // below.
+            // below unless the first element is a box.
             foreach (var bar1 in bars)
             {
                 foreach (var el1 in settings.lineArrayElements)
@@ -272,13 +277,14 @@ namespace MISADEX.SM
                 if (bar != null)
                 {
                     boxesCount++;
+                    currentBoxName = string.Empty;
                 }
             }
 
-            // When no element is a bar, one extra slot is reserved so the first box run, which
-            // does not bump boxesCount, still has an index; for A,A,B with no bars boxesCount
-            // becomes 1 + 1 = 2.
-            if (singleBarModeCount == 0)
+            // When no element is a bar, or the first element is a box, one extra slot is reserved
+            // so the first box run, which does not bump boxesCount, still has an index; for A,A,B
+            // with no bars boxesCount becomes 1 + 1 = 2.
+            if (singleBarModeCount == 0 || bars.FirstOrDefault(x => x.name == settings.lineArrayElements.First().model) == null)
             {
                 boxesCount++;
             }
