@@ -957,7 +957,7 @@ namespace MISADEX.SM
                 if (speakersPacks[manufacturer].csysOnResolution.ContainsKey(systemName))
                 {
                     speakersPacks[manufacturer].csysOnResolution[systemName] = null;
-                    speakersPacks[manufacturer].csysOnResolution.Keys.Remove(systemName);
+                    speakersPacks[manufacturer].csysOnResolution.TryRemove(systemName, out _);
                 }
             }
 
