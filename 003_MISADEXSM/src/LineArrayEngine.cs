@@ -835,6 +835,10 @@ namespace MISADEX.SM
 
             #region FREE
             MechanicalSettingsMarshallers.MECH_ARRAY_SET_release(b_MECH_ARRAY_SET_ptr);
+            ElectricalSettingsMarshallers.ELEC_ARRAY_SET_release(b_ELEC_ARRAY_SET_ptr);
+            ArrayGeomMarshallers.ARRAY_GEOM_release(b_ARRAY_GEOM_ptr);
+            ClusterMarshaller.CLUSTER_release(emxCLUSTER);
+            emxName.Release_emxArray();
 
             splay_fine_steps.Release_emxArray();
             targetPointsEmx.Release_emxArray();
@@ -981,6 +985,12 @@ namespace MISADEX.SM
             Marshal.Copy(point2curr_dist_ptr, doubleArray, 0, 1);
             pointToCurrentDist = doubleArray[0];
 
+            Marshal.FreeHGlobal(curr_clu_delay_ptr);
+            Marshal.FreeHGlobal(point2ref_dist_ptr);
+            Marshal.FreeHGlobal(point2curr_dist_ptr);
+            ClusterMarshaller.CLUSTER_release(ref_clu_ptr);
+            ClusterMarshaller.CLUSTER_release(curr_clu_ptr);
+
 
 
             return new CalcAlignDelayResult()
@@ -1070,6 +1080,9 @@ namespace MISADEX.SM
             make_ASsect_EP(emxArraySect_ptr, ord_inds_ptr, emxArraySegm_ptr, ref_point, dist_diff_thres, h_diff_thres);
 
             arraySection = SectionMarshallers.emxArray_SECTtoSection(emxArraySect_ptr);
+            SECT_points_N_ptr.Release_emxArray();
+            ord_inds_ptr.Release_emxArray();
+            SectionMarshallers.emxArray_SECT_release(emxArraySect_ptr);
 
 
             return arraySection;
@@ -1103,6 +1116,9 @@ namespace MISADEX.SM
             make_ASsect_EP(emxArraySect_ptr, ord_inds_ptr, emxArraySegm_ptr, ref_point, dist_diff_thres, h_diff_thres);
 
             arraySection = SectionMarshallers.emxArray_SECTtoSection(emxArraySect_ptr);
+            SECT_points_N_ptr.Release_emxArray();
+            ord_inds_ptr.Release_emxArray();
+            SectionMarshallers.emxArray_SECT_release(emxArraySect_ptr);
 
 
             return arraySection;
@@ -1127,6 +1143,8 @@ namespace MISADEX.SM
             convert_sect(emxArrayC_Sect_ptr, emxArraySect_ptr, firstDistance, overShoot);
 
             var cSect = SectionMarshallers.emxArray_C_SECTtoCSection(emxArrayC_Sect_ptr);
+            SectionMarshallers.emxArray_SECT_release(emxArraySect_ptr);
+            SectionMarshallers.emxArray_C_SECT_release(emxArrayC_Sect_ptr);
 
             
             return cSect;
@@ -1148,6 +1166,8 @@ namespace MISADEX.SM
             calc_C_SECT_dims(emxArrayCSectDim, emxArraySect_ptr, firstDistance, overShoot);
 
             var CSectDim = Common.emxArray_uint16_TtoUshortArray(emxArrayCSectDim);
+            emxArrayCSectDim.Release_emxArray();
+            SectionMarshallers.emxArray_SECT_release(emxArraySect_ptr);
 
             return CSectDim;
         }
