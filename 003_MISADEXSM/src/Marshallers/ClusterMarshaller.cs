@@ -204,8 +204,7 @@ namespace MISADEX.SM.Marshallers
 
 			for (int i = 0; i < size[0] * size[1]; i++)
 			{
-				// Gpreset_inds and Ipreset_inds are not copied here, so they keep their default
-				// values, unlike in CLUSTERToLatitudeCluster.
+				// Every field is copied here, as in CLUSTERToLatitudeCluster.
 				cluster[i] = new MISADEX.SM.Types.LatitudeCluster();
 				cluster[i].name = Common.emxArray_char_T_toString(fields[i].name);
 				cluster[i].pos = Common.emxArray_real_T_toDoubleArray(fields[i].pos);
@@ -217,6 +216,8 @@ namespace MISADEX.SM.Marshallers
 				cluster[i].sys_gains = Common.emxArray_real_T_toDoubleArray(fields[i].sys_gains);
 				cluster[i].sys_delays = Common.emxArray_real_T_toDoubleArray(fields[i].sys_delays);
 				cluster[i].multi_filter_ind = fields[i].multi_filter_ind;
+				cluster[i].Gpreset_inds = Common.emxArray_uint16_TtoUshortArray(fields[i].Gpreset_inds);
+				cluster[i].Ipreset_inds = Common.emxArray_uint16_TtoUshortArray(fields[i].Ipreset_inds);
 			}
 
 			return cluster;
