@@ -16,22 +16,26 @@ namespace MISADEX.SM.Marshallers
 
         public static bool operator ==(FloatComplex obj1, FloatComplex obj2)
         {
+            if (ReferenceEquals(obj1, null) || ReferenceEquals(obj2, null))
+                return ReferenceEquals(obj1, obj2);
             return obj1.re == obj2.re && obj1.im == obj2.im;
         }
 
         public static bool operator !=(FloatComplex obj1, FloatComplex obj2)
         {
+            if (ReferenceEquals(obj1, null) || ReferenceEquals(obj2, null))
+                return !ReferenceEquals(obj1, obj2);
             return obj1.re != obj2.re || obj1.im != obj2.im;
         }
 
         /// <summary>
-        /// Throws InvalidCastException when obj is not a FloatComplex, and NullReferenceException
-        /// on null; GetHashCode is not overridden to match.
+        /// Returns false when obj is null or not a FloatComplex; GetHashCode is not overridden
+        /// to match.
         /// </summary>
         public override bool Equals(object obj)
         {
-            FloatComplex c = (FloatComplex)obj;
-            return re == c.re && im == c.im;
+            FloatComplex c = obj as FloatComplex;
+            return !ReferenceEquals(c, null) && re == c.re && im == c.im;
         }
 
         public override string ToString()
