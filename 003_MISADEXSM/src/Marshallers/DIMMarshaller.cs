@@ -204,20 +204,18 @@ namespace MISADEX.SM.Marshallers
         public static DIM_Source[] exmArray_DIM_SOURCEtoSourceArray(IntPtr ptr)
         {
             emxArray_DIM_SOURCE source = (emxArray_DIM_SOURCE)Marshal.PtrToStructure(ptr, typeof(emxArray_DIM_SOURCE));
-            var sources = new DIM_Source[source.allocatedSize];
-
             var size = new int[2];
 
             // The size field points to two native ints, rows then columns, as written by
             // Common.Alloc_size in the allocators.
             Marshal.Copy(source.size, size, 0, 2);
 
-            // The element count comes from the size vector (rows times columns), while the loop
-            // below walks allocatedSize; the two must agree or the loop reads past the structs
-            // returned here.
+            // The element count comes from the size vector (rows times columns), and the loop
+            // below walks that same count, so spare allocated capacity is not read.
             var arraySource = Utility.GetStruct<DIM_SOURCE>(source.data, size[0] * size[1]);
+            var sources = new DIM_Source[size[0] * size[1]];
 
-            for (var i = 0; i < source.allocatedSize; i++)
+            for (var i = 0; i < size[0] * size[1]; i++)
             {
                 sources[i] = new DIM_Source();
                 sources[i].input_steps = arraySource[i].input_steps;
@@ -234,17 +232,16 @@ namespace MISADEX.SM.Marshallers
         public static DIM_Ballon[] exmArray_DIM_BALLONtoBallonArray(IntPtr ptr)
         {
             emxArray_DIM_BALLON ballon = (emxArray_DIM_BALLON)Marshal.PtrToStructure(ptr, typeof(emxArray_DIM_BALLON));
-            var balls = new DIM_Ballon[ballon.allocatedSize];
-
             var size = new int[2];
 
             Marshal.Copy(ballon.size, size, 0, 2);
 
             // Element count is rows times columns from the size vector; the loop below walks
-            // allocatedSize, so both must match.
+            // that same count.
             var arrayBallon = Utility.GetStruct<DIM_BALLON>(ballon.data, size[0] * size[1]);
+            var balls = new DIM_Ballon[size[0] * size[1]];
 
-            for (var i = 0; i < ballon.allocatedSize; i++)
+            for (var i = 0; i < size[0] * size[1]; i++)
             {
                 balls[i] = new DIM_Ballon();
                 balls[i].LFRs = arrayBallon[i].LFRs;
