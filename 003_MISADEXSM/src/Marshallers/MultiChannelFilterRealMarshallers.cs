@@ -92,11 +92,12 @@ namespace MISADEX.SM.Marshallers
         {
             // The header has to be read before its block is freed, because the array pointers are
             // stored in it.
-            MULTICHANNEL_FILTER mchFilter =
-                (MULTICHANNEL_FILTER)System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, typeof(MULTICHANNEL_FILTER));
+            MULTICHANNEL_FILTER_REAL mchFilter =
+                (MULTICHANNEL_FILTER_REAL)System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, typeof(MULTICHANNEL_FILTER_REAL));
             Common.Release_emxArray(mchFilter.delays);
             Common.Release_emxArray(mchFilter.FRs);
             Common.Release_emxArray(mchFilter.sys_type_inds);
+            Common.Release_emxArray(mchFilter.FIRs);
             System.Runtime.InteropServices.Marshal.FreeHGlobal(ptr);
         }
     }
