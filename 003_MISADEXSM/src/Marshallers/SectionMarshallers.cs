@@ -249,8 +249,8 @@ namespace MISADEX.SM.Marshallers
 
 
         /// <summary>
-        /// Only vecSize[1] elements are released, so this fits the {1, N} shape; a grid from the
-        /// 2-D allocator with more than one row would leave the rest unreleased.
+        /// All vecSize[0]*vecSize[1] elements are released, so this fits the {1, N} shape and a
+        /// grid from the 2-D allocator alike.
         /// </summary>
         public static void emxArray_SEGM_release(IntPtr ptr)
         {
@@ -262,7 +262,7 @@ namespace MISADEX.SM.Marshallers
 
             SEGM[] original_sections = Utility.GetStruct<SEGM>(vec.data, vecSize[0]*vecSize[1]);
 
-            for (int i = 0; i < vecSize[1]; i++)
+            for (int i = 0; i < vecSize[0] * vecSize[1]; i++)
             {
                 Common.Release_emxArray(original_sections[i].segm);
             }
