@@ -615,6 +615,8 @@ namespace MISADEX.SM.Marshallers
                 Common.Release_emxArray(sources[i].name);
                 Common.Release_emxArray(sources[i].input_steps);
                 Common.Release_emxArray(sources[i].sensLFR_bandlim);
+                Common.Release_emxArray(sources[i].MIV_curve);
+                Common.Release_emxArray(sources[i].impedance_curve);
                 // Each source's balloon array is released by its own routine before the sources'
                 // data block is freed. Freeing data first would lose the ball pointers.
                 emxArray_SYS_BALLON_release(sources[i].ball);
@@ -664,6 +666,8 @@ namespace MISADEX.SM.Marshallers
                 Common.Release_emxArray(compat[i].name);
                 Common.Release_emxArray(compat[i].splay_flo);
                 Common.Release_emxArray(compat[i].splay_sta);
+                Common.Release_emxArray(compat[i].splay_sta_names);
+                Common.Release_emxArray(compat[i].splay_flo_names);
             }
             Marshal.FreeHGlobal(emxarray.size);
             Marshal.FreeHGlobal(emxarray.data);
@@ -689,12 +693,29 @@ namespace MISADEX.SM.Marshallers
         }
 
         /// <summary>
-        /// Only the compatibility arrays of a box are released here.
+        /// The compatibility and STL arrays of a box are released here.
         /// </summary>
         public static void SYS_BOX_release(SYS_BOX sysbox)
         {
             emxArray_SYS_COMPATIBLE_release(sysbox.compat_sys);
             emxArray_SYS_COMPATIBLE_release(sysbox.compat_bar);
+            emxArray_STL_release(sysbox.STL);
+        }
+
+        private static void emxArray_STL_release(IntPtr ptr)
+        {
+            var emxarray = (emxArray_STL)
+                Marshal.PtrToStructure(ptr, typeof(emxArray_STL));
+            int[] size = new int[2];
+            Marshal.Copy(emxarray.size, size, 0, 2);
+            var stlfiles = Utility.GetStruct<STL>(emxarray.data, size[0] * size[1]);
+            for (int i = 0; i < size[0] * size[1]; i++)
+            {
+                Common.Release_emxArray(stlfiles[i].filename);
+            }
+            Marshal.FreeHGlobal(emxarray.size);
+            Marshal.FreeHGlobal(emxarray.data);
+            Marshal.FreeHGlobal(ptr);
         }
 
         public static void SYSrelease(IntPtr ptr)
@@ -707,7 +728,11 @@ namespace MISADEX.SM.Marshallers
             // box is embedded by value in SYS rather than pointed to. Only the arrays it owns are
             // released, and there is no separate box block to free.
             SYS_BOX_release(sys.box);
+            Common.Release_emxArray(sys.source_N);
+            Common.Release_emxArray(sys.source_names);
             Common.Release_emxArray(sys.source_positions);
+            Common.Release_emxArray(sys.source_flip);
+            Common.Release_emxArray(sys.source_rot);
             Common.Release_emxArray(sys.sou_band48);
             emxArray_SYS_SOURCE_release(sys.source);
             Common.Release_emxArray(sys.Gpreset_name);
