@@ -360,19 +360,19 @@ namespace MISADEX.SM
                         }
                     }
                     // This runs for every system accepted after prevSection, whether or not the
-                    // lone-system test above passed. The bar is checked only as the element after
-                    // the system.
+                    // lone-system test above passed. The bar is checked as the element after
+                    // the system and before nextSection.
                     foreach (var bar in bars)
                     {
-                        if (IsCompatibile(sys.name, bar.name, total, mode))
+                        if (IsCompatibile(sys.name, bar.name, total, mode) && IsCompatibile(bar.name, configuration.nextSection, total, mode) && sys.next.ContainsKey(sys.name))
                         {
                             var subSys = new ClusterSection() { Name = sys.name, Type = "system" };
                             if (mode == ClusterMode.Float)
                             {
                                 // Only the first self angle is offered as the entry angle when a
                                 // pullback bar follows. The full self list still goes to
-                                // nextSplayAngles. This indexing throws if the system has no self
-                                // entry or an empty array for the mode.
+                                // nextSplayAngles. This indexing throws if the self entry has an
+                                // empty array for the mode.
                                 subSys.splayAngles.Add(new SplayAngle()
                                 { Name = sys.next[sys.name].splay_flo_name[0], Value = sys.next[sys.name].splay_flo[0] });
                                 for (int i = 0; i < sys.next[sys.name].splay_flo_name.Length; i++)
@@ -428,7 +428,7 @@ namespace MISADEX.SM
                 {
                     foreach (var sys in systems)
                     {
-                        if (IsCompatibile(bar.name, sys.name, total, mode))
+                        if (IsCompatibile(bar.name, sys.name, total, mode) && sys.next.ContainsKey(sys.name))
                         {
                             if (IsCompatibile(sys.name, configuration.nextSection, total, mode))
                             {
@@ -445,10 +445,9 @@ namespace MISADEX.SM
                                         subSys.splayAngles.Add(new SplayAngle()
                                         { Name = bar.next[sys.name].splay_flo_name[i], Value = bar.next[sys.name].splay_flo[i] });
                                     }
-                                    // The self angles come from sys.next[sys.name], which must
-                                    // exist here. IsCompatibile only proved bar-to-system and
-                                    // system-to-nextSection, so a missing self entry throws
-                                    // KeyNotFoundException and the request returns 403.
+                                    // The self angles come from sys.next[sys.name], whose
+                                    // presence was checked together with bar-to-system
+                                    // compatibility above.
                                     for (int i = 0; i < sys.next[sys.name].splay_flo.Length; i++)
                                     {
                                         subSys.nextSplayAngles.Add(new SplayAngle()
