@@ -262,9 +262,8 @@ namespace MILARIA
 
                     foreach (var fileXml in comments)
                     {
-                        // Passes bare file names, so they resolve against the working directory
-                        // rather than baseDirectory.
-                        c.IncludeXmlComments(fileXml);
+                        // Bare file names are resolved against baseDirectory.
+                        c.IncludeXmlComments(Path.Combine(baseDirectory, fileXml));
                     }
 
 
