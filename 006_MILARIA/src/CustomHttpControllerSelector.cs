@@ -38,7 +38,7 @@ namespace MILARIA
                 string assemblyPath = Path.GetFullPath(string.Format(@"{0}pak\{1}.dll", HostingEnvironment.ApplicationPhysicalPath, controllerName));
                 // Rejects a controller name that resolves outside the pak folder, such as one
                 // containing "..\", by rethrowing the original lookup error.
-                if (!assemblyPath.StartsWith(pakFolder, StringComparison.OrdinalIgnoreCase))
+                if (!assemblyPath.StartsWith(pakFolder, StringComparison.OrdinalIgnoreCase) || !File.Exists(assemblyPath))
                 {
                     throw;
                 }
