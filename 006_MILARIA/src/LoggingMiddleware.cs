@@ -53,14 +53,21 @@ namespace MILARIA
                 using (var responseBodyMemoryStream = new MemoryStream())
                 {
                     context.Response.Body = responseBodyMemoryStream;
-                    await Next.Invoke(context);
-                    responseBodyMemoryStream.Seek(0, SeekOrigin.Begin);
-                    var responseBody = new StreamReader(responseBodyMemoryStream).ReadToEnd();
-                    responseBodyMemoryStream.Seek(0, SeekOrigin.Begin);
-                    Logger.Trace($"Response StatusCode {context.Response.StatusCode} Body: {responseBody}");
-                    // The client stream gets nothing until this copy, which runs only after the
-                    // trace line is written.
-                    await responseBodyMemoryStream.CopyToAsync(originalBodyStream);
+                    try
+                    {
+                        await Next.Invoke(context);
+                        responseBodyMemoryStream.Seek(0, SeekOrigin.Begin);
+                        var responseBody = new StreamReader(responseBodyMemoryStream).ReadToEnd();
+                        responseBodyMemoryStream.Seek(0, SeekOrigin.Begin);
+                        Logger.Trace($"Response StatusCode {context.Response.StatusCode} Body: {responseBody}");
+                        // The client stream gets nothing until this copy, which runs only after the
+                        // trace line is written.
+                        await responseBodyMemoryStream.CopyToAsync(originalBodyStream);
+                    }
+                    finally
+                    {
+                        context.Response.Body = originalBodyStream;
+                    }
                 }
             }
             else
