@@ -317,6 +317,7 @@ namespace Utilities.Device
           if (!string.IsNullOrWhiteSpace(standardInput))
           {
             pr.StandardInput.WriteLine(standardInput);
+            pr.StandardInput.Close();
           }
 
           if (startType == ProcessStartType.Wait)
