@@ -96,7 +96,13 @@ namespace Utilities.Device
                                     try
                                     {
                                         //wait for previous ping response to be processed!
-                                        pingWriteDataStartMutex.Wait();
+                                        while (!pingWriteDataStartMutex.Wait(maxDelayBetweenPing))
+                                        {
+                                            if (abortThread)
+                                            {
+                                                return;
+                                            }
+                                        }
                                         // Once a success has been seen, later workers skip
                                         // writing, so a late failure cannot overwrite it.
                                         if (!abortThread)
@@ -228,8 +234,8 @@ namespace Utilities.Device
             }
 
             // A failure whose output and error text match none of the patterns, and that did not
-            // time out, is reported as Success.
-            return LinuxPingResultValue.Success;
+            // time out, is reported as HostUnreachable.
+            return LinuxPingResultValue.HostUnreachable;
         }
 
     }
