@@ -80,9 +80,9 @@ namespace Utilities.Device
 
         public T[] GetDataSince(long timestamp)
         {
-            // The upper bound is int.MaxValue, so entries with a larger long timestamp are
+            // The upper bound is long.MaxValue, so entries with that exact timestamp are
             // excluded.
-            return this.GetDataFromInterval(timestamp, int.MaxValue);
+            return this.GetDataFromInterval(timestamp, long.MaxValue);
         }
 
         /// <summary>
