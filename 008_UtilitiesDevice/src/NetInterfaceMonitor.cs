@@ -143,7 +143,7 @@ namespace Utilities.Device
             }
 
             var ipAddress = GetIpAddress(netOperation, returnData.IPAdress);
-            if (!this.addressChangeEventMarkerByNetInterfaceName.TryGetValue(returnData.InterfaceName, out var lastProcessedMark))
+            if (!this.addressChangeEventMarkerByNetInterfaceName.TryGetValue(interfaceName, out var lastProcessedMark))
             {
                 lastProcessedMark = -1; // to make sure the first notification is fully processed
             }
