@@ -73,7 +73,7 @@ namespace Utilities.Device
         public static double Get(string name, double defaultValue)
         {
             double value;
-            if(!double.TryParse(Get(name, defaultValue.ToString((IFormatProvider)System.Globalization.CultureInfo.InvariantCulture)), out value))
+            if(!double.TryParse(Get(name, defaultValue.ToString((IFormatProvider)System.Globalization.CultureInfo.InvariantCulture)), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
             {
                 value = defaultValue;
             }
@@ -105,7 +105,10 @@ namespace Utilities.Device
                     switch (reader.NodeType)
                     {
                         case XmlNodeType.Element:
-                            path_list.Add(reader.Name);
+                            if (!reader.IsEmptyElement)
+                            {
+                                path_list.Add(reader.Name);
+                            }
                             break;
                         case XmlNodeType.Text:
                             AddSetting(path_list, reader.Value);
@@ -136,7 +139,7 @@ namespace Utilities.Device
                 }
                 nameBuilder.Append(name);
             }
-            settings.Add(nameBuilder.ToString(), value);
+            settings[nameBuilder.ToString()] = value;
         }
     }
 }
