@@ -55,6 +55,7 @@ namespace Utilities.Device
         {
             if (disposing)
             {
+                this.cancelNotifyTokenSource.Cancel();
                 if (exitWaitHandle != null)
                 {
                     exitWaitHandle.Dispose();
