@@ -418,7 +418,7 @@ namespace NorreTra.VideoWall.Native.VWLib
         [DllImport("solvitraVwlib",
             EntryPoint = "VwAvIn_GetDescription",
             CallingConvention = CallingConvention.Cdecl)] public static extern VwStatus VwAvIn_GetDescription(UInt32 avInID,
-                                                                                 ref StringBuilder description,
+                                                                                 StringBuilder description,
                                                                                  UInt32 length,
                                                                                  ref UInt32 actualLength);
 
@@ -1250,7 +1250,7 @@ namespace NorreTra.VideoWall.Native.VWLib
                                                                       ref VwVideoMode poMode);
         [DllImport("solvitraVwlib",
             EntryPoint = "VwVideoStream_GetAudioStream",
-            CallingConvention = CallingConvention.Cdecl)] public static extern VwStatus VwVideoStream_GetAudioStream(UInt32 hVideoStreamID, UInt32 hAudioID);
+            CallingConvention = CallingConvention.Cdecl)] public static extern VwStatus VwVideoStream_GetAudioStream(UInt32 hVideoStreamID, ref UInt32 hAudioID);
 
         [DllImport("solvitraVwlib",
             EntryPoint = "VwVideoStream_SetDeinterlacing",
@@ -1626,7 +1626,7 @@ namespace NorreTra.VideoWall.Native.VWLib
 
         [DllImport("solvitraVwlib",
             EntryPoint = "VwWindow_GetColorKey",
-            CallingConvention = CallingConvention.Cdecl)] public static extern VwStatus VwWindow_GetColorKey(ref UInt32 phWindowID,
+            CallingConvention = CallingConvention.Cdecl)] public static extern VwStatus VwWindow_GetColorKey(UInt32 phWindowID,
                                                                        VwColorKey vwColorKey,
                                                                        ref VwColor32 vwColor);
 
