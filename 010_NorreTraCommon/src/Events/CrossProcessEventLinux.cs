@@ -32,8 +32,8 @@ namespace NorreTra.Common.Events
         }
 
         /// <summary>
-        /// A mirrored event keeps neither an action nor the concurrent mode, so Set would invoke a
-        /// null action if it ever got through the checks.
+        /// A mirrored event keeps neither an action nor the concurrent mode, so Set runs no action
+        /// if it ever gets through the checks.
         /// </summary>
         public CrossProcessEventLinux(string name, CrossProcessEventData eventData)
         {
@@ -74,10 +74,15 @@ namespace NorreTra.Common.Events
             isSignaled = true;
             Task task = new Task(() =>
             {
-                EventAction.Invoke();
-
-                if (!isInConcurrentSignalMode)
-                { Reset(); }
+                try
+                {
+                    EventAction?.Invoke();
+                }
+                finally
+                {
+                    if (!isInConcurrentSignalMode)
+                    { Reset(); }
+                }
             },
                 options);
 
