@@ -59,10 +59,10 @@ namespace NorreTra.Common
             if (!noLayout)
             {
                 System.Timers.Timer showIdTimer = new System.Timers.Timer();
-                // Twenty seconds. AutoReset is true, so DeleteID runs again every interval for as
-                // long as the timer lives, and the timer is never stopped or kept in a field.
+                // Twenty seconds. AutoReset is false, so DeleteID runs once and the timer is then
+                // disposed by the callback.
                 showIdTimer.Interval = 20000;
-                showIdTimer.AutoReset = true;
+                showIdTimer.AutoReset = false;
                 showIdTimer.Elapsed += DeleteID;
                 showIdTimer.Start();
             }
@@ -78,11 +78,12 @@ namespace NorreTra.Common
         {
             this.Log().Debug(string.Format("{0} - {1}", NorreTraUtils.GetCurrentMethodName(), "Entered"));
             bool IDDeleted = false;
-            if (currentResourceId >= 0)
+            int resourceId = System.Threading.Interlocked.Exchange(ref currentResourceId, -1);
+            if (resourceId >= 0)
             {
                 // Only the image resource is destroyed; the window handle is not stored, so the
                 // window itself is not destroyed here.
-                IDDeleted = VwStatus.Ok == VwLib.VwImage_Destroy((uint)currentResourceId);
+                IDDeleted = VwStatus.Ok == VwLib.VwImage_Destroy((uint)resourceId);
             }
             else
             {
@@ -100,6 +101,7 @@ namespace NorreTra.Common
         /// <param name="e"></param>
         private void DeleteID(object sender, ElapsedEventArgs e)
         {
+            ((System.Timers.Timer)sender).Dispose();
             DeleteID();
         }
 
