@@ -7,7 +7,7 @@ namespace NorreTra.Common
     /// controller (its window, image and image size) and are not saved.
     /// </summary>
     [Serializable]
-    public class DateTimeOverlayInfo
+    public class DateTimeOverlayInfo : ICloneable
     {
         public DateTimeOverlayInfo()
         {
@@ -34,5 +34,15 @@ namespace NorreTra.Common
         public int imageID;
         [NonSerialized]
         public Size imageSize = new Size(0, 0);
+
+        public object Clone()
+        {
+            DateTimeOverlayInfo copy = (DateTimeOverlayInfo)MemberwiseClone();
+            if (this.imageSize != null)
+            {
+                copy.imageSize = new Size(this.imageSize);
+            }
+            return copy;
+        }
     }
 }

@@ -103,6 +103,10 @@ namespace NorreTra.Common
             {
                 copy.BorderInfo = (BorderInfo)this.BorderInfo.Clone();
             }
+            if (this.DateTimeOverlayInfo != null)
+            {
+                copy.DateTimeOverlayInfo = (DateTimeOverlayInfo)this.DateTimeOverlayInfo.Clone();
+            }
 
             if (ClientDatas != null)
             {
