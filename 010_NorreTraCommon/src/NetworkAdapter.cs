@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Management;
+using Microsoft.Win32;
 using System.Net.NetworkInformation;
 
 namespace NorreTra.Common
@@ -49,14 +50,14 @@ namespace NorreTra.Common
             {
                 NetworkInterface networkInterface = adapterList[index];
                 IPInterfaceProperties ipInterfaceProperties = networkInterface.GetIPProperties();
-                IPv4InterfaceProperties ipV4InterfaceProperties = ipInterfaceProperties.GetIPv4Properties();
+                IPv4InterfaceProperties ipV4InterfaceProperties = networkInterface.Supports(NetworkInterfaceComponent.IPv4) ? ipInterfaceProperties.GetIPv4Properties() : null;
                 IPAddressCollection dnsAdresses = ipInterfaceProperties.DnsAddresses;
                 GatewayIPAddressInformationCollection gatewayAdresses = ipInterfaceProperties.GatewayAddresses;
                 UnicastIPAddressInformationCollection unicastIpAdresses = ipInterfaceProperties.UnicastAddresses;
 
                 adapterDescription = networkInterface.Description;
-                IsDHCPEnabled = ipV4InterfaceProperties.IsDhcpEnabled;
-                AutoDNSEnabled = ipInterfaceProperties.IsDynamicDnsEnabled;
+                IsDHCPEnabled = ipV4InterfaceProperties != null && ipV4InterfaceProperties.IsDhcpEnabled;
+                AutoDNSEnabled = string.IsNullOrEmpty(Registry.GetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces\" + networkInterface.Id, "NameServer", null) as string);
                 DomainName = ipInterfaceProperties.DnsSuffix;
                 HostName = ipGlobalProperties.HostName;
 
