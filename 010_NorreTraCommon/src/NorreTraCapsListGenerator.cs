@@ -418,9 +418,21 @@ namespace NorreTra.Common
 
             FileStream fileStream = File.Open(capsExcelFilePath, FileMode.Open, FileAccess.Read);
 
-            IExcelDataReader excelReader = ExcelReaderFactory.CreateOpenXmlReader(fileStream);
-            
-            DataSet capsDataSet = excelReader.AsDataSet();
+            IExcelDataReader excelReader = null;
+            DataSet capsDataSet;
+            try
+            {
+                excelReader = ExcelReaderFactory.CreateOpenXmlReader(fileStream);
+                capsDataSet = excelReader.AsDataSet();
+            }
+            finally
+            {
+                if (excelReader != null)
+                {
+                    excelReader.Close();
+                }
+                fileStream.Close();
+            }
 
             DataTable capsDataTable = capsDataSet.Tables[0];
 
@@ -460,8 +472,6 @@ namespace NorreTra.Common
                 }
             }
 
-            excelReader.Close();
-            
             // Deleting first means the file is fully replaced. File.Delete does not throw when the
             // file is absent.
             File.Delete(capsDataFilePath);
