@@ -323,6 +323,8 @@ namespace NorreTra.Common
                 }
                 catch (Exception)
                 {
+                    outputWaitHandle.Set();
+                    errorWaitHandle.Set();
                 }
                 finally
                 {
