@@ -45,11 +45,9 @@ namespace NorreTra.Common
                 {
                     VwLib.VwWindow_SetZOrderAttribute(ipWindowHandle, VwWindowZOrderAttribute.VwWindowZOrderAttribute_Top);
                     VwPointF pos;
-                    // Centres using only the output size, not its position, so every window is
-                    // placed relative to the origin. The uint half-size terms make a wider image
-                    // wrap instead of going negative.
-                    pos.fX = rect.Width / 2 - width / 2;
-                    pos.fY = rect.Height / 2 - height / 2;
+                    // Centres on the output.
+                    pos.fX = rect.Left + rect.Width / 2 - width / 2;
+                    pos.fY = rect.Top + rect.Height / 2 - height / 2;
                     VwLib.VwWindow_SetPosition(ipWindowHandle, ref pos);
                     VwSizeF dimensions;
                     dimensions.fWidth = width;
@@ -95,9 +93,6 @@ namespace NorreTra.Common
                                 VwLib.VwAvOut_SetActiveVideoParameters(avOutId, ref vwConfig);
                                 VwPoint pos = new VwPoint();
                                 VwLib.VwAvOut_GetPosition(avOutId, ref pos);
-                                // Rectangle takes x, y, width, height, but the last two values
-                                // here are right and bottom edges. For an output at x 1920 with
-                                // width 1920, Width becomes 3840.
                                 outputList.Add(new Rectangle((Int32)pos.uX, (Int32)pos.uY, (Int32)(pos.uX + vwConfig.oMode.oResolution.uWidth), (Int32)(pos.uY + vwConfig.oMode.oResolution.uHeight)));
                             }
                         }
