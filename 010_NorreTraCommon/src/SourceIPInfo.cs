@@ -19,11 +19,11 @@ namespace NorreTra.Common
             : base(name)
         {
             // autoRecovery is assigned through its field, so HasAutoRecovery stays false.
-            // RecoveryAttempts and AttemptDelay go through their setters, so their Has flags
-            // become true right away.
+            // recoveryAttempts and attemptDelay are assigned through their fields too, so their Has flags
+            // stay false.
             autoRecovery = true;
-            RecoveryAttempts = 0;
-            AttemptDelay = 0;
+            recoveryAttempts = 0;
+            attemptDelay = 0;
             synchronous =false;
         }
 
