@@ -10,6 +10,7 @@ namespace NorreTra.Common
     /// XmlInclude lists the derived types XmlSerializer may find in a SourceInfo slot; a new
     /// subclass must be added here to be serialized through the base type.
     /// </summary>
+    [XmlInclude(typeof(SourceApplicationInfo))]
     [XmlInclude(typeof(SourceImageInfo))]
     [XmlInclude(typeof(SourceIPInfo))]
     [XmlInclude(typeof(SourceHTMLInfo))]
