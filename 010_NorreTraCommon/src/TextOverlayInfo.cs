@@ -66,6 +66,7 @@ namespace NorreTra.Common
             this.proportionalMode = info.proportionalMode ;
             this.scrollSpeed = info.scrollSpeed;
             this.blendingType = info.blendingType ;
+            this.blinking = info.blinking != null ? new Point<int>(info.blinking) : null;
 
             this.alpha = info.alpha;
             this.dstColorKey = info.dstColorKey;
