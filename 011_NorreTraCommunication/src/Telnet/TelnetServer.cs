@@ -55,7 +55,10 @@ namespace NorreTra.Communication.Telnet
 
                 // A client gone before the greeting (a port probe) ends its own session only.
                 Thread clientThread = new Thread (c => { try { HandleClientComm (c); } catch (SocketException) { ((Socket)c).Close (); } });
-                clientList.Add (clientSocket, new ClientSession ());
+                lock (clientList)
+                {
+                    clientList.Add (clientSocket, new ClientSession ());
+                }
                 clientThread.Start (clientSocket);
             }
         }
@@ -68,20 +71,40 @@ namespace NorreTra.Communication.Telnet
         {
             Socket clientSocket = (Socket)client;
             ClientSession session;
-            clientList.TryGetValue (clientSocket, out session);
-            // Send the Telnet IAC WILL ECHO greeting
-            // This turns local echo off on the client.
-            clientSocket.Send (new byte[] { 255, 251, 1 });
-
-            if (!AuthenticateClient (clientSocket, session))
+            lock (clientList)
             {
+                clientList.TryGetValue (clientSocket, out session);
+            }
+            try
+            {
+                // Send the Telnet IAC WILL ECHO greeting
+                // This turns local echo off on the client.
+                clientSocket.Send (new byte[] { 255, 251, 1 });
+
+                if (!AuthenticateClient (clientSocket, session))
+                {
+                    lock (clientList)
+                    {
+                        clientList.Remove (clientSocket);
+                    }
+                    clientSocket.Close ();
+                    return;
+                }
+
+                // On a successful login - echo the newline, print the prompt.
+                clientSocket.Send (new byte[] { 10 });
+                clientSocket.Send (new byte[] { 62 });
+            } catch
+            {
+                //a socket error has occured
+                GenericLoggingExtensions.Log<TelnetServer>(this).Error ("Socket error has occurred!");
+                lock (clientList)
+                {
+                    clientList.Remove (clientSocket);
+                }
                 clientSocket.Close ();
                 return;
             }
-
-            // On a successful login - echo the newline, print the prompt.
-            clientSocket.Send (new byte[] { 10 });
-            clientSocket.Send (new byte[] { 62 });
 
             // Buffers for recieving data
             byte[] bytesFrom = new byte[4096];
@@ -180,6 +203,10 @@ namespace NorreTra.Communication.Telnet
                     session.ListenerMessage.Clear ();
                 }
             } // while end.  
+            lock (clientList)
+            {
+                clientList.Remove (clientSocket);
+            }
             clientSocket.Close ();
         }
 
@@ -243,6 +270,16 @@ namespace NorreTra.Communication.Telnet
                 socket.Send (new byte[] { IAC, DONT, last });
                 //Skip the bytes just read
                 i += 2;
+            }
+            else if (first == WONT || first == DONT)
+            {
+                //Skip the bytes just read
+                i += 2;
+            }
+            else
+            {
+                //Skip the command byte
+                i += 1;
             }
 
             return i;
@@ -381,20 +418,23 @@ namespace NorreTra.Communication.Telnet
         {
             byte[] bytesNotification = new byte[4096];
 
-            foreach (KeyValuePair<Socket, ClientSession> tmp in clientList)
+            lock (clientList)
             {
-                if (true == tmp.Value.Listening)
+                foreach (KeyValuePair<Socket, ClientSession> tmp in clientList)
                 {
-                    //Send notification 
-                    bytesNotification = Encoding.ASCII.GetBytes (message + "\r\n");
-                    try
+                    if (true == tmp.Value.Listening)
                     {
-                        tmp.Key.Send (bytesNotification);
-                    } catch
-                    {
-                        //a socket error has occured.
-                        GenericLoggingExtensions.Log<TelnetServer>(this).Error("Socket error has occurred! This could have been caused by changing the IP address of the controller.");
-                        tmp.Key.Close ();
+                        //Send notification 
+                        bytesNotification = Encoding.ASCII.GetBytes (message + "\r\n");
+                        try
+                        {
+                            tmp.Key.Send (bytesNotification);
+                        } catch
+                        {
+                            //a socket error has occured.
+                            GenericLoggingExtensions.Log<TelnetServer>(this).Error("Socket error has occurred! This could have been caused by changing the IP address of the controller.");
+                            tmp.Key.Close ();
+                        }
                     }
                 }
             }
