@@ -397,6 +397,9 @@ namespace NorreTra.Communication.Terminal
                             default:
                                 throw new Exception("Catastrophic error occurred with terminal server.");
                         }
+                        session.Escaped = false;
+                        session.EscapeValue = 0;
+                        session.EscapeCode = 0;
                         continue;
                     }
                     else
