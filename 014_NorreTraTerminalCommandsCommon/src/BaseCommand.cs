@@ -337,10 +337,10 @@ namespace NorreTra.TerminalCommands.Common
             string valueStr = string.Empty;
             if (attr.UseDelimiter)
             {
-                // Takes the text after the first colon only; a value that itself contains a colon
-                // is cut at the second colon. A delimited parameter with no colon makes t[1] throw
+                // Takes all text after the first colon, including any further colons. A delimited
+                // parameter with no colon makes t[1] throw
                 // IndexOutOfRangeException.
-                string[] t = param.Split(new char[1] { ':' });
+                string[] t = param.Split(new char[1] { ':' }, 2);
                 valueStr = t[1];
             }
             else
