@@ -170,14 +170,20 @@ namespace NorreTra.TerminalCommands.Common.Commands
                 {
                     string result = Messages.ReturnCodes.InternalError;
                     // Primary mode and the wall name are set just for the length of the dispatch
-                    // and cleared afterwards, but they are not reset if DispatchToDevices throws.
+                    // and cleared afterwards, even if DispatchToDevices throws.
                     NorreTraCommandDispatcher.Instance.IsInPrimaryMode = true;
                     NorreTraCommandDispatcher.Instance.CurrentVirtualWallName =
                         this.virtualWallDeviceInfo.VirtualWallName;
                     string description;
-                    NorreTraCommandDispatcher.Instance.DispatchToDevices(CommandString, out result, out description);
-                    NorreTraCommandDispatcher.Instance.IsInPrimaryMode = false;
-                    NorreTraCommandDispatcher.Instance.CurrentVirtualWallName = null;
+                    try
+                    {
+                        NorreTraCommandDispatcher.Instance.DispatchToDevices(CommandString, out result, out description);
+                    }
+                    finally
+                    {
+                        NorreTraCommandDispatcher.Instance.IsInPrimaryMode = false;
+                        NorreTraCommandDispatcher.Instance.CurrentVirtualWallName = null;
+                    }
 
                     return result;
                 }
