@@ -63,7 +63,7 @@ namespace NorreTra.TerminalCommands.Common.Commands
                 // secret" gives user "admin" and password "my secret".
                 string[] comps = Credentials.Split(' ');
                 credentials.UserName = comps[0];
-                credentials.Password = comps[1];
+                credentials.Password = comps.Length > 1 ? comps[1] : string.Empty;
                 for (int i = 2; i < comps.Length; i++)
                     credentials.Password = credentials.Password + ' ' + comps[i];
             }
@@ -127,13 +127,14 @@ namespace NorreTra.TerminalCommands.Common.Commands
             bool isOPX = NorreTraCapsListGenerator.IsOPX();
             string rootDirectory = null;
             bool ret;
+            bool mounted = false;
             // On non-Windows hosts a network path has to be mounted before it can be read as a
             // directory.
             if (IsNetwork() && Environment.OSVersion.Platform != PlatformID.Win32NT)
             {
                 // Mount network drive if not already
                 if (Path.StartsWith(@"smb:", StringComparison.InvariantCultureIgnoreCase))
-                    Path.Remove(0, 4);
+                    Path = Path.Remove(0, 4);
                 // When the share is already mounted, rootDirectory receives the existing mount
                 // point and nothing is mounted here.
                 if (!NetworkShare.IsNetworkShareMounted(Path, out rootDirectory))
@@ -143,6 +144,7 @@ namespace NorreTra.TerminalCommands.Common.Commands
                         ret = NetworkShare.MountNetworkShareCifs(Path, credentials, "/mnt", string.Empty);
                     else
                         ret = NetworkShare.MountNetworkShareNfs(Path, "/mnt");
+                    mounted = ret;
                     if (ret)
                         rootDirectory = @"/mnt";
                     else
@@ -196,7 +198,7 @@ namespace NorreTra.TerminalCommands.Common.Commands
             }
             // Reached for a mounted share or a local directory.
             var result = CopyFiles(rootDirectory, isOPX);
-            if (IsNetwork() && Environment.OSVersion.Platform != PlatformID.Win32NT)
+            if (mounted)
             {
                 // An unmount failure only turns an already failed result into InternalError. A
                 // successful copy still reports Ok.
@@ -253,8 +255,11 @@ namespace NorreTra.TerminalCommands.Common.Commands
                         case "Logs":
                             destFileName = System.IO.Path.Combine(destDirs[2].FullName, file.Value.Name);
                             break;
-                        case "DatabaseQA":
+                        case "Config":
                             destFileName = System.IO.Path.Combine(destDirs[3].FullName, file.Value.Name);
+                            break;
+                        case "DatabaseQA":
+                            destFileName = System.IO.Path.Combine(destDirs[4].FullName, file.Value.Name);
                             break;
                     }
                     // Copy the file.
@@ -397,7 +402,18 @@ namespace NorreTra.TerminalCommands.Common.Commands
                 }
             }
 
-            // 4. [Optional] DatabaseQA
+            // 4. Config directory
+            iter.MoveNext();
+            files = iter.Current.GetFiles();
+            foreach (var file in files)
+            {
+                if (this.IsValidDatabaseFile(file))
+                {
+                    filesToCopy.Add(new KeyValuePair<string, FileInfo>("Config", file));
+                }
+            }
+
+            // 5. [Optional] DatabaseQA
             if (iter.MoveNext())
             {
                 files = iter.Current.GetFiles();
@@ -465,7 +481,7 @@ namespace NorreTra.TerminalCommands.Common.Commands
             using (StreamReader tR = new StreamReader(file.FullName))
             {
                 var content = tR.ReadLine();
-                foreach (char ch in content)
+                foreach (char ch in content ?? string.Empty)
                 {
                     if (!Char.IsLetterOrDigit(ch) && !Char.IsPunctuation(ch) && !Char.IsWhiteSpace(ch))
                         throw new Exception("Log file is not what it claims to be");
