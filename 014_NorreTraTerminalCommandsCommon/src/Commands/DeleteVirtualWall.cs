@@ -132,13 +132,19 @@ namespace NorreTra.TerminalCommands.Common.Commands
                 {
                     string result = Messages.ReturnCodes.InternalError;
                     // The dispatcher state is set only for this dispatch and cleared afterwards,
-                    // but it is not reset if DispatchToDevices throws.
+                    // also if DispatchToDevices throws.
                     NorreTraCommandDispatcher.Instance.IsInPrimaryMode = true;
                     NorreTraCommandDispatcher.Instance.CurrentVirtualWallName = this.virtualWallName;
                     string description;
-                    NorreTraCommandDispatcher.Instance.DispatchToDevices(CommandString, out result, out description);
-                    NorreTraCommandDispatcher.Instance.IsInPrimaryMode = false;
-                    NorreTraCommandDispatcher.Instance.CurrentVirtualWallName = null;
+                    try
+                    {
+                        NorreTraCommandDispatcher.Instance.DispatchToDevices(CommandString, out result, out description);
+                    }
+                    finally
+                    {
+                        NorreTraCommandDispatcher.Instance.IsInPrimaryMode = false;
+                        NorreTraCommandDispatcher.Instance.CurrentVirtualWallName = null;
+                    }
 
                     return result;
                 }
