@@ -100,12 +100,18 @@ namespace NorreTra.TerminalCommands.Common.Commands
 					string strError;
 
 					// The dispatcher state is set only for the duration of the dispatch and reset
-					// afterwards; an exception from DispatchToDevices leaves it set.
+					// afterwards, even when DispatchToDevices throws.
 					NorreTraCommandDispatcher.Instance.IsInPrimaryMode = true;
 					NorreTraCommandDispatcher.Instance.CurrentVirtualWallName = virtualWallDeviceInfo.VirtualWallName;
-					NorreTraCommandDispatcher.Instance.DispatchToDevices(CommandString, out res, out strError);
-					NorreTraCommandDispatcher.Instance.IsInPrimaryMode = false;
-					NorreTraCommandDispatcher.Instance.CurrentVirtualWallName = null;
+					try
+					{
+						NorreTraCommandDispatcher.Instance.DispatchToDevices(CommandString, out res, out strError);
+					}
+					finally
+					{
+						NorreTraCommandDispatcher.Instance.IsInPrimaryMode = false;
+						NorreTraCommandDispatcher.Instance.CurrentVirtualWallName = null;
+					}
 					return res;
 				}
 
