@@ -320,7 +320,11 @@ namespace NorreTra.TerminalCommands.Common.Commands
 
             // The display list is captured before ForceMode, because the mode change can alter the
             // output layout that must be restored afterwards.
-            NorreTraRemote.GetOutputInfo(out info);
+            var infoCode = NorreTraRemote.GetOutputInfo(out info);
+            if (info == null)
+            {
+                return infoCode.ToString();
+            }
 
             // store displays configuration
             var displaysCached = new List<DesktopInfo.DisplayInfo>();
