@@ -89,8 +89,8 @@ namespace NorreTra.TerminalCommands.Common.Commands
                             // Each item is quoted and followed by CRLF.
                             retVal += "\"" + item + "\"" + "\r\n";
                         }
-                        // Removes the CRLF after the last item.
-                        return retVal.Remove(retVal.Length - 2, 2);
+                        // Removes the CRLF after the last item; no item is reported as NotFound.
+                        return (retVal.Length >= 2) ? retVal.Remove(retVal.Length - 2, 2) : Messages.ReturnCodes.NotFound;
                     }
                     else
                         return result.ToString();
