@@ -59,6 +59,9 @@ namespace NorreTra.TerminalCommands.Common.Commands
                 // "0", which parses as colour 0.
                 value = (value.Length > 2) ? value.Substring(2) : "0";
 
+                if (!int.TryParse(value, System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out _))
+                    throw new InvalidParameterException();
+
                 color = value;
             }
         }
@@ -75,8 +78,8 @@ namespace NorreTra.TerminalCommands.Common.Commands
             if (!String.IsNullOrEmpty(color))
             {
                 info.HasColor = true;
-                // Parsed as a signed int and then cast, so a value above 7FFFFFFF makes int.Parse
-                // throw rather than wrap.
+                // Parsed as a signed int and then cast, so "FFFFFFFF" gives 4294967295; the Color
+                // setter rejects non-hex text and more than eight hex digits.
                 info.borderColor = (uint)int.Parse(Color, System.Globalization.NumberStyles.HexNumber);
             }
 
