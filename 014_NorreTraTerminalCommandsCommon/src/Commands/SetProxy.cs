@@ -65,7 +65,7 @@ namespace NorreTra.TerminalCommands.Common.Commands
         /// The second argument is the bypass list for ProxyServer or the password for
         /// ChangeUsername. Any other action throws.
         /// </summary>
-        [NorreTraParameter(2, typeof(string), ValidationType = DataValidation.ValidFileName)]
+        [NorreTraParameter(2, typeof(string))]
         public string strParam2
         {
             set
