@@ -144,7 +144,7 @@ namespace NorreTra.TerminalCommands.Common.Commands
                     var ext = Path.GetExtension(value);
                     if (!string.IsNullOrEmpty(ext))
                     {
-                        if (!ext.Equals(RecordingExtension.ini.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                        if (!ext.Equals("." + RecordingExtension.ini.ToString(), StringComparison.InvariantCultureIgnoreCase))
                         {
                             valid = false;
                         }
