@@ -119,11 +119,17 @@ namespace NorreTra.TerminalCommands.Common.Commands
 					string res = Messages.ReturnCodes.InternalError;
 					string strError;
 					// The dispatcher state is set only around the dispatch and cleared afterwards.
-					NorreTraCommandDispatcher.Instance.IsInPrimaryMode = true;
-					NorreTraCommandDispatcher.Instance.CurrentVirtualWallName = virtualWallInfo.Name;
-					NorreTraCommandDispatcher.Instance.DispatchToDevices(CommandString, out res, out strError);
-					NorreTraCommandDispatcher.Instance.IsInPrimaryMode = false;
-					NorreTraCommandDispatcher.Instance.CurrentVirtualWallName = null;
+					try
+					{
+						NorreTraCommandDispatcher.Instance.IsInPrimaryMode = true;
+						NorreTraCommandDispatcher.Instance.CurrentVirtualWallName = virtualWallInfo.Name;
+						NorreTraCommandDispatcher.Instance.DispatchToDevices(CommandString, out res, out strError);
+					}
+					finally
+					{
+						NorreTraCommandDispatcher.Instance.IsInPrimaryMode = false;
+						NorreTraCommandDispatcher.Instance.CurrentVirtualWallName = null;
+					}
 					return res;
 				}
 
