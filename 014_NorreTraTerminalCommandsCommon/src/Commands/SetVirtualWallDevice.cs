@@ -146,9 +146,15 @@ namespace NorreTra.TerminalCommands.Common.Commands
 					// The dispatcher state is set only around the dispatch and cleared afterwards.
 					NorreTraCommandDispatcher.Instance.IsInPrimaryMode = true;
 					NorreTraCommandDispatcher.Instance.CurrentVirtualWallName = virtualWallDeviceInfo.VirtualWallName;
-					NorreTraCommandDispatcher.Instance.DispatchToDevices(CommandString, out res, out strError);
-					NorreTraCommandDispatcher.Instance.IsInPrimaryMode = false;
-					NorreTraCommandDispatcher.Instance.CurrentVirtualWallName = null;
+					try
+					{
+						NorreTraCommandDispatcher.Instance.DispatchToDevices(CommandString, out res, out strError);
+					}
+					finally
+					{
+						NorreTraCommandDispatcher.Instance.IsInPrimaryMode = false;
+						NorreTraCommandDispatcher.Instance.CurrentVirtualWallName = null;
+					}
 					return res;
 				}
 
