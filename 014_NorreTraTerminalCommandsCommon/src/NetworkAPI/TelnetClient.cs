@@ -170,7 +170,7 @@ namespace NetworkAPI
         /// </summary>
         public void Connect(string hostName, int port)
         {
-            if (IsConnected)
+            if (this.tcpSocket != null)
             {
                 this.Disconnect();
             }
@@ -189,7 +189,7 @@ namespace NetworkAPI
         /// </summary>
         public void Disconnect()
         {
-            if (IsConnected)
+            if (this.tcpSocket != null)
             {
                 if (this.networkStream != null)
                 {
@@ -312,9 +312,14 @@ namespace NetworkAPI
                 {
                     // Waits for the connect callback to attach the stream; data can become
                     // available before that happens.
-                    while (this.networkStream == null)
+                    while (this.networkStream == null && !this.IsConnectionAttemptComplete)
                     {
                         Thread.Sleep(100);
+                    }
+
+                    if (this.networkStream == null)
+                    {
+                        return;
                     }
 
                     int inputVal = networkStream.ReadByte();
