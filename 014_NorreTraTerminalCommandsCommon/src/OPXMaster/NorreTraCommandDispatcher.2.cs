@@ -182,10 +182,17 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                 } while (telnetClients[ipAddress] == null || !telnetClients[ipAddress].IsConnected);
 
                 // The login greeting is read until it ends with ":" or ">", so later command
-                // replies start clean. If neither ever comes, this loop does not end.
+                // replies start clean. If neither comes within the remaining connect time, or the
+                // connection drops, the client is disconnected and false is returned.
                 StringBuilder greeting = new StringBuilder();
+                DateTime greetingDeadline = DateTime.UtcNow.AddMilliseconds(remainingTime);
                 do
                 {
+                    if (DateTime.UtcNow > greetingDeadline || !telnetClients[ipAddress].IsConnected)
+                    {
+                        telnetClients[ipAddress].Disconnect();
+                        return false;
+                    }
                     greeting.Append(telnetClients[ipAddress].Receive());
                 } while (!greeting.ToString().Trim().EndsWith(":") && !greeting.ToString().Trim().EndsWith(">"));
 
@@ -253,15 +260,22 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                     telnetClients[deviceIpAddress].Send(command);
 
                     StringBuilder response = new StringBuilder();
+                    // Outlasts a device's own waits, such as Start's 60 s for the manager.
+                    DateTime responseDeadline = DateTime.UtcNow.AddMilliseconds(180000);
                     do
                     {
+                        if (DateTime.UtcNow > responseDeadline)
+                        {
+                            telnetClients[deviceIpAddress].Disconnect();
+                            return result;
+                        }
                         Thread.Sleep(10);
                         response.Append(telnetClients[deviceIpAddress].Receive());
                         // The read ends once the buffer starts with the echoed command (after an
                         // optional "\n>" or ">") and ends with the ">" prompt. Otherwise it runs
-                        // until the connection drops or a "Password:" prompt appears, so a device
-                        // that never sends a prompt keeps this loop, and the per-device lock,
-                        // busy.
+                        // until the connection drops, a "Password:" prompt appears, or the wait
+                        // time runs out, in which case the client is disconnected and the
+                        // response stays InternalError.
                         if ((response.ToString().StartsWith("\n>" + command) || response.ToString().StartsWith(">" + command) || response.ToString().StartsWith(command)) && response.ToString().EndsWith(">"))
                         {
                             break;
