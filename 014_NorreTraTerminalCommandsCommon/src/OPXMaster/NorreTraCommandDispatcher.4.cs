@@ -135,9 +135,20 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
              * Make sure that all devices have help add & delete command correctly.
              */
             PostProcessSetWindowAddWindowCommand(commandObject, deviceCommandList, out userResponse);
-            // This call overwrites the userResponse from the add step, and neither result is
-            // checked, so a missing or failed add or delete does not stop the SetWindow update.
+            int addedWindowIndex;
+            if (userResponse != NorreTra.TerminalCommands.Common.Messages.ReturnCodes.NotFound &&
+                (!int.TryParse(userResponse, out addedWindowIndex) || addedWindowIndex < 0))
+            {
+                return;
+            }
+            // A missing add or delete step (NotFound) does not stop the SetWindow update, but a
+            // failed one is returned to the caller.
             PostProcessSetWindowDeleteWindowCommand(commandObject, deviceCommandList, out userResponse);
+            if (userResponse != NorreTra.TerminalCommands.Common.Messages.ReturnCodes.NotFound &&
+                userResponse != NorreTra.TerminalCommands.Common.Messages.ReturnCodes.Ok)
+            {
+                return;
+            }
 
             /*
              * Filter command only for SetWindow on each device and check response.
