@@ -437,7 +437,7 @@ namespace NorreTra.TerminalCommands.Common.Utilities
             deviceTimeZoneList[DeviceTimeZone.Europe_San_Marino] = new DeviceTimeZoneInfo("Europe/San_Marino","(UTC+1:00) San Marino");
             deviceTimeZoneList[DeviceTimeZone.Europe_Sarajevo] = new DeviceTimeZoneInfo("Europe/Sarajevo","(UTC+1:00) Sarajevo");
             deviceTimeZoneList[DeviceTimeZone.Europe_Simferopol] = new DeviceTimeZoneInfo("Europe/Simferopol","(UTC+3:00) Simferopol");
-            deviceTimeZoneList[DeviceTimeZone.Europe_Skopjel] = new DeviceTimeZoneInfo("Europe/Skopjel","(UTC+1:00) Skopjel");
+            deviceTimeZoneList[DeviceTimeZone.Europe_Skopjel] = new DeviceTimeZoneInfo("Europe/Skopje","(UTC+1:00) Skopjel");
             deviceTimeZoneList[DeviceTimeZone.Europe_Sofia] = new DeviceTimeZoneInfo("Europe/Sofia","(UTC+2:00) Sofia");
             deviceTimeZoneList[DeviceTimeZone.Europe_Stockholm] = new DeviceTimeZoneInfo("Europe/Stockholm","(UTC+1:00) Stockholm");
             deviceTimeZoneList[DeviceTimeZone.Europe_Tallinn] = new DeviceTimeZoneInfo("Europe/Tallinn","(UTC+2:00) Tallinn");
