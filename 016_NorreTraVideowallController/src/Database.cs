@@ -541,8 +541,8 @@ namespace NorreTra.VideowallController
         {
             // Both paths are checked before the move. File.Move throws if the source is missing or
             // the target exists, and in that case the in-memory name is not changed.
-            string fileOriginalPath = GetPathInside(Location, originalName + ".layout");
-            string fileNewPath = GetPathInside(Location, newName + ".layout");
+            string fileOriginalPath = GetPathInside(Location, originalName + ".Layout");
+            string fileNewPath = GetPathInside(Location, newName + ".Layout");
             File.Move(fileOriginalPath, fileNewPath);
 
             int index = layouts.FindIndex(l => originalName.Equals(l.Name, StringComparison.InvariantCultureIgnoreCase));
@@ -574,9 +574,8 @@ namespace NorreTra.VideowallController
         {
             try
             {
-                // Windows matches file names without regard to case, so ".layout" here reaches the
-                // file written as ".Layout".
-                var file = GetPathInside(Location, layoutName + ".layout");
+                // The extension matches the one used when the file is written as ".Layout".
+                var file = GetPathInside(Location, layoutName + ".Layout");
                 // File.Delete does not throw for a missing file, so this returns true even when no
                 // file existed. The list entry is removed only after the delete succeeds.
                 File.Delete(file);
