@@ -355,6 +355,8 @@ namespace NorreTra.VideowallController
                 // The failed apply may have left the hardware partly changed, so the snapshot is
                 // restored and every setting is pushed again. The result of this reapply is
                 // ignored; the caller gets the original failure code.
+                oldInfo.EncoderID = this.CurrentInfo.EncoderID;
+                oldInfo.DeskCapID = this.CurrentInfo.DeskCapID;
                 this.CurrentInfo = oldInfo;
                 this.ApplyEncoderSettings(EncoderChangesFlags.ALL);
 
