@@ -173,8 +173,8 @@ namespace NorreTra.VideowallController
         }
 
         /// <summary>
-        /// On a second call the running thread is signalled to stop and joined before Start is
-        /// called again on the same Thread object.
+        /// On a second call the running thread is signalled to stop and joined, and a new Thread
+        /// is started in its place.
         /// </summary>
         public void StartUpdatingRates()
         {
@@ -187,8 +187,11 @@ namespace NorreTra.VideowallController
             {
                 StopUpdatingRates();
                 updateThread.Join();
+                updateThread = new Thread(ThreadTimerProc);
+                updateThread.IsBackground = true;
             }
 
+            stopUpdatesEvent.Reset();
             updateThread.Start();
         }
 
@@ -263,7 +266,7 @@ namespace NorreTra.VideowallController
                     // A last count of 0 means no previous sample, so the rate keeps its old value
                     // instead of jumping from zero. Example: 60 new frames over 2000 ms gives 60 *
                     // 1000 / 2000 = 30 fps.
-                    if (frameRateData.lastRenderedFrameCount != 0)
+                    if (frameRateData.lastRenderedFrameCount != 0 && renderedFrameCount >= frameRateData.lastRenderedFrameCount)
                     {
                         frameRateData.renderedFrameRate = (uint)((float)(renderedFrameCount - frameRateData.lastRenderedFrameCount) * 1000 / (tickCountDelta));
                     }
