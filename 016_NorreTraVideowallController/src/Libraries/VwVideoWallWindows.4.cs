@@ -331,7 +331,7 @@ namespace NorreTra.VideowallController.Libraries
                 if (showBackground)
                 {
                     // Taskbars are hidden only when no console output is present.
-                    if (!this.solvitraAPIPDOutputs.HasAConsole())
+                    if ((this.solvitraAPIPDOutputs == null) || !this.solvitraAPIPDOutputs.HasAConsole())
                     {
                         Win32API.ShowWindow(trayWindow, Win32API.ShowWindowCommand.SW_HIDE);//Hide all start bars
                         Win32API.ShowWindow(startButton, Win32API.ShowWindowCommand.SW_HIDE);
