@@ -527,6 +527,7 @@ namespace NorreTra.VideowallController.Libraries
             IntPtr ptr = bitmapData.Scan0;
             imageID = CreateImage(bitmapData.Width, bitmapData.Height, bitmapData.Stride, ptr);
             bmpimg.UnlockBits(bitmapData);
+            bmpimg.Dispose();
             return imageID;
         }
         private uint UpdateImageIDFromImageStream(uint imageID, Image img)
