@@ -136,14 +136,18 @@ namespace NorreTra.VideowallController.Libraries
                         ThrowWhenNotSuccess(status);
 
 
-                        // Unlike HideDateTimeWindow, this disposes the form on the calling thread
-                        // instead of marshaling it to uiThread.
+                        // As in HideDateTimeWindow, the form is hidden and disposed on uiThread,
+                        // where it was created.
                         if (UseNativeWindows && formDateTime != null)
                         {
                             Thread.Sleep(100);
-                            formDateTime.Hide();
-                            formDateTime.Dispose();
-                            formDateTime = null;
+                            uiThread.Send(x =>
+                            {
+                                formDateTime.Hide();
+                                formDateTime.Dispose();
+                                formDateTime = null;
+                            },
+                            null);
                         }
 
                         dateTimeOverlayInfo.windowID = 0;
