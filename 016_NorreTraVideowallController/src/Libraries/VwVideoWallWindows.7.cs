@@ -88,19 +88,19 @@ namespace NorreTra.VideowallController.Libraries
                 srcHeight = vwVideoMode.uiHeight;
 
                 // The hardware region is given in exclude mode, so each field is a margin cut from
-                // that edge of the source, not a coordinate. If the region reaches or passes the
+                // that edge of the source, not a coordinate. If the region passes the
                 // right or bottom edge, that axis's margins stay zero and nothing is cut on it.
                 // For example, with a 1920-wide source and Left 100, Right 1820, the margins are
                 // fLeft 100 and fRight 100.
-                if (region.Right >= srcWidth)
+                if (region.Right > srcWidth)
                     srcWidth = 0;
-                if (region.Bottom >= srcHeight)
+                if (region.Bottom > srcHeight)
                     srcHeight = 0;
 
                 if (srcWidth != 0)
                 {
                     srcRegion.fLeft = (int)region.Left;
-                    // srcWidth here is greater than region.Right, because equal or larger values
+                    // srcWidth here is not less than region.Right, because larger values
                     // were cleared above. So the subtraction cannot wrap around the unsigned
                     // range.
                     srcRegion.fRight = (int)(srcWidth - region.Right);
@@ -510,12 +510,11 @@ namespace NorreTra.VideowallController.Libraries
                     return VideoWallResult.Failed;
                 }
 
-                // For desktop capture sources, the desktop offset is subtracted from left and top
-                // to give coordinates relative to the desktop. Right and bottom are passed through
-                // as the capture rectangle reports them.
+                // For desktop capture sources, the desktop offset is subtracted from all four edges
+                // to give coordinates relative to the desktop.
                 NorreTra.Common.Rectangle encoderSourceRegion = new NorreTra.Common.Rectangle(
                     desktopCaptureRegion.iLeft - desktopOffSet.X, desktopCaptureRegion.iTop - desktopOffSet.Y,
-                    desktopCaptureRegion.iRight, desktopCaptureRegion.iBottom);
+                    desktopCaptureRegion.iRight - desktopOffSet.X, desktopCaptureRegion.iBottom - desktopOffSet.Y);
                 encoderInfo.Region = encoderSourceRegion;
             }
             else
@@ -560,7 +559,8 @@ namespace NorreTra.VideowallController.Libraries
 
             //RateControlMode
             encoderInfo.RateControlMode = encodeParams.eRateControlMode == VwH264RateControlMode.VW_H264_RC_MODE_VBR ?
-                RateControlMode.Variable : RateControlMode.Null;
+                RateControlMode.Variable : encodeParams.eRateControlMode == VwH264RateControlMode.VW_H264_RC_MODE_CBR ?
+                RateControlMode.Constant : RateControlMode.Null;
 
             //H264Profile
             switch (encodeParams.eProfile)
