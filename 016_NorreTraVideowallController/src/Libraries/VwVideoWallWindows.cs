@@ -82,7 +82,14 @@ namespace NorreTra.VideowallController.Libraries
         {
             do
             {
-                UpdateDrawingRates();
+                try
+                {
+                    UpdateDrawingRates();
+                }
+                catch (Exception ex)
+                {
+                    this.Log().Error(String.Format("{0} : {1}.", "Drawing rates failed. Call stack", ex.StackTrace));
+                }
 
             } while (!this.stopDrawingEvent.WaitOne(2000));
 
@@ -255,6 +262,7 @@ namespace NorreTra.VideowallController.Libraries
                     windows[indx].ShowRatesOverlayID = 0;
                     VwLib.VwWindow_Destroy(windows[indx].ShowRatesSubWindowID);
                     windows[indx].ShowRatesSubWindowID = 0;
+                    windows[indx].LastFrameRates = null;
                 }
             }
         }
