@@ -65,10 +65,9 @@ namespace NorreTra.VideowallController
                 }
                 else
                 {
-                    // The uniqueness check also covers this server, so setting the suffix it
-                    // already has is reported as in use. Any registered server whose Suffix is
-                    // null would make this throw.
-                    bool inUse = encodingManager.GetRTSPServers().Exists(r => r.CurrentInfo.Suffix.Equals(newInfo.Suffix, StringComparison.InvariantCultureIgnoreCase));
+                    // The uniqueness check skips this server, so setting the suffix it already
+                    // has is accepted.
+                    bool inUse = encodingManager.GetRTSPServers().Exists(r => r != this && r.CurrentInfo.Suffix.Equals(newInfo.Suffix, StringComparison.InvariantCultureIgnoreCase));
                     if (inUse)
                     {
                         CurrentInfo = backup;
