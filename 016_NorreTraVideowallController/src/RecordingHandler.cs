@@ -79,9 +79,9 @@ namespace NorreTra.VideowallController
                 !newInfo.EncoderName.Equals(CurrentInfo.EncoderName, StringComparison.InvariantCultureIgnoreCase))
             {
                 EncoderHandler targetEncoder = encodingManager.GetEncoder(newInfo.EncoderName);
-                // This returns before any native call, but fields already changed above stay in
-                // CurrentInfo and are not restored from the backup.
-                if (targetEncoder == null) { return NorreTraResult.EncoderNotFound; }
+                // This returns before any native call, and fields already changed above are
+                // restored from the backup.
+                if (targetEncoder == null) { CurrentInfo = backup; return NorreTraResult.EncoderNotFound; }
                 CurrentInfo.EncoderName = newInfo.EncoderName;
             }
             if (newInfo.Username != null && !newInfo.Username.Equals(CurrentInfo.Username))
@@ -107,9 +107,12 @@ namespace NorreTra.VideowallController
                 ret = ApplyRecordingSettings();
                 if (ret != NorreTraResult.Success)
                 {
-                    // Both the recreate and the rollback depend on Release having zeroed
-                    // RecordingID, so ApplyRecordingSettings creates a new handle from the backup.
+                    // Any handle the recreate made is released, and the backup's ID (the
+                    // destroyed handle) is cleared, so ApplyRecordingSettings creates a new
+                    // handle from the backup.
+                    Release();
                     CurrentInfo = backup;
+                    CurrentInfo.RecordingID = 0;
                     ApplyRecordingSettings();
                     return ret;
                 }
@@ -208,6 +211,7 @@ namespace NorreTra.VideowallController
                 }
             }
 
+            bool startedNow = false;
             if (!CurrentInfo.IsStarted)
             {
                 VideoWallResult vResult = VideoWallResult.Success;
@@ -216,16 +220,18 @@ namespace NorreTra.VideowallController
                 {
                     return NorreTraResult.ErrorHandlingRecordingStart;
                 }
+                startedNow = true;
             }
 
             // Both the recording and the encoder report started, yet the call still fails unless
             // the encoder is actually producing output.
             if (!targetEncoder.IsEncoding())
             {
+                if (startedNow) { this.CurrentInfo.IsStarted = true; Stop(); }
                 return NorreTraResult.ErrorHandlingRTSPServerSource;
             }
 
-            // IsStarted is set only after every check has passed.
+            // On success IsStarted is set only after every check has passed.
             this.CurrentInfo.IsStarted = true;
             return NorreTraResult.Success;
         }
