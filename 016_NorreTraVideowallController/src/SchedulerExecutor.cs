@@ -197,11 +197,20 @@ namespace NorreTra.VideowallController
                         {
                             try
                             {
-                                // A negative or too long wait makes WaitOne throw; the code then
+                                // A wait longer than Int32.MaxValue milliseconds is taken in steps
+                                // of that length. A negative wait makes WaitOne throw; the code then
                                 // waits in Int32.MaxValue millisecond steps until terminate is
                                 // set. For a date item already in the past this means it waits
                                 // until stop.
                                 TimeSpan remaining = nextFireTime.Subtract(timeNow);
+                                if (remaining.TotalMilliseconds > Int32.MaxValue)
+                                {
+                                    retVal = terminate.WaitOne(Int32.MaxValue);
+                                    if (retVal)
+                                        break;
+                                    timeNow = timeNow.AddMilliseconds(Int32.MaxValue);
+                                    continue;
+                                }
                                 retVal = terminate.WaitOne(remaining);
                                 isWaitFinished = false;
                             }
@@ -295,9 +304,10 @@ namespace NorreTra.VideowallController
                 //Calculate next fire time for Monthly Schedule
                 MonthlyScheduleItem mScItem = (MonthlyScheduleItem)scItem;
                 
-                // The day is used as given in the current month, so a day past that month's
-                // length, such as 31 in April, throws.
-                DateTime nextPossibleFireDate = new DateTime(timeNow.Year, timeNow.Month, mScItem.DayOfMonth.Value,
+                // The day is clamped to the current month's length, so 31 in April gives
+                // April 30.
+                DateTime nextPossibleFireDate = new DateTime(timeNow.Year, timeNow.Month,
+                    Math.Min(mScItem.DayOfMonth.Value, DateTime.DaysInMonth(timeNow.Year, timeNow.Month)),
                     mScItem.Hour.Value, mScItem.Minute.Value, 0);
 
                 if (nextPossibleFireDate.CompareTo(timeNow) > 0)//if last day of month is ok, we are on the same day, wait until that date
@@ -306,9 +316,12 @@ namespace NorreTra.VideowallController
                 }
                 else//if last day of month is in the past, wait until next month day
                 {
-                    // AddMonths clamps to the last day of the month. Example: January 31 plus one
-                    // month gives February 28 or 29.
-                    nextExecutionTime = nextPossibleFireDate.AddMonths(1);
+                    // The day is clamped to the last day of the next month. Example: day 31 after
+                    // January gives February 28 or 29.
+                    DateTime nextMonth = new DateTime(timeNow.Year, timeNow.Month, 1).AddMonths(1);
+                    nextExecutionTime = new DateTime(nextMonth.Year, nextMonth.Month,
+                        Math.Min(mScItem.DayOfMonth.Value, DateTime.DaysInMonth(nextMonth.Year, nextMonth.Month)),
+                        mScItem.Hour.Value, mScItem.Minute.Value, 0);
                 }
             }
             else
