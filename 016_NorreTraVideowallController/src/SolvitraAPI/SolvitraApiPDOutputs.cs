@@ -396,7 +396,7 @@ namespace NorreTra.VideowallController.SolvitraAPI {
                       outputInfo.Top = subOutput.Top + yOffset;
                       outputInfo.Right = subOutput.Right + xOffset;
                       outputInfo.Bottom = subOutput.Bottom + yOffset;
-                      outputInfo.VRate_Hz = Convert.ToInt32(output.Mode.RefreshRate);
+                      outputInfo.VRate_Hz = output.Mode != null ? Convert.ToInt32(output.Mode.RefreshRate) : 60;
                       outputInfo.VidParamIndex = 0;
                       outputInfo.ColorDecimation = ColorDecimationFormat.CD_DECIMATION_UNDEFINED;
                       outputInfo.TenBitMode = 0; // neither 8 nor 10 Bit. let the driver choose what is the best
@@ -492,6 +492,8 @@ namespace NorreTra.VideowallController.SolvitraAPI {
       // sets the flag for the whole instance.
       foreach (var display in displays) {
         if (display.Usage != VideoWall.Native.SolvitraAPI.Types.MTXAPI_CONFIG_USAGE.MTXAPI_CONFIG_USAGE_VGA_ONLY &&
+            display.SolvitraPDOutputs != null && display.SolvitraPDOutputs.Length > 0 &&
+            display.SolvitraPDOutputs[0].ParentAdapter != null &&
             display.SolvitraPDOutputs[0].ParentAdapter.DeviceId == 0x6808 &&
             (display.SolvitraPDOutputs[0].ParentAdapter.SubsystemId & 0xFFFF) == 0x102B) {
 
