@@ -67,10 +67,13 @@ namespace NorreTra.VideowallController
             // changes to or from null.
             if ((prevApp == null && Info.Command != null) || (prevApp != null && Info.Command == null) || (prevApp != null && Info.Command != null && !Info.Command.Equals(prevApp)))
             {
-                foreach (var window in Windows)
+                lock (processWindowMap)
                 {
-                    StopProcess(window);
-                    StartProcess(window);
+                    foreach (var window in Windows)
+                    {
+                        StopProcess(window);
+                        StartProcess(window);
+                    }
                 }
             }
             return Info;
@@ -85,26 +88,35 @@ namespace NorreTra.VideowallController
 
         protected override void DisposeSource()
         {
-            foreach (var window in Windows)
+            lock (processWindowMap)
             {
-                StopProcess(window);
+                foreach (var window in Windows)
+                {
+                    StopProcess(window);
+                }
             }
         }
 
         public override void RegisterWindow(IVideoShellWindow window)
         {
-            base.RegisterWindow(window);
-            // The base registers the window first; StartProcess then finds it in Windows for
-            // placement.
-            StartProcess(window);
+            lock (processWindowMap)
+            {
+                base.RegisterWindow(window);
+                // The base registers the window first; StartProcess then finds it in Windows for
+                // placement.
+                StartProcess(window);
+            }
         }
 
         public override void UnregisterWindow(IVideoShellWindow window)
         {
             // The process is stopped while the window is still registered, before the base may
             // call DisposeSource.
-            StopProcess(window);
-            base.UnregisterWindow(window);
+            lock (processWindowMap)
+            {
+                StopProcess(window);
+                base.UnregisterWindow(window);
+            }
         }
 
         /// <summary>
@@ -198,14 +210,23 @@ namespace NorreTra.VideowallController
 
             process.StartInfo = processStartInfo;
             //Start the Process
-            process.Start();
+            if (!process.Start())
+            {
+                return;
+            }
 
-            // Waits until the application can take input so its windows exist before it is
-            // reparented and enumerated.
-            process.WaitForInputIdle();
+            // Waits, where the application has a message loop, until it can take input so its
+            // windows exist before it is reparented and enumerated.
+            try
+            {
+                process.WaitForInputIdle();
+            }
+            catch (InvalidOperationException)
+            {
+            }
             process.Refresh(); //To make sure 'process.MainWindowHandle' points to the correct datastructure.
             VwNativeVideoShellWindow nativeShellWindow = window as VwNativeVideoShellWindow;
-            Win32API.SetParent(process.Handle, nativeShellWindow.NativeWindow.Handle);
+            Win32API.SetParent(process.MainWindowHandle, nativeShellWindow.NativeWindow.Handle);
             nativeShellWindow.BringWindowToFront();
 
             //Add the Process to the Map
@@ -314,7 +335,12 @@ namespace NorreTra.VideowallController
             foreach (var window in Windows)
             {
                 VwNativeVideoShellWindow nativeWindow = window as VwNativeVideoShellWindow;
-                GetProcessWindows(processWindowMap[window].Id, nativeWindow.NativeWindow.Handle);
+                Process process;
+                if (!processWindowMap.TryGetValue(window, out process))
+                {
+                    continue;
+                }
+                GetProcessWindows(process.Id, nativeWindow.NativeWindow.Handle);
                 foreach (IntPtr hWnd in hWndList)
                 {
                     NorreTra.Common.Rectangle rect = new NorreTra.Common.Rectangle(nativeWindow.NativeWindow.Bounds.Left, nativeWindow.NativeWindow.Bounds.Top,
@@ -395,23 +421,34 @@ namespace NorreTra.VideowallController
         /// </summary>
         private void OnTimerInterval(object sender, ElapsedEventArgs e)
         {
-            
-            if (SetAppPlacement())
+            if (!Monitor.TryEnter(processWindowMap))
             {
-                foreach (var window in Windows)
+                return;
+            }
+            try
+            {
+                if (SetAppPlacement())
                 {
-                    if (!IsVNCPresent()) // "Raise" App next video render frame
+                    foreach (var window in Windows)
                     {
-                        Win32API.WindowStyles windowStyle = Win32API.GetWindowLong(processWindowMap[window].MainWindowHandle, Win32API.GetWindowLongIndex.GWL_EXSTYLE);
-                        // Windows already marked topmost are not reordered.
-                        if (windowStyle != Win32API.WindowStyles.WS_EX_TOPMOST)
-                        { 
-                        Win32API.SetWindowPos(processWindowMap[window].MainWindowHandle,
-                            processWindowMap[window].MainWindowHandle - 1, 0, 0, 0, 0,
-                            Win32API.WindowSizingAndPositionFlag.SWP_NOSIZE | Win32API.WindowSizingAndPositionFlag.SWP_NOMOVE);
+                        Process process;
+                        if (!IsVNCPresent() && processWindowMap.TryGetValue(window, out process)) // "Raise" App next video render frame
+                        {
+                            Win32API.WindowStyles windowStyle = Win32API.GetWindowLong(process.MainWindowHandle, Win32API.GetWindowLongIndex.GWL_EXSTYLE);
+                            // Windows already marked topmost are not reordered.
+                            if (windowStyle != Win32API.WindowStyles.WS_EX_TOPMOST)
+                            { 
+                            Win32API.SetWindowPos(process.MainWindowHandle,
+                                IntPtr.Zero, 0, 0, 0, 0,
+                                Win32API.WindowSizingAndPositionFlag.SWP_NOSIZE | Win32API.WindowSizingAndPositionFlag.SWP_NOMOVE);
+                            }
                         }
                     }
                 }
+            }
+            finally
+            {
+                Monitor.Exit(processWindowMap);
             }
         }
 
