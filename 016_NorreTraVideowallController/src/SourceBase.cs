@@ -245,7 +245,7 @@ namespace NorreTra.VideowallController
             // existing subwindows and no new subwindow is created.
             if (CurrentInfo.HasImageOverlayInfo && imageSubWindowIDMap != null)
             {
-                if (imageInfo.ImageName.Equals(CurrentInfo.ImageOverlayInfo.ImageName, StringComparison.InvariantCultureIgnoreCase))
+                if (String.Equals(imageInfo.ImageName, CurrentInfo.ImageOverlayInfo.ImageName, StringComparison.InvariantCultureIgnoreCase))
                 {
                     if (imageInfo.HasBlendingType || imageInfo.HasInverseSCKFlag || imageInfo.HasSrcColorKey || imageInfo.HasSrcColorKeyRange)
                     {
