@@ -89,7 +89,7 @@ namespace NorreTra.VideowallController
             else
             {
                 var existingSource = this.sources.Find(s => s.CurrentInfo.SourceName.Equals(inputSource.CurrentInfo.SourceName, StringComparison.CurrentCultureIgnoreCase));
-                this.UpdateSource(existingSource.CurrentInfo, inputSource.CurrentInfo);
+                this.UpdateSource(inputSource.CurrentInfo, existingSource.CurrentInfo);
             }
 
              foreach (var observer in observers)
