@@ -84,6 +84,10 @@ namespace NorreTra.VideowallController.Sources
             // reused and only reconnected if it is down.
             if (this.ipStreamID == 0)
             {
+                this.Videowall.IPConnected -= new IpConnectedEventHandler(Videowall_OnIPConnected);
+                this.Videowall.IPConnectedTimedOut -= new IpConnectedEventHandler(Videowall_OnIPConnectedTimedOut);
+                this.Videowall.IPConnected += new IpConnectedEventHandler(Videowall_OnIPConnected);
+                this.Videowall.IPConnectedTimedOut += new IpConnectedEventHandler(Videowall_OnIPConnectedTimedOut);
                 this.ipStreamID = this.Videowall.CreateIPSource();
                 this.Videowall.SetIPSourceRecovery(this.ipStreamID, this.Info.AutoRecovery, this.Info.RecoveryAttempts, this.Info.AttemptDelay, this.Info.RecoveryStartDelay);
                 if (this.Info.ExtraLatency != null)
@@ -196,6 +200,8 @@ namespace NorreTra.VideowallController.Sources
             }
 
             this.Info.Active = false;
+            this.Videowall.IPConnected -= new IpConnectedEventHandler(Videowall_OnIPConnected);
+            this.Videowall.IPConnectedTimedOut -= new IpConnectedEventHandler(Videowall_OnIPConnectedTimedOut);
             this.Videowall.DestroyIPSource(this.ipStreamID);
             this.ipStreamID = 0;
             this.StreamID = 0;
