@@ -319,10 +319,10 @@ namespace VLCLibrary
 
         public enum libvlc_track_type_t
         {
-            libvlc_track_unknown = 0,
-            libvlc_track_audio = 1,
-            libvlc_track_video = 2,
-            libvlc_track_text = 3
+            libvlc_track_unknown = -1,
+            libvlc_track_audio = 0,
+            libvlc_track_video = 1,
+            libvlc_track_text = 2
         }
 
         [StructLayout(LayoutKind.Sequential)]
