@@ -582,7 +582,7 @@ namespace NorreTra.VideowallController
                 {
                     foreach (WindowInfo info in layoutInfo.Windows)
                     {
-                        if (changedWindowInfo.Caption.Equals(info.Caption, StringComparison.InvariantCultureIgnoreCase))
+                        if (!object.ReferenceEquals(info, layoutInfo.Windows[windowIndex]) && changedWindowInfo.Caption.Equals(info.Caption, StringComparison.InvariantCultureIgnoreCase))
                         {
                             this.Log().Debug(string.Format("{0} - {1}", NorreTraUtils.GetCurrentMethodName(), "Exited"));
                             return NorreTraResult.ErrorWindowCaptionAlreadyExists;
