@@ -45,7 +45,8 @@ namespace NorreTra.VideowallController
             if ( (object)Source != (object)source )
             {
                 // Unregister before replacing so the old source no longer tracks this window.
-                Source.UnregisterWindow( this );
+                if ( Source != null )
+                    Source.UnregisterWindow( this );
                 Source = source;
                 Source.RegisterWindow( this );
             }
