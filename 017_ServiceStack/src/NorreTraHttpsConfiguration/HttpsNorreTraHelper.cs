@@ -155,7 +155,7 @@ namespace NorreTraHttpsConfiguration
                     return false;
                 }
 
-                netshCommand = "http add sslcert ipport=0.0.0.0:" + registryPort + " certhash=" + defaultHash + " appid={df8c8073-5a4b-4810-b469-5975a9c95230}";
+                netshCommand = "http add sslcert ipport=0.0.0.0:" + httpsPort + " certhash=" + defaultHash + " appid={df8c8073-5a4b-4810-b469-5975a9c95230}";
                 return RunNetshCommand(netshCommand);
             }
 
