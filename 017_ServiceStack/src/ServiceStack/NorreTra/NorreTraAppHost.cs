@@ -40,7 +40,7 @@ namespace ServiceStack.NorreTra
             {
                 try
                 {
-                    norreTraServiceStackListener = new AppHost().Init().Start("https://*:46272/");
+                    norreTraServiceStackListener = (ServiceStackHost.Instance ?? new AppHost().Init()).Start("https://*:46272/");
                 }
                 catch
                 {
