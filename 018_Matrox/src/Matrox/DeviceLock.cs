@@ -169,9 +169,9 @@ namespace Matrox
                                 Int64 currentTime = Convert.ToInt64(returnValue[1]);
                                 Int64 difference = (currentTime - lockFileSeconds); // seconds
                                 // The lock is cleared if the device clock is behind the file time
-                                // or the age exceeds lockExpirationMinutes * 30 seconds. With the
-                                // default of 60 that is 1800 seconds.
-                                if (currentTime < lockFileSeconds || difference > lockExpirationMinutes * 30L)
+                                // or the age exceeds lockExpirationMinutes * 60 seconds. With the
+                                // default of 60 that is 3600 seconds.
+                                if (currentTime < lockFileSeconds || difference > lockExpirationMinutes * 60L)
                                 {
                                     clearLockAddress = true;
                                 }
