@@ -40,9 +40,9 @@ namespace Matrox
             {
                 edidData = null;
 
-                // Only ".bin" and ".dat" endings are read; any other existing file leaves edidData
-                // null and the constructor still returns.
-                if (edidFilePath.EndsWith(".bin"))
+                // Only ".bin" and ".dat" endings are read, in any letter case; any other existing
+                // file makes the constructor throw.
+                if (edidFilePath.EndsWith(".bin", StringComparison.OrdinalIgnoreCase))
                 {
                     FileStream stream = File.OpenRead(edidFilePath);
 
@@ -59,12 +59,16 @@ namespace Matrox
                         throw new FileLoadException("File does not contain a valid EDID structure: " + edidFilePath);
                     }
                 }
-                else if (edidFilePath.EndsWith(".dat"))
+                else if (edidFilePath.EndsWith(".dat", StringComparison.OrdinalIgnoreCase))
                 {
                     if (!GetEdidDataFromDatFile(edidFilePath, maximumBlockCount, padEmptyBlocks, requireDigitalEdid))
                     {
                         throw new FileLoadException("File does not contain a valid EDID structure: " + edidFilePath);
                     }
+                }
+                else
+                {
+                    throw new FileLoadException("File does not contain a valid EDID structure: " + edidFilePath);
                 }
             }
             else
@@ -153,16 +157,16 @@ namespace Matrox
         }
 
         /// <summary>
-        /// Both operators call Equals on the left operand, so a null left side throws.
+        /// Both operators treat two nulls as equal and a single null as unequal before calling Equals.
         /// </summary>
         public static bool operator ==(Edid edid1, Edid edid2)
         {
-            return edid1.Equals(edid2);
+            return ReferenceEquals(edid1, edid2) || (!ReferenceEquals(edid1, null) && !ReferenceEquals(edid2, null) && edid1.Equals(edid2));
         }
 
         public static bool operator !=(Edid edid1, Edid edid2)
         {
-            return !edid1.Equals(edid2);
+            return !(edid1 == edid2);
         }
         /// <summary>Compares data of two EDID instances for equality.</summary>
         public override bool Equals(object obj)
