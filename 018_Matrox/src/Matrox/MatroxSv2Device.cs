@@ -160,7 +160,7 @@ namespace Matrox
                                 if (line.Contains("FPGA"))
                                 {
                                     NameValuePair fpga = new NameValuePair();
-                                    if (line.Contains("FPGA_"))
+                                    if (temperatureLine[0].Contains("-FPGA") && temperatureLine[0].Contains("_"))
                                     {
                                         // Format the name (based on other generations in supported hardware)
                                         temperatureLine = temperatureLine[0].Split('-');
