@@ -2829,10 +2829,12 @@ namespace Matrox
                     {
                         if (!rootMountDevice.Contains(devicePath))
                         {
+                            mountLocker.ExitWriteLock();
                             for (int mountIndex = 4; mountIndex >= 0; mountIndex--)
                             {
                                 DismountPartition(deviceName + mountIndex.ToString(), 3);
                             }
+                            mountLocker.EnterWriteLock();
                         }
 
                         commands.Clear();
@@ -3394,7 +3396,7 @@ namespace Matrox
             string networkAddress = string.Empty;
 
             List<string> response = null;
-            RunCommand("ifconfig | grep 'HWaddr'", out response);
+            RunCommand("ifconfig | grep -A1 'HWaddr'", out response);
             for (int i = 0; i < response.Count; i++)
             {
                 if (response[i].StartsWith(interfaceName))
