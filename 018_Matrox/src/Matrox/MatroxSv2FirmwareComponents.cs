@@ -816,7 +816,7 @@ namespace Matrox
 						{
 							if (File.Exists(sourceFolder + component.UpdateFileName))
 							{
-								if (string.IsNullOrWhiteSpace(component.UpdateFileMD5))
+								if (string.IsNullOrWhiteSpace(component.UpdateFileMD5) && string.IsNullOrWhiteSpace(component.UpdateFileSha256))
 								{
 									if (component.Name == "CERTIFICATE")
 									{
@@ -1090,7 +1090,7 @@ namespace Matrox
 						else if (childName == "PREREQUISITEUPDATE")
 						{
 							string prqString = null;
-							updatePackage.PreRequisiteUpdatePackage = ReadFile(sourceFolder, xmlRoot.ChildNodes[i].InnerText, ref prqString);
+							updatePackage.PreRequisiteUpdatePackage = ReadFile(sourceFolder, sourceFolder + xmlRoot.ChildNodes[i].InnerText, ref prqString);
 						}
 						else if (childName == "PREREQUISITEUPDATEVERSION")
 						{
@@ -1738,7 +1738,7 @@ namespace Matrox
 						}
 						updatePackage.CompleteFirmwareComponentList.Add(component);
 					}
-					if (foundPrimary == false)
+					if (foundPrimary == false && updatePackage.FirmwareComponentList.Count > 0)
 					{
 						updatePackage.FirmwareComponentList[updatePackage.FirmwareComponentList.Count - 1].ComponentImportance = Importance.Primary;
 					}
@@ -1818,6 +1818,7 @@ namespace Matrox
 			sv2Package.ExcludedPcbRevisionList = fileContents.ExcludedPcbRevisionList;
 			sv2Package.Version = fileContents.Version;
 			sv2Package.RequiresEula = fileContents.RequiresEula;
+			sv2Package.NewServiceStack = fileContents.NewServiceStack;
 			if (fileContents.PreRequisiteUpdatePackage != null)
 			{
 				sv2Package.PreRequisiteUpdatePackage = Copy(fileContents.PreRequisiteUpdatePackage);
