@@ -63,6 +63,18 @@ namespace Matrox
 
             return equal;
         }
+
+        /// <summary>Gives a hash code built from the same data that Equals compares.</summary>
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = (hash * 31) + (Name == null ? 0 : Name.GetHashCode());
+                hash = (hash * 31) + (Value == null ? 0 : Value.GetHashCode());
+                return hash;
+            }
+        }
         
     } // End of class <c>NameValuePair</c>;
 }
