@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -43,7 +44,8 @@ namespace Sv2Updater
         private volatile bool running = false;
         private Matrox.UpdateParameters updateParameters = Matrox.UpdateParameters.Default;
         private bool automaticallyStartUpdate = false;
-        private string forceIdentifier;
+        // Serial numbers of the boards forced by an unbranded package identifier.
+        private ConcurrentDictionary<string, bool> forcedDevices = new ConcurrentDictionary<string, bool>();
         private volatile bool detectionRunning;
         private int returnErrorLevel = 0;
         private NativeMethods.UpdateClient_Callback updateClientCallback;
@@ -102,7 +104,7 @@ namespace Sv2Updater
                 if (sourceFolder.StartsWith(@"\\"))
                 {
                     MessageBox.Show(MatroxCommon.GetResourceString("ErrorNetworkExecution"), MatroxCommon.GetResourceString("BusUpdaterTitle"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                    Application.Exit();
+                    Environment.Exit(1);
                 }
 
                 this.folderCharacter = BackSlash;
@@ -296,6 +298,8 @@ namespace Sv2Updater
                     else
                     {
                         MatroxSv2FirmwareComponents.UpdatePackageContents newFileContents = null;
+                        string deviceForceIdentifier = null;
+                        Matrox.UpdateParameters deviceUpdateParameters = updateParameters;
 
                         // Check if the current device is part of a forced product identifier, searching for a match
                         foreach (MatroxSv2FirmwareComponents.UpdatePackageContents contents in FileContentsList)
@@ -306,28 +310,29 @@ namespace Sv2Updater
                                 // Matching takes a prefix of the PCB number and an exact subsystem
                                 // ID. Example: "ABC:1234" matches PcbNumber "ABC-01" with SubsysID
                                 // "1234".
-                                if (productInformation.PcbNumber.StartsWith(productIdentifierArray[0]) && productInformation.SubsysID == productIdentifierArray[1])
+                                if (productInformation.PcbNumber.StartsWith(productIdentifierArray[0]) && (productIdentifierArray.Length < 2 || productInformation.SubsysID == productIdentifierArray[1]))
                                 {
-                                    forceIdentifier = contents.UnbrandedProductIdentifier;
-                                    updateParameters |= Matrox.UpdateParameters.ForceParFileUpdate;
+                                    deviceForceIdentifier = contents.UnbrandedProductIdentifier;
+                                    deviceUpdateParameters |= Matrox.UpdateParameters.ForceParFileUpdate;
+                                    forcedDevices[productInformation.SerialNumber] = true;
                                     break;
                                 }
                             }
                         }
 
                         // if we are forcing a product identifier
-                        if (string.IsNullOrWhiteSpace(forceIdentifier) == false)
+                        if (string.IsNullOrWhiteSpace(deviceForceIdentifier) == false)
                         {
                             // The forced identifier replaces the PCB number, and the subsystem ID
                             // when a colon is present, before the package matching below.
-                            if (forceIdentifier.Contains(':'))
+                            if (deviceForceIdentifier.Contains(':'))
                             {
-                                string[] pidValues = forceIdentifier.Split(':');
+                                string[] pidValues = deviceForceIdentifier.Split(':');
                                 productInformation.PcbNumber = pidValues[0];
                                 productInformation.SubsysID = pidValues[1];
                             }
                             else
-                                productInformation.PcbNumber = forceIdentifier;
+                                productInformation.PcbNumber = deviceForceIdentifier;
                         }
 
                         // re-index using serial number
@@ -410,7 +415,7 @@ namespace Sv2Updater
                             }
 
                             // check if we are not already up to date
-                            Matrox.UpdateReturnState requiredUpdate = matroxPciDevice.CanUpdate(newFileContents, updateParameters, mifExtendedMetaData);
+                            Matrox.UpdateReturnState requiredUpdate = matroxPciDevice.CanUpdate(newFileContents, deviceUpdateParameters, mifExtendedMetaData);
 
                             // set version before any reboot or disconnect
                             progressTracker.SetVersion(device.SerialNumber, matroxPciDevice.Firmware.Version);
@@ -960,7 +965,8 @@ namespace Sv2Updater
                     MatroxSv2FirmwareComponents.UpdatePackageContents fileContents = control.FileContents;
                     // control is the foreach variable, which C# 5 makes a fresh variable for each
                     // iteration. Each thread therefore captures its own control and fileContents.
-                    thread = new Thread(() => control.Device.PerformUpdate(out updateReturnStateList[indexCopy], fileContents, updateParameters));
+                    Matrox.UpdateParameters deviceUpdateParameters = forcedDevices.ContainsKey(control.Identifier) ? updateParameters | Matrox.UpdateParameters.ForceParFileUpdate : updateParameters;
+                    thread = new Thread(() => control.Device.PerformUpdate(out updateReturnStateList[indexCopy], fileContents, deviceUpdateParameters));
                    
                     thread.Start();
                     threadList.Add(thread);
