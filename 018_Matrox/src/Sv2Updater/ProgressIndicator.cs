@@ -119,7 +119,7 @@ namespace Sv2Updater
 			progressBar.ForeColor = newColor;
 			// Under visual styles ForeColor is ignored, so the colour is also sent directly to the
 			// native control.
-			NativeMethods.SendMessage(progressBar.Handle, PBM_SETBARCOLOR, IntPtr.Zero, (IntPtr)DotNetColorToProgressBarColor(newColor));
+			NativeMethods.SendMessage(progressBar.Handle, PBM_SETBARCOLOR, IntPtr.Zero, (IntPtr)unchecked((int)DotNetColorToProgressBarColor(newColor)));
 		}
 		uint DotNetColorToProgressBarColor(Color color)
 		{
