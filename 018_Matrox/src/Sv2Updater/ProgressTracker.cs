@@ -223,11 +223,14 @@ namespace Sv2Updater
 						count += control.ProgressIndicator.PercentComplete;
 					}
 				}
+				int itemCount = deviceProgressIndicatorControlList.Count;
 				deviceProgressIndicatorControlListLocker.ExitReadLock();
+				if (itemCount == 0)
+					return;
 
 				// The overall bar is the integer mean of all bars: bars at 100, 50 and 0 give 150
 				// / 3 = 50.
-				count /= deviceProgressIndicatorControlList.Count;
+				count /= itemCount;
 				if (count > 99)
 				{
 					// Avoid updaing the main progress indicator at 100%.  Set it to 99.
