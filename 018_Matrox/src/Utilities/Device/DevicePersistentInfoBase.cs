@@ -54,11 +54,13 @@ namespace Utilities.Device
         {
             // The alternate path is read only when the reader returns null for the default path.
             PersistentInfo1 = GetPersistentInfoFromFile(Info1) ??  // Try default
-                              GetPersistentInfoFromFile(Info1Alt);             // Try alternate
+                              GetPersistentInfoFromFile(Info1Alt) ??           // Try alternate
+                              new Dictionary<string, string>();
             PersistentInfo2 = GetPersistentInfoFromFile(Info2) ??  // Try default
-                              GetPersistentInfoFromFile(Info2Alt);             // Try alternate
+                              GetPersistentInfoFromFile(Info2Alt) ??           // Try alternate
+                              new Dictionary<string, string>();
 
-            PersistentInfo3 = GetPersistentInfoFromFile(Info3);  // No alternate for this file
+            PersistentInfo3 = GetPersistentInfoFromFile(Info3) ?? new Dictionary<string, string>();  // No alternate for this file
             // Merge order matters. Later dictionaries overwrite earlier ones, so info3 wins over
             // info2, and info2 wins over info1. Example: PRODUCTNAME "A" in info1 and "B" in info2
             // gives "B".
