@@ -263,14 +263,14 @@ namespace Matrox
                 this.edidData[i] = edidDataBytes[i];
             }
             // When blocks were cut off, the last kept block is still checked against its own
-            // checksum, then byte 126 (the extension count in block 0) is cleared and the checksum
-            // recomputed.
+            // checksum, then byte 126 (the extension count in block 0) is set to the number of kept
+            // extension blocks and the block 0 checksum recomputed.
             if (num < edidDataBytes.Length)
             {
                 if (this.ValidateCheckSum(num - 0x80))
                 {
-                    this.edidData[num - 2] = 0;
-                    this.edidData[num - 1] = this.GetCheckSum(num - 0x80);
+                    this.edidData[0x7e] = (byte)((num / 0x80) - 1);
+                    this.edidData[0x7f] = this.GetCheckSum(0);
                 }
                 else
                 {
