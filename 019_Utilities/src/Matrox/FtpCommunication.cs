@@ -162,7 +162,7 @@ namespace Matrox
                     request.Credentials = credentials;
                     request.ContentLength = fileSize;
                     request.Proxy = null;
-                    // Only a failure to open the first upload returns false.
+                    // A failure to open the first upload returns false.
                     requestStream = request.GetRequestStream();
                     resumeDownloadAfterAccessError = true;
                 }
@@ -242,8 +242,8 @@ namespace Matrox
                     }
 
                     bool sentAllBytes = false;
-                    // On a failed final response, waits a second and counts the upload done once
-                    // the remote size equals the local size.
+                    // On a failed final response, waits a second and counts the upload done if
+                    // the remote size then equals the local size.
                     while (sentAllBytes == false)
                     {
                         try
@@ -273,6 +273,7 @@ namespace Matrox
                                 Log.Error("FtpCommunication.SendFile GetResponse threw exception", exc_);
                                 break;
                             }
+                            break;
                         }
                     }
                     try
@@ -285,13 +286,14 @@ namespace Matrox
                         break;
                     }
 
+                    if (sentAllBytes == false)
+                        break;
                     fileSent = true;
                 }
             }
             Log.Debug("FtpCommunication.SendFile completed.");
-            // Returns true on every path past the first upload request, even when the final check
-            // gave up.
-            return true;
+            // Returns true only when the upload was confirmed and the local file was closed.
+            return fileSent;
         }
 
         private void Initialize(string userName, SecureString password, LogDelegate logDelegate = null)
@@ -321,9 +323,8 @@ namespace Matrox
                 int ByteRead = 0;
                 byte[] buffer = new byte[2048];
 
-                // Calls GetResponse a second time on the same request; the first response is left
-                // unclosed.
-                Stream stream = ftp.GetResponse().GetResponseStream();
+                // Reads from the response obtained above.
+                Stream stream = response.GetResponseStream();
 
                 FileStream file = new FileStream(localDestinationFile, System.IO.FileMode.Create);
 
@@ -339,6 +340,8 @@ namespace Matrox
                 }
 
                 file.Close();
+                stream.Close();
+                response.Close();
 
                 fileReceived = true;
             }
