@@ -126,8 +126,8 @@ namespace MelvaDex.Configure
         }
 
         /// <summary>
-        /// URIs, the time server, the serial port and the gain maps are rebuilt. An all-zero light
-        /// becomes its default, and a Brightness of 0 becomes 1.
+        /// URIs, the time server, the serial port, the lights and the gain maps are rebuilt. An
+        /// all-zero light becomes a copy of its default, and a Brightness of 0 becomes 1.
         /// </summary>
         public PanoptoConfiguration Copy()
         {
@@ -139,9 +139,9 @@ namespace MelvaDex.Configure
                 NtpAddress = NtpAddress == null ? null : new NtpAddress(NtpAddress.ToString()),
                 PanoptoManualControlType = PanoptoManualControlType,
                 SerialPort = SerialPort?.Copy(),
-                ErrorLight = HasLightColor(ErrorLight) ? ErrorLight : DefaultErrorColor,
-                RecordLight = HasLightColor(RecordLight) ? RecordLight : DefaultRecordingColor,
-                PausedLight = HasLightColor(PausedLight) ? PausedLight : DefaultPausedColor,
+                ErrorLight = (HasLightColor(ErrorLight) ? ErrorLight : DefaultErrorColor)?.Copy(),
+                RecordLight = (HasLightColor(RecordLight) ? RecordLight : DefaultRecordingColor)?.Copy(),
+                PausedLight = (HasLightColor(PausedLight) ? PausedLight : DefaultPausedColor)?.Copy(),
                 Brightness = Brightness == 0.0f ? DefaultBrightness : Brightness,
                 PanoptoUserName = PanoptoUserName,
                 PanoptoPassword = PanoptoPassword,
@@ -203,8 +203,8 @@ namespace MelvaDex.Configure
                 hash = (hash << 2 | hash >> 30) + (PanoptoPassword?.GetHashCode() ?? 0);
                 hash = (hash << 2 | hash >> 30) + EnableUSBCopy.GetHashCode();
                 hash = (hash << 2 | hash >> 30) + DisablePowerButton.GetHashCode();
-                hash = (hash << 2 | hash >> 30) + (HDMIAudioGains?.GetHashCode() ?? 0);
-                hash = (hash << 2 | hash >> 30) + (AudioLineInGains?.GetHashCode() ?? 0);
+                hash = (hash << 2 | hash >> 30) + (HDMIAudioGains?.Aggregate(0, (h, p) => h ^ (p.Key.GetHashCode() * 31 + p.Value.GetHashCode())) ?? 0);
+                hash = (hash << 2 | hash >> 30) + (AudioLineInGains?.Aggregate(0, (h, p) => h ^ (p.Key.GetHashCode() * 31 + p.Value.GetHashCode())) ?? 0);
                 hash = (hash << 2 | hash >> 30) + MicrophoneGain.GetHashCode();
                 hash = (hash << 2 | hash >> 30) + HeadphoneGain.GetHashCode();
                 return hash;
