@@ -205,7 +205,7 @@ namespace Sv2Updater
               {
                 if ((this.hardwareVersion < upc.MinimumHardwareVersion) || (this.hardwareVersion > upc.MaximumHardwareVersion))
                 {
-                  break;
+                  continue;
                 }
                 updatePackage = MatroxSv2FirmwareComponents.Copy(upc);
                 foreach (var item in upc.FirmwareComponentList)
@@ -796,8 +796,8 @@ namespace Sv2Updater
             {
               try
               {
-                await webClient.DownloadFileTaskAsync("http://" + Address + "/files/logs/" + fileName, Path.Combine(folderPath, fileName));
-                file = fileName;
+                await webClient.DownloadFileTaskAsync("http://" + Address + "/files/logs/" + fileName, Path.Combine(folderPath, Path.GetFileName(fileName)));
+                file = Path.GetFileName(fileName);
                 status = Status.Success;
               }
               catch (WebException ex)
@@ -1068,7 +1068,7 @@ namespace Sv2Updater
                 request.ContentLength = bpostData.Length;
 
                 requestStream = request.GetRequestStream();
-                requestStream.Write(bpostData, bytesWritten, bpostData.Length);
+                requestStream.Write(bpostData, 0, bpostData.Length);
                 requestStream.Close();
 
                 try
@@ -1096,7 +1096,10 @@ namespace Sv2Updater
               {
                 try
                 {
-                  requestStream.Close();
+                  if (requestStream != null)
+                  {
+                    requestStream.Close();
+                  }
                   request.Abort();
 
                   string response = WebServiceGet("https://" + Address + "/api/updater/fileSize/" + sourceFile.Name);
@@ -1125,7 +1128,7 @@ namespace Sv2Updater
                   b = new byte[byteLength];
 
                   //  Seek forward in source file by previous write offset and read byteLength.
-                  sourceStream.Read(b, bytesWritten, b.Length);
+                  sourceStream.Read(b, 0, b.Length);
 
                   fileLengthAcquired = true;
                 }
