@@ -984,6 +984,7 @@ namespace Sv2Updater
 
       WebRequest request = WebRequest.Create(FixIPv6Address("https://" + Address + "/api/updater/uploadHttp", false));
       request.Proxy = null;
+      ((HttpWebRequest)request).ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => { return true; };
 
       string credentials = Convert.ToBase64String(Encoding.ASCII.GetBytes(userName + ":" + GetString(password)));
       request.Headers[HttpRequestHeader.Authorization] = string.Format("Basic {0}", credentials);
@@ -1057,6 +1058,7 @@ namespace Sv2Updater
               {
                 request = (HttpWebRequest)WebRequest.Create(FixIPv6Address(fileUploadUrl, false));
                 request.Proxy = null;
+                request.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => { return true; };
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded";
 
@@ -1219,7 +1221,7 @@ namespace Sv2Updater
           }
 
           //  Bypass issues with self-signed certificates.
-          ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => { return true; };
+          request.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => { return true; };
           using (WebResponse webResponse = request.GetResponse())
           {
             if (webResponse != null)
@@ -1292,7 +1294,7 @@ namespace Sv2Updater
               request.Headers[HttpRequestHeader.Authorization] = string.Format("Basic {0}", credentials);
             }
             //  Bypass issues with self-signed certificates.
-            ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => { return true; };
+            request.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => { return true; };
 
             var encoding = new ASCIIEncoding();
             byte[] data = encoding.GetBytes(message);
@@ -1393,7 +1395,7 @@ namespace Sv2Updater
             request.Headers[HttpRequestHeader.Authorization] = string.Format("Basic {0}", credentials);
           }
           //  Bypass issues with self-signed certificates.
-          ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => { return true; };
+          request.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => { return true; };
           using (WebResponse webResponse = request.GetResponse())
           {
             if (webResponse != null)
