@@ -53,7 +53,7 @@ namespace Utilities.Device
         public static int Get(string name, int defaultValue)
         {
             int value;
-            if(!int.TryParse(Get(name, defaultValue.ToString((IFormatProvider)System.Globalization.CultureInfo.InvariantCulture)), out value))
+            if(!int.TryParse(Get(name, defaultValue.ToString(CultureInfo.InvariantCulture)), out value))
             {
                 value = defaultValue;
             }
@@ -63,7 +63,7 @@ namespace Utilities.Device
         public static long Get(string name, long defaultValue)
         {
             long value;
-            if (!long.TryParse(Get(name, defaultValue.ToString((IFormatProvider)System.Globalization.CultureInfo.InvariantCulture)), out value))
+            if (!long.TryParse(Get(name, defaultValue.ToString(CultureInfo.InvariantCulture)), out value))
             {
                 value = defaultValue;
             }
@@ -73,7 +73,7 @@ namespace Utilities.Device
         public static double Get(string name, double defaultValue)
         {
             double value;
-            if(!double.TryParse(Get(name, defaultValue.ToString((IFormatProvider)System.Globalization.CultureInfo.InvariantCulture)), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
+            if(!double.TryParse(Get(name, defaultValue.ToString(CultureInfo.InvariantCulture)), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
             {
                 value = defaultValue;
             }
