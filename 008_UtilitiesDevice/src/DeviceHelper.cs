@@ -234,8 +234,8 @@ namespace Utilities.Device
         {
           pr.StartInfo.FileName = processPath;
           pr.StartInfo.Arguments = args;
-          pr.StartInfo.RedirectStandardOutput = (startType == ProcessStartType.Wait) ? true : false;
-          pr.StartInfo.RedirectStandardError = (redirectError && (startType == ProcessStartType.Wait)) ? true : false;
+          pr.StartInfo.RedirectStandardOutput = startType == ProcessStartType.Wait;
+          pr.StartInfo.RedirectStandardError = redirectError && startType == ProcessStartType.Wait;
           pr.StartInfo.RedirectStandardInput = !string.IsNullOrWhiteSpace(standardInput);
           pr.StartInfo.UseShellExecute = false;
 
