@@ -103,9 +103,8 @@ namespace Sv2Updater {
                     hwrWebRequest.Accept = "application/json";
                     hwrWebRequest.ContentType = "application/json";
                     hwrWebRequest.Method = "POST";
-                    Object obj = null;
-                    obj = Convert.ToBase64String(ASCIIEncoding.ASCII.GetBytes(userName + ":" + password));
-                    hwrWebRequest.Headers[HttpRequestHeader.Authorization] = String.Format("Basic {0}", obj);
+                    string credentials = Convert.ToBase64String(ASCIIEncoding.ASCII.GetBytes(userName + ":" + password));
+                    hwrWebRequest.Headers[HttpRequestHeader.Authorization] = String.Format("Basic {0}", credentials);
                     hwrWebRequest.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(delegate (Object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors) { return true; });
                     byte[] bSendMessage = new ASCIIEncoding().GetBytes(message);
                     hwrWebRequest.ContentLength = bSendMessage.Length;
