@@ -197,6 +197,17 @@ namespace Matrox
             return equal;
         }
 
+        /// <summary>Gives a hash code built from the same data that Equals compares.</summary>
+        public override int GetHashCode()
+        {
+            int hash = 17;
+            foreach (byte edidByte in edidData)
+            {
+                hash = unchecked((hash * 31) + edidByte);
+            }
+            return hash;
+        }
+
         /// <summary>
         /// Produces one "rm" command and then one printf/dd command per 128-byte block, so the
         /// result has block count + 1 entries and must run in order.
