@@ -121,9 +121,14 @@ namespace Matrox
         /// <returns>true if target Identifier is the same</returns>
         public bool Equals(MatroxSv2Device compareMatroxSv2Device)
         {
-            // Throws NullReferenceException if the argument is null, and GetHashCode is not
-            // overridden to match this equality.
+            // Throws NullReferenceException if the argument is null.
             return this.Identifier == compareMatroxSv2Device.Identifier;
+        }
+
+        /// <summary>Gives a hash code built from the Identifier that Equals compares.</summary>
+        public override int GetHashCode()
+        {
+            return Identifier == null ? 0 : Identifier.GetHashCode();
         }
 
         /// <summary>
