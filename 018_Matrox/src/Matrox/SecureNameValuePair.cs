@@ -88,5 +88,11 @@ namespace Matrox
             }
             return equal;
         }
+
+        /// <summary>Gives a hash code from the Name, which equal pairs share; the value stays unread.</summary>
+        public override int GetHashCode()
+        {
+            return Name == null ? 0 : Name.GetHashCode();
+        }
     }
 }
