@@ -155,6 +155,34 @@ namespace Sv2Updater.Tests
         }
 
         [Fact]
+        public void BoardLogNamesEachFpgaTemperatureBySlot()
+        {
+            app.Boards(Sv2App.OldVersion);
+
+            Result result = app.Run("/g");
+
+            Assert.True(result.ExitCode == 0, result.Output);
+            Assert.Contains("SV2SB0001: Add-in card FPGA SLOT1 temperature: 49 'C", result.Lines);
+        }
+
+        [Fact]
+        public void LockTakenByAnotherHostFortyMinutesAgoStillHoldsTheBoard()
+        {
+            app.Boards(Sv2App.OldVersion);
+            Result created = Run("bash", "Sv2Board/board-init.sh boards/board1 1 SV2-100-01 " + Sv2App.OldVersion);
+            Assert.True(created.ExitCode == 0, created.Output);
+            string lockFile = app.Path0("boards/board1/root/rw/lock");
+            File.WriteAllText(lockFile, "10.0.0.5\n");
+            File.SetLastWriteTime(lockFile, DateTime.Now.AddMinutes(-40));
+
+            Result result = app.Run("/g");
+
+            Assert.True(result.ExitCode == 0, result.Output);
+            Assert.Equal("10.0.0.5", app.BoardFile(1, "/rw/lock"));
+            Assert.Equal(Sv2App.OldVersion, app.BoardFile(1, "/rw/firmware/version"));
+        }
+
+        [Fact]
         public void CancelDuringAnUpdateAsksFirstAndExitsWithOneOnceConfirmed()
         {
             app.Boards(Sv2App.OldVersion);
