@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text.RegularExpressions;
 using Matrox;
 using Xunit;
 
@@ -47,6 +49,24 @@ namespace Sv2Updater.Tests
             package.FileLock.Close();
 
             string image = app.Path0("sv2-firmware-2.00.00.010.img");
+            byte[] bytes = File.ReadAllBytes(image);
+            bytes[0] ^= 1;
+            File.WriteAllBytes(image, bytes);
+            Assert.False(new MatroxSv2FirmwareComponents().ValidateComponents(app.Folder + "/", package, null));
+        }
+
+        [Fact]
+        public void AChangedComponentFileFailsValidationAgainstItsSha256()
+        {
+            string image = app.Path0("sv2-firmware-2.00.00.010.img");
+            string sha256;
+            using (SHA256 hash = SHA256.Create())
+                sha256 = BitConverter.ToString(hash.ComputeHash(File.ReadAllBytes(image))).Replace("-", "");
+            string manifest = app.Path0("Sv2Firmware.xml");
+            File.WriteAllText(manifest, Regex.Replace(File.ReadAllText(manifest), "<MD5>.*</MD5>", "<SHA256>" + sha256 + "</SHA256>"));
+            MatroxSv2FirmwareComponents.UpdatePackageContents package = Assert.Single(new MatroxSv2FirmwareComponents().ReadContentsFile(app.Folder + "/"));
+            package.FileLock.Close();
+
             byte[] bytes = File.ReadAllBytes(image);
             bytes[0] ^= 1;
             File.WriteAllBytes(image, bytes);
