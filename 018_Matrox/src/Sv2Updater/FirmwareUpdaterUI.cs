@@ -940,14 +940,14 @@ namespace Sv2Updater
         {
             List<Thread> threadList = new List<Thread>();
 
-            int selctedCount = 0;
+            int selectedCount = 0;
             foreach (DeviceProgressIndicatorControl control in flowLayoutPanelDeviceList.Controls)
             {
                 if (control.IsSelected)
-                    selctedCount++;
+                    selectedCount++;
             }
 
-            Matrox.UpdateReturnState[] updateReturnStateList = new Matrox.UpdateReturnState[selctedCount];
+            Matrox.UpdateReturnState[] updateReturnStateList = new Matrox.UpdateReturnState[selectedCount];
 
             foreach (DeviceProgressIndicatorControl control in flowLayoutPanelDeviceList.Controls)
             {
