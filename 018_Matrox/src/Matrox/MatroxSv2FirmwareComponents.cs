@@ -1803,7 +1803,6 @@ namespace Matrox
 		public static MatroxSv2FirmwareComponents.UpdatePackageContents Copy(MatroxSv2FirmwareComponents.UpdatePackageContents fileContents)
 		{
 			MatroxSv2FirmwareComponents.UpdatePackageContents sv2Package = new MatroxSv2FirmwareComponents.UpdatePackageContents();
-			sv2Package = new MatroxSv2FirmwareComponents.UpdatePackageContents();
 			sv2Package.FileName = fileContents.FileName;
 			sv2Package.UnbrandedProductIdentifier = fileContents.UnbrandedProductIdentifier;
 			sv2Package.DevicePath = fileContents.DevicePath;
