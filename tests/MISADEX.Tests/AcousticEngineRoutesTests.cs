@@ -269,6 +269,62 @@ namespace MISADEX.Tests
         }
 
         [Fact]
+        public async Task FilteringWithoutRequestedSectionsComputesSectionOne()
+        {
+            var s = await host.NewSession();
+            JArray A1 = Points(new[] { 0.0, 8, 0 }, new[] { 0.0, 14, 0 });
+            var bodies = new Dictionary<string, JObject>
+            {
+                ["multichannel-filtering"] = Mcf(C1, Segment(5, 25)),
+                ["multichannel-filtering-3d-line-arrays"] = Mcf3D(C1, false, A1),
+                ["multichannel-filtering-multi-section"] = Mcf3D(C1, false, A1),
+                ["multichannel-filtering-3d-matrix"] = Mcf3D(C1, true, A1)
+            };
+            foreach (var route in bodies.Keys)
+            {
+                var sectionOne = await Call(s, HttpMethod.Put, AE + route, bodies[route]);
+                var none = await Call(s, HttpMethod.Put, AE + route, With(bodies[route], "requestedMcfSections", null));
+                Assert.True(none.Item1 == HttpStatusCode.OK, route + " " + none.Item1 + " " + none.Item2);
+                Assert.Equal(WithoutTimes(sectionOne.Item2), WithoutTimes(none.Item2));
+            }
+        }
+
+        /// <summary>The answer without its run times (time_...).</summary>
+        private static string WithoutTimes(string json)
+        {
+            var answer = (JContainer)JToken.Parse(json);
+            foreach (var time in answer.Descendants().OfType<JProperty>().Where(p => p.Name.StartsWith("time_")).ToList())
+                time.Remove();
+            return answer.ToString();
+        }
+
+        [Fact]
+        public async Task AutosplayTakesAreasOfDifferentSectionCounts()
+        {
+            var s = await host.NewSession();
+            var body = Autosplay(C1, Segment(5, 15), Segment(15, 30, 0, 2));
+            body["areas"][1]["sections"] = JArray.FromObject(new[] { new { idx = "sec", segments = new[] { Segment(15, 22) } }, new { idx = "sec2", segments = new[] { Segment(22, 30, 0, 2) } } });
+            var r = await Call(s, HttpMethod.Put, AE + "acoustic-autosplay2020", body);
+            Assert.True(r.Item1 == HttpStatusCode.OK, r.Item1 + " " + r.Item2);
+        }
+
+        [Fact]
+        public async Task AcousticMapWeightsEachCurveOnItsOwn()
+        {
+            var s = await host.NewSession();
+            var map = JArray.Parse((await Call(s, HttpMethod.Put, AE + "acoustic-map?refineTag=t", Map(C1, P1))).Item2);
+            Assert.NotEqual((double)map[0]["weightedSPL"]["A"], (double)map[0]["weightedSPL"]["Z"], 2);
+        }
+
+        [Fact]
+        public async Task QuickMapMatrixGivesOneValuePerBinOfItsResolution()
+        {
+            var s = await host.NewSession();
+            var points = JArray.Parse((await Call(s, HttpMethod.Put, AE + "quickmap-matrix", Map(C1, P1, true, 12))).Item2);
+            Assert.Equal(12, points[0]["values"].Count());
+        }
+
+        [Fact]
         public async Task LineArrayRoutesKeepTheClustersTheyBuild()
         {
             var s = await host.NewSession();
