@@ -491,14 +491,14 @@ namespace MISADEX.SM.Marshallers
         {
             var emxArray = (emxArray_C_SYS_SOURCE)System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, typeof(emxArray_C_SYS_SOURCE));
             
-            // The result length comes from allocatedSize, while the structs are read using size.
-            // The allocators set both to the same count.
-            var source = new MISADEX.SM.Types.CSYSSource[emxArray.allocatedSize];
+            // The result length and the structs read both come from size, so spare allocated
+            // capacity is not read.
             var sizeArray = new int[2];  // <-- Alloc 8 bytes
             System.Runtime.InteropServices.Marshal.Copy(emxArray.size, sizeArray, 0, 2);
+            var source = new MISADEX.SM.Types.CSYSSource[sizeArray[0] * sizeArray[1]];
 
             var sourceArray = Utility.GetStruct<C_SYS_SOURCE>(emxArray.data, sizeArray[0] * sizeArray[1]);
-            for (int i = 0; i < emxArray.allocatedSize; i++)
+            for (int i = 0; i < sizeArray[0] * sizeArray[1]; i++)
             {
                 source[i] = new CSYSSource();
                 source[i].input_steps = Common.emxArray_real_T_toDoubleArray(sourceArray[i].input_steps);
@@ -517,14 +517,13 @@ namespace MISADEX.SM.Marshallers
         {
             var emxArray = (emxArray_C_SYS_BALLON)System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, typeof(emxArray_C_SYS_BALLON));
 
-            // Sized from allocatedSize in the same way as the source conversion, so allocatedSize
-            // and size must agree.
-            var balArray = new MISADEX.SM.Types.CSYSBallon[emxArray.allocatedSize];
+            // Sized from size in the same way as the source conversion.
             var sizeArray = new int[2];  // <-- Alloc 8 bytes
             System.Runtime.InteropServices.Marshal.Copy(emxArray.size, sizeArray, 0, 2);
+            var balArray = new MISADEX.SM.Types.CSYSBallon[sizeArray[0] * sizeArray[1]];
 
             var structArray = Utility.GetStruct<C_SYS_BALLON>(emxArray.data, sizeArray[0] * sizeArray[1]);
-            for (int i = 0; i < emxArray.allocatedSize; i++)
+            for (int i = 0; i < sizeArray[0] * sizeArray[1]; i++)
             {
                 balArray[i] = new CSYSBallon();
                 balArray[i].LFRs = Common.emxArray_creal32_TtoComplexMatrix(structArray[i].LFRs);
