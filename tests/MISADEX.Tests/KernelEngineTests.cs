@@ -159,6 +159,52 @@ namespace MISADEX.Tests
             Assert.Equal(new[] { 0.5, 1.5 }, ps.sys_delays);
         }
 
+        private static readonly List<LatitudeBar> ConverterBars = new List<LatitudeBar> { new LatitudeBar { name = "bar" } };
+        private static readonly List<LatitudeSysMechanicalInfo> ConverterBoxes = new List<LatitudeSysMechanicalInfo>
+        {
+            new LatitudeSysMechanicalInfo { name = "A", globalPresets = new[] { "G" }, inputPresets = new[] { "I" } },
+        };
+
+        [Fact]
+        public void LineArraySettingsGiveABarBetweenBoxesOfOneModelItsOwnSlot()
+        {
+            var settings = new SmartClusterSettings
+            {
+                mainBarCoordinate = new double[6],
+                lineArrayElements = new[] { "A", "A", "bar", "A", "A" }.Select(m => new SpeakerFrameSettings
+                    { model = m, generalPreset = "G", inputPreset = "I", allowedSplay = new[] { 0.0 } }).ToList(),
+            };
+            var mech = LatitudeDataProvider.SettingsConverter(settings, ConverterBars, ConverterBoxes).Item1;
+            Assert.Equal(new ushort[] { 0, 1 }, mech.bar_inds);
+            Assert.Equal(new ushort[] { 2, 2 }, mech.box_N);
+        }
+
+        [Fact]
+        public void PointSourcePositionsAreTakenFromTheBoxesOnly()
+        {
+            PointSourceSettings Element(string model, double y) => new PointSourceSettings
+                { model = model, generalPreset = "G", inputPreset = "I", sysPos = new[] { 0, y, 0, 0, 0, 0 } };
+            var settings = new PointSourcesSettings
+            {
+                mainRefCoordinate = new double[6],
+                pointSourceArrayElements = new List<PointSourceSettings> { Element("bar", 9), Element("A", 1), Element("A", 2) },
+            };
+            var mech = LatitudeDataProvider.PointSourceSettingsConverter(settings, ConverterBars, ConverterBoxes).Item1;
+            Assert.Equal(new[] { 1.0, 2 }, new[] { mech.sys_pos[0, 1], mech.sys_pos[1, 1] });
+        }
+
+        [Fact]
+        public void SubwooferElementFiltersPassUnfilteredElementsThrough()
+        {
+            ElecSubWConfSet Conf(List<DoubleComplex[]> filters) => new ElecSubWConfSet { elec_subwstack_set1 = new ElecSubStackSet { UserFilters = filters } };
+            var half = Enumerable.Range(0, 10).Select(_ => new DoubleComplex { re = 0.5 }).ToArray();
+            var sub = new SubWClusterSettings { ElSet = new ElecSubWArraySet { elec_subwconf_set = new[] { Conf(new List<DoubleComplex[]> { half }), Conf(null) } } };
+            var filter = AcousticEngine.GetSubwElementUserEqFilter(new LatitudeCluster { sys_N = new ushort[] { 2 } }, sub, null, 1);
+            Assert.Equal(0.5, filter.FrequencyResponse[0, 3].re);
+            Assert.Equal(1, filter.FrequencyResponse[1, 3].re);
+            Assert.Equal(0, filter.FrequencyResponse[1, 3].im);
+        }
+
         [Fact]
         public void AutoSplayAimsTheArrayAtTheVenue()
         {
