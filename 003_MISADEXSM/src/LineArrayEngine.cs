@@ -730,7 +730,7 @@ namespace MISADEX.SM
             IntPtr emxName = name.Alloc_emxArray_char_T();
 
 
-            // The cluster is filled from the geometry computed at line 671, so calc_array_geom_EP
+            // The cluster is filled from the geometry computed above, so calc_array_geom_EP
             // must run before this call.
             fill_array_cluster(emxCLUSTER, emxName, b_ARRAY_GEOM_ptr, b_MECH_ARRAY_SET_ptr, b_ELEC_ARRAY_SET_ptr);
 
@@ -773,7 +773,7 @@ namespace MISADEX.SM
 
             // The native optimizer updates b_MECH_ARRAY_SET_ptr in place. The splay result is
             // therefore read from that pointer afterwards, and the pointer must not be released
-            // before line 763.
+            // before it is read back below.
             autosplay_acou_z_wrap_2023(
               b_MECH_ARRAY_SET_ptr
             , b_ELEC_ARRAY_SET_ptr
