@@ -660,8 +660,8 @@ namespace MISADEX.SM
 
                         foreach (LatitudeConfigurationInfo configInfo in latitudeConfigurationInfos)
                         {
-                            // Keyed by the system's own name, so this is skipped when step 373 or
-                            // an earlier configuration already filled that key. At most one
+                            // Keyed by the system's own name, so this is skipped when the systems
+                            // pass above or an earlier configuration already filled that key. At most one
                             // configuration predecessor is kept.
                             if (configInfo.next.ContainsKey(sysInfo.name) && !sysInfo.previous.ContainsKey(sysInfo.name))
                             {
