@@ -142,7 +142,6 @@ namespace MISADEX.SM
                 if (bar != null)
                 {
                     currentBoxIndex++;
-                    var barInd = bars.IndexOf(bar);
                     barSet = true;
                     currentProcessedBox = string.Empty;
                 }
@@ -712,7 +711,7 @@ namespace MISADEX.SM
 
                 // A fresh native array is allocated on every rebuild and replaces the stored
                 // pointer; the previous pointer is not released here.
-                var newCsysArray = InitCsysArray(temp.ToArray());
+                var newCsysArray = InitCsysArray(temp);
 
                 if (pack.csysArrayPtrOnResolution.ContainsKey(resolution))
                 {
@@ -945,7 +944,7 @@ namespace MISADEX.SM
                     }
                 }
 
-                var newCsysArray = InitCsysArray(temp.ToArray());
+                var newCsysArray = InitCsysArray(temp);
 
                 if (pack.csysArrayPtrOnResolution.ContainsKey(resolution))
                 {
@@ -1096,7 +1095,7 @@ namespace MISADEX.SM
                     }
                 }
 
-                var newCsysArray = InitCsysArray(temp.ToArray());
+                var newCsysArray = InitCsysArray(temp);
 
                 if (pack.csysArrayPtrOnResolution.ContainsKey(resolution))
                 {
