@@ -181,10 +181,15 @@ namespace NorreTra.Common.Events
                         Reset();
 
                     Task task = new Task(() => {
-                        eventAction.Invoke();
-
-                        if (!isInConcurrentSignalMode)
-                            Reset();
+                        try
+                        {
+                            eventAction.Invoke();
+                        }
+                        finally
+                        {
+                            if (!isInConcurrentSignalMode)
+                                Reset();
+                        }
                     }, options);
 
                     task.Start(TaskScheduler.Default);
