@@ -75,5 +75,18 @@ namespace NorreTra.Tests
             Assert.Equal(1, layout.Windows[0].Location.X);
             Assert.Equal(100, layout.Windows[0].Region.Right);
         }
+
+        [Fact]
+        public void ClonedLayoutDateTimeOverlayIsChangedWithoutTouchingTheStoredOne()
+        {
+            var layout = new LayoutInfo { Name = "Wall1", DateTimeOverlayInfo = new DateTimeOverlayInfo() };
+
+            var copy = (LayoutInfo)layout.Clone();
+            copy.DateTimeOverlayInfo.FontSize = 30;
+            copy.DateTimeOverlayInfo.imageSize.Width = 200;
+
+            Assert.Equal(14, layout.DateTimeOverlayInfo.FontSize);
+            Assert.Equal(0, layout.DateTimeOverlayInfo.imageSize.Width);
+        }
     }
 }
