@@ -88,5 +88,17 @@ namespace NorreTra.Tests
             Assert.Equal(14, layout.DateTimeOverlayInfo.FontSize);
             Assert.Equal(0, layout.DateTimeOverlayInfo.imageSize.Width);
         }
+
+        [Fact]
+        public void CopiedTextOverlayKeepsItsBlinking()
+        {
+            var overlay = new TextOverlayInfo { Message = "Hello", Blinking = new Point<int>(500, 250) };
+
+            var copy = new TextOverlayInfo(overlay);
+
+            Assert.True(copy.HasBlinking);
+            Assert.Equal(500, copy.Blinking.X);
+            Assert.Equal(250, copy.Blinking.Y);
+        }
     }
 }
