@@ -30,5 +30,16 @@ namespace NorreTra.Tests
             stored.Update(new SourceIPInfo("Cam1") { URI = "rtsp://127.0.0.1/other" });
             Assert.Equal("rtsp://127.0.0.1/other", stored.URI);
         }
+
+        [Fact]
+        public void UpdateWithoutRecoverySettingsKeepsTheStoredOnes()
+        {
+            var stored = new SourceIPInfo("Cam1") { URI = "rtsp://127.0.0.1/stream", RecoveryAttempts = 5, AttemptDelay = 2000 };
+
+            stored.Update(new SourceIPInfo("Cam1") { LowLatency = State.On });
+
+            Assert.Equal(5u, stored.RecoveryAttempts);
+            Assert.Equal(2000u, stored.AttemptDelay);
+        }
     }
 }
