@@ -345,6 +345,30 @@ namespace NorreTra.Tests
         }
 
         [Fact]
+        public void APasswordTypedAfterAnArrowKeyIsAccepted()
+        {
+            using (TelnetSession first = new TelnetSession())
+                Assert.Equal("Ok", first.Send("SetPassword 9lives"));
+            try
+            {
+                using (TelnetSession second = new TelnetSession())
+                {
+                    Assert.EndsWith("Password: ", second.Greeting);
+                    Assert.EndsWith(">", second.SendPassword("\u001b[A9lives"));
+                }
+            }
+            finally
+            {
+                using (TelnetSession third = new TelnetSession())
+                {
+                    if (third.Greeting.EndsWith("Password: "))
+                        third.SendPassword("9lives");
+                    Assert.Equal("Ok", third.Send("SetPassword"));
+                }
+            }
+        }
+
+        [Fact]
         public void NetInfoIsNotSupportedOffWindows()
         {
             using (TelnetSession session = new TelnetSession())
