@@ -194,7 +194,6 @@ namespace NorreTra.Common
         public static bool IsValidIndex(int index)
         {
             List<NetworkInterface> adapterList = new List<NetworkInterface>();
-            IPGlobalProperties ipGlobalProperties = IPGlobalProperties.GetIPGlobalProperties();
             NetworkInterface[] adapters = NetworkInterface.GetAllNetworkInterfaces();
 
             foreach (NetworkInterface net in adapters)
@@ -221,7 +220,6 @@ namespace NorreTra.Common
         public static List<string> GetAdapterListForOutput()
         {
             List<string> adapterList = new List<string>();
-            IPGlobalProperties ipGlobalProperties = IPGlobalProperties.GetIPGlobalProperties();
             NetworkInterface[] adapters = NetworkInterface.GetAllNetworkInterfaces();
 
             foreach (NetworkInterface net in adapters)
@@ -248,7 +246,6 @@ namespace NorreTra.Common
         private List<NetworkInterface> GetAdapterListNoLocalHost()
         {
             List<NetworkInterface> adapterList = new List<NetworkInterface>();
-            IPGlobalProperties ipGlobalProperties = IPGlobalProperties.GetIPGlobalProperties();
             NetworkInterface[] adapters = NetworkInterface.GetAllNetworkInterfaces();
 
             foreach (NetworkInterface net in adapters)
