@@ -198,17 +198,17 @@ namespace NorreTra.Common
 
             foreach (NetworkInterface net in adapters)
             {
-                bool add = false;
+                bool isLocalHost = false;
                 UnicastIPAddressInformationCollection unicastIPInfoCol = net.GetIPProperties().UnicastAddresses;
                 foreach (UnicastIPAddressInformation unicastIPInfo in unicastIPInfoCol)
                 {
                     if (unicastIPInfo.Address.ToString().Equals("127.0.0.1"))
                     {
-                        add = true;
+                        isLocalHost = true;
                     }
                 }
 
-                if (!add)
+                if (!isLocalHost)
                 {
                     adapterList.Add(net);
                 }
@@ -224,17 +224,17 @@ namespace NorreTra.Common
 
             foreach (NetworkInterface net in adapters)
             {
-                bool add = false;
+                bool isLocalHost = false;
                 UnicastIPAddressInformationCollection unicastIPInfoCol = net.GetIPProperties().UnicastAddresses;
                 foreach (UnicastIPAddressInformation unicastIPInfo in unicastIPInfoCol)
                 {
                     if (unicastIPInfo.Address.ToString().Equals("127.0.0.1"))
                     {
-                        add = true;
+                        isLocalHost = true;
                     }
                 }
 
-                if (!add)
+                if (!isLocalHost)
                 {
                     adapterList.Add(net.Name);
                 }
@@ -250,17 +250,17 @@ namespace NorreTra.Common
 
             foreach (NetworkInterface net in adapters)
             {
-                bool add = false;
+                bool isLocalHost = false;
                 UnicastIPAddressInformationCollection unicastIPInfoCol = net.GetIPProperties().UnicastAddresses;
                 foreach (UnicastIPAddressInformation unicastIPInfo in unicastIPInfoCol)
                 {
                     if (unicastIPInfo.Address.ToString().Equals("127.0.0.1"))
                     {
-                        add = true;
+                        isLocalHost = true;
                     }
                 }
 
-                if (!add)
+                if (!isLocalHost)
                 {
                     adapterList.Add(net);
                 }
