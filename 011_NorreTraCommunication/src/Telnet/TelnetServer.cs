@@ -178,17 +178,17 @@ namespace NorreTra.Communication.Telnet
                     {
                         lock (clientList)
                         {
-                            foreach (KeyValuePair<Socket, ClientSession> tmp in clientList)
+                            foreach (KeyValuePair<Socket, ClientSession> entry in clientList)
                             {
-                                if (true == tmp.Value.Listening && false == session.ListenerMessage.Equals (String.Empty))
+                                if (true == entry.Value.Listening && false == session.ListenerMessage.Equals (String.Empty))
                                 {
-                                    if (clientSocket != tmp.Key)
+                                    if (clientSocket != entry.Key)
                                     {
                                         // Sends data to all of the other connected clients 
                                         bytesMessage = Encoding.ASCII.GetBytes (session.ListenerMessage.ToString ());
                                         try
                                         {
-                                            tmp.Key.Send (bytesMessage);
+                                            entry.Key.Send (bytesMessage);
                                         } catch {
                                             //a socket error has occured.
                                             GenericLoggingExtensions.Log<TelnetServer>(this).Error ("Socket error has occurred! This could have been caused by changing the IP address of the controller.");
@@ -420,20 +420,20 @@ namespace NorreTra.Communication.Telnet
 
             lock (clientList)
             {
-                foreach (KeyValuePair<Socket, ClientSession> tmp in clientList)
+                foreach (KeyValuePair<Socket, ClientSession> entry in clientList)
                 {
-                    if (true == tmp.Value.Listening)
+                    if (true == entry.Value.Listening)
                     {
                         //Send notification 
                         bytesNotification = Encoding.ASCII.GetBytes (message + "\r\n");
                         try
                         {
-                            tmp.Key.Send (bytesNotification);
+                            entry.Key.Send (bytesNotification);
                         } catch
                         {
                             //a socket error has occured.
                             GenericLoggingExtensions.Log<TelnetServer>(this).Error("Socket error has occurred! This could have been caused by changing the IP address of the controller.");
-                            tmp.Key.Close ();
+                            entry.Key.Close ();
                         }
                     }
                 }
