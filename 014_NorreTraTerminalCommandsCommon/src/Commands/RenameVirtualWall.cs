@@ -105,9 +105,15 @@ namespace NorreTra.TerminalCommands.Common.Commands
 					// yet on the other devices.
 					NorreTraCommandDispatcher.Instance.IsInPrimaryMode = true;
 					NorreTraCommandDispatcher.Instance.CurrentVirtualWallName = oldName;
-					NorreTraCommandDispatcher.Instance.DispatchToDevices(CommandString, out res, out strError);
-					NorreTraCommandDispatcher.Instance.IsInPrimaryMode = false;
-					NorreTraCommandDispatcher.Instance.CurrentVirtualWallName = null;
+					try
+					{
+						NorreTraCommandDispatcher.Instance.DispatchToDevices(CommandString, out res, out strError);
+					}
+					finally
+					{
+						NorreTraCommandDispatcher.Instance.IsInPrimaryMode = false;
+						NorreTraCommandDispatcher.Instance.CurrentVirtualWallName = null;
+					}
 
 					return res;
 				}
