@@ -107,6 +107,8 @@ namespace NorreTra.TerminalCommands.Common.Commands
 
                 // A bare "0x" is stored as "0", which yields color 0.
                 value = value.Length > 2 ? value.Substring(2) : "0"; // truncate 0x
+                if (!int.TryParse(value, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out _))
+                    throw new InvalidParameterException();
                 color = value;
             }
         }
@@ -138,7 +140,7 @@ namespace NorreTra.TerminalCommands.Common.Commands
 			{
 				info.HasColor = true;
                 // The hex text is parsed as a signed int and cast to uint, so "FFFFFFFF" gives
-                // 4294967295. More than eight hex digits throw.
+                // 4294967295. The Color setter rejects non-hex text and more than eight hex digits.
                 info.borderColor = (uint)int.Parse(Color, NumberStyles.HexNumber);
 			}
 
