@@ -39,7 +39,9 @@ namespace NorreTra.TerminalCommands.Common.Commands
             DesktopInfo info;
             // Displays are captured before the mode change so the old grid and bezels can be
             // restored afterwards.
-            NorreTraRemote.GetOutputInfo(out info);
+            var infoCode = NorreTraRemote.GetOutputInfo(out info);
+            if (info == null)
+                return infoCode.ToString();
 
             List<DesktopInfo.DisplayInfo> displays = new List<DesktopInfo.DisplayInfo>();
 
