@@ -32,8 +32,12 @@ namespace NorreTra.TerminalCommands.Common.Commands
 
             // Issue the GetOutputInfo() API
             DesktopInfo metrics;
-            // The call's result is not checked. An empty display list is reported as NotFound.
-            NorreTraRemote.GetOutputInfo(out metrics);
+            // No output information answers the call's code. An empty display list is NotFound.
+            var result = NorreTraRemote.GetOutputInfo(out metrics);
+            if (metrics == null)
+            {
+                return result.ToString();
+            }
 
             if (metrics.Displays.Count == 0)
             {
