@@ -145,6 +145,19 @@ namespace NorreTra.Tests
         }
 
         [Fact]
+        public void ABorderColourOfMoreThanEightHexDigitsOrNotHexIsAnInvalidParameter()
+        {
+            Assert.Equal("Ok", Session.Send("CreateLayout Rims"));
+            Assert.Equal("0", Session.Send("AddWindow Rims 0,0,640,480 \"Input 1\""));
+            Assert.Equal("Ok", Session.Send("SetBorders Rims /C:0xFFFFFFFF"));
+            Assert.Equal("InvalidParameters", Session.Send("SetBorders Rims /C:0xGG0000"));
+            Assert.Equal("InvalidParameters", Session.Send("SetBorders Rims /C:0x123456789"));
+            Assert.Equal("Ok", Session.Send("SetWindowBordersOverride Rims 0 /C:0xFFFFFFFF"));
+            Assert.Equal("InvalidParameters", Session.Send("SetWindowBordersOverride Rims 0 /C:0xGG0000"));
+            Assert.Equal("Ok", Session.Send("DeleteLayout Rims"));
+        }
+
+        [Fact]
         public void WindowsAndTheirOverlaysAreSetShownAndDeleted()
         {
             Assert.Equal("Ok", Session.Send("CreateLayout Walls"));
