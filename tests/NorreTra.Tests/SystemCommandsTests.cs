@@ -202,6 +202,31 @@ namespace NorreTra.Tests
                 Directory.Delete(share, true);
             }
         }
+
+        [Fact]
+        public void CopyDatabaseExportsTheQADatabaseAndAnEmptyLogGivenAUserWithoutPassword()
+        {
+            string share = Path.Combine(Path.GetTempPath(), "norretra-share-" + Guid.NewGuid().ToString("N"));
+            string qaFile = Path.Combine(NorreTra.Common.NorreTraUtils.GetDataBaseDirLocation(PlatformID.Unix, true), "QAClientData.dat");
+            string emptyLog = Path.Combine(NorreTra.Common.NorreTraUtils.GetLogsDirLocation(PlatformID.Unix), "empty.txt");
+            string qaData = ServiceStack.Text.JsonSerializer.SerializeToString(new[] { new NorreTra.Common.ClientDataProvider("crm", "title", "QA hall") }.ToList());
+            Directory.CreateDirectory(share);
+            File.WriteAllText(qaFile, qaData);
+            File.WriteAllText(emptyLog, string.Empty);
+            try
+            {
+                using (TelnetSession session = new TelnetSession())
+                    Assert.Equal("Ok", session.Send("CopyDatabase /p:" + share + " /export /credentials:admin"));
+                Assert.Equal(qaData, File.ReadAllText(Path.Combine(share, "DatabaseQA", "QAClientData.dat")));
+                Assert.True(File.Exists(Path.Combine(share, "Logs", "empty.txt")));
+            }
+            finally
+            {
+                File.Delete(qaFile);
+                File.Delete(emptyLog);
+                Directory.Delete(share, true);
+            }
+        }
     }
 
     /// <summary>
