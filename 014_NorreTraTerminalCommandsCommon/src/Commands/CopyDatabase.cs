@@ -478,9 +478,9 @@ namespace NorreTra.TerminalCommands.Common.Commands
                 return false;
 
             // Only the first line is checked.
-            using (StreamReader tR = new StreamReader(file.FullName))
+            using (StreamReader reader = new StreamReader(file.FullName))
             {
-                var content = tR.ReadLine();
+                var content = reader.ReadLine();
                 foreach (char ch in content ?? string.Empty)
                 {
                     if (!Char.IsLetterOrDigit(ch) && !Char.IsPunctuation(ch) && !Char.IsWhiteSpace(ch))
