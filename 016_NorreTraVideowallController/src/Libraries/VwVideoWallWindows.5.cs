@@ -537,6 +537,7 @@ namespace NorreTra.VideowallController.Libraries
             IntPtr ptr = bitmapData.Scan0;
             UpdateImage(imageID, ptr);
             bmpimg.UnlockBits(bitmapData);
+            bmpimg.Dispose();
             return imageID;
         }
         /// <summary>
