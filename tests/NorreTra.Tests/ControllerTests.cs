@@ -55,6 +55,19 @@ namespace NorreTra.Tests
             Assert.Equal(960, reloaded.Windows[1].Location.X);
             Assert.Equal(540, reloaded.Windows[1].Size.Height);
         }
+
+        [Fact]
+        public void RenamedLayoutMovesItsFileAndDeletedLayoutRemovesIt()
+        {
+            Assert.True(database.SaveLayoutToDisk(new LayoutInfo { Name = "Lobby" }));
+
+            database.RenameLayout("Lobby", "Hall");
+            Assert.False(File.Exists(Path.Combine(database.Location, "Lobby.Layout")));
+            Assert.True(File.Exists(Path.Combine(database.Location, "Hall.Layout")));
+
+            Assert.True(database.DeleteLayout("Hall"));
+            Assert.False(File.Exists(Path.Combine(database.Location, "Hall.Layout")));
+        }
     }
 
     /// <summary>
