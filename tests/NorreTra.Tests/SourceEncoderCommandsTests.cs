@@ -258,6 +258,35 @@ namespace NorreTra.Tests
             }
         }
 
+        /// <summary>
+        /// A server's own folder name is no clash: a change that repeats it is applied, while
+        /// another server asking for that name is refused.
+        /// </summary>
+        [Fact]
+        public void RtspServerChangeThatRepeatsItsOwnFolderIsApplied()
+        {
+            IpcClientChannel channel = new IpcClientChannel(new System.Collections.Hashtable { ["name"] = "SourceEncoderCommandsTests" }, null);
+            ChannelServices.RegisterChannel(channel, false);
+            INorreTraRemote manager = (INorreTraRemote)Activator.GetObject(typeof(INorreTraRemote), "ipc://MyIpcChannel/RemoteAccess.rem");
+            try
+            {
+                Assert.Equal(NorreTraResult.Ok, manager.CreateEncoder("E17", "Input 2", null));
+                Assert.Equal(NorreTraResult.Ok, manager.CreateRTSPServer(new RTSPServerInfo { RTSPServerName = "S17", EncoderName = "E17", Suffix = "hall" }));
+                Assert.Equal(NorreTraResult.Ok, manager.CreateRTSPServer(new RTSPServerInfo { RTSPServerName = "S17b", EncoderName = "E17" }));
+
+                Assert.Equal(NorreTraResult.Ok, manager.SetRTSPServer(new RTSPServerInfo { RTSPServerName = "S17", RTSPPort = 8555, Suffix = "hall" }));
+                RTSPServerInfo server;
+                Assert.Equal(NorreTraResult.Ok, manager.RTSPServer("S17", out server));
+                Assert.Equal(8555u, server.RTSPPort);
+                Assert.Equal(NorreTraResult.RTSPServerFolderAlreadyInUse, manager.SetRTSPServer(new RTSPServerInfo { RTSPServerName = "S17b", Suffix = "hall" }));
+            }
+            finally
+            {
+                manager.ClearDatabase_Encoders();
+                ChannelServices.UnregisterChannel(channel);
+            }
+        }
+
         [Fact]
         public void IpDevicesShowTheBoardsAndTakeNewAddresses()
         {
