@@ -18,15 +18,15 @@ namespace NorreTra.VideowallController.Libraries
     {
         public override SourceInfo GetSourceInfo(uint sourceIndex)
         {
-            VwStatus t;
+            VwStatus status;
             //get StreamID------------------------------------------
             SourceInputInfo sourceinfo = new SourceInputInfo("Input " + (sourceIndex + 1));
             uint uiAvInID = 0;
-            VwStatus e = VwLib.VwAvIn_GetID(sourceIndex, ref uiAvInID);
+            VwStatus idStatus = VwLib.VwAvIn_GetID(sourceIndex, ref uiAvInID);
             // Only a failed input-ID lookup returns early with Active = false. Every later native
             // call reads through this ID, so the remaining fields keep their defaults in that
             // case.
-            if (e != VwStatus.Success)
+            if (idStatus != VwStatus.Success)
             {
                 sourceinfo.Active = false;
                 return sourceinfo;
@@ -98,14 +98,14 @@ namespace NorreTra.VideowallController.Libraries
             }
 
             uint parentboardID = 0;
-            t = VwLib.VwAvIn_GetParentDevice(uiAvInID, ref parentboardID);
+            status = VwLib.VwAvIn_GetParentDevice(uiAvInID, ref parentboardID);
             // Unlike the queries above, a failure to read the parent board or connector index
             // throws here instead of returning a partial result.
-            ThrowWhenNotSuccess(t);
+            ThrowWhenNotSuccess(status);
             sourceinfo.BoardID = parentboardID;
             uint avconnectorindex = 0;
-            t = VwLib.VwAvIn_GetConnectorIndex(uiAvInID, ref avconnectorindex);
-            ThrowWhenNotSuccess(t);
+            status = VwLib.VwAvIn_GetConnectorIndex(uiAvInID, ref avconnectorindex);
+            ThrowWhenNotSuccess(status);
             sourceinfo.InputID = avconnectorindex;
             sourceinfo.AudioTrackExists = false;
             return sourceinfo;
