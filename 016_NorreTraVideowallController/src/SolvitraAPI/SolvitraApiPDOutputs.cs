@@ -82,6 +82,7 @@ namespace NorreTra.VideowallController.SolvitraAPI {
 
           displays[i].Bounds = new NorreTra.Common.Rectangle(currDisplay.oBounds.iLeft, currDisplay.oBounds.iTop, currDisplay.oBounds.iRight, currDisplay.oBounds.iBottom);
           displays[i].Identifier = currDisplay.szIdentifier;
+          displays[i].SolvitraPDOutputs = new SolvitraPDOutputConfig[0];
           if (currDisplay.uiOutputCount > 0) {
 
             SolvitraPDOutputConfig[] dispOutputs = new SolvitraPDOutputConfig[displays[i].UsedOutputCount];
