@@ -210,6 +210,21 @@ namespace NorreTra.Tests
             Assert.Equal("0-0", Session.Send("Window Walls"));
         }
 
+        /// <summary>
+        /// A window given its own caption again, in another letter case, is not taken for another
+        /// window holding that caption.
+        /// </summary>
+        [Fact]
+        public void SetWindowTakesTheWindowsOwnCaption()
+        {
+            Session.Send("DeleteLayout Hall");
+            Assert.Equal("Ok", Session.Send("CreateLayout Hall"));
+            Assert.Equal("0", Session.Send("AddWindow Hall 0,0,640,480 \"Input 1\" /C:Door"));
+            Assert.Equal("Ok", Session.Send("SetWindow Hall Door /C:door"));
+            Assert.Contains("Caption:             door", Session.Send("Window Hall 0"));
+            Assert.Equal("Ok", Session.Send("DeleteLayout Hall"));
+        }
+
         [Fact]
         public void TransitionsAreSetListedRunAndDeleted()
         {
