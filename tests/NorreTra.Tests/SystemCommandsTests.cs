@@ -2,8 +2,11 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
+using NorreTra.Common;
+using NorreTra.VideowallController;
 using Xunit;
 
 namespace NorreTra.Tests
@@ -162,6 +165,19 @@ namespace NorreTra.Tests
                 Assert.Equal("NotFound", session.Send("GetScheduleItems"));
                 Assert.Equal("InvalidParameters", session.Send("DeleteScheduleItem x"));
             }
+        }
+
+        /// <summary>
+        /// A monthly item on a day the month lacks is due on the month's last day, and on its own
+        /// day in the next month that has it.
+        /// </summary>
+        [Fact]
+        public void MonthlyScheduleItemOnADayTheMonthLacksIsDueOnItsLastDay()
+        {
+            MethodInfo next = typeof(SchedulerExecutor).GetMethod("GetNextExecutionDateTime", BindingFlags.NonPublic | BindingFlags.Static);
+            MonthlyScheduleItem item = new MonthlyScheduleItem { DayOfMonth = 31, Hour = 8, Minute = 30 };
+            Assert.Equal(new DateTime(2030, 4, 30, 8, 30, 0), next.Invoke(null, new object[] { item, new DateTime(2030, 4, 10, 12, 0, 0) }));
+            Assert.Equal(new DateTime(2030, 3, 31, 8, 30, 0), next.Invoke(null, new object[] { item, new DateTime(2030, 2, 28, 9, 0, 0) }));
         }
 
         [Fact]
