@@ -214,8 +214,7 @@ namespace NorreTra.VideowallController
             bool startedNow = false;
             if (!CurrentInfo.IsStarted)
             {
-                VideoWallResult vResult = VideoWallResult.Success;
-                vResult = SourceFactory.VideoWall.StartRecording(this.CurrentInfo.RecordingID);
+                VideoWallResult vResult = SourceFactory.VideoWall.StartRecording(this.CurrentInfo.RecordingID);
                 if (vResult != VideoWallResult.Success)
                 {
                     return NorreTraResult.ErrorHandlingRecordingStart;
@@ -242,8 +241,7 @@ namespace NorreTra.VideowallController
         /// <returns></returns>
         public NorreTraResult Stop()
         {
-            VideoWallResult vResult = VideoWallResult.Success;
-            vResult = SourceFactory.VideoWall.StopRecording(this.CurrentInfo.RecordingID);
+            VideoWallResult vResult = SourceFactory.VideoWall.StopRecording(this.CurrentInfo.RecordingID);
             if (vResult != VideoWallResult.Success)
             {
                 return NorreTraResult.Failed;
