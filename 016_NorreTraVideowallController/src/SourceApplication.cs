@@ -181,12 +181,12 @@ namespace NorreTra.VideowallController
             // Tokens are joined one by one until the text names an existing file, so an unquoted
             // path with spaces still resolves; the rest become arguments. For "C:\My App\a.exe
             // -x", "C:\My " fails and "C:\My App\a.exe " matches, leaving "-x".
-            string tmp = string.Empty;
+            string fileName = string.Empty;
             bool found = false;
             do{ 
-                tmp += startArguments[index] + " ";
+                fileName += startArguments[index] + " ";
                 ++index;
-                if (File.Exists(tmp) || File.Exists(System.IO.Path.Combine(System.Environment.SystemDirectory, tmp)))
+                if (File.Exists(fileName) || File.Exists(System.IO.Path.Combine(System.Environment.SystemDirectory, fileName)))
                 {
                     found = true;
                     break;
@@ -198,7 +198,7 @@ namespace NorreTra.VideowallController
             {//File doesn't exist.
                 return;
             }
-            processStartInfo.FileName = tmp.TrimEnd(); //Name of the file that is used as arguments to the process
+            processStartInfo.FileName = fileName.TrimEnd(); //Name of the file that is used as arguments to the process
             string arguments = string.Empty;
             for(int i=index; i < startArguments.Length; ++i){
                 arguments += startArguments[i] + " ";
