@@ -330,16 +330,16 @@ namespace Matrox
                 edidData[index] = edidDataBytes[index];
             }
 
-            // When truncation dropped data, the last kept block is checked first, then its
-            // second-to-last byte is cleared and its checksum recomputed.
+            // When truncation dropped data, the last kept block is checked first, then block 0's
+            // extension count is set to the number of kept extension blocks and its checksum recomputed.
             if (elementCount < edidDataBytes.Length)
             {
                 // An elementCount under 128 makes this offset negative and throws rather than
                 // returning false.
                 if (ValidateCheckSum(elementCount - EdidBlockSize))
                 {
-                    edidData[elementCount - 2] = 0;
-                    edidData[elementCount - 1] = GetCheckSum(elementCount - EdidBlockSize);
+                    edidData[EdidChecksumOffset - 1] = (byte)(elementCount / EdidBlockSize - 1);
+                    edidData[EdidChecksumOffset] = GetCheckSum(0);
                 }
                 else
                 {
