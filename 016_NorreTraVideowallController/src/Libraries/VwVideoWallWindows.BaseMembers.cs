@@ -52,7 +52,7 @@ namespace NorreTra.VideowallController.Libraries
 
         /// <summary>
         /// Every name to the library's own blending; the lower-case names as the image overlays
-        /// take them (VwVideoWallWindows.5), alpha and none solid. The keys are set beside it.
+        /// take them (VwVideoWallWindows.SourcesAndOverlays), alpha and none solid. The keys are set beside it.
         /// </summary>
         private static VwBlending ToVwBlending(BlendingType blendingType)
         {
