@@ -19,51 +19,51 @@ namespace Sv2Updater {
             var isWifiDevice = string.IsNullOrWhiteSpace(manufacturer);
 
             string ethernetMacAssignment = string.Empty;
-            bool storedMacAddress = false;
+            bool hasStoredMacAddress = false;
             if (File.Exists(MacAddressFile)) {
                 FileStream macFileStream = new FileStream(MacAddressFile, FileMode.Open, FileAccess.Read);
                 TextReader reader = new StreamReader(macFileStream, Encoding.UTF8, true, 128);
-                storedMacAddress = reader.ReadLine().Split(':').Length == 6;
+                hasStoredMacAddress = reader.ReadLine().Split(':').Length == 6;
                 reader.Close();
                 macFileStream.Close();
             }
 
-            if (storedMacAddress && !isWifiDevice) {
+            if (hasStoredMacAddress && !isWifiDevice) {
                 var wantsLan2 = !string.IsNullOrWhiteSpace(ethernetPortPriority);
 
                 macAddressAssignmentLocker.EnterWriteLock();
                 FileStream fileStream = new FileStream(MacAddressFile, FileMode.Open, FileAccess.Read);
                 TextReader reader = new StreamReader(fileStream, Encoding.UTF8);
-                string storedMacAddress1 = reader.ReadLine();
+                string macAddress = reader.ReadLine();
                 reader.Close();
                 fileStream.Close();
-                StreamWriter sr = File.AppendText("devices.csv");
-                sr.WriteLine(serialNumber + ",LAN1," + storedMacAddress1);
+                StreamWriter devicesWriter = File.AppendText("devices.csv");
+                devicesWriter.WriteLine(serialNumber + ",LAN1," + macAddress);
 
-                storedMacAddress1 = storedMacAddress1.Replace(':', '-');
-                string[] tokens = storedMacAddress1.Split('-');
+                macAddress = macAddress.Replace(':', '-');
+                string[] tokens = macAddress.Split('-');
                 int storedMacNumber = (int.Parse(tokens[3], System.Globalization.NumberStyles.HexNumber) << 16) + (int.Parse(tokens[4], System.Globalization.NumberStyles.HexNumber) << 8) + (int.Parse(tokens[5], System.Globalization.NumberStyles.HexNumber));
 
-                ethernetMacAssignment = ",MAC1:" + storedMacAddress1;
-                updateDelegate.Invoke(-1, serialNumber + ColonSpace + Matrox.MatroxCommon.GetResourceString("MacAddressChanged").Replace("%lan%", "LAN1").Replace("%address%", storedMacAddress1.Replace('-', ':')));
+                ethernetMacAssignment = ",MAC1:" + macAddress;
+                updateDelegate.Invoke(-1, serialNumber + ColonSpace + Matrox.MatroxCommon.GetResourceString("MacAddressChanged").Replace("%lan%", "LAN1").Replace("%address%", macAddress.Replace('-', ':')));
                 ++storedMacNumber;
-                storedMacAddress1 = tokens[0] + "-" + tokens[1] + "-" + tokens[2] + "-" + ((storedMacNumber & 0xFF0000) >> 16).ToString("X2") + "-" + ((storedMacNumber & 0x00FF00) >> 8).ToString("X2") + "-" + (storedMacNumber & 0x0000FF).ToString("X2");
+                macAddress = tokens[0] + "-" + tokens[1] + "-" + tokens[2] + "-" + ((storedMacNumber & 0xFF0000) >> 16).ToString("X2") + "-" + ((storedMacNumber & 0x00FF00) >> 8).ToString("X2") + "-" + (storedMacNumber & 0x0000FF).ToString("X2");
 
                 // LAN2 exists
                 if (wantsLan2) {
-                    ethernetMacAssignment += ",MAC2:" + storedMacAddress1;
-                    updateDelegate.Invoke(-1, serialNumber + ColonSpace + Matrox.MatroxCommon.GetResourceString("MacAddressChanged").Replace("%lan%", "LAN2").Replace("%address%", storedMacAddress1.Replace('-', ':')));
-                    sr.WriteLine(serialNumber + ",LAN2," + storedMacAddress1.Replace('-', ':'));
+                    ethernetMacAssignment += ",MAC2:" + macAddress;
+                    updateDelegate.Invoke(-1, serialNumber + ColonSpace + Matrox.MatroxCommon.GetResourceString("MacAddressChanged").Replace("%lan%", "LAN2").Replace("%address%", macAddress.Replace('-', ':')));
+                    devicesWriter.WriteLine(serialNumber + ",LAN2," + macAddress.Replace('-', ':'));
                     ++storedMacNumber;
-                    storedMacAddress1 = tokens[0] + "-" + tokens[1] + "-" + tokens[2] + "-" + ((storedMacNumber & 0xFF0000) >> 16).ToString("X2") + "-" + ((storedMacNumber & 0x00FF00) >> 8).ToString("X2") + "-" + (storedMacNumber & 0x0000FF).ToString("X2");
+                    macAddress = tokens[0] + "-" + tokens[1] + "-" + tokens[2] + "-" + ((storedMacNumber & 0xFF0000) >> 16).ToString("X2") + "-" + ((storedMacNumber & 0x00FF00) >> 8).ToString("X2") + "-" + (storedMacNumber & 0x0000FF).ToString("X2");
                 }
 
-                storedMacAddress1 = storedMacAddress1.Replace('-', ':');
+                macAddress = macAddress.Replace('-', ':');
 
-                sr.Close();
+                devicesWriter.Close();
                 FileStream macFileStream = new FileStream(MacAddressFile, FileMode.Open, FileAccess.Write);
                 TextWriter macFileWriter = new StreamWriter(macFileStream, Encoding.UTF8);
-                macFileWriter.WriteLine(storedMacAddress1);
+                macFileWriter.WriteLine(macAddress);
                 macFileWriter.Close();
                 macFileStream.Close();
 
