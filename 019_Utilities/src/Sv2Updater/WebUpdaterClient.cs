@@ -1016,7 +1016,7 @@ namespace Sv2Updater
       long fileLength = 0;
       bool fileLengthAcquired = false;
 
-      byte[] b = new byte[ChunkSize];
+      byte[] buffer = new byte[ChunkSize];
 
       while (success == false)
       {
@@ -1041,10 +1041,10 @@ namespace Sv2Updater
             //  Create buffer.
             //  The last chunk may be smaller than the buffer size if the file size isn't evenly divided.
             int thisChunkSize = (int)((offset + ChunkSize) > fileLength ? fileLength - offset : ChunkSize);
-            b = new byte[thisChunkSize];
+            buffer = new byte[thisChunkSize];
 
             //  Read the chunk.
-            sourceStream.Read(b, 0, b.Length);
+            sourceStream.Read(buffer, 0, buffer.Length);
 
             bool bSent = false;
             long fileSize = 0;
@@ -1065,7 +1065,7 @@ namespace Sv2Updater
                 string credentials = Convert.ToBase64String(Encoding.ASCII.GetBytes(userName + ":" + GetString(password)));
                 request.Headers[HttpRequestHeader.Authorization] = string.Format("Basic {0}", credentials);
 
-                string postData = "fileName=" + sourceFile.Name + "&data=" + WebUtility.UrlEncode(Convert.ToBase64String(b));
+                string postData = "fileName=" + sourceFile.Name + "&data=" + WebUtility.UrlEncode(Convert.ToBase64String(buffer));
                 byte[] bpostData = Encoding.UTF8.GetBytes(postData);
                 request.ContentLength = bpostData.Length;
 
@@ -1127,10 +1127,10 @@ namespace Sv2Updater
                   sourceStream.Position = fileSize;
 
                   //  Buffer actually matches byteLength since this is always less than or equal to that value.
-                  b = new byte[byteLength];
+                  buffer = new byte[byteLength];
 
                   //  Seek forward in source file by previous write offset and read byteLength.
-                  sourceStream.Read(b, 0, b.Length);
+                  sourceStream.Read(buffer, 0, buffer.Length);
 
                   fileLengthAcquired = true;
                 }
