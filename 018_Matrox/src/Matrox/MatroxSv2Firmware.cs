@@ -946,7 +946,7 @@ namespace Matrox
 
                     if (!versionFromPersistentInfo)
                     {
-                        List<string> response1;
+                        List<string> response;
 
                         bool versionCheck = true;
 
@@ -955,8 +955,8 @@ namespace Matrox
                             if(firmwareComponent is MatroxSv2FirmwareComponents.FileSystemImageComponent || firmwareComponent.Name.ToUpper() == "READ_WRITE_FILE_SYSTEM")
                             {
                                 string backupFileName = "/tmp/firmwareupdate/" + ProductInformation.SerialNumber + "-" + firmwareComponent.Name + ".tar.gz";
-                                RunCommand("ls " + backupFileName + " >& /dev/null; echo $?", out response1);
-                                if (response1[0] != "0")
+                                RunCommand("ls " + backupFileName + " >& /dev/null; echo $?", out response);
+                                if (response[0] != "0")
                                 {
                                     string rootExcluded = string.Empty;
                                     if (devicePathMount == "/")
@@ -973,15 +973,15 @@ namespace Matrox
                                         possibleExcludes.Add("tmp");
                                         foreach (string possibleExclude in possibleExcludes)
                                         {
-                                            RunCommand("ls " + devicePathMount + "/" + possibleExclude + " >& /dev/null; echo $?", out response1);
-                                            if (response1[0] == "0")
+                                            RunCommand("ls " + devicePathMount + "/" + possibleExclude + " >& /dev/null; echo $?", out response);
+                                            if (response[0] == "0")
                                             {
                                                 RunCommand("echo \"" + possibleExclude + "/*\" >> /tmp/exclude.txt");
                                                 rootExcluded = "-X /tmp/exclude.txt ";
                                             }
                                         }
                                     }
-                                    RunCommand("cd " + devicePathMount + " ; tar " + rootExcluded + "-zcvf " + backupFileName + " ./ ; echo $?", out response1);
+                                    RunCommand("cd " + devicePathMount + " ; tar " + rootExcluded + "-zcvf " + backupFileName + " ./ ; echo $?", out response);
                                 }
                             }
                         }
@@ -991,13 +991,13 @@ namespace Matrox
                             MatroxSv2FirmwareComponents.FileSystemImageComponent fileSystemComponent = (MatroxSv2FirmwareComponents.FileSystemImageComponent)firmwareComponent;
                             if (checkSize && fileSystemComponent.ExtractedSize > 0 && OnlyCheckFirmwareVersion == false)
                             {
-                                RunCommand("du -sm " + devicePathMount + "/ 2> /dev/null | cut -f1 -d'/'", out response1);
+                                RunCommand("du -sm " + devicePathMount + "/ 2> /dev/null | cut -f1 -d'/'", out response);
                                 long backupSize = 0L;
-                                if (response1 != null)
+                                if (response != null)
                                 {
-                                    if (response1.Count > 0)
+                                    if (response.Count > 0)
                                     {
-                                        backupSize = System.Convert.ToInt64(response1[0].Trim());
+                                        backupSize = System.Convert.ToInt64(response[0].Trim());
                                     }
                                 }
                                 if (backupSize < (fileSystemComponent.ExtractedSize * 0.9))
@@ -1014,8 +1014,8 @@ namespace Matrox
                         }
                         if (versionCheck)
                         {
-                            RunCommand(command, out response1);
-                            if(response1.Count == 1 || string.IsNullOrWhiteSpace(response1[0]))
+                            RunCommand(command, out response);
+                            if(response.Count == 1 || string.IsNullOrWhiteSpace(response[0]))
                             {
                                 if(firmwareComponent.Name.Contains("FPGA"))
                                 {
@@ -1025,16 +1025,16 @@ namespace Matrox
 
                             }
                             
-                            if (response1[response1.Count - 1] == "0")
+                            if (response[response.Count - 1] == "0")
                             {
                                 if (firmwareComponent.Name.Contains("EDID") && firmwareComponent.Name != "EDID_MICROCONTROLLER" && firmwareComponent.Name != "EDID")
                                 {
                                     //The version string is actually a percentage
-                                    currentVersion = response1[0] == "0" ? firmwareComponent.VersionList[0] : "Unknown";
+                                    currentVersion = response[0] == "0" ? firmwareComponent.VersionList[0] : "Unknown";
                                 }
                                 else
                                 {
-                                    currentVersion = response1[0];
+                                    currentVersion = response[0];
                                 }
                             }
                             else if (!string.IsNullOrWhiteSpace(fileFileSystemComponent.LegacyVersionCommand))
@@ -1045,10 +1045,10 @@ namespace Matrox
                                     versionCommand = versionCommand.Replace("%mount%", devicePathMount);
                                 }
 
-                                RunCommand(versionCommand, out response1);
-                                if (response1[response1.Count - 1] == "0")
+                                RunCommand(versionCommand, out response);
+                                if (response[response.Count - 1] == "0")
                                 {
-                                    currentVersion = response1[0];
+                                    currentVersion = response[0];
                                 }
                             }
                         }
@@ -1296,17 +1296,17 @@ namespace Matrox
                         List<string> response = null;
 
                         RunCommand("cat " + maintenanceFileSystemMountPath + "/firmware/cc", out response);
-                        int resultInt = 0;
-                        if (Int32.TryParse(response[0], out resultInt))
+                        int storedNext = 0;
+                        if (Int32.TryParse(response[0], out storedNext))
                         {
-                            next = resultInt;                          
+                            next = storedNext;                          
                         }
 
                         RunCommand("cat " + maintenanceFileSystemMountPath + "/firmware/ct", out response);
-                        int resultInt2 = 0;
-                        if ( Int32.TryParse(response[0], out resultInt2) )
+                        int storedComponentCount = 0;
+                        if ( Int32.TryParse(response[0], out storedComponentCount) )
                         {
-                            totalComponentCount = resultInt2;                            
+                            totalComponentCount = storedComponentCount;                            
                         }
                         else
                         {
