@@ -509,7 +509,7 @@ namespace Sv2Updater
             {
                 // When the board API reports boards, that count also becomes the number of devices
                 // probed below. If the call throws, devicesToStop keeps its initial 0.
-                if ((int)NativeMethods.avslGetBoardCount(out devicesToStop) == (int)NativeMethods.avslErr.AVSLERR_SUCCESS && devicesToStop > 0)
+                if (NativeMethods.avslGetBoardCount(out devicesToStop) == NativeMethods.avslErr.AVSLERR_SUCCESS && devicesToStop > 0)
                 {
                     // Fixed 32-byte buffers, filled by the native call and reused for every board.
                     byte[] boardName = new byte[32];
@@ -522,7 +522,7 @@ namespace Sv2Updater
 
                     for (uint i = 0; i < devicesToStop; i++)
                     {
-                        if ((int)NativeMethods.avslGetBoardInfo(i, boardName, pcbuid, busLocation, busType, driverName, out pid, out boardState) == (int)NativeMethods.avslErr.AVSLERR_SUCCESS)
+                        if (NativeMethods.avslGetBoardInfo(i, boardName, pcbuid, busLocation, busType, driverName, out pid, out boardState) == NativeMethods.avslErr.AVSLERR_SUCCESS)
                         {
                             string deviceName = GetStringFromByteArray(pcbuid);
                             // Entries have the form "<pcbuid>:<board index>".
