@@ -261,23 +261,23 @@ namespace Matrox
                 {
                     if (System.Text.RegularExpressions.Regex.IsMatch(serialNumber.Substring(2, 1), "^[A-Z]+$"))
                     {
-                        char[] serial1 = serialNumber.Substring(0, 3).ToCharArray();
+                        char[] letters = serialNumber.Substring(0, 3).ToCharArray();
 
                         // Each letter takes 5 bits from 'A' = 0, at bits 27, 22 and 17, so
                         // "ABC123" gives 0 << 27 + 1 << 22 + 2 << 17 + 123 = 0x440007B.
-                        serial32Bit += ((uint)serial1[0] - 65) << 27;
-                        serial32Bit += ((uint)serial1[1] - 65) << 22;
-                        serial32Bit += ((uint)serial1[2] - 65) << 17;
+                        serial32Bit += ((uint)letters[0] - 65) << 27;
+                        serial32Bit += ((uint)letters[1] - 65) << 22;
+                        serial32Bit += ((uint)letters[2] - 65) << 17;
                         // The numeric tail is added, not masked, so a value of 131072 or more
                         // carries into the letter bits.
                         serial32Bit += Convert.ToUInt32(serialNumber.Substring(3));
                     }
                     else
                     {
-                        char[] serial1 = serialNumber.Substring(0, 2).ToCharArray();
+                        char[] letters = serialNumber.Substring(0, 2).ToCharArray();
 
-                        serial32Bit += ((uint)serial1[0] - 65) << 27;
-                        serial32Bit += ((uint)serial1[1] - 65) << 22;
+                        serial32Bit += ((uint)letters[0] - 65) << 27;
+                        serial32Bit += ((uint)letters[1] - 65) << 22;
                         // With only two letters the third 5-bit field is filled with 31, which
                         // 0x3E0000 is, so it cannot collide with a real third letter.
                         serial32Bit += 0x3E0000;
