@@ -110,7 +110,7 @@ namespace Matrox
             edidData[13] = 0;
             edidData[14] = 0;
             edidData[15] = 0;
-            edidData[127] = 0;
+            edidData[EdidChecksumOffset] = 0;
             byte[] buffer = MD5.Create().ComputeHash(edidData);
             for (int i = 0; i < buffer.Length; i++)
             {
@@ -165,7 +165,7 @@ namespace Matrox
         /// </summary>
         public string[] CreateLinuxConsoleCommands(string outputFilePath)
         {
-            int num = this.edidData.Length / 0x80;
+            int num = this.edidData.Length / EdidBlockSize;
             string[] strArray = new string[num + 1];
             // Single quotes inside the path become '\'' so the path stays one shell word.
             string quotedPath = "'" + (outputFilePath ?? string.Empty).Replace("'", "'\\''") + "'";
@@ -173,14 +173,11 @@ namespace Matrox
             for (int i = 0; i < num; i++)
             {
                 strArray[i + 1] = "printf \"";
-                for (int j = i * 0x80; j < ((i + 1) * 0x80); j++)
+                for (int j = i * EdidBlockSize; j < ((i + 1) * EdidBlockSize); j++)
                 {
-                    object[] objArray1 = new object[] { "\\x", this.edidData[j].ToString("X2") };
-                    string[] strArray2 = strArray;
-                    strArray2[i + 1] = strArray2[i + 1] + string.Concat(objArray1);
+                    strArray[i + 1] = strArray[i + 1] + "\\x" + this.edidData[j].ToString("X2");
                 }
-                object[] objArray2 = new object[] { strArray[i + 1], "\" | dd bs=1 count=", 0x80, (i > 0) ? (" seek=" + (i * 0x80)) : " ", " of=", quotedPath };
-                strArray[i + 1] = string.Concat(objArray2);
+                strArray[i + 1] = strArray[i + 1] + "\" | dd bs=1 count=" + EdidBlockSize + ((i > 0) ? (" seek=" + (i * EdidBlockSize)) : " ") + " of=" + quotedPath;
             }
             return strArray;
         }
@@ -224,7 +221,7 @@ namespace Matrox
                     edidData[13] = Convert.ToByte((fourReservedByteValue & 0x0000FF00) >> 8);
                     edidData[14] = Convert.ToByte((fourReservedByteValue & 0x00FF0000) >> 16);
                     edidData[15] = Convert.ToByte((fourReservedByteValue & 0xFF000000) >> 24);
-                    edidData[127] = this.GetCheckSum(0);
+                    edidData[EdidChecksumOffset] = this.GetCheckSum(0);
                 }
             }
             catch (Exception ex)
@@ -242,7 +239,7 @@ namespace Matrox
             int num = 0;
             if (maximumBlockCount > 0)
             {
-                int num2 = maximumBlockCount * 0x80;
+                int num2 = maximumBlockCount * EdidBlockSize;
                 num = (num2 > edidDataBytes.Length) ? edidDataBytes.Length : num2;
                 if (padEmptyBlocks)
                 {
@@ -267,10 +264,10 @@ namespace Matrox
             // extension blocks and the block 0 checksum recomputed.
             if (num < edidDataBytes.Length)
             {
-                if (this.ValidateCheckSum(num - 0x80))
+                if (this.ValidateCheckSum(num - EdidBlockSize))
                 {
-                    this.edidData[0x7e] = (byte)((num / 0x80) - 1);
-                    this.edidData[0x7f] = this.GetCheckSum(0);
+                    this.edidData[0x7e] = (byte)((num / EdidBlockSize) - 1);
+                    this.edidData[EdidChecksumOffset] = this.GetCheckSum(0);
                 }
                 else
                 {
@@ -334,8 +331,8 @@ namespace Matrox
         private bool Validate(bool requireDigitalEdid)
         {
             bool flag = false;
-            int num = this.edidData.Length / 0x80;
-            int num2 = this.edidData.Length % 0x80;
+            int num = this.edidData.Length / EdidBlockSize;
+            int num2 = this.edidData.Length % EdidBlockSize;
             if ((((num > 0) && (num2 == 0)) && (((((((this.edidData[0] == 0) && (this.edidData[1] == 0xff)) && ((this.edidData[2] == 0xff) && (this.edidData[3] == 0xff))) && ((this.edidData[4] == 0xff) && (this.edidData[5] == 0xff))) && ((this.edidData[6] == 0xff) && (this.edidData[7] == 0))) && true))))
             {
                 if (requireDigitalEdid)
@@ -348,7 +345,7 @@ namespace Matrox
                 }
                 if (flag)
                 {
-                    for (int i = 0; i < this.edidData.Length; i += 0x80)
+                    for (int i = 0; i < this.edidData.Length; i += EdidBlockSize)
                     {
                         if (!this.ValidateCheckSum(i))
                         {
@@ -363,7 +360,7 @@ namespace Matrox
 
         private bool ValidateCheckSum(int blockOffset)
         {
-            return (this.GetCheckSum(blockOffset) == this.edidData[0x7f + blockOffset]);
+            return (this.GetCheckSum(blockOffset) == this.edidData[EdidChecksumOffset + blockOffset]);
         }
 
         /// <summary>
@@ -373,7 +370,7 @@ namespace Matrox
         private byte GetCheckSum(int blockOffset)
         {
             byte num = 0;
-            for (int i = blockOffset; i < (0x7f + blockOffset); i++)
+            for (int i = blockOffset; i < (EdidChecksumOffset + blockOffset); i++)
             {
                 num = (byte)(num + this.edidData[i]);
             }
