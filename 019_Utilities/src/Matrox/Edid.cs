@@ -69,8 +69,8 @@ namespace Matrox
                 // Bytes 8 and 9 hold three 5-bit letters, big-endian; each 5-bit value plus 0x40
                 // gives the ASCII letter, so 1 becomes 'A'. Bytes 10 and 11 are appended as four
                 // hex digits in stored order.
-                ushort num = (ushort)((this.edidData[8] << 8) | this.edidData[9]);
-                byte[] bytes = new byte[] { (byte)(((num & 0x7c00) >> 10) + 0x40), (byte)(((num & 0x3e0) >> 5) + 0x40), (byte)((num & 0x1f) + 0x40) };
+                ushort idInteger = (ushort)((this.edidData[8] << 8) | this.edidData[9]);
+                byte[] bytes = new byte[] { (byte)(((idInteger & 0x7c00) >> 10) + 0x40), (byte)(((idInteger & 0x3e0) >> 5) + 0x40), (byte)((idInteger & 0x1f) + 0x40) };
                 return (System.Text.Encoding.ASCII.GetString(bytes) + this.edidData[10].ToString("X2") + this.edidData[11].ToString("X2"));
             }
         }
@@ -142,20 +142,20 @@ namespace Matrox
         /// </summary>
         public bool Equals(Edid compareEdid)
         {
-            bool flag = false;
+            bool equal = false;
             if (this.edidData.Length == compareEdid.edidData.Length)
             {
-                flag = true;
+                equal = true;
                 for (int i = 0; i < this.edidData.Length; i++)
                 {
                     if (this.edidData[i] != compareEdid.edidData[i])
                     {
-                        flag = false;
+                        equal = false;
                         break;
                     }
                 }
             }
-            return flag;
+            return equal;
         }
 
         /// <summary>
@@ -165,21 +165,21 @@ namespace Matrox
         /// </summary>
         public string[] CreateLinuxConsoleCommands(string outputFilePath)
         {
-            int num = this.edidData.Length / EdidBlockSize;
-            string[] strArray = new string[num + 1];
+            int blockCount = this.edidData.Length / EdidBlockSize;
+            string[] commands = new string[blockCount + 1];
             // Single quotes inside the path become '\'' so the path stays one shell word.
             string quotedPath = "'" + (outputFilePath ?? string.Empty).Replace("'", "'\\''") + "'";
-            strArray[0] = "rm -f " + quotedPath;
-            for (int i = 0; i < num; i++)
+            commands[0] = "rm -f " + quotedPath;
+            for (int i = 0; i < blockCount; i++)
             {
-                strArray[i + 1] = "printf \"";
+                commands[i + 1] = "printf \"";
                 for (int j = i * EdidBlockSize; j < ((i + 1) * EdidBlockSize); j++)
                 {
-                    strArray[i + 1] = strArray[i + 1] + "\\x" + this.edidData[j].ToString("X2");
+                    commands[i + 1] = commands[i + 1] + "\\x" + this.edidData[j].ToString("X2");
                 }
-                strArray[i + 1] = strArray[i + 1] + "\" | dd bs=1 count=" + EdidBlockSize + ((i > 0) ? (" seek=" + (i * EdidBlockSize)) : " ") + " of=" + quotedPath;
+                commands[i + 1] = commands[i + 1] + "\" | dd bs=1 count=" + EdidBlockSize + ((i > 0) ? (" seek=" + (i * EdidBlockSize)) : " ") + " of=" + quotedPath;
             }
-            return strArray;
+            return commands;
         }
 
         /// <summary>
@@ -236,37 +236,37 @@ namespace Matrox
         /// </summary>
         private bool Initialize(byte[] edidDataBytes, int maximumBlockCount, bool padEmptyBlocks, bool requireDigitalEdid)
         {
-            int num = 0;
+            int elementCount = 0;
             if (maximumBlockCount > 0)
             {
-                int num2 = maximumBlockCount * EdidBlockSize;
-                num = (num2 > edidDataBytes.Length) ? edidDataBytes.Length : num2;
+                int maximumEdidBytes = maximumBlockCount * EdidBlockSize;
+                elementCount = (maximumEdidBytes > edidDataBytes.Length) ? edidDataBytes.Length : maximumEdidBytes;
                 if (padEmptyBlocks)
                 {
-                    this.edidData = new byte[num2];
+                    this.edidData = new byte[maximumEdidBytes];
                 }
                 else
                 {
-                    this.edidData = new byte[num];
+                    this.edidData = new byte[elementCount];
                 }
             }
             else
             {
-                num = edidDataBytes.Length;
-                this.edidData = new byte[num];
+                elementCount = edidDataBytes.Length;
+                this.edidData = new byte[elementCount];
             }
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < elementCount; i++)
             {
                 this.edidData[i] = edidDataBytes[i];
             }
             // When blocks were cut off, the last kept block is still checked against its own
             // checksum, then byte 126 (the extension count in block 0) is set to the number of kept
             // extension blocks and the block 0 checksum recomputed.
-            if (num < edidDataBytes.Length)
+            if (elementCount < edidDataBytes.Length)
             {
-                if (this.ValidateCheckSum(num - EdidBlockSize))
+                if (this.ValidateCheckSum(elementCount - EdidBlockSize))
                 {
-                    this.edidData[0x7e] = (byte)((num / EdidBlockSize) - 1);
+                    this.edidData[0x7e] = (byte)((elementCount / EdidBlockSize) - 1);
                     this.edidData[EdidChecksumOffset] = this.GetCheckSum(0);
                 }
                 else
@@ -286,16 +286,16 @@ namespace Matrox
         {
             var originalEdid = new List<byte>();
             var edidFile = new StreamReader(edidFilePath);
-            string s;
+            string line;
             bool edidFlag = false;
-            while ((s = edidFile.ReadLine()) != null)
+            while ((line = edidFile.ReadLine()) != null)
             {
                 if (edidFlag)
                 {
-                    if (s.Contains("0  |  "))
+                    if (line.Contains("0  |  "))
                     {
                         string[] parsedLine;
-                        parsedLine = s.Split('|');
+                        parsedLine = line.Split('|');
                         parsedLine = parsedLine[1].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                         foreach (string hexString in parsedLine)
                         {
@@ -315,7 +315,7 @@ namespace Matrox
                         edidFlag = false;
                     }
                 }
-                else if (s.Contains("________________________________________"))
+                else if (line.Contains("________________________________________"))
                 {
                     edidFlag = true;
                 }
@@ -330,32 +330,32 @@ namespace Matrox
         /// </summary>
         private bool Validate(bool requireDigitalEdid)
         {
-            bool flag = false;
-            int num = this.edidData.Length / EdidBlockSize;
-            int num2 = this.edidData.Length % EdidBlockSize;
-            if ((((num > 0) && (num2 == 0)) && (((((((this.edidData[0] == 0) && (this.edidData[1] == 0xff)) && ((this.edidData[2] == 0xff) && (this.edidData[3] == 0xff))) && ((this.edidData[4] == 0xff) && (this.edidData[5] == 0xff))) && ((this.edidData[6] == 0xff) && (this.edidData[7] == 0))) && true))))
+            bool valid = false;
+            int blockCount = this.edidData.Length / EdidBlockSize;
+            int remainder = this.edidData.Length % EdidBlockSize;
+            if ((((blockCount > 0) && (remainder == 0)) && (((((((this.edidData[0] == 0) && (this.edidData[1] == 0xff)) && ((this.edidData[2] == 0xff) && (this.edidData[3] == 0xff))) && ((this.edidData[4] == 0xff) && (this.edidData[5] == 0xff))) && ((this.edidData[6] == 0xff) && (this.edidData[7] == 0))) && true))))
             {
                 if (requireDigitalEdid)
                 {
-                    flag = (this.edidData[20] & 0x80) == 0x80;
+                    valid = (this.edidData[20] & 0x80) == 0x80;
                 }
                 else
                 {
-                    flag = true;
+                    valid = true;
                 }
-                if (flag)
+                if (valid)
                 {
                     for (int i = 0; i < this.edidData.Length; i += EdidBlockSize)
                     {
                         if (!this.ValidateCheckSum(i))
                         {
-                            flag = false;
+                            valid = false;
                             break;
                         }
                     }
                 }
             }
-            return flag;
+            return valid;
         }
 
         private bool ValidateCheckSum(int blockOffset)
@@ -369,12 +369,12 @@ namespace Matrox
         /// </summary>
         private byte GetCheckSum(int blockOffset)
         {
-            byte num = 0;
+            byte checksum = 0;
             for (int i = blockOffset; i < (EdidChecksumOffset + blockOffset); i++)
             {
-                num = (byte)(num + this.edidData[i]);
+                checksum = (byte)(checksum + this.edidData[i]);
             }
-            return (byte)(0x100 - num);
+            return (byte)(0x100 - checksum);
         }
 
         // Fields
