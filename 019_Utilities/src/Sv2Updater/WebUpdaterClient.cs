@@ -308,11 +308,9 @@ namespace Sv2Updater
     public static SecureString GetSecureString(string insecureString)
     {
       var secureString = new SecureString();
-      var str = insecureString;
-      for (var i = 0; i < str.Length; i++)
+      for (var i = 0; i < insecureString.Length; i++)
       {
-        char c = str[i];
-        secureString.AppendChar(c);
+        secureString.AppendChar(insecureString[i]);
       }
       secureString.MakeReadOnly();
 
@@ -329,7 +327,7 @@ namespace Sv2Updater
       List<DeviceNetworkInterface> info = null;
       try
       {
-        info = (List<DeviceNetworkInterface>)WebServiceGet("https://" + address + "/api/shared/networkinterfaces", null, null).FromJson<List<DeviceNetworkInterface>>();
+        info = WebServiceGet("https://" + address + "/api/shared/networkinterfaces", null, null).FromJson<List<DeviceNetworkInterface>>();
       }
       catch (Exception ex)
       {
