@@ -390,9 +390,9 @@ namespace Sv2Updater
     {
       if (WebServiceVersion.CurrentVersion > 2)
       {
-        bool flag = false;
+        bool inMaintenanceMode = false;
         int tries = 0;
-        while ((flag == false) && (tries < 3))
+        while ((inMaintenanceMode == false) && (tries < 3))
         {
           string bootPath = GetBootPath();
           if (string.IsNullOrWhiteSpace(bootPath))
@@ -401,7 +401,7 @@ namespace Sv2Updater
           }
           else if (bootPath.EndsWith("1"))
           {
-            flag = true;
+            inMaintenanceMode = true;
           }
           else
           {
@@ -417,9 +417,9 @@ namespace Sv2Updater
     {
       if (WebServiceVersion.CurrentVersion > 2)
       {
-        bool flag = false;
+        bool inStandardMode = false;
         int tries = 0;
-        while ((flag == false) && (tries < 3))
+        while ((inStandardMode == false) && (tries < 3))
         {
           string bootPath = GetBootPath();
           if (string.IsNullOrWhiteSpace(bootPath))
@@ -428,7 +428,7 @@ namespace Sv2Updater
           }
           else if (bootPath.EndsWith("3"))
           {
-            flag = true;
+            inStandardMode = true;
           }
           else
           {
@@ -442,14 +442,14 @@ namespace Sv2Updater
 
     public bool ForceReboot()
     {
-      bool flag = false;
+      bool rebooted = false;
       if (WebServiceVersion.CurrentVersion > 2)
       {
         Reboot(false);
         Thread.Sleep(20000);
 
         int attempts = 0;
-        while ((flag == false) && (attempts < 3))
+        while ((rebooted == false) && (attempts < 3))
         {
           string bootPath = GetBootPath();
 
@@ -460,11 +460,11 @@ namespace Sv2Updater
           }
           else
           {
-            flag = true;
+            rebooted = true;
           }
         }
       }
-      return flag;
+      return rebooted;
     }
 
     public bool StartUpdateProcess(int parameter, bool useHttp = false, bool copyAllPackageFiles = true)
@@ -497,7 +497,7 @@ namespace Sv2Updater
         }
 
         StartTransfer(useHttp);
-        bool flag = true;
+        bool filesCopied = true;
         foreach (var requiredFile in requiredFiles)
         {
           string[] filenames = requiredFile.Split(' ');
@@ -507,38 +507,38 @@ namespace Sv2Updater
             {
               if (useHttp)
               {
-                flag &= CopyFile(sourceFolder + filename, useHttp);
+                filesCopied &= CopyFile(sourceFolder + filename, useHttp);
               }
               else
               {
-                flag &= CopyFile(sourceFolder + filename, useHttp);
+                filesCopied &= CopyFile(sourceFolder + filename, useHttp);
 
-                if (!flag)
+                if (!filesCopied)
                 {
                   useHttp = true;
                   StartTransfer(useHttp);
-                  flag = CopyFile(sourceFolder + filename, useHttp);
+                  filesCopied = CopyFile(sourceFolder + filename, useHttp);
                 }
               }
 
-              if (!flag)
+              if (!filesCopied)
               {
                 break;
               }
             }
             else
             {
-              flag = false;
+              filesCopied = false;
               break;
             }
           }
-          if (!flag)
+          if (!filesCopied)
           {
             break;
           }
         }
 
-        if (flag)
+        if (filesCopied)
         {
           updateAccepted = StartUpdate(parameter);
         }
