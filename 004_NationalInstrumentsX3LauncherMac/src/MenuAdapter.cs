@@ -101,9 +101,9 @@ namespace NationalInstruments.X3.Launcher.Mac
 
                 foreach (X3MenuItem item in menuItems)
                 {
-                    NSMenuItem _menu = new NSMenuItem();
-                    LoadMenusHelper(_menu, item);
-                    _mainMenu.AddItem(_menu);
+                    NSMenuItem nativeMenuItem = new NSMenuItem();
+                    LoadMenusHelper(nativeMenuItem, item);
+                    _mainMenu.AddItem(nativeMenuItem);
                 }
 
                 // Now Update menu items based on delayed updates
