@@ -205,7 +205,7 @@ namespace NationalInstruments.X3.Launcher.Mac
             if (isHardwareAccelerationOn)
             {
                 File.WriteAllText(HardwareAccelerationTurnOnPath, string.Empty);
-                int result = setHardwareAccelerationSetting(0);
+                setHardwareAccelerationSetting(0);
             }
             // Must run after the crash manager exists (WindowDidLoad creates it first) and before
             // the starter is built.
