@@ -214,9 +214,9 @@ namespace Matrox
                                     requestFileSize.Credentials = credentials;
                                     requestFileSize.Proxy = null;
                                     requestFileSize.Method = WebRequestMethods.Ftp.GetFileSize;
-                                    FtpWebResponse respone = (FtpWebResponse)requestFileSize.GetResponse();
-                                    long bytesSentSize = respone.ContentLength;
-                                    respone.Close();
+                                    FtpWebResponse fileSizeResponse = (FtpWebResponse)requestFileSize.GetResponse();
+                                    long bytesSentSize = fileSizeResponse.ContentLength;
+                                    fileSizeResponse.Close();
                                     // The server's size is taken modulo the chunk size as the
                                     // resume offset within the current chunk. With 9 MB stored
                                     // while in the second chunk, the offset is 1 MB and 7 MB
