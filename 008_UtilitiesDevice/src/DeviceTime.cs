@@ -555,23 +555,23 @@ namespace Utilities.Device
 			// process.
 			if (subpathByTimeZone.TryGetValue(timeZone, out subpath))
 			{
-				string processOutputL;
-				string processErrorL;
+				string processOutput;
+				string processError;
 				// The name is appended after "set-timezone " with no quoting; the names in the
 				// table contain no spaces, which keeps them a single argument.
 				if (DeviceHelper.ExecuteProcess(TimeDateControlToolName,
 					SetTimeZoneCommand + subpath,
 					ProcessStartType.Wait,
-					out processOutputL,
+					out processOutput,
 					true,
-					out processErrorL) != 0)
+					out processError) != 0)
 				{
 					const string message = "Time zone set failed";
 					// The command text is rebuilt here only for the exception and log, and is not
 					// what was executed; it has to be kept in step with the constants above by
 					// hand.
 					string command = "timedatectl set-timezone " + subpath;
-					var exception = new ExternalProcessException(message, command, processErrorL);
+					var exception = new ExternalProcessException(message, command, processError);
 					Log.Warn(message, exception);
 					throw exception;
 				}
