@@ -96,7 +96,7 @@ namespace Utilities.Device
                 return;
             }
 
-            List<string> path_list = new List<string>();
+            List<string> pathList = new List<string>();
             using (XmlTextReader reader = new XmlTextReader(path))
             {
                 reader.XmlResolver = null;
@@ -107,16 +107,16 @@ namespace Utilities.Device
                         case XmlNodeType.Element:
                             if (!reader.IsEmptyElement)
                             {
-                                path_list.Add(reader.Name);
+                                pathList.Add(reader.Name);
                             }
                             break;
                         case XmlNodeType.Text:
-                            AddSetting(path_list, reader.Value);
+                            AddSetting(pathList, reader.Value);
                             break;
                         case XmlNodeType.EndElement:
-                            if (path_list.Count > 0)
+                            if (pathList.Count > 0)
                             {
-                                path_list.RemoveAt(path_list.Count - 1);
+                                pathList.RemoveAt(pathList.Count - 1);
                             }
                             break;
                     }
