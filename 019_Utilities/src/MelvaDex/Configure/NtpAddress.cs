@@ -38,14 +38,14 @@ namespace MelvaDex.Configure
         /// </summary>
         public NtpAddress(string address)
         {
-            IPAddress ip_address;
-            if (IPAddress.TryParse(address, out ip_address))
+            IPAddress parsedAddress;
+            if (IPAddress.TryParse(address, out parsedAddress))
             {
-                if (!ValidAddressFamily.Contains(ip_address.AddressFamily))
+                if (!ValidAddressFamily.Contains(parsedAddress.AddressFamily))
                 {
                     throw new Exception("Invalid NTP address (IP address familly can only be IP V4 or IP V6).");
                 }
-                ipAddress = ip_address;
+                ipAddress = parsedAddress;
             }
             else
             {
