@@ -878,32 +878,32 @@ namespace Sv2Updater
 
     public bool SetNetworkIPv4Static(string interfaceName, string newAddress, string netmask, string gateway, string dnsServerList)
     {
-      bool didIt = false;
+      bool applied = false;
       try
       {
-        didIt = WebServicePost("https://" + Address + "/api/shared/staticipv4", "{\"InterfaceName\":\"" + interfaceName + "\",\"StaticIP\":\"" + newAddress + "\",\"Netmask\":\"" + netmask + "\",\"Gateway\":\"" + gateway + "\",\"DNSServerNames\":\"" + dnsServerList + "\"}", true).ToLower().Contains("true");
+        applied = WebServicePost("https://" + Address + "/api/shared/staticipv4", "{\"InterfaceName\":\"" + interfaceName + "\",\"StaticIP\":\"" + newAddress + "\",\"Netmask\":\"" + netmask + "\",\"Gateway\":\"" + gateway + "\",\"DNSServerNames\":\"" + dnsServerList + "\"}", true).ToLower().Contains("true");
       }
       catch (Exception ex)
       {
         Log.Debug("SetNetworkIPv4Static threw an exception while attempting to get its host address", ex);
       }
 
-      return didIt;
+      return applied;
     }
 
     public bool SetNetworkIPv4Dhcp(string interfaceName)
     {
-      bool didIt = false;
+      bool applied = false;
       try
       {
-        didIt = WebServicePost("https://" + Address + "/api/shared/dhcpipv4", "{\"InterfaceName\":\"" + interfaceName + "\"}", true).ToLower().Contains("true");
+        applied = WebServicePost("https://" + Address + "/api/shared/dhcpipv4", "{\"InterfaceName\":\"" + interfaceName + "\"}", true).ToLower().Contains("true");
       }
       catch (Exception ex)
       {
         Log.Debug("SetNetworkIPv4Static threw an exception while attempting to get its host address", ex);
       }
 
-      return didIt;
+      return applied;
     }
 
     public Status SetTime(string time)
