@@ -1380,10 +1380,10 @@ namespace Matrox
 														if (width > 0 && height > 0)
 														{
 															string maxVal = textReader.ReadLine(); // "255"
-															int test = 0;
-															if (int.TryParse(maxVal, out test))
+															int parsedValue = 0;
+															if (int.TryParse(maxVal, out parsedValue))
 															{
-																if (test >= 0 && test < 256)
+																if (parsedValue >= 0 && parsedValue < 256)
 																{
 																	int colourCount = 0;
 																	allowComponent = true;
@@ -1394,9 +1394,9 @@ namespace Matrox
 																		{
 																			if (string.IsNullOrWhiteSpace(value) == false)
 																			{
-																				if (int.TryParse(value, out test))
+																				if (int.TryParse(value, out parsedValue))
 																				{
-																					if (test >= 0 && test < 256)
+																					if (parsedValue >= 0 && parsedValue < 256)
 																					{
 																						colourCount++;
 																					}
