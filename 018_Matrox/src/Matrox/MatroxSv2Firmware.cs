@@ -2378,8 +2378,8 @@ namespace Matrox
                                             bool validVersion = true;
                                             foreach (string versionPart in versionCheck)
                                             {
-                                                int test = 0;
-                                                if (!Int32.TryParse(versionPart, out test))
+                                                int versionNumber = 0;
+                                                if (!Int32.TryParse(versionPart, out versionNumber))
                                                 {
                                                     validVersion = false;
                                                     break;
