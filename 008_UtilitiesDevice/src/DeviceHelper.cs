@@ -539,8 +539,8 @@ namespace Utilities.Device
           {
             if (i != j)
             {
-              var splitted1 = processList[i].Split(new[] { ' ' }, 3);
-              var splitted2 = processList[j].Split(new[] { ' ' }, 3);
+              var processFields = processList[i].Split(new[] { ' ' }, 3);
+              var otherProcessFields = processList[j].Split(new[] { ' ' }, 3);
 
               if (processList[i] == processList[j])
               {
@@ -549,16 +549,16 @@ namespace Utilities.Device
                   processToRemove.Add(processList[j]);
                 }
               }
-              else if (splitted1.Length == 3 && splitted2.Length == 3)
+              else if (processFields.Length == 3 && otherProcessFields.Length == 3)
               {
-                if (splitted1[ppidIndex] == splitted2[pidIndex])
+                if (processFields[ppidIndex] == otherProcessFields[pidIndex])
                 {
                   if (!processToRemove.Contains(processList[j]))
                   {
                     processToRemove.Add(processList[j]);
                   }
                 }
-                else if (splitted1[pidIndex] == splitted2[ppidIndex])
+                else if (processFields[pidIndex] == otherProcessFields[ppidIndex])
                 {
                   if (!processToRemove.Contains(processList[i]))
                   {
