@@ -61,30 +61,30 @@ namespace MISADEX.AE
 
                 for (var i = 0; i < parameters.sections.Count(); i++)
                 {
-                    var sport = parameters.sections[i];
+                    var section = parameters.sections[i];
                     sections[i] = new Segment();
-                    if (sport.segments.Count > 0)
+                    if (section.segments.Count > 0)
                     {
-                        sections[i].segm = new double[sport.segments.Count, 3, 2];
-                        for (var j = 0; j < sport.segments.Count; j++)
+                        sections[i].segm = new double[section.segments.Count, 3, 2];
+                        for (var j = 0; j < section.segments.Count; j++)
                         {
-                            sections[i].segm[j, 0, 0] = sport.segments[j].points[0].x;
-                            sections[i].segm[j, 1, 0] = sport.segments[j].points[0].y;
-                            sections[i].segm[j, 2, 0] = sport.segments[j].points[0].z;
-                            sections[i].segm[j, 0, 1] = sport.segments[j].points[1].x;
-                            sections[i].segm[j, 1, 1] = sport.segments[j].points[1].y;
-                            sections[i].segm[j, 2, 1] = sport.segments[j].points[1].z;
+                            sections[i].segm[j, 0, 0] = section.segments[j].points[0].x;
+                            sections[i].segm[j, 1, 0] = section.segments[j].points[0].y;
+                            sections[i].segm[j, 2, 0] = section.segments[j].points[0].z;
+                            sections[i].segm[j, 0, 1] = section.segments[j].points[1].x;
+                            sections[i].segm[j, 1, 1] = section.segments[j].points[1].y;
+                            sections[i].segm[j, 2, 1] = section.segments[j].points[1].z;
                         }
                     }
                 }
 
                 var audienceModes = new short[parameters.sections.Count()];
                 
-                var j1 = 0;
+                var sectionIndex = 0;
                 foreach (var section in parameters.sections)
                 {
-                    audienceModes[j1] = (short)section.audienceMode;
-                    j1++;
+                    audienceModes[sectionIndex] = (short)section.audienceMode;
+                    sectionIndex++;
                 }
                 
                 var areaIndexes = parameters.cluster.lineArrayElements.Skip(1).Select(x => x.channelInd).ToArray();
@@ -101,17 +101,17 @@ namespace MISADEX.AE
                 var hasAnyArrayAndLineArrayItems = false;
                 // With no sections requested, section 1 is computed: the first non-bar model's.
                 var defaultSectionModel = parameters.cluster.lineArrayElements.FirstOrDefault(e => spPack.bars.FirstOrDefault(x => x != null && x.name == e.model) == null)?.model;
-                int x1 = 0;
-                int y = 1;
+                int elementIndex = 0;
+                int barNumber = 1;
 
                 foreach (var elem in parameters.cluster.lineArrayElements)
                 {
-                    var f = false;
-                    isArrayItem.Add(x1, false);
+                    var isBar = false;
+                    isArrayItem.Add(elementIndex, false);
                     if (spPack.bars.FirstOrDefault(x => x != null && x.name == elem.model) != null)
                     {
-                        isArrayItem[x1] = true;
-                        f = true;
+                        isArrayItem[elementIndex] = true;
+                        isBar = true;
                         hasAnyArrayAndLineArrayItems = true;
                     }
                     else
@@ -120,20 +120,20 @@ namespace MISADEX.AE
                         if (lsys != null && (parameters.requestedMcfSections?.Contains(elem.mcfSectionInd) ?? elem.model == defaultSectionModel))
                         {
                             requestedSystems.Add(lsys);
-                            isArrayItem[x1] = false;
+                            isArrayItem[elementIndex] = false;
                         }
                     }
-                    x1++;
+                    elementIndex++;
 
-                    if (!duplicateSystems.ContainsKey(elem.model) && !f)
+                    if (!duplicateSystems.ContainsKey(elem.model) && !isBar)
                     {
-                        duplicateSystems.Add(elem.model, f);
+                        duplicateSystems.Add(elem.model, isBar);
                     }
-                    else if (!duplicateSystems.ContainsKey(elem.model) & f)
+                    else if (!duplicateSystems.ContainsKey(elem.model) & isBar)
                     {
-                        var modelName = elem.model + "_" + y;
-                        duplicateSystems.Add(modelName, f);
-                        y++;
+                        var modelName = elem.model + "_" + barNumber;
+                        duplicateSystems.Add(modelName, isBar);
+                        barNumber++;
                     }
                 }
                 
@@ -202,20 +202,20 @@ namespace MISADEX.AE
                 }
                 List<ushort> reqIndexes = new List<ushort>();
                 ushort numberofArrayMcfSections = 0;
-                y = 1;
-                Dictionary<string, bool> correctedLineArrayDublicateNamex = new Dictionary<string, bool>();
+                barNumber = 1;
+                Dictionary<string, bool> countedLineArrayModels = new Dictionary<string, bool>();
                 for (int i = 0; i < parameters.cluster.lineArrayElements.Count; i++)
                 {
-                    if (parameters.cluster.lineArrayElements[i].mcfSectionInd == 0 && !isArrayItem[i] && !correctedLineArrayDublicateNamex.ContainsKey(parameters.cluster.lineArrayElements[i].model))
+                    if (parameters.cluster.lineArrayElements[i].mcfSectionInd == 0 && !isArrayItem[i] && !countedLineArrayModels.ContainsKey(parameters.cluster.lineArrayElements[i].model))
                     {
                         numberofArrayMcfSections++;
-                        correctedLineArrayDublicateNamex.Add(parameters.cluster.lineArrayElements[i].model, true);
+                        countedLineArrayModels.Add(parameters.cluster.lineArrayElements[i].model, true);
                     }
                     if (isArrayItem[i])
                     {
-                        string modelName = parameters.cluster.lineArrayElements[i].model + "_" + y;
+                        string modelName = parameters.cluster.lineArrayElements[i].model + "_" + barNumber;
                         parameters.cluster.lineArrayElements[i].mcfSectionInd = numbering[modelName];
-                        y++;
+                        barNumber++;
                     }
                     else
                     {
@@ -371,28 +371,28 @@ namespace MISADEX.AE
 
                 for (var i = 0; i < parameters.areas.Count(); i++)
                 {
-                    var sport = parameters.areas[i];
+                    var area = parameters.areas[i];
                     testPointsArray[i] = new AreaTestPoints();
 
-                    if (sport.testpoints.Count > 0)
+                    if (area.testpoints.Count > 0)
                     {
-                        testPointsArray[i].points = new double[sport.testpoints.Count, 3];
-                        for (int j = 0; j < sport.testpoints.Count; j++)
+                        testPointsArray[i].points = new double[area.testpoints.Count, 3];
+                        for (int j = 0; j < area.testpoints.Count; j++)
                         {
-                            testPointsArray[i].points[j, 0] = sport.testpoints[j].x;
-                            testPointsArray[i].points[j, 1] = sport.testpoints[j].y;
-                            testPointsArray[i].points[j, 2] = sport.testpoints[j].z;
+                            testPointsArray[i].points[j, 0] = area.testpoints[j].x;
+                            testPointsArray[i].points[j, 1] = area.testpoints[j].y;
+                            testPointsArray[i].points[j, 2] = area.testpoints[j].z;
                         }
                     }
                 }
 
                 var audienceModes = new short[parameters.areas.Count()];
 
-                var j1 = 0;
+                var sectionIndex = 0;
                 foreach (var section in parameters.areas)
                 {
-                    audienceModes[j1] = (short)section.audienceMode;
-                    j1++;
+                    audienceModes[sectionIndex] = (short)section.audienceMode;
+                    sectionIndex++;
                 }
 
 
@@ -409,17 +409,17 @@ namespace MISADEX.AE
                 var hasAnyArrayAndLineArrayItems = false;
                 // With no sections requested, section 1 is computed: the first non-bar model's.
                 var defaultSectionModel = parameters.cluster.lineArrayElements.FirstOrDefault(e => spPack.bars.FirstOrDefault(x => x != null && x.name == e.model) == null)?.model;
-                int x1 = 0;
-                int y = 1;
+                int elementIndex = 0;
+                int barNumber = 1;
 
                 foreach (var elem in parameters.cluster.lineArrayElements)
                 {
-                    var f = false;
-                    isArrayItem.Add(x1, false);
+                    var isBar = false;
+                    isArrayItem.Add(elementIndex, false);
                     if (spPack.bars.FirstOrDefault(x => x != null && x.name == elem.model) != null)
                     {
-                        isArrayItem[x1] = true;
-                        f = true;
+                        isArrayItem[elementIndex] = true;
+                        isBar = true;
                         hasAnyArrayAndLineArrayItems = true;
                     }
                     else
@@ -428,20 +428,20 @@ namespace MISADEX.AE
                         if (lsys != null && (parameters.requestedMcfSections?.Contains(elem.mcfSectionInd) ?? elem.model == defaultSectionModel))
                         {
                             requestedSystems.Add(lsys);
-                            isArrayItem[x1] = false;
+                            isArrayItem[elementIndex] = false;
                         }
                     }
-                    x1++;
+                    elementIndex++;
 
-                    if (!duplicateSystems.ContainsKey(elem.model) && !f)
+                    if (!duplicateSystems.ContainsKey(elem.model) && !isBar)
                     {
-                        duplicateSystems.Add(elem.model, f);
+                        duplicateSystems.Add(elem.model, isBar);
                     }
-                    else if (!duplicateSystems.ContainsKey(elem.model) & f)
+                    else if (!duplicateSystems.ContainsKey(elem.model) & isBar)
                     {
-                        var modelName = elem.model + "_" + y;
-                        duplicateSystems.Add(modelName, f);
-                        y++;
+                        var modelName = elem.model + "_" + barNumber;
+                        duplicateSystems.Add(modelName, isBar);
+                        barNumber++;
                     }
                 }
 
@@ -493,22 +493,22 @@ namespace MISADEX.AE
 
                 var reqIndexes = new List<ushort>();
                 ushort numberofArrayMcfSections = 0;
-                y = 1;
-                var correctedLineArrayDublicateNamex = new Dictionary<string, bool>();
+                barNumber = 1;
+                var countedLineArrayModels = new Dictionary<string, bool>();
                 for (int i = 0; i < parameters.cluster.lineArrayElements.Count; i++)
                 {
                     if (parameters.cluster.lineArrayElements[i].mcfSectionInd == 0 &&
-                        !isArrayItem[i] && !correctedLineArrayDublicateNamex.ContainsKey(parameters.cluster.lineArrayElements[i].model))
+                        !isArrayItem[i] && !countedLineArrayModels.ContainsKey(parameters.cluster.lineArrayElements[i].model))
                     {
                         numberofArrayMcfSections++;
-                        correctedLineArrayDublicateNamex.Add(parameters.cluster.lineArrayElements[i].model, true);
+                        countedLineArrayModels.Add(parameters.cluster.lineArrayElements[i].model, true);
                     }
                         
                     if (isArrayItem[i])
                     {
-                        var modelName = parameters.cluster.lineArrayElements[i].model + "_" + y;
+                        var modelName = parameters.cluster.lineArrayElements[i].model + "_" + barNumber;
                         parameters.cluster.lineArrayElements[i].mcfSectionInd = mappingNames[modelName];
-                        y++;
+                        barNumber++;
                     }
                     else
                     {
