@@ -126,9 +126,9 @@ namespace MISADEX.AE
                 }
 
                 // First calculate the ClusterMap
-                var s = Session;
+                var session = Session;
 
-                var sp = Session.SpeakerPack;
+                var speakerPack = Session.SpeakerPack;
                 // The request's acoustic settings take precedence, with the session's resolution
                 // as the fallback. This value also selects the coordinate-system entry from
                 // csysArrayPtrOnResolution below.
@@ -155,27 +155,27 @@ namespace MISADEX.AE
                     data.pointSources = Array.Empty<PointSourcesSettings>();
                 }
 
-                var clusters = CreateClusters(data.clusters, resolution, sp);
-                var subWs = CreateSubWArray(data.subs, resolution, sp);
-                var pointSources = CreatePointSources(data.pointSources, resolution, sp);
+                var clusters = CreateClusters(data.clusters, resolution, speakerPack);
+                var subWs = CreateSubWArray(data.subs, resolution, speakerPack);
+                var pointSources = CreatePointSources(data.pointSources, resolution, speakerPack);
 
                 // Cluster
-                var d = clusters.Any() ? clusters : new Dictionary<string, LatitudeCluster>();
+                var safeClusters = clusters.Any() ? clusters : new Dictionary<string, LatitudeCluster>();
 
                 // SubWoofer
-                var e = subWs.Any() ? subWs : new Dictionary<string, LatitudeCluster>();
+                var safeSubWs = subWs.Any() ? subWs : new Dictionary<string, LatitudeCluster>();
 
                 // PointSources
-                var f = pointSources.Any() ? pointSources : new Dictionary<string, LatitudeCluster>();
+                var safePointSources = pointSources.Any() ? pointSources : new Dictionary<string, LatitudeCluster>();
 
                 // Merge all Clusters into 1 list of Cluster(s)
                 var latitudeClusters = new List<LatitudeCluster>();
 
                 // The merge order is line-array clusters, then subwoofers, then point sources. The
                 // merged list is the cluster array handed to both engine calls.
-                latitudeClusters.AddRange(d.Values);
-                latitudeClusters.AddRange(e.Values);
-                latitudeClusters.AddRange(f.Values);
+                latitudeClusters.AddRange(safeClusters.Values);
+                latitudeClusters.AddRange(safeSubWs.Values);
+                latitudeClusters.AddRange(safePointSources.Values);
 
 
                 var userFilterPrep = AcousticEngine.UserFilterPrepare(
@@ -183,7 +183,7 @@ namespace MISADEX.AE
                     data.clusters.ToList(),
                     data.subs.ToList(),
                     data.pointSources.ToList(),
-                    sp,
+                    speakerPack,
                     resolution,
                     false
                 );
@@ -209,7 +209,7 @@ namespace MISADEX.AE
                 });
 
                 var dummyFilter = data.filters ?? AcousticEngine.DummyFilterHelper;
-                var acousticSettings = AcousticSettingsConverter(data.acousticSettings) ?? s.AcousticSettings;
+                var acousticSettings = AcousticSettingsConverter(data.acousticSettings) ?? session.AcousticSettings;
                 var sw = Stopwatch.StartNew();
 
                 var clusterMap2 = await AcousticEngine.CalcClusterMap(
