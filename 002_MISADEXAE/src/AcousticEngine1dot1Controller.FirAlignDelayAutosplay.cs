@@ -361,7 +361,7 @@ namespace MISADEX.AE
                     for (int jj = 0; jj < areas.GetLength(1); jj++)
                         areas[j, jj] = new AreaSegm { segm = new double[0, 3, 2] };
 
-                var c = parameters.cluster;
+                var cluster = parameters.cluster;
 
                 for (int j = 0; j < parameters.sections.Count(); j++)
                 {
@@ -432,7 +432,7 @@ namespace MISADEX.AE
                 var priorities = parameters.areas.Select(x => x.priority).ToArray();
                 var targ_spls = parameters.areas.Select(x => x.areas_target_SPL).ToArray();
 
-                var res = LatitudeDataProvider.SettingsConverter(c, Session.SpeakerPack.bars, Session.SpeakerPack.mecSys);
+                var res = LatitudeDataProvider.SettingsConverter(cluster, Session.SpeakerPack.bars, Session.SpeakerPack.mecSys);
                 var numBoxes = res.Item1.box_inds.Count();
 
                 var speakerPack = Session.SpeakerPack;
@@ -441,7 +441,7 @@ namespace MISADEX.AE
                 // on its locker.
                 lock (speakerPack.locker)
                 {
-                    LatitudeDataProvider.CsysResolutionHelper(c, null, speakerPack, resolution);
+                    LatitudeDataProvider.CsysResolutionHelper(cluster, null, speakerPack, resolution);
                 }
 
                 // ALGORITHM
@@ -462,16 +462,16 @@ namespace MISADEX.AE
                 // The optimiser's main bar coordinate is copied into a six-element array. Only its
                 // first five values are kept and the sixth is forced to 0, so main_bar_coord must
                 // have at least five entries.
-                c.mainBarCoordinate = settings.mechanicalArraySettings.main_bar_coord;
+                cluster.mainBarCoordinate = settings.mechanicalArraySettings.main_bar_coord;
                 var mainbarCoord = new double[6];
-                for (int i = 0; i < 5; i++) mainbarCoord[i] = c.mainBarCoordinate[i];
+                for (int i = 0; i < 5; i++) mainbarCoord[i] = cluster.mainBarCoordinate[i];
                 mainbarCoord[5] = 0;
-                c.mainBarCoordinate = mainbarCoord;
+                cluster.mainBarCoordinate = mainbarCoord;
 
                 // The optimiser returns one splay index per element, in the same order as
                 // lineArrayElements.
                 var indSplay = 0;
-                foreach (var box in c.lineArrayElements)
+                foreach (var box in cluster.lineArrayElements)
                 {
                     // splay_inds is 1-based. For example, index 3 selects allowedSplay[2], and an
                     // index of 0 would throw.
@@ -493,7 +493,7 @@ namespace MISADEX.AE
                 var response = new AcousticAutosplayResponseData();
                 // The request's own cluster object is changed in place and then sent back as the
                 // result.
-                response.cluster = c;
+                response.cluster = cluster;
                 response.export = export;
                 return Utils.JsonToHttpResponseFormatter(response, HttpStatusCode.OK);
             }
@@ -556,7 +556,7 @@ namespace MISADEX.AE
                     return Utils.JsonToHttpResponseFormatter("firstDistance out of range. Must be >=0", HttpStatusCode.Forbidden);
                 }
 
-                var c = request.cluster;
+                var cluster = request.cluster;
 
                 var dummyMech = LatitudeDataProvider.SettingsConverter(request.cluster, Session.SpeakerPack.bars,
                         Session.SpeakerPack.mecSys);
@@ -567,7 +567,7 @@ namespace MISADEX.AE
                 // the optimiser reads it.
                 lock (speakerPack.locker)
                 {
-                    LatitudeDataProvider.CsysResolutionHelper(c, null, speakerPack, resolution);
+                    LatitudeDataProvider.CsysResolutionHelper(cluster, null, speakerPack, resolution);
                 }
 
                 // ALGORITHM
