@@ -35,13 +35,13 @@ namespace MISADEX.AE
         public async Task<HttpResponseMessage> QuickMap(QuickMapRequestData data)
         {
             Log.Trace($"Initial data is {JsonConvert.SerializeObject(data)}");
-            var s = Session;
+            var session = Session;
 
             var resolution = data.resolution;
 
             data.source = FilterMode.All;
 
-            var pack = s.SpeakerPack;
+            var pack = session.SpeakerPack;
 
             var slist = new List<Point3D>()
             {
@@ -268,11 +268,11 @@ namespace MISADEX.AE
             }
 
             var slist = new List<Point3D>();
-            var uplink = Session;
+            var session = Session;
 
             var resolution = (data.acousticSettings != null) ? AcousticSettingsConverter(data.acousticSettings).Resolution : Session.AcousticSettings.Resolution;
 
-            var pack = uplink.SpeakerPack;
+            var pack = session.SpeakerPack;
 
             var surface = string.Empty;
 
@@ -356,17 +356,17 @@ namespace MISADEX.AE
                 int j = 0;
                 for (int i = 0; i < step; i++)
                 {
-                    int chunckSize = 0;
-                    int constChunckSize = vertices.Count() / step;
+                    int chunkSize = 0;
+                    int constChunkSize = vertices.Count() / step;
                     if (i == step - 1)
                     {
-                        chunckSize = vertices.Count() - (constChunckSize * i);
+                        chunkSize = vertices.Count() - (constChunkSize * i);
                     }
                     else
                     {
-                        chunckSize = constChunckSize;
+                        chunkSize = constChunkSize;
                     }
-                    tasks.Add(vertices.GetRange(j, chunckSize));
+                    tasks.Add(vertices.GetRange(j, chunkSize));
 
                     lppTasks[i] = AcousticEngine.CalcClusterMap(
                         tasks[i].ToArray(),
@@ -379,7 +379,7 @@ namespace MISADEX.AE
                         result.clusterElementFilters.ToArray()
                     );
 
-                    j += chunckSize;
+                    j += chunkSize;
                 }
 
                 var resultstasks = await Task.WhenAll(lppTasks);
@@ -443,18 +443,18 @@ namespace MISADEX.AE
             }
 
             HttpResponseMessage response = null;
-            var strs = new Dictionary<string, List<WeightedPoint3DdB>>();
+            var pointsBySurface = new Dictionary<string, List<WeightedPoint3DdB>>();
             {
                 foreach (var v in data.surfaces)
                 {
-                    var strs2 = new List<WeightedPoint3DdB>();
+                    var surfacePoints = new List<WeightedPoint3DdB>();
                     for (int i = 0; i < result.surfacesClusterMap.lpoints.GetLength(0); i++)
                     {
-                        strs2.Add(new WeightedPoint3DdB() { point3d = new[] { (double)result.surfacesClusterMap.lpoints[i, 0], result.surfacesClusterMap.lpoints[i, 1], result.surfacesClusterMap.lpoints[i, 2] }, SPL = levels[i].SPL, weightedSPL = levels[i].weightedSPL });
+                        surfacePoints.Add(new WeightedPoint3DdB() { point3d = new[] { (double)result.surfacesClusterMap.lpoints[i, 0], result.surfacesClusterMap.lpoints[i, 1], result.surfacesClusterMap.lpoints[i, 2] }, SPL = levels[i].SPL, weightedSPL = levels[i].weightedSPL });
                     }
-                    strs[v.idx] = strs2;
+                    pointsBySurface[v.idx] = surfacePoints;
                 }
-                response = this.Request.CreateResponse(HttpStatusCode.OK, strs);
+                response = this.Request.CreateResponse(HttpStatusCode.OK, pointsBySurface);
             }
 
             await RefreshToken(-1);
@@ -511,11 +511,11 @@ namespace MISADEX.AE
             }
 
             var slist = new List<Point3D>();
-            var uplink = Session;
+            var session = Session;
 
             var resolution = (data.acousticSettings != null) ? AcousticSettingsConverter(data.acousticSettings).Resolution : Session.AcousticSettings.Resolution;
 
-            var pack = uplink.SpeakerPack;
+            var pack = session.SpeakerPack;
 
             var surface = string.Empty;
 
@@ -625,17 +625,17 @@ namespace MISADEX.AE
                 int j = 0;
                 for (int i = 0; i < step; i++)
                 {
-                    int chunckSize = 0;
-                    int constChunckSize = vertices.Count() / step;
+                    int chunkSize = 0;
+                    int constChunkSize = vertices.Count() / step;
                     if (i == step - 1)
                     {
-                        chunckSize = vertices.Count() - (constChunckSize * i);
+                        chunkSize = vertices.Count() - (constChunkSize * i);
                     }
                     else
                     {
-                        chunckSize = constChunckSize;
+                        chunkSize = constChunkSize;
                     }
-                    tasks.Add(vertices.GetRange(j, chunckSize));
+                    tasks.Add(vertices.GetRange(j, chunkSize));
 
                     lppTasks[i] = AcousticEngine.CalcClusterMap(
                         tasks[i].ToArray(),
@@ -648,7 +648,7 @@ namespace MISADEX.AE
                         result.clusterElementFilters.ToArray()
                     );
 
-                    j += chunckSize;
+                    j += chunkSize;
                 }
 
                 var resultstasks = await Task.WhenAll(lppTasks);
@@ -712,18 +712,18 @@ namespace MISADEX.AE
             }
 
             HttpResponseMessage response = null;
-            var strs = new Dictionary<string, List<WeightedPoint3DdB>>();
+            var pointsBySurface = new Dictionary<string, List<WeightedPoint3DdB>>();
             {
                 foreach (var v in data.surfaces)
                 {
-                    var strs2 = new List<WeightedPoint3DdB>();
+                    var surfacePoints = new List<WeightedPoint3DdB>();
                     for (int i = 0; i < result.surfacesClusterMap.lpoints.GetLength(0); i++)
                     {
-                        strs2.Add(new WeightedPoint3DdB() { point3d = new[] { (double)result.surfacesClusterMap.lpoints[i, 0], result.surfacesClusterMap.lpoints[i, 1], result.surfacesClusterMap.lpoints[i, 2] }, SPL = levels[i].SPL, weightedSPL = levels[i].weightedSPL });
+                        surfacePoints.Add(new WeightedPoint3DdB() { point3d = new[] { (double)result.surfacesClusterMap.lpoints[i, 0], result.surfacesClusterMap.lpoints[i, 1], result.surfacesClusterMap.lpoints[i, 2] }, SPL = levels[i].SPL, weightedSPL = levels[i].weightedSPL });
                     }
-                    strs[v.idx] = strs2;
+                    pointsBySurface[v.idx] = surfacePoints;
                 }
-                response = this.Request.CreateResponse(HttpStatusCode.OK, strs);
+                response = this.Request.CreateResponse(HttpStatusCode.OK, pointsBySurface);
             }
 
             await RefreshToken(-1);
@@ -774,11 +774,11 @@ namespace MISADEX.AE
             }
 
             var slist = new List<Point3D>();
-            var uplink = Session;
+            var session = Session;
 
             result.resolution = (AcousticSettingsConverter(data.acousticSettings) != null) ? AcousticSettingsConverter(data.acousticSettings).Resolution : Session.AcousticSettings.Resolution;
 
-            var pack = uplink.SpeakerPack;
+            var pack = session.SpeakerPack;
 
             var surface = string.Empty;
 
@@ -867,17 +867,17 @@ namespace MISADEX.AE
                 int j = 0;
                 for (int i = 0; i < step; i++)
                 {
-                    int chunckSize = 0;
-                    int constChunckSize = vertices.Count() / step;
+                    int chunkSize = 0;
+                    int constChunkSize = vertices.Count() / step;
                     if (i == step - 1)
                     {
-                        chunckSize = vertices.Count() - (constChunckSize * i);
+                        chunkSize = vertices.Count() - (constChunkSize * i);
                     }
                     else
                     {
-                        chunckSize = constChunckSize;
+                        chunkSize = constChunkSize;
                     }
-                    tasks.Add(vertices.GetRange(j, chunckSize));
+                    tasks.Add(vertices.GetRange(j, chunkSize));
 
                     lppTasks[i] = AcousticEngine.CalcClusterMap(
                         tasks[i].ToArray(),
@@ -890,7 +890,7 @@ namespace MISADEX.AE
                         result.clusterElementFilters.ToArray()
                     );
 
-                    j += chunckSize;
+                    j += chunkSize;
                 }
 
                 var resultstasks = await Task.WhenAll(lppTasks);
@@ -983,12 +983,12 @@ namespace MISADEX.AE
             }
 
             var slist = new List<Point3D>();
-            var uplink = Session;
+            var session = Session;
 
             result.resolution = (AcousticSettingsConverter(data.acousticSettings) != null) ? AcousticSettingsConverter(data.acousticSettings).Resolution : Session.AcousticSettings.Resolution;
             var resolution = result.resolution;
 
-            var pack = uplink.SpeakerPack;
+            var pack = session.SpeakerPack;
 
             var surface = string.Empty;
 
@@ -1100,17 +1100,17 @@ namespace MISADEX.AE
                 int j = 0;
                 for (int i = 0; i < step; i++)
                 {
-                    int chunckSize = 0;
-                    int constChunckSize = vertices.Count() / step;
+                    int chunkSize = 0;
+                    int constChunkSize = vertices.Count() / step;
                     if (i == step - 1)
                     {
-                        chunckSize = vertices.Count() - (constChunckSize * i);
+                        chunkSize = vertices.Count() - (constChunkSize * i);
                     }
                     else
                     {
-                        chunckSize = constChunckSize;
+                        chunkSize = constChunkSize;
                     }
-                    tasks.Add(vertices.GetRange(j, chunckSize));
+                    tasks.Add(vertices.GetRange(j, chunkSize));
 
                     lppTasks[i] = AcousticEngine.CalcClusterMap(
                         tasks[i].ToArray(),
@@ -1123,7 +1123,7 @@ namespace MISADEX.AE
                         result.clusterElementFilters.ToArray()
                     );
 
-                    j += chunckSize;
+                    j += chunkSize;
                 }
 
                 var resultstasks = await Task.WhenAll(lppTasks);
