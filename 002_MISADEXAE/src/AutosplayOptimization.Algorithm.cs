@@ -1159,8 +1159,8 @@ namespace MISADEX.AE
                     // Each point's offset from the average level is removed before the variance is
                     // taken. Only the spread of frequency response shape across points is
                     // measured, not the intended fall-off with distance.
-                    double deviationFromAverageDistrubution = levelOverDistance[i] - averageLevelOverDistance;
-                    deviations[i, j] = freqResponse.SPLMap[i, j] - deviationFromAverageDistrubution;
+                    double deviationFromAverageDistribution = levelOverDistance[i] - averageLevelOverDistance;
+                    deviations[i, j] = freqResponse.SPLMap[i, j] - deviationFromAverageDistribution;
                 }
             }
 
