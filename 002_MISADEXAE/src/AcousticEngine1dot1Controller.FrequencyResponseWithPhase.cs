@@ -121,7 +121,7 @@ namespace MISADEX.AE
 
                     for (var k = 0; k < latCluster.Count; k++)
                     {
-                        MISADEX.SM.Types.LatitudeCluster el = latCluster[k];
+                        MISADEX.SM.Types.LatitudeCluster cluster = latCluster[k];
                         //  User filters assign : cluster
                         List<MISADEX.SM.Types.UserEqClusterFilter> clusterFilterPerCluster = clusterFilters.GetRange(k, 1);
                         MISADEX.SM.Types.UserEqClusterFilter[] input_cluster_filter = clusterFilterPerCluster.ToArray();
@@ -138,16 +138,16 @@ namespace MISADEX.AE
                         {
 
                             MISADEX.SM.AcousticEngine.FrequencyResponseOutData res =
-                                AcousticEngine.FrequencyResponseWithPhase(point, resolution, el, Session.SpeakerPack.csysArrayPtrOnResolution[resolution],
+                                AcousticEngine.FrequencyResponseWithPhase(point, resolution, cluster, Session.SpeakerPack.csysArrayPtrOnResolution[resolution],
                                 settings, filters, (MISADEX.SM.AcousticEngine.InputLevelMode)data.inputLevelMode, data.inputLevel, data.impulseSize, data.sampleRate,
                                 (MISADEX.SM.AcousticEngine.DelayCompensationMode)data.compensationMode, data.compensationDelay, input_cluster_filter, input_element_filter);
 
                             // converting res to the return class
-                            MicrophoneResponseData res1 = new MicrophoneResponseData();
-                            res1.x = point.x;
-                            res1.y = point.y;
-                            res1.z = point.z;
-                            res1.idx = point.idx;
+                            MicrophoneResponseData microphoneResponse = new MicrophoneResponseData();
+                            microphoneResponse.x = point.x;
+                            microphoneResponse.y = point.y;
+                            microphoneResponse.z = point.z;
+                            microphoneResponse.idx = point.idx;
                             IEnumerable<FrequencyDomain> frequencyDomain = res.FrequencyAxis.Select(x =>
                             {
                                 FrequencyDomain frequencyDomain1 = new FrequencyDomain();
@@ -183,18 +183,18 @@ namespace MISADEX.AE
 
                             // Select is lazy, so the lookups above run only here, when the list is
                             // filled.
-                            res1.frequencyResponse = new List<FrequencyDomain>(frequencyDomain);
-                            res1.impulseResponse = new List<TimeDomain>(timeDomain);
+                            microphoneResponse.frequencyResponse = new List<FrequencyDomain>(frequencyDomain);
+                            microphoneResponse.impulseResponse = new List<TimeDomain>(timeDomain);
 
-                            res1.delayCompensationMillisec = res.DelayCompensationMillisec;
-                            res1.distanceDelayMillisec = res.DistanceDelayMillisec;
+                            microphoneResponse.delayCompensationMillisec = res.DelayCompensationMillisec;
+                            microphoneResponse.distanceDelayMillisec = res.DistanceDelayMillisec;
 
-                            responsePerCluster.Add(res1);
+                            responsePerCluster.Add(microphoneResponse);
                         }
 
                         // Group names become the response keys. Two groups with the same name make
                         // Add throw, and the request ends as a 500.
-                        out_response.Add(el.name, responsePerCluster);
+                        out_response.Add(cluster.name, responsePerCluster);
                     }
 
 
@@ -350,7 +350,7 @@ namespace MISADEX.AE
 
                     for (var k = 0; k < latCluster.Count; k++)
                     {
-                        MISADEX.SM.Types.LatitudeCluster el = latCluster[k];
+                        MISADEX.SM.Types.LatitudeCluster cluster = latCluster[k];
                         //  User filters assign : cluster
                         List<MISADEX.SM.Types.UserEqClusterFilter> clusterFilterPerCluster = clusterFilters.GetRange(k, 1);
                         MISADEX.SM.Types.UserEqClusterFilter[] input_cluster_filter = clusterFilterPerCluster.ToArray();
@@ -364,16 +364,16 @@ namespace MISADEX.AE
                         {
 
                             MISADEX.SM.AcousticEngine.FrequencyResponseOutData res =
-                                AcousticEngine.FrequencyResponseWithPhase(point, resolution, el, Session.SpeakerPack.csysArrayPtrOnResolution[resolution],
+                                AcousticEngine.FrequencyResponseWithPhase(point, resolution, cluster, Session.SpeakerPack.csysArrayPtrOnResolution[resolution],
                                 settings, filters, (MISADEX.SM.AcousticEngine.InputLevelMode)data.inputLevelMode, data.inputLevel, data.impulseSize, data.sampleRate,
                                 (MISADEX.SM.AcousticEngine.DelayCompensationMode)data.compensationMode, data.compensationDelay, input_cluster_filter, input_element_filter);
 
                             // converting res to the return class
-                            MicrophoneResponseData res1 = new MicrophoneResponseData();
-                            res1.x = point.x;
-                            res1.y = point.y;
-                            res1.z = point.z;
-                            res1.idx = point.idx;
+                            MicrophoneResponseData microphoneResponse = new MicrophoneResponseData();
+                            microphoneResponse.x = point.x;
+                            microphoneResponse.y = point.y;
+                            microphoneResponse.z = point.z;
+                            microphoneResponse.idx = point.idx;
                             IEnumerable<FrequencyDomain> frequencyDomain = res.FrequencyAxis.Select(x =>
                             {
                                 FrequencyDomain frequencyDomain1 = new FrequencyDomain();
@@ -400,18 +400,18 @@ namespace MISADEX.AE
                                 return timeDomain1;
                             });
 
-                            res1.frequencyResponse = new List<FrequencyDomain>(frequencyDomain);
-                            res1.impulseResponse = new List<TimeDomain>(timeDomain);
+                            microphoneResponse.frequencyResponse = new List<FrequencyDomain>(frequencyDomain);
+                            microphoneResponse.impulseResponse = new List<TimeDomain>(timeDomain);
 
-                            res1.delayCompensationMillisec = res.DelayCompensationMillisec;
-                            res1.distanceDelayMillisec = res.DistanceDelayMillisec;
+                            microphoneResponse.delayCompensationMillisec = res.DelayCompensationMillisec;
+                            microphoneResponse.distanceDelayMillisec = res.DistanceDelayMillisec;
 
-                            responsePerCluster.Add(res1);
+                            responsePerCluster.Add(microphoneResponse);
                         }
 
                         // Response keys come from group names here too, including the matrix
                         // groups, so names must be unique across all four kinds.
-                        out_response.Add(el.name, responsePerCluster);
+                        out_response.Add(cluster.name, responsePerCluster);
                     }
 
 
