@@ -124,7 +124,7 @@ namespace MISADEX.AE
 
                 ArrayGeometry arrayGeometry = LineArrayEngine.CalcArrayGeometries(Session.SpeakerPack.bars.ToArray(), Session.SpeakerPack.boxes.ToArray(), convertedObj.Item1);
 
-                List<ElementGeometry> drO = new List<ElementGeometry>();
+                List<ElementGeometry> elementGeometries = new List<ElementGeometry>();
 
                 for (int i = 0; i < arrayGeometry.whos.GetLength(0); i++)
                 {
@@ -148,14 +148,14 @@ namespace MISADEX.AE
                     row.pivotToNextY = arrayGeometry.Y_Z_ang[i, 3];
                     row.pivotToNextZ = arrayGeometry.Y_Z_ang[i, 4];
 
-                    drO.Add(row);
+                    elementGeometries.Add(row);
                 }
 
                 stopwatch.Stop();
                 Log.Debug("[PUT] CalcArrayGeometriesSmart in {0} ms", stopwatch.ElapsedMilliseconds);
 
                 // array and other control outputs
-                return Utils.JsonToHttpResponseFormatter(drO, HttpStatusCode.OK);
+                return Utils.JsonToHttpResponseFormatter(elementGeometries, HttpStatusCode.OK);
 
             }
             catch (UnauthorizedAccessException ex)
