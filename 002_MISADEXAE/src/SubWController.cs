@@ -68,14 +68,14 @@ namespace MISADEX.AE
                 #endregion
 
                 // call simulator
-                SubWarrayDataList drO = SubWooferEngine.CalcSubWGeometry(settings.MechSet, settings.ElSet, stmProject.SpeakerPack.boxes.ToArray(), settings.XYAng);
+                SubWarrayDataList subWarrayData = SubWooferEngine.CalcSubWGeometry(settings.MechSet, settings.ElSet, stmProject.SpeakerPack.boxes.ToArray(), settings.XYAng);
 
                 #region Timer
                 stopwatch.Stop();
                 Log.Debug("[PUT] CalcSubwGeometriesin {0} ms", stopwatch.ElapsedMilliseconds);
                 #endregion
 
-                return Utils.JsonToHttpResponseFormatter(drO, HttpStatusCode.OK);
+                return Utils.JsonToHttpResponseFormatter(subWarrayData, HttpStatusCode.OK);
 
             }
             catch (UnauthorizedAccessException ex)
