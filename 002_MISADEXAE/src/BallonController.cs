@@ -80,7 +80,6 @@ namespace MISADEX.AE
             SpeakerPack speakerPack = Session.SpeakerPack;
             int resolution = requestData.resolution;
             string element = requestData.element;
-            var generalPresets = requestData.generalPresets;
 
             // Looked up by exact name; null entries in sys are skipped. If nothing matches, the
             // name projection below throws when it is enumerated.
@@ -128,7 +127,6 @@ namespace MISADEX.AE
             SpeakerPack speakerPack = Session.SpeakerPack;
             int resolution = requestData.resolution;
             string element = requestData.element;
-            var _ = requestData.generalPresets;
 
             var systemToConvert = speakerPack.sys.FirstOrDefault(x => x != null && x.name == element);
             var currentGeneralPresets = speakerPack.gPresetForElement[element]
