@@ -1735,7 +1735,7 @@ namespace MISADEX.AE
             // Row 0 and row 1 both hold the start gains. Iteration k reads row k and writes row k
             // + 1.
             double[,] gaini = new double[request.optimizationSteps3+1, numberOfElements];
-            double[] objv = new double[(int)request.optimizationSteps3];
+            double[] objv = new double[request.optimizationSteps3];
             double[] objvErr = new double[request.optimizationSteps3+1];
 
             // Set initial gains 
@@ -1847,7 +1847,7 @@ namespace MISADEX.AE
             } while (true);
 
             // find best gains found
-            double [] bestGains = gaini.GetRow(Math.Min(iterations, (int)request.optimizationSteps3));
+            double [] bestGains = gaini.GetRow(Math.Min(iterations, request.optimizationSteps3));
             SetArrayGain(bestGains, ref array);
 
             double maxDb = bestGains.Max();
