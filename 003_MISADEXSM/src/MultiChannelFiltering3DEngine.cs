@@ -237,7 +237,6 @@ namespace MISADEX.SM
             // Entries equal to -1 mark areas the solver leaves out, so they are subtracted from
             // the area count used for plot sizing.
             var audienceAvoidCount = audienceAvoidIgnore.Where(x => x == -1).Count();
-            var resolution2 = resolution;
 
             // Holds one test-point count per plotted area. The loop reads the first (total -
             // excluded) areas in order, so excluded areas are assumed to sit at the end of the
@@ -252,8 +251,8 @@ namespace MISADEX.SM
 
             // Output buffers are sized from the filter count, the octave fraction, the sample rate
             // and the tap count before the solver writes into them.
-            IntPtr ptrMCF = MultiChannelFilterRealMarshallers.Alloc_MULTICHANNEL_FILTER(totalFiltersCount, (int)resolution2, sampleRate, tapsNumber);
-            IntPtr ptrPlotData = PlotDataMarshallers.Alloc_PLOT_DATA(totalFiltersCount, resolution2, totalAreasCount - audienceAvoidCount, totalSourceCount, resIndsArr);
+            IntPtr ptrMCF = MultiChannelFilterRealMarshallers.Alloc_MULTICHANNEL_FILTER(totalFiltersCount, (int)resolution, sampleRate, tapsNumber);
+            IntPtr ptrPlotData = PlotDataMarshallers.Alloc_PLOT_DATA(totalFiltersCount, resolution, totalAreasCount - audienceAvoidCount, totalSourceCount, resIndsArr);
 
             // Target frequencies and levels are sent as two parallel arrays with the same order
             // and length as mcfTargets.
@@ -266,19 +265,9 @@ namespace MISADEX.SM
             IntPtr signalShapeValues = Common.Alloc_emxArray_real_T(signalShapes.Select(x => (double)x.dB).ToArray());
 
             UInt16 inputLevelMode2 = (UInt16)inputLevelMode;
-            Double inputLevelDbu2 = inputLevelDbu;
             UInt16 weightingCurveMode2 = (UInt16)weightingCurveMode;
             UInt16 dumpingMode2 = (UInt16)dumpingMode;
 
-            double intensity2 = intensity;
-            double maxHighFreq2 = maxHighFreq;
-            double maxHighFreqWidth2 = maxHighFreqWidth;
-            double splDeltaReduction2 = splDeltaReduction;
-            double decayLawThresh2 = decayLawThresh;
-            double targetSplDelta2 = targetSplDelta;
-
-            UInt16 tapsNumber2 = tapsNumber;
-            double audienceWeight2 = audienceWeight;
             // Native booleans are passed as 0 or 1 bytes.
             byte gradientOnlyMagnitude2 = (byte)(gradientOnlyMagnitude ? 1 : 0);
 
@@ -296,38 +285,38 @@ namespace MISADEX.SM
                 ptrAmbientParam,
                 ptrCSys_trans,
                 ptrCSys_mapped,
-                resolution2,
+                resolution,
                 flownStack2,
                 ptrRequiredMcfSections,
                 ptrAreaPoints,
                 ptrAcuFilterInds,
-                audienceWeight2,
+                audienceWeight,
                 ptrAcousticMetricsSet,
                 dumpingMode2,
                 ptrDumpFreqs,
                 ptrDumpValues,
-                intensity2,
+                intensity,
                 gradientStepsNumber,
                 gradientOnlyMagnitude2,
-                maxHighFreq2,
-                maxHighFreqWidth2,
+                maxHighFreq,
+                maxHighFreqWidth,
                 airAbsorptionEnabled == true ? (byte)1 : (byte)0,
                 (ushort)targetMode,
                 targetFreqs,
                 targetValues,
                 splTargetMode2,
                 decayLaw,
-                splDeltaReduction2,
-                decayLawThresh2,
-                targetSplDelta2,
+                splDeltaReduction,
+                decayLawThresh,
+                targetSplDelta,
                 filtersWeightingMode2,
                 signalShapeFreqs,
                 signalShapeValues,
                 inputLevelMode2,
-                inputLevelDbu2,
+                inputLevelDbu,
                 weightingCurveMode2,
                 sampleRate,
-                tapsNumber2,
+                tapsNumber,
                 out time_direct_problem,
                 out time_inverse_problem);
 
@@ -460,7 +449,6 @@ namespace MISADEX.SM
             var totalAreasCount = areas.Length;
             // Areas marked -1 are excluded from the plotted area count.
             var audienceAvoidCount = audienceAvoidIgnore.Where(x => x == -1).Count();
-            var resolution2 = resolution;
 
             // The first (total - excluded) areas supply the per-area test-point counts, so
             // excluded areas must come last.
@@ -471,8 +459,8 @@ namespace MISADEX.SM
                 resIndsArr[i] = (ushort)areas[i].points.GetLength(0);
             }
 
-            IntPtr ptrMCF = MultiChannelFilterRealMarshallers.Alloc_MULTICHANNEL_FILTER(totalFiltersCount, (int)resolution2, sampleRate, tapsNumber);
-            IntPtr ptrPlotData = PlotDataMarshallers.Alloc_PLOT_DATA(totalFiltersCount, resolution2, totalAreasCount - audienceAvoidCount, totalSourceCount, resIndsArr);
+            IntPtr ptrMCF = MultiChannelFilterRealMarshallers.Alloc_MULTICHANNEL_FILTER(totalFiltersCount, (int)resolution, sampleRate, tapsNumber);
+            IntPtr ptrPlotData = PlotDataMarshallers.Alloc_PLOT_DATA(totalFiltersCount, resolution, totalAreasCount - audienceAvoidCount, totalSourceCount, resIndsArr);
 
             IntPtr targetFreqs = Common.Alloc_emxArray_real_T(mcfTargets.Select(x => (double)x.Frequency).ToArray());
             IntPtr targetValues = Common.Alloc_emxArray_real_T(mcfTargets.Select(x => (double)x.dB).ToArray());
@@ -483,19 +471,9 @@ namespace MISADEX.SM
             IntPtr signalShapeValues = Common.Alloc_emxArray_real_T(signalShapes.Select(x => (double)x.dB).ToArray());
 
             UInt16 inputLevelMode2 = (UInt16)inputLevelMode;
-            Double inputLevelDbu2 = inputLevelDbu;
             UInt16 weightingCurveMode2 = (UInt16)weightingCurveMode;
             UInt16 dumpingMode2 = (UInt16)dumpingMode;
 
-            double intensity2 = intensity;
-            double maxHighFreq2 = maxHighFreq;
-            double maxHighFreqWidth2 = maxHighFreqWidth;
-            double splDeltaReduction2 = splDeltaReduction;
-            double decayLawThresh2 = decayLawThresh;
-            double targetSplDelta2 = targetSplDelta;
-
-            UInt16 tapsNumber2 = tapsNumber;
-            double audienceWeight2 = audienceWeight;
             byte gradientOnlyMagnitude2 = (byte)(gradientOnlyMagnitude ? 1 : 0);
 
             IntPtr ptrRequiredMcfSections = Common.Alloc_emxArray_uint16_T(requiredMcfSections);
@@ -511,38 +489,38 @@ namespace MISADEX.SM
                 ptrAmbientParam,
                 ptrCSys_trans,
                 ptrCSys_mapped,
-                resolution2,
+                resolution,
                 flownStack2,
                 ptrRequiredMcfSections,
                 ptrAreaPoints,
                 ptrAcuFilterInds,
-                audienceWeight2,
+                audienceWeight,
                 ptrAcousticMetricsSet,
                 dumpingMode2,
                 ptrDumpFreqs,
                 ptrDumpValues,
-                intensity2,
+                intensity,
                 gradientStepsNumber,
                 gradientOnlyMagnitude2,
-                maxHighFreq2,
-                maxHighFreqWidth2,
+                maxHighFreq,
+                maxHighFreqWidth,
                 airAbsorptionEnabled == true ? (byte)1: (byte)0,
                 (ushort)targetMode,
                 targetFreqs,
                 targetValues,
                 splTargetMode2,
                 decayLaw,
-                splDeltaReduction2,
-                decayLawThresh2,
-                targetSplDelta2,
+                splDeltaReduction,
+                decayLawThresh,
+                targetSplDelta,
                 filtersWeightingMode2,
                 signalShapeFreqs,
                 signalShapeValues,
                 inputLevelMode2,
-                inputLevelDbu2,
+                inputLevelDbu,
                 weightingCurveMode2,
                 sampleRate,
-                tapsNumber2,
+                tapsNumber,
                 out time_direct_problem,
                 out time_inverse_problem);
 
