@@ -76,16 +76,16 @@ namespace MISADEX.SM
             // sets it for all clients.
             plugin.CurrentClientPackKey = key;
 
-            var rightUuid = Guid.NewGuid();
+            var sessionGuid = Guid.NewGuid();
 
             // A GUID is 16 bytes, so the token is always 24 Base64 characters ending in "==".
-            var base64SessionToken = Convert.ToBase64String(rightUuid.ToByteArray());
+            var base64SessionToken = Convert.ToBase64String(sessionGuid.ToByteArray());
             
             // TryAdd fails only if the same token is already present, which would need a repeated
             // GUID.
-            var execute0 = sessions.TryAdd(base64SessionToken, new LatitudeSession(pack, token));
+            var added = sessions.TryAdd(base64SessionToken, new LatitudeSession(pack, token));
 
-            if (!execute0)
+            if (!added)
             {
                 throw new Exception("Error creating token");
             }
