@@ -1491,8 +1491,7 @@ namespace MISADEX.SM
             {
                 // Spaces the full axis at 48 bins per octave from startBand. Bin 48 is twice
                 // startBand, about 39.945 Hz, and bin 479 sits just under 2^10 times startBand.
-                var tmp = i / 48.0;
-                dB_freq_axis_full[i] = (float)(startBand * Math.Pow(2, tmp));
+                dB_freq_axis_full[i] = (float)(startBand * Math.Pow(2, i / 48.0));
                 if (i % step == 0)
                 {
 
@@ -1683,7 +1682,7 @@ namespace MISADEX.SM
         /// </summary>
         public static MultiChannelFilter[] GetDummyFilter(int elementNumber, int sysType)
         {
-            var temp = new MultiChannelFilter()
+            var allPassFilter = new MultiChannelFilter()
             {
                 sys_type_inds = new ushort[] { (ushort)sysType },
                 FRs = new Marshallers.DoubleComplex[elementNumber, 240],
@@ -1693,17 +1692,17 @@ namespace MISADEX.SM
             {
                 for (int j = 0; j < 240; j++)
                 {
-                    temp.FRs[i, j] = new Marshallers.DoubleComplex();
-                    temp.FRs[i, j].re = 1;
-                    temp.FRs[i, j].im = 0;
+                    allPassFilter.FRs[i, j] = new Marshallers.DoubleComplex();
+                    allPassFilter.FRs[i, j].re = 1;
+                    allPassFilter.FRs[i, j].im = 0;
                 }
             }
-            temp.delays = new double[elementNumber];
+            allPassFilter.delays = new double[elementNumber];
             for (int i = 0; i < elementNumber; i++)
             {
-                temp.delays[i] = 0;
+                allPassFilter.delays[i] = 0;
             }
-            var filter = new MultiChannelFilter[] { temp };
+            var filter = new MultiChannelFilter[] { allPassFilter };
             _dummyFilterHelper = filter;
             return filter;
         }
@@ -1718,7 +1717,7 @@ namespace MISADEX.SM
             {
                 if (_dummyFilterHelper == null)
                 {
-                    var temp = new MultiChannelFilter()
+                    var allPassFilter = new MultiChannelFilter()
                     {
                         sys_type_inds = new ushort[] { 1 },
                         FRs = new Marshallers.DoubleComplex[8, 240],
@@ -1727,17 +1726,17 @@ namespace MISADEX.SM
                     {
                         for (int j = 0; j < 240; j++)
                         {
-                            temp.FRs[i, j] = new Marshallers.DoubleComplex();
-                            temp.FRs[i, j].re = 1;
-                            temp.FRs[i, j].im = 0;
+                            allPassFilter.FRs[i, j] = new Marshallers.DoubleComplex();
+                            allPassFilter.FRs[i, j].re = 1;
+                            allPassFilter.FRs[i, j].im = 0;
                         }
                     }
-                    temp.delays = new double[8];
+                    allPassFilter.delays = new double[8];
                     for (int i = 0; i < 8; i++)
                     {
-                        temp.delays[i] = 0;
+                        allPassFilter.delays[i] = 0;
                     }
-                    _dummyFilterHelper = new MultiChannelFilter[1] { temp};
+                    _dummyFilterHelper = new MultiChannelFilter[1] { allPassFilter};
                 }
                 return _dummyFilterHelper;
             }
@@ -1793,15 +1792,15 @@ namespace MISADEX.SM
             double energy = 0;
             for (var octave = 0; octave < map.Map.GetLength(1); octave++)
             {
-                double a = 0;
+                double weightingDb = 0;
                 if (aWeighted)
                 {
                     // The A-weighting (IEC 61672) at the octave's centre.
-                    var f2 = Math.Pow(19.9725 * Math.Pow(2, octave + 0.5), 2);
-                    a = 20 * Math.Log10(12194.0 * 12194.0 * f2 * f2 / ((f2 + 20.6 * 20.6) * Math.Sqrt((f2 + 107.7 * 107.7) * (f2 + 737.9 * 737.9)) * (f2 + 12194.0 * 12194.0))) + 2.0;
+                    var fSquared = Math.Pow(19.9725 * Math.Pow(2, octave + 0.5), 2);
+                    weightingDb = 20 * Math.Log10(12194.0 * 12194.0 * fSquared * fSquared / ((fSquared + 20.6 * 20.6) * Math.Sqrt((fSquared + 107.7 * 107.7) * (fSquared + 737.9 * 737.9)) * (fSquared + 12194.0 * 12194.0))) + 2.0;
                 }
                 for (var row = 0; row < map.Map.GetLength(0); row++)
-                    energy += Math.Pow(10, (map.Map[row, octave] + a) / 10);
+                    energy += Math.Pow(10, (map.Map[row, octave] + weightingDb) / 10);
             }
             var level = 10 * Math.Log10(energy / map.Map.Length);
             return level + 10 * Math.Log10(list.Length);
