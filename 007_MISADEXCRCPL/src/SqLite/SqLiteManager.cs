@@ -126,10 +126,10 @@ namespace MISADEX.CR.CPL.SqLite
         {
             try
             {
-                string createSQL = "INSERT INTO MechanicalInfo(ModelId, ModelName, ModelType, ResourceGroup, ModelDate, ModelVersion, ModelManufacturer, DalFileTimestamp, MechPayload) VALUES (null, @ModelName, @ModelType, @ResourceGroup, @ModelDate, @ModelVersion, @ModelManufacturer, @DalFileTimestamp, @MechPayload)";
+                string insertSQL = "INSERT INTO MechanicalInfo(ModelId, ModelName, ModelType, ResourceGroup, ModelDate, ModelVersion, ModelManufacturer, DalFileTimestamp, MechPayload) VALUES (null, @ModelName, @ModelType, @ResourceGroup, @ModelDate, @ModelVersion, @ModelManufacturer, @DalFileTimestamp, @MechPayload)";
 
                 var cmd = conn.CreateCommand();
-                cmd.CommandText = createSQL;
+                cmd.CommandText = insertSQL;
                 cmd.Parameters.Add("@ModelName", DbType.String).Value = dto.ModelName;
                 cmd.Parameters.Add("@ModelType", DbType.String).Value = dto.ModelType;
                 cmd.Parameters.Add("@ResourceGroup", DbType.String).Value = dto.ResourceGroup;
@@ -155,10 +155,10 @@ namespace MISADEX.CR.CPL.SqLite
         {
             try
             {
-                string createSQL = "UPDATE MechanicalInfo SET ModelName = @ModelName, ModelType = @ModelType, ResourceGroup = @ResourceGroup, ModelDate = @ModelDate, ModelVersion = @ModelVersion, ModelManufacturer = @ModelManufacturer, DalFileTimestamp = @DalFileTimestamp, MechPayload = @MechPayload WHERE ModelId = @ModelId";
+                string updateSQL = "UPDATE MechanicalInfo SET ModelName = @ModelName, ModelType = @ModelType, ResourceGroup = @ResourceGroup, ModelDate = @ModelDate, ModelVersion = @ModelVersion, ModelManufacturer = @ModelManufacturer, DalFileTimestamp = @DalFileTimestamp, MechPayload = @MechPayload WHERE ModelId = @ModelId";
 
                 var cmd = conn.CreateCommand();
-                cmd.CommandText = createSQL;
+                cmd.CommandText = updateSQL;
                 cmd.Parameters.Add("@ModelId", DbType.Int32).Value = dto.ModelId;
                 cmd.Parameters.Add("@ModelName", DbType.String).Value = dto.ModelName;
                 cmd.Parameters.Add("@ModelType", DbType.String).Value = dto.ModelType;
@@ -180,10 +180,10 @@ namespace MISADEX.CR.CPL.SqLite
         {
             try
             {
-                string createSQL = "DELETE FROM MechanicalInfo WHERE ModelId = @ModelId";
+                string deleteSQL = "DELETE FROM MechanicalInfo WHERE ModelId = @ModelId";
 
                 var cmd = conn.CreateCommand();
-                cmd.CommandText = createSQL;
+                cmd.CommandText = deleteSQL;
                 cmd.Parameters.Add("@ModelId", DbType.Int32).Value = modelId;
                 cmd.ExecuteNonQuery();
             }
