@@ -91,12 +91,6 @@ namespace MILARIA
                 // Default files and directory browsing are enabled, and unknown file types are
                 // still served.
                 app.UseFileServer(options);
-
-                var opt2 = new StaticFileOptions()
-                {
-                    FileSystem = physicalFileSystem,
-                    ServeUnknownFileTypes = true
-                };
             }
             catch (Exception ex)
             {
@@ -215,9 +209,6 @@ namespace MILARIA
             _log.Info("Configuring Swagger ...");
 
             var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            var commentsFileName = Assembly.GetExecutingAssembly().GetName().Name + ".XML";
-
-            string fullNameFile = Path.Combine(baseDirectory, @"MISADEX.AE.XML");
 
             // The file pattern is case-insensitive on Windows, so both .xml and .XML files are
             // found.
