@@ -18,7 +18,6 @@ namespace MILARIA
         {
             // The returned collection is extended in place and returned.
             ICollection<Assembly> baseAssemblies = base.GetAssemblies();
-            List<Assembly> assemblies = new List<Assembly>(baseAssemblies);
 
             Assembly controllersAssembly =
                 Assembly.LoadFrom("Path_to_Controller_DLL");
