@@ -204,9 +204,9 @@ namespace MISADEX.SM.Marshallers
                 sysSources[i].ball = Alloc_emxArray_SYS_BALLON(sources[i].ball);
             }
             em.data = Utility.GetPointer(sysSources);
-            var boxesPtr = Marshal.AllocHGlobal(Marshal.SizeOf(em));
-            Marshal.StructureToPtr(em, boxesPtr, false);
-            return boxesPtr;
+            var sourcesPtr = Marshal.AllocHGlobal(Marshal.SizeOf(em));
+            Marshal.StructureToPtr(em, sourcesPtr, false);
+            return sourcesPtr;
         }
 
         /// <summary>
@@ -291,20 +291,20 @@ namespace MISADEX.SM.Marshallers
             em.numDimensions = 2;
             em.allocatedSize = ballons.Length;
             em.size = Common.Alloc_size(1, ballons.Length);
-            SYS_BALLON[] sysBoxes = new SYS_BALLON[ballons.Length];
+            SYS_BALLON[] sysBallons = new SYS_BALLON[ballons.Length];
             for (int i = 0; i < ballons.Length; i++)
             {
-                sysBoxes[i] = new SYS_BALLON();
-                sysBoxes[i].name = Common.Alloc_emxArray_char_T(ballons[i].name);
-                sysBoxes[i].symm = ballons[i].symm;
-                sysBoxes[i].ang = Common.Alloc_emxArray_real_T(ballons[i].ang);
-                sysBoxes[i].on_axis_LFR = Common.Alloc_emxArray_creal32_T(ballons[i].on_axis_LFR);
-                sysBoxes[i].DLFRs = Common.Alloc_emxArray_cint16_T(ballons[i].DLFRs);
+                sysBallons[i] = new SYS_BALLON();
+                sysBallons[i].name = Common.Alloc_emxArray_char_T(ballons[i].name);
+                sysBallons[i].symm = ballons[i].symm;
+                sysBallons[i].ang = Common.Alloc_emxArray_real_T(ballons[i].ang);
+                sysBallons[i].on_axis_LFR = Common.Alloc_emxArray_creal32_T(ballons[i].on_axis_LFR);
+                sysBallons[i].DLFRs = Common.Alloc_emxArray_cint16_T(ballons[i].DLFRs);
             }
-            em.data = Utility.GetPointer(sysBoxes);
-            var boxesPtr = Marshal.AllocHGlobal(Marshal.SizeOf(em));
-            Marshal.StructureToPtr(em, boxesPtr, false);
-            return boxesPtr;
+            em.data = Utility.GetPointer(sysBallons);
+            var ballonsPtr = Marshal.AllocHGlobal(Marshal.SizeOf(em));
+            Marshal.StructureToPtr(em, ballonsPtr, false);
+            return ballonsPtr;
         }
 
         public static IntPtr Alloc_emxArray_SYS_GSOURCE_FILTER(
@@ -334,9 +334,9 @@ namespace MISADEX.SM.Marshallers
                 }
             }
             em.data = Utility.GetPointer(sysGSoufils);
-            var boxesPtr = Marshal.AllocHGlobal(Marshal.SizeOf(em));
-            Marshal.StructureToPtr(em, boxesPtr, false);
-            return boxesPtr;
+            var gsoufiltersPtr = Marshal.AllocHGlobal(Marshal.SizeOf(em));
+            Marshal.StructureToPtr(em, gsoufiltersPtr, false);
+            return gsoufiltersPtr;
         }
 
         /// <summary>
@@ -359,9 +359,9 @@ namespace MISADEX.SM.Marshallers
                 sysInpfils[i].band48 = ginputfilters[i].band48;
             }
             em.data = Utility.GetPointer(sysInpfils);
-            var boxesPtr = Marshal.AllocHGlobal(Marshal.SizeOf(em));
-            Marshal.StructureToPtr(em, boxesPtr, false);
-            return boxesPtr;
+            var inpfilsPtr = Marshal.AllocHGlobal(Marshal.SizeOf(em));
+            Marshal.StructureToPtr(em, inpfilsPtr, false);
+            return inpfilsPtr;
         }
 
         /// <summary>
