@@ -101,14 +101,14 @@ namespace MISADEX.SM
 
             // The system type count comes back as a double and is truncated. It sizes sys_N and
             // sys_ind, while per-unit arrays use total_units_N.
-            int pol_count = (int)outValues[0];
+            int sys_type_count = (int)outValues[0];
        
             IntPtr CLUSTER = ClusterMarshaller.Alloc_CLUSTER(new LatitudeCluster()
             {
                 name = mecSettings.name,
                 pos = new double[6],
-                sys_N = new ushort[pol_count],
-                sys_ind = new ushort[pol_count],
+                sys_N = new ushort[sys_type_count],
+                sys_ind = new ushort[sys_type_count],
                 sys_pos = new double[total_units_N,6],
                 Gpreset_inds = new ushort[total_units_N],
                 Ipreset_inds=new ushort[total_units_N],
