@@ -256,13 +256,13 @@ namespace MISADEX.SM
 
             // Target frequencies and levels are sent as two parallel arrays with the same order
             // and length as mcfTargets.
-            IntPtr targetFreqs = Common.Alloc_emxArray_real_T(mcfTargets.Select(x => (double)x.Frequency).ToArray());
-            IntPtr targetValues = Common.Alloc_emxArray_real_T(mcfTargets.Select(x => (double)x.dB).ToArray());
+            IntPtr targetFreqs = Common.Alloc_emxArray_real_T(mcfTargets.Select(x => x.Frequency).ToArray());
+            IntPtr targetValues = Common.Alloc_emxArray_real_T(mcfTargets.Select(x => x.dB).ToArray());
 
             UInt16 splTargetMode2 = (UInt16)splTargetMode;
             UInt16 filtersWeightingMode2 = (UInt16)filtersWeightingMode;
-            IntPtr signalShapeFreqs = Common.Alloc_emxArray_real_T(signalShapes.Select(x => (double)x.Frequency).ToArray());
-            IntPtr signalShapeValues = Common.Alloc_emxArray_real_T(signalShapes.Select(x => (double)x.dB).ToArray());
+            IntPtr signalShapeFreqs = Common.Alloc_emxArray_real_T(signalShapes.Select(x => x.Frequency).ToArray());
+            IntPtr signalShapeValues = Common.Alloc_emxArray_real_T(signalShapes.Select(x => x.dB).ToArray());
 
             UInt16 inputLevelMode2 = (UInt16)inputLevelMode;
             UInt16 weightingCurveMode2 = (UInt16)weightingCurveMode;
@@ -462,13 +462,13 @@ namespace MISADEX.SM
             IntPtr ptrMCF = MultiChannelFilterRealMarshallers.Alloc_MULTICHANNEL_FILTER(totalFiltersCount, (int)resolution, sampleRate, tapsNumber);
             IntPtr ptrPlotData = PlotDataMarshallers.Alloc_PLOT_DATA(totalFiltersCount, resolution, totalAreasCount - audienceAvoidCount, totalSourceCount, resIndsArr);
 
-            IntPtr targetFreqs = Common.Alloc_emxArray_real_T(mcfTargets.Select(x => (double)x.Frequency).ToArray());
-            IntPtr targetValues = Common.Alloc_emxArray_real_T(mcfTargets.Select(x => (double)x.dB).ToArray());
+            IntPtr targetFreqs = Common.Alloc_emxArray_real_T(mcfTargets.Select(x => x.Frequency).ToArray());
+            IntPtr targetValues = Common.Alloc_emxArray_real_T(mcfTargets.Select(x => x.dB).ToArray());
 
             UInt16 splTargetMode2 = (UInt16)splTargetMode;
             UInt16 filtersWeightingMode2 = (UInt16)filtersWeightingMode;
-            IntPtr signalShapeFreqs = Common.Alloc_emxArray_real_T(signalShapes.Select(x => (double)x.Frequency).ToArray());
-            IntPtr signalShapeValues = Common.Alloc_emxArray_real_T(signalShapes.Select(x => (double)x.dB).ToArray());
+            IntPtr signalShapeFreqs = Common.Alloc_emxArray_real_T(signalShapes.Select(x => x.Frequency).ToArray());
+            IntPtr signalShapeValues = Common.Alloc_emxArray_real_T(signalShapes.Select(x => x.dB).ToArray());
 
             UInt16 inputLevelMode2 = (UInt16)inputLevelMode;
             UInt16 weightingCurveMode2 = (UInt16)weightingCurveMode;
