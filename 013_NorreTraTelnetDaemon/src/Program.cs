@@ -30,8 +30,8 @@ namespace NorreTra.TelnetDaemon
 
                 // Any argument equal to showip, ignoring case, turns the option on, and a repeated
                 // one changes nothing.
-                foreach (string a in args)
-                    if (a.Equals("showip", StringComparison.InvariantCultureIgnoreCase))
+                foreach (string arg in args)
+                    if (arg.Equals("showip", StringComparison.InvariantCultureIgnoreCase))
                         showip = true;
 
                 new NorreTraTelnetServer(23, showip);
@@ -43,7 +43,7 @@ namespace NorreTra.TelnetDaemon
                 // If startup fails, any listener already running is stopped so it does not run
                 // without the server.
                 if (Environment.OSVersion.Platform == PlatformID.Win32NT)
-                    StoptHttpsListener();
+                    StopHttpsListener();
 
                 logger.Fatal(exc);
                 Console.WriteLine(exc.Message);
@@ -59,7 +59,7 @@ namespace NorreTra.TelnetDaemon
 
             // Killing every process with this name first ensures that at most one HttpsListener is
             // running, whether it was left by an earlier run or by another instance.
-            StoptHttpsListener();
+            StopHttpsListener();
 
             Process p = Process.GetCurrentProcess();
             string exePath = p.MainModule.FileName;
@@ -71,13 +71,13 @@ namespace NorreTra.TelnetDaemon
             logger.Info(() => "HttpsListener started.");
         }
 
-        private static void StoptHttpsListener()
+        private static void StopHttpsListener()
         {
             ILogger logger = LogManager.GetLogger<Program>();
             logger.Info(() => "Closing any running HttpsListener.");
 
-            Process[] pp = Process.GetProcessesByName("NorreTraHttpsListener");
-            foreach (Process p in pp)
+            Process[] listeners = Process.GetProcessesByName("NorreTraHttpsListener");
+            foreach (Process p in listeners)
             {
                 p.Kill();
                 // Waiting for each exit means the name is free before a new listener starts.
