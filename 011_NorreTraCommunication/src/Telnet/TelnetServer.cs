@@ -79,7 +79,7 @@ namespace NorreTra.Communication.Telnet
             {
                 // Send the Telnet IAC WILL ECHO greeting
                 // This turns local echo off on the client.
-                clientSocket.Send (new byte[] { 255, 251, 1 });
+                clientSocket.Send (new byte[] { IAC, WILL, ECHO });
 
                 if (!AuthenticateClient (clientSocket, session))
                 {
