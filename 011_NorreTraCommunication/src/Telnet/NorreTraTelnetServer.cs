@@ -100,16 +100,16 @@ namespace NorreTra.Communication.Telnet
                 {
                     // Any value other than "ON", ignoring case, counts as off, and it replaces the
                     // constructor argument.
-                    autoStartShowIP = autoStartArray[0].ToString().Equals("ON", StringComparison.InvariantCultureIgnoreCase) ? true : false;
+                    autoStartShowIP = autoStartArray[0].Equals("ON", StringComparison.InvariantCultureIgnoreCase);
                     showIPOnstartUp = autoStartShowIP;
                 }
                 if (autoStartArray.Length >= 2)
                 {
-                    autoStartArgs = autoStartArray[1].ToString();
+                    autoStartArgs = autoStartArray[1];
                 }
                 if (autoStartArray.Length >= 3)
                 {
-                    waitOnValidNetwork = autoStartArray[2].ToString().Equals("ON", StringComparison.InvariantCultureIgnoreCase) ? true : false;
+                    waitOnValidNetwork = autoStartArray[2].Equals("ON", StringComparison.InvariantCultureIgnoreCase);
                 }
             }
 
@@ -254,10 +254,7 @@ namespace NorreTra.Communication.Telnet
            
             string response = string.Empty;
 
-            Stopwatch sw = new Stopwatch();
-            sw.Start();
-
-            // This call fills both outputs. The stopwatch above is started but never read.
+            // This call fills both outputs.
             NorreTraCommands.PerformTelnetCommand(e.Message, out response, out string listenerMessage);
 
             e.Response = response;
