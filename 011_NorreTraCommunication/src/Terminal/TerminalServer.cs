@@ -576,18 +576,18 @@ namespace NorreTra.Communication.Terminal
             {
                 session.Message.Insert(session.CursorPosition, data);
             }
-            string tempPswd;
+            string echoedTail;
             if (isPasswordState)
             {
                 // In password mode only stars are shown, one for each char from the cursor to the
                 // end of the line.
-                tempPswd = new string('*', session.Message.Length - session.CursorPosition);
+                echoedTail = new string('*', session.Message.Length - session.CursorPosition);
             }
             else
             {
-                tempPswd = session.Message.ToString().Substring(session.CursorPosition);
+                echoedTail = session.Message.ToString().Substring(session.CursorPosition);
             }
-            session.Response.Append(tempPswd);
+            session.Response.Append(echoedTail);
 
             session.CursorPosition++;
 
