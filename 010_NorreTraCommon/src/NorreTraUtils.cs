@@ -244,7 +244,7 @@ namespace NorreTra.Common
                 try
                 {
                     returnCode = ExecuteProcess("xdpyinfo", "-display :0", ProcessStartType.Wait, out standardOutput, true, out standardError);
-                    isAvailable = (returnCode == 0) ? true : false;
+                    isAvailable = returnCode == 0;
                     return NorreTraResult.Ok;
                 }
                 catch
