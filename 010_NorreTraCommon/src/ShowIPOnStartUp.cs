@@ -115,15 +115,15 @@ namespace NorreTra.Common
             // At least one font should be installed in the OS.
             string defaultFont = fontCollection.Families[0].ToString();
             // Larger text than the identification window, on the opposite colours: black on white.
-            Font f = new Font(defaultFont, 24);
+            Font font = new Font(defaultFont, 24);
 
-            if (f == null)
+            if (font == null)
             {
                 this.Log().Debug(string.Format("{0} - {1}", NorreTraUtils.GetCurrentMethodName(), "No default font found"));
                 return 0;
             }
 
-            Image img = NorreTraUtils.DrawText(GetIPAddress(), f, Color.FromArgb(0, 0, 0), Color.FromArgb(255, 255, 255), null, OverlayAlignment.MiddleCenter);
+            Image img = NorreTraUtils.DrawText(GetIPAddress(), font, Color.FromArgb(0, 0, 0), Color.FromArgb(255, 255, 255), null, OverlayAlignment.MiddleCenter);
 
             if (img == null) {
                 this.Log().Debug(string.Format("{0} - {1}", NorreTraUtils.GetCurrentMethodName(), "DrawText Failed"));
@@ -168,13 +168,13 @@ namespace NorreTra.Common
                     VwLib.VwNetAdapterIpConfig config = new VwLib.VwNetAdapterIpConfig();
                     uint flags = 0;
                     String ipAddressString = String.Empty;
-                    int count1 = 0;
+                    int readAttempts = 0;
                     // Up to 11 reads with 2 seconds between them, about 20 seconds of waiting, to
                     // allow the address to be assigned after start-up.
                     int maxRetryCount = 11;
                     do
                     {
-                        if (count1 > 0)
+                        if (readAttempts > 0)
                         {
                             this.Log().Debug(string.Format("Calling sleep_ms(2000)"));
                             // On Unix the helper sleep is used instead of Thread.Sleep.
@@ -188,10 +188,10 @@ namespace NorreTra.Common
                             }
                             this.Log().Debug(string.Format("Called sleep_ms(2000)"));
                         }
-                        count1++;
+                        readAttempts++;
                         VwLib.VwNetAdapter_GetIpConfig(adapterId, ref config, ref flags);
                         ipAddressString = NorreTraUtils.ConvertCharArrayToString(config.szIpv4Address);
-                    } while (string.IsNullOrEmpty(ipAddressString) && count1 < maxRetryCount);
+                    } while (string.IsNullOrEmpty(ipAddressString) && readAttempts < maxRetryCount);
                     // Whitespace-only values are also shown as "No IP Available".
                     if (string.IsNullOrEmpty(ipAddressString) || string.IsNullOrWhiteSpace(ipAddressString)){
                         ipAddressString = "No IP Available";
