@@ -119,15 +119,15 @@ namespace NorreTra.Common
             // Takes the first installed font family; this throws if no fonts are installed, before
             // the null check below is reached.
             string defaultFont = fontCollection.Families[0].ToString();
-            Font f = new Font(defaultFont, 12);
+            Font font = new Font(defaultFont, 12);
             // A constructor never returns null, so this branch does not run.
-            if (f == null)
+            if (font == null)
             {
                 this.Log().Debug(string.Format("{0} - {1}", NorreTraUtils.GetCurrentMethodName(), "No default font found"));
                 return 0;
             }
 
-            Image img = NorreTraUtils.DrawText(GetIdentificationWindowInfo(), f, Color.FromArgb(255, 255, 255), Color.FromArgb(0, 0, 0), null, OverlayAlignment.MiddleCenter);
+            Image img = NorreTraUtils.DrawText(GetIdentificationWindowInfo(), font, Color.FromArgb(255, 255, 255), Color.FromArgb(0, 0, 0), null, OverlayAlignment.MiddleCenter);
 
             if (img == null) {
                 this.Log().Debug(string.Format("{0} - {1}", NorreTraUtils.GetCurrentMethodName(), "DrawText Failed"));
@@ -180,16 +180,15 @@ namespace NorreTra.Common
             }
             IDWindow += System.Environment.NewLine;
             IDWindow += "IP address 1: ";
-            bool failure = false;
+            bool ipv6Found = false;
             foreach (IPAddress ip in addr.Where(ip => ip.AddressFamily == AddressFamily.InterNetworkV6))
             {
                 // Strips a "%zone" or "/prefix" suffix, e.g. "fe80::1%3" becomes "fe80::1".
                 int lastIndex = ip.ToString().LastIndexOfAny(new char[] { '%', '/' });
                 IDWindow += ip.ToString().Substring(0, lastIndex >=0 ? lastIndex: ip.ToString().Length);
-                // Despite its name this flag is true when at least one IPv6 address was found.
-                failure = true;
+                ipv6Found = true;
             }
-            if (!failure)
+            if (!ipv6Found)
             {
                 IDWindow += "Not found";
                 this.Log().Debug(string.Format("{0} - {1}", NorreTraUtils.GetCurrentMethodName(), "No IPv6 found"));
