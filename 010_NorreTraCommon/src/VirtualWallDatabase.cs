@@ -68,7 +68,7 @@ namespace NorreTra.Common
                 // name has capital letters points to a different path.
                 string fileName = file.Name.Remove(file.Name.Length - ".vw".Length, ".vw".Length);
                 VirtualWallInfo info =
-                    (VirtualWallInfo)LoadVirtualWallInfoFromDisk(fileName);
+                    LoadVirtualWallInfoFromDisk(fileName);
                 if (info != null)
                 {
                     virtualWalls.Add(info);
@@ -85,22 +85,22 @@ namespace NorreTra.Common
         /// <returns></returns>
         public static VirtualWallInfo LoadVirtualWallInfoFromDisk(string virtualWallName)
         {
-            VirtualWallInfo tmp;
+            VirtualWallInfo virtualWall;
             try
             {
                 string path = Path.Combine(DatabaseLocation, virtualWallName.ToLower() + ".vw");
                 string jsonCodedVW = File.ReadAllText(path);
 
-                tmp = JsonSerializer.DeserializeFromString<VirtualWallInfo>(jsonCodedVW);
+                virtualWall = JsonSerializer.DeserializeFromString<VirtualWallInfo>(jsonCodedVW);
 
             }
             catch
             {
 
-                tmp = null;
+                virtualWall = null;
             }
 
-            return tmp;
+            return virtualWall;
         }
 
         /// <summary>
