@@ -92,14 +92,14 @@ namespace NorreTra.Common
                 Location = element.Value;
 
                 //CPU Usage
-                PerformanceCounter p = new PerformanceCounter("Processor", "% Processor Time", "_Total");
+                PerformanceCounter cpuCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total");
                 // A processor counter's first NextValue reads 0. A second sample about 100 ms
                 // later gives a real percentage.
-                CPUUsage = (int) p.NextValue();
+                CPUUsage = (int) cpuCounter.NextValue();
                 System.Threading.Thread.Sleep(100);
-                CPUUsage = (int) p.NextValue();
+                CPUUsage = (int) cpuCounter.NextValue();
                 // Not disposed if NextValue throws. The outer catch still returns InternalError.
-                p.Dispose();
+                cpuCounter.Dispose();
 
                 // package version
                 string versionFilePath =
