@@ -49,7 +49,7 @@ namespace NorreTra.VideoWall.Native.DWCLib
 
         //nint = IntPtr
         [DllImport("mtxvwd.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern UInt32 vwSetAdvWindowRect(UInt32 dwAdvWindowID, nint a, ref RECT prDestRect);
+        public static extern UInt32 vwSetAdvWindowRect(UInt32 dwAdvWindowID, nint prSourceRect, ref RECT prDestRect);
 
         /// <summary>
         /// Edges are given here as floats, unlike the integer RECT that vwSetAdvWindowRect takes.
