@@ -663,7 +663,7 @@ namespace NorreTra.VideoWall.Native.VWLib.Types
         /// </summary>
         VwWindowCreateNativeFlag_NONE   = 0, 
 
-        /// <summary>Allows use of alpha channel of irectX image surface</summary>
+        /// <summary>Allows use of alpha channel of DirectX image surface</summary>
         VwWindowCreateNativeFlag_ALPHA_CHANNEL      = 1<<0, 
 
         /// <summary>
