@@ -69,12 +69,12 @@ namespace NorreTra.Common.Events
             string[] keys = new string[events.Keys.Count];
             events.Keys.CopyTo(keys, 0);
             ICrossProcessEvent crossEvent;
-            foreach (string s in keys)
+            foreach (string key in keys)
             {
-                if (events.TryGetValue(s, out crossEvent))
+                if (events.TryGetValue(key, out crossEvent))
                 {
                     crossEvent.Dispose();
-                    events.Remove(s);
+                    events.Remove(key);
                 }
             }
         }
