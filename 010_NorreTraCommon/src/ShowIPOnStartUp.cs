@@ -36,7 +36,7 @@ namespace NorreTra.Common
             uint width = 0;
             uint height = 0;
             // One image resource is created and shared as the source of every output's window.
-            uint resourceId = GetvwLibImageResourceID(ref width, ref height);
+            uint resourceId = GetVwLibImageResourceID(ref width, ref height);
             List<Rectangle> rectList = GetConnectedOutputs();
             foreach (Rectangle rect in rectList)
             {
@@ -107,7 +107,7 @@ namespace NorreTra.Common
             return outputList;
         }
 
-        private uint GetvwLibImageResourceID(ref uint width, ref uint height)
+        private uint GetVwLibImageResourceID(ref uint width, ref uint height)
         {
             this.Log().Debug(string.Format("{0} - {1}", NorreTraUtils.GetCurrentMethodName(), "Entered"));
             System.Drawing.Text.InstalledFontCollection fontCollection = new System.Drawing.Text.InstalledFontCollection();
