@@ -18,10 +18,10 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             // Any non-empty reply other than Ok counts as an error, and the first one in list
             // order is reported. Null or empty replies count as success. The stored wall is only
             // changed when every unit agreed.
-            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
-            if (list != null && list.Count > 0)
+            System.Collections.Generic.List<string> errorResponses = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            if (errorResponses != null && errorResponses.Count > 0)
             {
-                userResponse = list[0];
+                userResponse = errorResponses[0];
                 return;
             }
             // Each unit keeps its own layout dictionary. Every unit must get the entry so that
@@ -54,10 +54,10 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             userResponse = Messages.ReturnCodes.InternalError;
             // Only the listed codes are treated as errors. Unlike create, rename and delete, other
             // non-Ok replies fall through to the checks below.
-            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response == Messages.ReturnCodes.InvalidParameter || x.Response == Messages.ReturnCodes.Unsupported || x.Response == Messages.ReturnCodes.NotSupported || x.Response == Messages.ReturnCodes.InvalidCommand || x.Response == Messages.ReturnCodes.NotFound || x.Response == Messages.ReturnCodes.InvalidIndex || x.Response == Messages.ReturnCodes.NotStarted || x.Response == Messages.ReturnCodes.InternalError)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
-            if (list != null && list.Count > 0)
+            System.Collections.Generic.List<string> errorResponses = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response == Messages.ReturnCodes.InvalidParameter || x.Response == Messages.ReturnCodes.Unsupported || x.Response == Messages.ReturnCodes.NotSupported || x.Response == Messages.ReturnCodes.InvalidCommand || x.Response == Messages.ReturnCodes.NotFound || x.Response == Messages.ReturnCodes.InvalidIndex || x.Response == Messages.ReturnCodes.NotStarted || x.Response == Messages.ReturnCodes.InternalError)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            if (errorResponses != null && errorResponses.Count > 0)
             {
-                userResponse = list[0];
+                userResponse = errorResponses[0];
                 return;
             }
             // For a plain listing (no name and not all layouts), or a named layout without all
@@ -86,10 +86,10 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             {
                 return;
             }
-            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
-            if (list != null && list.Count > 0)
+            System.Collections.Generic.List<string> errorResponses = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            if (errorResponses != null && errorResponses.Count > 0)
             {
-                userResponse = list[0];
+                userResponse = errorResponses[0];
                 return;
             }
             System.Collections.Generic.Dictionary<string, NorreTra.Common.VirtualWallDeviceInfo>.ValueCollection.Enumerator enumerator = virtualWallInfo.DeviceInfoCollection.Values.GetEnumerator();
@@ -140,10 +140,10 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             {
                 return;
             }
-            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
-            if (list != null && list.Count > 0)
+            System.Collections.Generic.List<string> errorResponses = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            if (errorResponses != null && errorResponses.Count > 0)
             {
-                userResponse = list[0];
+                userResponse = errorResponses[0];
                 return;
             }
             System.Collections.Generic.Dictionary<string, NorreTra.Common.VirtualWallDeviceInfo>.ValueCollection.Enumerator enumerator = virtualWallInfo.DeviceInfoCollection.Values.GetEnumerator();
@@ -190,10 +190,10 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             {
                 return;
             }
-            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
-            if (list != null && list.Count > 0)
+            System.Collections.Generic.List<string> errorResponses = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            if (errorResponses != null && errorResponses.Count > 0)
             {
-                userResponse = list[0];
+                userResponse = errorResponses[0];
                 return;
             }
             System.Collections.Generic.Dictionary<string, NorreTra.Common.VirtualWallDeviceInfo>.ValueCollection.Enumerator enumerator = virtualWallInfo.DeviceInfoCollection.Values.GetEnumerator();
@@ -227,10 +227,10 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             {
                 return;
             }
-            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
-            if (list != null && list.Count > 0)
+            System.Collections.Generic.List<string> errorResponses = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            if (errorResponses != null && errorResponses.Count > 0)
             {
-                userResponse = list[0];
+                userResponse = errorResponses[0];
                 return;
             }
             System.Collections.Generic.Dictionary<string, NorreTra.Common.VirtualWallDeviceInfo>.ValueCollection.Enumerator enumerator = virtualWallInfo.DeviceInfoCollection.Values.GetEnumerator();
@@ -295,10 +295,10 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             {
                 return;
             }
-            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
-            if (list != null && list.Count > 0)
+            System.Collections.Generic.List<string> errorResponses = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => !string.IsNullOrEmpty(x.Response) && x.Response != Messages.ReturnCodes.Ok)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            if (errorResponses != null && errorResponses.Count > 0)
             {
-                userResponse = list[0];
+                userResponse = errorResponses[0];
                 return;
             }
             System.Collections.Generic.Dictionary<string, NorreTra.Common.VirtualWallDeviceInfo>.ValueCollection.Enumerator enumerator = virtualWallInfo.DeviceInfoCollection.Values.GetEnumerator();
@@ -363,10 +363,10 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             // This error set differs from PostProcessLayoutCommand: NotFound and InvalidIndex are
             // not in it. A unit replying with those codes is treated as report text, not as an
             // error.
-            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response == Messages.ReturnCodes.InvalidParameter || x.Response == Messages.ReturnCodes.Unsupported || x.Response == Messages.ReturnCodes.NotSupported || x.Response == Messages.ReturnCodes.InvalidCommand || x.Response == Messages.ReturnCodes.NotStarted || x.Response == Messages.ReturnCodes.InternalError)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
-            if (list != null && list.Count > 0)
+            System.Collections.Generic.List<string> errorResponses = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response == Messages.ReturnCodes.InvalidParameter || x.Response == Messages.ReturnCodes.Unsupported || x.Response == Messages.ReturnCodes.NotSupported || x.Response == Messages.ReturnCodes.InvalidCommand || x.Response == Messages.ReturnCodes.NotStarted || x.Response == Messages.ReturnCodes.InternalError)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            if (errorResponses != null && errorResponses.Count > 0)
             {
-                userResponse = list[0];
+                userResponse = errorResponses[0];
                 return;
             }
             // The error check runs before the wall lookup. A unit error is reported even when no
@@ -377,7 +377,7 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             {
                 return;
             }
-            int num = 0;
+            int displayIndex = 0;
             string text = string.Empty;
             System.Collections.Generic.List<NorreTraCommandDispatcher.DeviceCommand>.Enumerator enumerator = deviceCommandList.GetEnumerator();
             try
@@ -387,22 +387,22 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                     NorreTraCommandDispatcher.DeviceCommand current = enumerator.Current;
                     // The Display header counts from 0 in list order. Reordering deviceCommandList
                     // renumbers the units in the combined report.
-                    text += "Display " + num + "\r\n";
-                    System.Collections.Generic.List<string> list2 = System.Linq.Enumerable.ToList<string>(current.Response.Split(new string[]
+                    text += "Display " + displayIndex + "\r\n";
+                    System.Collections.Generic.List<string> responseLines = System.Linq.Enumerable.ToList<string>(current.Response.Split(new string[]
                     {
                         "\r\n"
                     }, System.StringSplitOptions.None));
                     // FindIndex returns -1 when no line starts with the Position label. The copy
                     // loop then runs zero times and the loop below starts at 0. The reply is
                     // copied whole after the wall position, with no per-unit position removed.
-                    int num2 = list2.FindIndex((string x) => x.StartsWith(Messages.Labels.Position));
-                    for (int i = 0; i < num2; i++)
+                    int positionLineIndex = responseLines.FindIndex((string x) => x.StartsWith(Messages.Labels.Position));
+                    for (int i = 0; i < positionLineIndex; i++)
                     {
                         // Display lines from the unit are dropped, because the header above
                         // numbers units by their order in deviceCommandList instead.
-                        if (!list2[i].StartsWith(Messages.Labels.Display))
+                        if (!responseLines[i].StartsWith(Messages.Labels.Display))
                         {
-                            text = text + list2[i] + "\r\n";
+                            text = text + responseLines[i] + "\r\n";
                         }
                     }
                     // The unit's own Position line is replaced by the unit's Left,Top in wall
@@ -415,15 +415,15 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                     // Copying stops at the next Display line. Any later section of the unit's
                     // reply is never included, so each unit contributes only its first display
                     // block.
-                    for (int j = num2 + 1; j < list2.Count; j++)
+                    for (int j = positionLineIndex + 1; j < responseLines.Count; j++)
                     {
-                        if (list2[j].StartsWith(Messages.Labels.Display))
+                        if (responseLines[j].StartsWith(Messages.Labels.Display))
                         {
                             break;
                         }
-                        text = text + list2[j] + "\r\n";
+                        text = text + responseLines[j] + "\r\n";
                     }
-                    num++;
+                    displayIndex++;
                 }
             }
             finally
@@ -446,10 +446,10 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             {
                 return;
             }
-            System.Collections.Generic.List<string> list = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response == Messages.ReturnCodes.InvalidParameter || x.Response == Messages.ReturnCodes.Unsupported || x.Response == Messages.ReturnCodes.NotSupported || x.Response == Messages.ReturnCodes.InvalidCommand || x.Response == Messages.ReturnCodes.InvalidIndex || x.Response == Messages.ReturnCodes.NotStarted || x.Response == Messages.ReturnCodes.InternalError)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
-            if (list != null && list.Count > 0)
+            System.Collections.Generic.List<string> errorResponses = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Select<NorreTraCommandDispatcher.DeviceCommand, string>(System.Linq.Enumerable.Where<NorreTraCommandDispatcher.DeviceCommand>(deviceCommandList, (System.Func<NorreTraCommandDispatcher.DeviceCommand, bool>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response == Messages.ReturnCodes.InvalidParameter || x.Response == Messages.ReturnCodes.Unsupported || x.Response == Messages.ReturnCodes.NotSupported || x.Response == Messages.ReturnCodes.InvalidCommand || x.Response == Messages.ReturnCodes.InvalidIndex || x.Response == Messages.ReturnCodes.NotStarted || x.Response == Messages.ReturnCodes.InternalError)), (System.Func<NorreTraCommandDispatcher.DeviceCommand, string>)((NorreTraCommandDispatcher.DeviceCommand x) => x.Response)));
+            if (errorResponses != null && errorResponses.Count > 0)
             {
-                userResponse = list[0];
+                userResponse = errorResponses[0];
                 return;
             }
             NorreTra.Common.VirtualWallInfo virtualWallInfo = null;
@@ -468,21 +468,21 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             {
                 // Convert.ToInt32 throws OverflowException for digit runs outside the int range,
                 // even though the regex accepted them.
-                int num = System.Convert.ToInt32(match.Groups[1].ToString());
-                int num2 = System.Convert.ToInt32(match.Groups[2].ToString());
-                int num3 = System.Convert.ToInt32(match.Groups[3].ToString());
-                int num4 = System.Convert.ToInt32(match.Groups[4].ToString());
+                int left = System.Convert.ToInt32(match.Groups[1].ToString());
+                int top = System.Convert.ToInt32(match.Groups[2].ToString());
+                int right = System.Convert.ToInt32(match.Groups[3].ToString());
+                int bottom = System.Convert.ToInt32(match.Groups[4].ToString());
                 // Both corners are offset by the same display origin. For example, Left=1920,
                 // Top=0 and a reply of "10,20,110,220" give "1930,20,2030,220".
                 userResponse = string.Concat(new object[]
                 {
-                    virtualWallInfo.DeviceInfoCollection[deviceCommand.IPAddress].DisplayPosition.Left + num,
+                    virtualWallInfo.DeviceInfoCollection[deviceCommand.IPAddress].DisplayPosition.Left + left,
                     ",",
-                    virtualWallInfo.DeviceInfoCollection[deviceCommand.IPAddress].DisplayPosition.Top + num2,
+                    virtualWallInfo.DeviceInfoCollection[deviceCommand.IPAddress].DisplayPosition.Top + top,
                     ",",
-                    virtualWallInfo.DeviceInfoCollection[deviceCommand.IPAddress].DisplayPosition.Left + num3,
+                    virtualWallInfo.DeviceInfoCollection[deviceCommand.IPAddress].DisplayPosition.Left + right,
                     ",",
-                    virtualWallInfo.DeviceInfoCollection[deviceCommand.IPAddress].DisplayPosition.Top + num4
+                    virtualWallInfo.DeviceInfoCollection[deviceCommand.IPAddress].DisplayPosition.Top + bottom
                 });
             }
         }
