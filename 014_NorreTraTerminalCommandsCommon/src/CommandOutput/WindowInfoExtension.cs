@@ -131,9 +131,9 @@ namespace NorreTra.TerminalCommands.Common.CommandOutput
                     // Both colors go through ConvertARGBtoABGR before printing, and the printed
                     // value is the low 24 bits of the converted color.
                     Color textColor = NorreTraUtils.ConvertARGBtoABGR(text.TextColor);
-                    Color backgrounColor = NorreTraUtils.ConvertARGBtoABGR(text.BackgroundColor);
+                    Color backgroundColor = NorreTraUtils.ConvertARGBtoABGR(text.BackgroundColor);
                     string strTextColor = "0x" + (textColor.ToArgb() & 0xFFFFFF).ToString("X8");
-                    string strBackgroundColor = "0x" + (backgrounColor.ToArgb() & 0xFFFFFF).ToString("X8");
+                    string strBackgroundColor = "0x" + (backgroundColor.ToArgb() & 0xFFFFFF).ToString("X8");
                     // A null Blinking prints both blink fields as "0".
                     string strBlinkingX = text.Blinking != null ? text.Blinking.X.ToString() : "0";
                     string strBlinkingY = text.Blinking != null ? text.Blinking.Y.ToString() : "0";
@@ -154,7 +154,7 @@ namespace NorreTra.TerminalCommands.Common.CommandOutput
                         strBlinkingY + "," +
                         text.BlendingType.ToString() + "," +
                         text.Alpha.ToString() + "," +
-                        strDstColorKey.ToString());
+                        strDstColorKey);
                 }
             }
 
