@@ -192,9 +192,9 @@ namespace NorreTra.TerminalCommands.Common.Commands
 			// value of 0x000000FF becomes 0xFF0000FF.
 			if (textOverlayInfo.BackGroundMode == BackgroundMode.Transparent || textOverlayInfo.BackGroundMode == BackgroundMode.TransparentFill)
 			{
-				var tmp = Color.FromArgb(textOverlayInfo.BackgroundColor);
-				tmp = Color.FromArgb(255, tmp);
-				textOverlayInfo.BackgroundColor = tmp.ToArgb();				
+				var backgroundColor = Color.FromArgb(textOverlayInfo.BackgroundColor);
+				backgroundColor = Color.FromArgb(255, backgroundColor);
+				textOverlayInfo.BackgroundColor = backgroundColor.ToArgb();				
 			}
 			return NorreTraRemote.AddWindowTextOverlay(LayoutName, WindowRef, textOverlayInfo).ToString();
 		}
