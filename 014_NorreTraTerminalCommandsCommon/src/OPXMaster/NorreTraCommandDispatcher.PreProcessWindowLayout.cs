@@ -357,21 +357,21 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                             // "AddWindow" conversation:
                             // If /C is not specified and /S is specified, caption is equal to source name
                             // If /C is not specified and /S is not specified, caption is equal to the window index
-                            int newDeviceWindowIndex2 = virtualWallInfo.DeviceInfoCollection[ipAddress].VirtualWallLayoutInfoCollection[commandObject.Layout].WindowMappingInfoCollection.Count;
+                            int newDeviceWindowIndex = virtualWallInfo.DeviceInfoCollection[ipAddress].VirtualWallLayoutInfoCollection[commandObject.Layout].WindowMappingInfoCollection.Count;
                             string addwMessage = "AddWindow \"" + commandObject.Layout + "\" " + newPosition.Left + "," + newPosition.Top + "," + newPosition.Right + "," + newPosition.Bottom + (string.IsNullOrEmpty(commandObject.Source) ? "" : (" \"" + commandObject.Source + "\""));
                             deviceCommandList.Add(new DeviceCommand(ipAddress, addwMessage));
 
                             // Step 2: SetWindow properties of the template window: SetWindow "layout name" window.index [parameters] --> new OPX device window
-                            string z = newDeviceZIndexParam != -1 ? "/Z:" + newDeviceZIndexParam : string.Empty;
+                            string zOption = newDeviceZIndexParam != -1 ? "/Z:" + newDeviceZIndexParam : string.Empty;
                             // The new part on this device copies the stored options of the first
                             // existing part, so it looks the same as the rest of the window.
                             // Options that are empty are dropped when the command is joined.
-                            string[] after = new string[]
+                            string[] templateOptions = new string[]
                             {
                                 firstExistingWindow.DeviceWindowCommandInfo.SOption,
                                 firstExistingWindow.DeviceWindowCommandInfo.ROption,
                                 firstExistingWindow.DeviceWindowCommandInfo.COption,
-                                z,
+                                zOption,
                                 firstExistingWindow.DeviceWindowCommandInfo.BCOption,
                                 firstExistingWindow.DeviceWindowCommandInfo.BTOption,
                                 firstExistingWindow.DeviceWindowCommandInfo.BAOption,
@@ -387,17 +387,17 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                                 firstExistingWindow.DeviceWindowCommandInfo.HOption,
                                 firstExistingWindow.DeviceWindowCommandInfo.STOption,
                             };
-                            string argumentsM = string.Join(" ", after.Where(s => !string.IsNullOrEmpty(s)));
+                            string templateArguments = string.Join(" ", templateOptions.Where(s => !string.IsNullOrEmpty(s)));
                             // The template SetWindow is sent only when there are options to send,
                             // because a command carrying just an index would be of no use.
-                            if (!string.IsNullOrEmpty(argumentsM))
+                            if (!string.IsNullOrEmpty(templateArguments))
                             {
-                                string telnetMessage2 = "SetWindow \"" + commandObject.Layout + "\" " + newDeviceWindowIndex2 + " " + argumentsM;
-                                deviceCommandList.Add(new DeviceCommand(ipAddress, telnetMessage2, firstExistingWindow.DeviceWindowCommandInfo, currentVirtualWallWindowIndex, newDeviceWindowIndex2, newVirtualWallZIndexParam, newDeviceZIndexParam));
+                                string templateMessage = "SetWindow \"" + commandObject.Layout + "\" " + newDeviceWindowIndex + " " + templateArguments;
+                                deviceCommandList.Add(new DeviceCommand(ipAddress, templateMessage, firstExistingWindow.DeviceWindowCommandInfo, currentVirtualWallWindowIndex, newDeviceWindowIndex, newVirtualWallZIndexParam, newDeviceZIndexParam));
                             }
 
                             // Step 3: SetWindow /P /S /C /Z --> new OPX device window
-                            BuildSetWindowCommand(commandObject, deviceCommandList, currentVirtualWallWindowIndex, ipAddress, newDeviceWindowIndex2, newPosition, newVirtualWallZIndexParam, newDeviceZIndexParam);
+                            BuildSetWindowCommand(commandObject, deviceCommandList, currentVirtualWallWindowIndex, ipAddress, newDeviceWindowIndex, newPosition, newVirtualWallZIndexParam, newDeviceZIndexParam);
                         }
                     }
                 }
