@@ -53,7 +53,7 @@ namespace NorreTra.TerminalCommands.Common.Commands
             {
                 // Retrieve help file
                 helpText = File.ReadAllText(filePath);
-                return buildHelTopic(helpText);
+                return BuildHelpTopic(helpText);
             }
             else
             {
@@ -64,40 +64,40 @@ namespace NorreTra.TerminalCommands.Common.Commands
 
         #endregion
 
-        private string buildHelTopic(string helpText)
+        private string BuildHelpTopic(string helpText)
         {
             string retVal = String.Empty;
             // The file is made of records separated by "***". Empty pieces, such as the text
             // before the first marker, are dropped. The first line of each record is its topic.
-            var record = Regex.Split(helpText, @"\*\*\*").Where(s => s != String.Empty);
+            var records = Regex.Split(helpText, @"\*\*\*").Where(s => s != String.Empty);
             if (String.IsNullOrEmpty(Command))
             {
                 // With no command given, only the topic lines are returned, sorted and separated
                 // by CRLF.
-                List<string> subStrList = new List<string>();
-                foreach (string rec in record)
+                List<string> topics = new List<string>();
+                foreach (string rec in records)
                 {
-                    string subStr = rec.Substring(0, rec.IndexOf("\n"));
-                    subStrList.Add(subStr);
+                    string topic = rec.Substring(0, rec.IndexOf("\n"));
+                    topics.Add(topic);
                 }
 
-                subStrList.Sort();
-                retVal = String.Join(("\r\n"), subStrList) ;
+                topics.Sort();
+                retVal = String.Join(("\r\n"), topics) ;
                    
             }
             else
             {
                 // InvalidCommand is kept if no topic matches.
                 retVal = Messages.ReturnCodes.InvalidCommand;
-                foreach (string rec in record)
+                foreach (string rec in records)
                 {
                     // get current record topic
-                    string subStr = rec.Substring(0, rec.IndexOf(Environment.NewLine));
-                    subStr = subStr.Replace("\r", string.Empty);
-                    subStr = subStr.Replace("\n", string.Empty);
+                    string topic = rec.Substring(0, rec.IndexOf(Environment.NewLine));
+                    topic = topic.Replace("\r", string.Empty);
+                    topic = topic.Replace("\n", string.Empty);
 
                     //compare with command wanting help
-                    if (Command.Equals(subStr, StringComparison.OrdinalIgnoreCase))
+                    if (Command.Equals(topic, StringComparison.OrdinalIgnoreCase))
                     {
                         // On Unix the LF line endings are widened to CRLF for terminal output.
                         if (Environment.OSVersion.Platform.ToString() == "Unix")
