@@ -158,8 +158,8 @@ namespace NetworkAPI
             get
             {
                 // Platform values 4, 6 and 128 are all treated as Linux here.
-                int p = (int)Environment.OSVersion.Platform;
-                return (p == 4) || (p == 6) || (p == 128);
+                int platform = (int)Environment.OSVersion.Platform;
+                return (platform == 4) || (platform == 6) || (platform == 128);
             }
         }
 
