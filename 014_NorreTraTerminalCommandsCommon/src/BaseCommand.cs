@@ -175,7 +175,6 @@ namespace NorreTra.TerminalCommands.Common
             }
 
             Type classType = this.GetType();
-            var conn = classType.GetProperties();
             var props = classType.GetProperties().Where(prop => Attribute.IsDefined(prop, typeof(NorreTraParameterAttribute)));
             // Defaults are applied only when at least one section exists, so a command with no
             // parameters leaves every marked property untouched.
@@ -338,10 +337,10 @@ namespace NorreTra.TerminalCommands.Common
             if (attr.UseDelimiter)
             {
                 // Takes all text after the first colon, including any further colons. A delimited
-                // parameter with no colon makes t[1] throw
+                // parameter with no colon makes parts[1] throw
                 // IndexOutOfRangeException.
-                string[] t = param.Split(new char[1] { ':' }, 2);
-                valueStr = t[1];
+                string[] parts = param.Split(new char[1] { ':' }, 2);
+                valueStr = parts[1];
             }
             else
             {
