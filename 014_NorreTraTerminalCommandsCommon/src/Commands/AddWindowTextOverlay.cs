@@ -65,8 +65,8 @@ namespace NorreTra.TerminalCommands.Common.Commands
 				// Color.FromArgb(int, int, int) builds an opaque color from red, green and blue,
 				// so passing B, G, R swaps red and blue. For input R=255, G=0, B=0 the stored
 				// value is 0xFF0000FF.
-				var value2 = Color.FromArgb(value.B, value.G, value.R);
-				textOverlayInfo.TextColor = value2.ToArgb();
+				var swappedColor = Color.FromArgb(value.B, value.G, value.R);
+				textOverlayInfo.TextColor = swappedColor.ToArgb();
 			}
 		}
 
@@ -86,8 +86,8 @@ namespace NorreTra.TerminalCommands.Common.Commands
 			{
 				// Same red and blue swap as the text color, but with alpha 0. Transparent
 				// background modes raise alpha to 255 in Execute.
-				var value2 = Color.FromArgb(0, value.B, value.G, value.R);
-				textOverlayInfo.BackgroundColor = value2.ToArgb();
+				var swappedColor = Color.FromArgb(0, value.B, value.G, value.R);
+				textOverlayInfo.BackgroundColor = swappedColor.ToArgb();
 			}
 		}
 
