@@ -172,12 +172,12 @@ namespace NorreTra.TerminalCommands.Common.CommandOutput
             // platform it is reported as unsupported.
             if (System.Environment.OSVersion.Platform == System.PlatformID.Win32NT)
             {
-                string inStreamActionParamStr2 = string.Empty;
+                string inactiveActionParamField = string.Empty;
                 // With no parameter, the output is just "action,trigger". Otherwise a third field
                 // is appended after a comma.
                 if (sourceInfo.InactiveActionParam != null)
                 {
-                    inStreamActionParamStr2 = ",";
+                    inactiveActionParamField = ",";
                     switch (sourceInfo.InactiveAction)
                     {
                         case SourceInputInfo.InactiveActionType.COLOR:
@@ -187,26 +187,26 @@ namespace NorreTra.TerminalCommands.Common.CommandOutput
                             // that does not parse is passed through unchanged.
                             bool resultB = Int32.TryParse(sourceInfo.InactiveActionParam, out color);
 
-                            inStreamActionParamStr2 = ",";
+                            inactiveActionParamField = ",";
                             if (resultB)
                             {
-                                inStreamActionParamStr2 += "0x" + ((color) & 0x00FFFFFF).ToString("X8");
+                                inactiveActionParamField += "0x" + ((color) & 0x00FFFFFF).ToString("X8");
                             }
                             else
                             {
-                                inStreamActionParamStr2 += sourceInfo.InactiveActionParam;
+                                inactiveActionParamField += sourceInfo.InactiveActionParam;
                             }
                             break;
                         // Action types other than COLOR and IMAGE keep only the bare comma, so the
                         // output ends in an empty third field.
                         case SourceInputInfo.InactiveActionType.IMAGE:
-                            inStreamActionParamStr2 += sourceInfo.InactiveActionParam;
+                            inactiveActionParamField += sourceInfo.InactiveActionParam;
                             break;
                     }
                 }
 
                 inStreamActionParamStr = sourceInfo.InactiveAction.ToString() + "," +
-                    sourceInfo.InactiveActionTrigger.ToString() + inStreamActionParamStr2;
+                    sourceInfo.InactiveActionTrigger.ToString() + inactiveActionParamField;
             }
             else
             {
