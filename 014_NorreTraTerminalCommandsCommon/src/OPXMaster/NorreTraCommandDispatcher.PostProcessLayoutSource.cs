@@ -31,12 +31,12 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             {
                 while (enumerator.MoveNext())
                 {
-                    NorreTra.Common.VirtualWallDeviceInfo current = enumerator.Current;
+                    NorreTra.Common.VirtualWallDeviceInfo deviceInfo = enumerator.Current;
                     NorreTra.Common.VirtualWallLayoutInfo virtualWallLayoutInfo = new NorreTra.Common.VirtualWallLayoutInfo();
                     virtualWallLayoutInfo.Name = commandObject.LayoutName;
                     // The indexer replaces an existing layout of the same name with an empty one
                     // on every unit, discarding its window mappings.
-                    current.VirtualWallLayoutInfoCollection[commandObject.LayoutName] = virtualWallLayoutInfo;
+                    deviceInfo.VirtualWallLayoutInfoCollection[commandObject.LayoutName] = virtualWallLayoutInfo;
                 }
             }
             finally
@@ -97,14 +97,14 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             {
                 while (enumerator.MoveNext())
                 {
-                    NorreTra.Common.VirtualWallDeviceInfo current = enumerator.Current;
-                    System.Collections.Generic.Dictionary<int, NorreTra.Common.VirtualWallWindowMappingInfo>.ValueCollection.Enumerator enumerator2 = current.VirtualWallLayoutInfoCollection[commandObject.OldName].WindowMappingInfoCollection.Values.GetEnumerator();
+                    NorreTra.Common.VirtualWallDeviceInfo deviceInfo = enumerator.Current;
+                    System.Collections.Generic.Dictionary<int, NorreTra.Common.VirtualWallWindowMappingInfo>.ValueCollection.Enumerator enumerator2 = deviceInfo.VirtualWallLayoutInfoCollection[commandObject.OldName].WindowMappingInfoCollection.Values.GetEnumerator();
                     try
                     {
                         while (enumerator2.MoveNext())
                         {
-                            NorreTra.Common.VirtualWallWindowMappingInfo current2 = enumerator2.Current;
-                            current2.LayoutName = commandObject.NewName;
+                            NorreTra.Common.VirtualWallWindowMappingInfo windowMapping = enumerator2.Current;
+                            windowMapping.LayoutName = commandObject.NewName;
                         }
                     }
                     finally
@@ -115,12 +115,12 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                     // window mappings were already relabeled above, so the copy carries the new
                     // LayoutName. The indexer throws KeyNotFoundException if OldName is missing on
                     // any unit. Units processed before that unit stay renamed.
-                    NorreTra.Common.VirtualWallLayoutInfo virtualWallLayoutInfo = new NorreTra.Common.VirtualWallLayoutInfo(current.VirtualWallLayoutInfoCollection[commandObject.OldName]);
+                    NorreTra.Common.VirtualWallLayoutInfo virtualWallLayoutInfo = new NorreTra.Common.VirtualWallLayoutInfo(deviceInfo.VirtualWallLayoutInfoCollection[commandObject.OldName]);
                     virtualWallLayoutInfo.Name = commandObject.NewName;
                     // Remove must come before the assignment. If NewName equals OldName, the order
                     // still leaves one entry under that name.
-                    current.VirtualWallLayoutInfoCollection.Remove(commandObject.OldName);
-                    current.VirtualWallLayoutInfoCollection[commandObject.NewName] = virtualWallLayoutInfo;
+                    deviceInfo.VirtualWallLayoutInfoCollection.Remove(commandObject.OldName);
+                    deviceInfo.VirtualWallLayoutInfoCollection[commandObject.NewName] = virtualWallLayoutInfo;
                 }
             }
             finally
@@ -151,20 +151,20 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             {
                 while (enumerator.MoveNext())
                 {
-                    NorreTra.Common.VirtualWallDeviceInfo current = enumerator.Current;
+                    NorreTra.Common.VirtualWallDeviceInfo deviceInfo = enumerator.Current;
                     // The copy constructor's result gets a new Name, and its mappings are
                     // relabeled below. This only keeps the original untouched if that constructor
                     // copies the mapping collection deeply, which this code does not show. An
                     // existing NewName entry is overwritten without warning.
-                    current.VirtualWallLayoutInfoCollection[commandObject.NewName] = new NorreTra.Common.VirtualWallLayoutInfo(current.VirtualWallLayoutInfoCollection[commandObject.OriginalName]);
-                    current.VirtualWallLayoutInfoCollection[commandObject.NewName].Name = commandObject.NewName;
-                    System.Collections.Generic.Dictionary<int, NorreTra.Common.VirtualWallWindowMappingInfo>.ValueCollection.Enumerator enumerator2 = current.VirtualWallLayoutInfoCollection[commandObject.NewName].WindowMappingInfoCollection.Values.GetEnumerator();
+                    deviceInfo.VirtualWallLayoutInfoCollection[commandObject.NewName] = new NorreTra.Common.VirtualWallLayoutInfo(deviceInfo.VirtualWallLayoutInfoCollection[commandObject.OriginalName]);
+                    deviceInfo.VirtualWallLayoutInfoCollection[commandObject.NewName].Name = commandObject.NewName;
+                    System.Collections.Generic.Dictionary<int, NorreTra.Common.VirtualWallWindowMappingInfo>.ValueCollection.Enumerator enumerator2 = deviceInfo.VirtualWallLayoutInfoCollection[commandObject.NewName].WindowMappingInfoCollection.Values.GetEnumerator();
                     try
                     {
                         while (enumerator2.MoveNext())
                         {
-                            NorreTra.Common.VirtualWallWindowMappingInfo current2 = enumerator2.Current;
-                            current2.LayoutName = commandObject.NewName;
+                            NorreTra.Common.VirtualWallWindowMappingInfo windowMapping = enumerator2.Current;
+                            windowMapping.LayoutName = commandObject.NewName;
                         }
                     }
                     finally
@@ -201,10 +201,10 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             {
                 while (enumerator.MoveNext())
                 {
-                    NorreTra.Common.VirtualWallDeviceInfo current = enumerator.Current;
+                    NorreTra.Common.VirtualWallDeviceInfo deviceInfo = enumerator.Current;
                     // Removing a name that a unit lacks is a no-op for Dictionary, so a delete
                     // never fails here.
-                    current.VirtualWallLayoutInfoCollection.Remove(commandObject.LayoutName);
+                    deviceInfo.VirtualWallLayoutInfoCollection.Remove(commandObject.LayoutName);
                 }
             }
             finally
@@ -238,14 +238,14 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             {
                 while (enumerator.MoveNext())
                 {
-                    NorreTra.Common.VirtualWallDeviceInfo current = enumerator.Current;
-                    System.Collections.Generic.Dictionary<string, NorreTra.Common.VirtualWallLayoutInfo>.ValueCollection.Enumerator enumerator2 = current.VirtualWallLayoutInfoCollection.Values.GetEnumerator();
+                    NorreTra.Common.VirtualWallDeviceInfo deviceInfo = enumerator.Current;
+                    System.Collections.Generic.Dictionary<string, NorreTra.Common.VirtualWallLayoutInfo>.ValueCollection.Enumerator enumerator2 = deviceInfo.VirtualWallLayoutInfoCollection.Values.GetEnumerator();
                     try
                     {
                         while (enumerator2.MoveNext())
                         {
-                            NorreTra.Common.VirtualWallLayoutInfo current2 = enumerator2.Current;
-                            System.Collections.Generic.Dictionary<int, NorreTra.Common.VirtualWallWindowMappingInfo>.ValueCollection values = current2.WindowMappingInfoCollection.Values;
+                            NorreTra.Common.VirtualWallLayoutInfo layoutInfo = enumerator2.Current;
+                            System.Collections.Generic.Dictionary<int, NorreTra.Common.VirtualWallWindowMappingInfo>.ValueCollection values = layoutInfo.WindowMappingInfoCollection.Values;
                             if (sourceFilter == null)
                             {
                                 // The filter is built once and reused for every layout of every
@@ -259,10 +259,10 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                             {
                                 while (enumerator3.MoveNext())
                                 {
-                                    NorreTra.Common.VirtualWallWindowMappingInfo current3 = enumerator3.Current;
+                                    NorreTra.Common.VirtualWallWindowMappingInfo windowMapping = enumerator3.Current;
                                     // The whole option is overwritten, so only the quoted source
                                     // name survives.
-                                    current3.DeviceWindowCommandInfo.SOption = "/S:\"" + commandObject.NewName + "\"";
+                                    windowMapping.DeviceWindowCommandInfo.SOption = "/S:\"" + commandObject.NewName + "\"";
                                 }
                             }
                             finally
@@ -306,14 +306,14 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             {
                 while (enumerator.MoveNext())
                 {
-                    NorreTra.Common.VirtualWallDeviceInfo current = enumerator.Current;
-                    System.Collections.Generic.Dictionary<string, NorreTra.Common.VirtualWallLayoutInfo>.ValueCollection.Enumerator enumerator2 = current.VirtualWallLayoutInfoCollection.Values.GetEnumerator();
+                    NorreTra.Common.VirtualWallDeviceInfo deviceInfo = enumerator.Current;
+                    System.Collections.Generic.Dictionary<string, NorreTra.Common.VirtualWallLayoutInfo>.ValueCollection.Enumerator enumerator2 = deviceInfo.VirtualWallLayoutInfoCollection.Values.GetEnumerator();
                     try
                     {
                         while (enumerator2.MoveNext())
                         {
-                            NorreTra.Common.VirtualWallLayoutInfo current2 = enumerator2.Current;
-                            System.Collections.Generic.Dictionary<int, NorreTra.Common.VirtualWallWindowMappingInfo>.ValueCollection values = current2.WindowMappingInfoCollection.Values;
+                            NorreTra.Common.VirtualWallLayoutInfo layoutInfo = enumerator2.Current;
+                            System.Collections.Generic.Dictionary<int, NorreTra.Common.VirtualWallWindowMappingInfo>.ValueCollection values = layoutInfo.WindowMappingInfoCollection.Values;
                             if (sourceFilter == null)
                             {
                                 // This uses the same prefix match as rename. Every window whose
@@ -326,10 +326,10 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                             {
                                 while (enumerator3.MoveNext())
                                 {
-                                    NorreTra.Common.VirtualWallWindowMappingInfo current3 = enumerator3.Current;
+                                    NorreTra.Common.VirtualWallWindowMappingInfo windowMapping = enumerator3.Current;
                                     // Setting SOption to empty also means the window no longer
                                     // matches any later rename or delete filter.
-                                    current3.DeviceWindowCommandInfo.SOption = string.Empty;
+                                    windowMapping.DeviceWindowCommandInfo.SOption = string.Empty;
                                 }
                             }
                             finally
@@ -384,11 +384,11 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
             {
                 while (enumerator.MoveNext())
                 {
-                    NorreTraCommandDispatcher.DeviceCommand current = enumerator.Current;
+                    NorreTraCommandDispatcher.DeviceCommand deviceCommand = enumerator.Current;
                     // The Display header counts from 0 in list order. Reordering deviceCommandList
                     // renumbers the units in the combined report.
                     text += "Display " + displayIndex + "\r\n";
-                    System.Collections.Generic.List<string> responseLines = System.Linq.Enumerable.ToList<string>(current.Response.Split(new string[]
+                    System.Collections.Generic.List<string> responseLines = System.Linq.Enumerable.ToList<string>(deviceCommand.Response.Split(new string[]
                     {
                         "\r\n"
                     }, System.StringSplitOptions.None));
@@ -408,7 +408,7 @@ namespace NorreTra.TerminalCommands.Common.OPXMaster
                     // The unit's own Position line is replaced by the unit's Left,Top in wall
                     // coordinates. The lookup throws KeyNotFoundException if the reply's IPAddress
                     // is not a key of DeviceInfoCollection.
-                    string valueString = virtualWallInfo.DeviceInfoCollection[current.IPAddress].DisplayPosition.Left + "," + virtualWallInfo.DeviceInfoCollection[current.IPAddress].DisplayPosition.Top;
+                    string valueString = virtualWallInfo.DeviceInfoCollection[deviceCommand.IPAddress].DisplayPosition.Left + "," + virtualWallInfo.DeviceInfoCollection[deviceCommand.IPAddress].DisplayPosition.Top;
                     System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
                     NorreTra.TerminalCommands.Common.CommandOutput.CommandOutputUtil.AddKeyValuePair(stringBuilder, Messages.Labels.Position, valueString);
                     text = text + stringBuilder.ToString() + "\r\n";
