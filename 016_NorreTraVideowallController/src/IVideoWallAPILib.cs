@@ -229,7 +229,7 @@ namespace NorreTra.VideowallController
         VideoWallResult GetRTSPServerSettings(ref RTSPServerInfo rtspServerInfo);
         #endregion
 
-        VideoWallResult GetDeviceID(string sreialNumber, ref uint deviceID);
+        VideoWallResult GetDeviceID(string serialNumber, ref uint deviceID);
 
 
         #region transitions
