@@ -155,17 +155,15 @@ namespace NorreTra.VideowallController.Libraries
 
         public override bool IsInputSourceAvailable(uint inputSourceIndex)
         {
-            // Despite its name, this flag is true when the input ID lookup succeeds, so the method
-            // returns true for an available input.
-            bool isNotAvialable = false;
+            bool isAvailable = false;
             VwStatus status;
             uint uiAvInID = 0;
             status = VwLib.VwAvIn_GetID(inputSourceIndex, ref uiAvInID);
             if (status == VwStatus.Success)
             {
-                isNotAvialable = true;
+                isAvailable = true;
             }
-            return isNotAvialable;
+            return isAvailable;
         }
 
         public override void SetSource(uint streamID, SourceInfo info)
@@ -272,13 +270,13 @@ namespace NorreTra.VideowallController.Libraries
                 // The index is taken before SetWindowType runs, because that call can replace the
                 // window object and give it a new ID. When the old ID is no longer found, the ID
                 // is read back from the same slot.
-                int wind = GetWindowIndex((uint)windowInfo.windowID);
+                int windowIndex = GetWindowIndex((uint)windowInfo.windowID);
 
                 SetWindowType(windowInfo, streamID);
 
                 if (GetWindowIndex((uint)windowInfo.windowID) == -1)
                 {
-                    windowInfo.windowID = (int)windows[wind].WindowID;
+                    windowInfo.windowID = (int)windows[windowIndex].WindowID;
                 }
                 result = SetWindowSource((uint)windowInfo.windowID, streamID);
                 if (result != VideoWallResult.Success) { return result; }
@@ -437,9 +435,9 @@ namespace NorreTra.VideowallController.Libraries
                     }
                     else
                     {
-                        NorreTra.Common.Size szize = imageInfo.GetSize();
-                        size.fWidth = (float)szize.Width;
-                        size.fHeight = (float)szize.Height;
+                        NorreTra.Common.Size imageSize = imageInfo.GetSize();
+                        size.fWidth = (float)imageSize.Width;
+                        size.fHeight = (float)imageSize.Height;
                         imageInfo.addRefToImageID();
                     }
                     status = VwLib.VwWindow_SetDimension(subwindowId, ref size);
