@@ -174,7 +174,7 @@ namespace NorreTra.VideowallController.Libraries
                 // Position is computed inside the bounding box of all actively rendering displays.
                 // desktopOffSet then shifts it into desktop coordinates, and padding moves it
                 // inward from the chosen edge.
-                VwPointF position = GetTextOverylayPosition(dateTimeOverlayInfo.Alignment, screensize, new NorreTra.Common.Size((int)size.fWidth, (int)size.fHeight));
+                VwPointF position = GetTextOverlayPosition(dateTimeOverlayInfo.Alignment, screensize, new NorreTra.Common.Size((int)size.fWidth, (int)size.fHeight));
                 position.fX += desktopOffSet.X;
                 position.fY += desktopOffSet.Y;
                 GetNewPositionUsingPadding(dateTimeOverlayInfo.Alignment, dateTimeOverlayInfo.Padding, ref position);
@@ -514,7 +514,7 @@ namespace NorreTra.VideowallController.Libraries
         /// inside size. Example: a 3840-wide area with a 200-wide image centred gives X = 1820.
         /// Left and top alignments, and any other value, use 0.
         /// </summary>
-        VwPointF GetTextOverylayPosition(OverlayAlignment alignment, VwSizeF size, NorreTra.Common.Size imagesize)
+        VwPointF GetTextOverlayPosition(OverlayAlignment alignment, VwSizeF size, NorreTra.Common.Size imagesize)
         {
             VwPointF ret;
             VwSizeF imgSize = imagesize.ToVwSizeF();

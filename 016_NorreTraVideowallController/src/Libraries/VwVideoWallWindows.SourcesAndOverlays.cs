@@ -671,7 +671,7 @@ namespace NorreTra.VideowallController.Libraries
                 {
                     subwindowKey = (uint)textInfo.subWindowID;
                 }
-                VwPointF subwindowPosition = GetTextOverylayPosition(textInfo.Alignment, parentwindowsize, textSize);
+                VwPointF subwindowPosition = GetTextOverlayPosition(textInfo.Alignment, parentwindowsize, textSize);
                 // The status of the position call is overwritten by the next call, so a failure
                 // here is never thrown.
                 status = VwLib.VwWindow_SetPosition(subwindowKey, ref subwindowPosition);
