@@ -266,20 +266,20 @@ namespace NorreTra.VideowallController.Libraries
                                     }
                                     else
                                     {
-                                        var outputHortizontalOrder = displayInfo.Outputs.OrderBy(x => x.Left).ToList();
+                                        var outputHorizontalOrder = displayInfo.Outputs.OrderBy(x => x.Left).ToList();
                                         var outputVerticalOrder = displayInfo.Outputs.OrderBy(x => x.Top).ToList();
                                         //Calculate H-Bezel.
                                         displayInfo.HorizontalBezel = 0;
-                                        for (int outputCmp = 1; outputCmp < outputHortizontalOrder.Count; outputCmp++)
+                                        for (int outputCmp = 1; outputCmp < outputHorizontalOrder.Count; outputCmp++)
                                         {
-                                            if (outputHortizontalOrder[0].Left != outputHortizontalOrder[outputCmp].Left)
+                                            if (outputHorizontalOrder[0].Left != outputHorizontalOrder[outputCmp].Left)
                                             {
                                                 // Assumes every output has the same width: the gap
                                                 // is the first shifted Left minus the width of the
                                                 // first output read. Example: outputs at Left 0 and
                                                 // 1940 with width 1920 give a bezel of 20. Outputs
                                                 // of mixed widths give a wrong value.
-                                                displayInfo.HorizontalBezel = outputHortizontalOrder[outputCmp].Left - maxWidthFromOutputs;
+                                                displayInfo.HorizontalBezel = outputHorizontalOrder[outputCmp].Left - maxWidthFromOutputs;
                                                 break;
                                             }
                                         }
@@ -596,10 +596,9 @@ namespace NorreTra.VideowallController.Libraries
                             }
                             else
                             {
-                                // TenBitMode is passed as the reduced-blanking flag. The stored
-                                // value 1 maps to true.
-                                bool reduedBlanking = (output.TenBitMode == 1) ? true : false;
-                                SetModeForOutput(outputId, output.VidParamIndex, reduedBlanking, output.ColorDecimation);
+                                // The stored TenBitMode value 1 maps to true.
+                                bool tenBitMode = (output.TenBitMode == 1) ? true : false;
+                                SetModeForOutput(outputId, output.VidParamIndex, tenBitMode, output.ColorDecimation);
                             }
 
                             VwPoint position = new VwPoint();
