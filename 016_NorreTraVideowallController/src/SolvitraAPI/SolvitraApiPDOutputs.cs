@@ -178,8 +178,8 @@ namespace NorreTra.VideowallController.SolvitraAPI {
         // The version word carries the struct version in the high 16 bits and the managed struct
         // size in the low 16 bits. The driver checks the layout with it.
         uint solvitraOutputInfoVersion = GetSolvitraOutputInfoVersion(1);
-        NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraOutputInfo solvitraOoutputInfo = new NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraOutputInfo();
-        solvitraOoutputInfo.uiVersion = solvitraOutputInfoVersion;
+        NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraOutputInfo solvitraOutputInfo = new NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraOutputInfo();
+        solvitraOutputInfo.uiVersion = solvitraOutputInfoVersion;
         NorreTra.VideoWall.Native.SolvitraAPI.Types.MTXAPI_RESULT result = NorreTra.VideoWall.Native.SolvitraAPI.Types.MTXAPI_RESULT.MTXAPISUCCESS;
         uint outputIndex = 0;
         // Indexes are probed from 0 until the first non-success result. The first failure ends the
@@ -188,42 +188,42 @@ namespace NorreTra.VideowallController.SolvitraAPI {
 
           // The same struct is reused for every call, so uiVersion is set only once, before the
           // loop.
-          result = NorreTra.VideoWall.Native.SolvitraAPI.SolvitraAPI.SolvitraEnumOutputInfo(outputIndex, ref solvitraOoutputInfo);
+          result = NorreTra.VideoWall.Native.SolvitraAPI.SolvitraAPI.SolvitraEnumOutputInfo(outputIndex, ref solvitraOutputInfo);
           if (result == NorreTra.VideoWall.Native.SolvitraAPI.Types.MTXAPI_RESULT.MTXAPISUCCESS) {
             SolvitraPDOutputInfo newInfo = new SolvitraPDOutputInfo();
-            newInfo.Left = solvitraOoutputInfo.iLeft;
-            newInfo.Top = solvitraOoutputInfo.iTop;
-            newInfo.Right = solvitraOoutputInfo.iRight;
-            newInfo.Bottom = solvitraOoutputInfo.iBottom;
-            newInfo.Compatible = solvitraOoutputInfo.bCompatible;
-            newInfo.Display = solvitraOoutputInfo.szDisplay;
-            newInfo.MonitorDetected = solvitraOoutputInfo.bMonitorDetected;
-            newInfo.Usage = solvitraOoutputInfo.eUsage;
-            newInfo.Version = solvitraOoutputInfo.uiVersion;
-            newInfo.MonitorIndex = solvitraOoutputInfo.uiMonitorIndex;
+            newInfo.Left = solvitraOutputInfo.iLeft;
+            newInfo.Top = solvitraOutputInfo.iTop;
+            newInfo.Right = solvitraOutputInfo.iRight;
+            newInfo.Bottom = solvitraOutputInfo.iBottom;
+            newInfo.Compatible = solvitraOutputInfo.bCompatible;
+            newInfo.Display = solvitraOutputInfo.szDisplay;
+            newInfo.MonitorDetected = solvitraOutputInfo.bMonitorDetected;
+            newInfo.Usage = solvitraOutputInfo.eUsage;
+            newInfo.Version = solvitraOutputInfo.uiVersion;
+            newInfo.MonitorIndex = solvitraOutputInfo.uiMonitorIndex;
             outputInfos.Add(newInfo);
           }
           outputIndex++;
         }
 
-        NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraSubOutputInfo solvitraSubOoutputInfo = new NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraSubOutputInfo();
-        solvitraSubOoutputInfo.uiVersion = GetSolvitraSubOutputInfoVersion(1);
+        NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraSubOutputInfo solvitraSubOutputInfo = new NorreTra.VideoWall.Native.SolvitraAPI.Types.SolvitraSubOutputInfo();
+        solvitraSubOutputInfo.uiVersion = GetSolvitraSubOutputInfoVersion(1);
         result = NorreTra.VideoWall.Native.SolvitraAPI.Types.MTXAPI_RESULT.MTXAPISUCCESS;
         uint subOutputIndex = 0;
         while (result == NorreTra.VideoWall.Native.SolvitraAPI.Types.MTXAPI_RESULT.MTXAPISUCCESS) {
 
-          result = NorreTra.VideoWall.Native.SolvitraAPI.SolvitraAPI.SolvitraEnumSubOutputInfo(subOutputIndex, ref solvitraSubOoutputInfo);
+          result = NorreTra.VideoWall.Native.SolvitraAPI.SolvitraAPI.SolvitraEnumSubOutputInfo(subOutputIndex, ref solvitraSubOutputInfo);
           if (result == NorreTra.VideoWall.Native.SolvitraAPI.Types.MTXAPI_RESULT.MTXAPISUCCESS) {
 
             SolvitraPDSubOutputInfo newInfo = new SolvitraPDSubOutputInfo();
-            newInfo.Left = solvitraSubOoutputInfo.iLeft;
-            newInfo.Top = solvitraSubOoutputInfo.iTop;
-            newInfo.Right = solvitraSubOoutputInfo.iRight;
-            newInfo.Bottom = solvitraSubOoutputInfo.iBottom;
-            newInfo.Compatible = solvitraSubOoutputInfo.bCompatible;
-            newInfo.Display = solvitraSubOoutputInfo.szDisplay;
-            newInfo.Usage = solvitraSubOoutputInfo.eUsage;
-            newInfo.Version = solvitraSubOoutputInfo.uiVersion;
+            newInfo.Left = solvitraSubOutputInfo.iLeft;
+            newInfo.Top = solvitraSubOutputInfo.iTop;
+            newInfo.Right = solvitraSubOutputInfo.iRight;
+            newInfo.Bottom = solvitraSubOutputInfo.iBottom;
+            newInfo.Compatible = solvitraSubOutputInfo.bCompatible;
+            newInfo.Display = solvitraSubOutputInfo.szDisplay;
+            newInfo.Usage = solvitraSubOutputInfo.eUsage;
+            newInfo.Version = solvitraSubOutputInfo.uiVersion;
             subOutputInfos.Add(newInfo);
           }
           subOutputIndex++;
