@@ -148,9 +148,9 @@ namespace NorreTra.VideowallController.Sources
             // reconnect.
             this.UpdateWindowsSource();
 
-            uint atr = 0;
-            this.Videowall.IPSourceGetAudioStreamID(this.ipStreamID, ref atr);
-            this.audioStreamID = atr;
+            uint newAudioStreamID = 0;
+            this.Videowall.IPSourceGetAudioStreamID(this.ipStreamID, ref newAudioStreamID);
+            this.audioStreamID = newAudioStreamID;
 
             // Audio that was meant to play before the connection came up is started now that an
             // audio stream exists.
@@ -233,9 +233,9 @@ namespace NorreTra.VideowallController.Sources
                 this.Info.AudioTrackExists = false;
             else
             {
-                var atr = false;
-                this.Videowall.IsAudioStreamAvailable(this.audioStreamID, ref atr);
-                this.Info.AudioTrackExists = atr;
+                var isAvailable = false;
+                this.Videowall.IsAudioStreamAvailable(this.audioStreamID, ref isAvailable);
+                this.Info.AudioTrackExists = isAvailable;
             }
 
             var active = false;
