@@ -67,9 +67,9 @@ namespace NorreTra.VideowallController
                 this.Info.AudioTrackExists = false;
             else
             {
-                var atr = false;
-                this.Videowall.IsAudioStreamAvailable(this.audioStreamID, ref atr);
-                this.Info.AudioTrackExists = atr;
+                var isAvailable = false;
+                this.Videowall.IsAudioStreamAvailable(this.audioStreamID, ref isAvailable);
+                this.Info.AudioTrackExists = isAvailable;
             }
 
             // Update Source Active, Width and Height.
