@@ -76,8 +76,8 @@ namespace NorreTra.VideowallController
 
             // The disk result is copied into a new list so the default track can be appended
             // without touching the returned collection.
-            List<AudioTrackInfo> readedAudioTracks = new List<AudioTrackInfo>(Database.GetAudioTracksFromDisk());
-            AudioTrackInfo oldAudioTrackDefault = readedAudioTracks.Find(i => i.AudioTrackName.Equals("AudioTrackDefault", StringComparison.InvariantCultureIgnoreCase));
+            List<AudioTrackInfo> savedAudioTracks = new List<AudioTrackInfo>(Database.GetAudioTracksFromDisk());
+            AudioTrackInfo oldAudioTrackDefault = savedAudioTracks.Find(i => i.AudioTrackName.Equals("AudioTrackDefault", StringComparison.InvariantCultureIgnoreCase));
 
             // The default track is created with volume 30 only when disk has none, and it is
             // created after the disk tracks.
@@ -87,12 +87,12 @@ namespace NorreTra.VideowallController
                 oldAudioTrackDefault.AudioTrackName = "AudioTrackDefault";
                 oldAudioTrackDefault.Volume = 30;
 
-                readedAudioTracks.Add(oldAudioTrackDefault);
+                savedAudioTracks.Add(oldAudioTrackDefault);
             }
   
             // Tracks read from disk whose names differ only in case make Initialize throw on the
             // second one.
-            foreach (AudioTrackInfo audioTrackInfo in readedAudioTracks)
+            foreach (AudioTrackInfo audioTrackInfo in savedAudioTracks)
             {
                 this.CreateAudioTrack(audioTrackInfo);
             }
@@ -204,9 +204,9 @@ namespace NorreTra.VideowallController
             // Observers are dropped before the handlers are released, so none is notified.
             // OnCompleted is not called.
             observers.RemoveRange(0, observers.Count);
-            foreach (var audioTrackhandler in audioTrackHandlers)
+            foreach (var audioTrackHandler in audioTrackHandlers)
             {
-                audioTrackhandler.Release();
+                audioTrackHandler.Release();
             }
 
             audioTrackHandlers.Clear();
