@@ -62,8 +62,8 @@ namespace NorreTra.VideowallController
         /// </summary>
         public void UpdateWindowInfo(string layout, WindowInfo changedWindowInfo, int windowIndex)
         {
-            var lout = GetLayout(layout);
-            var wnd = lout.Windows[windowIndex];
+            var layoutInfo = GetLayout(layout);
+            var wnd = layoutInfo.Windows[windowIndex];
 
             if (changedWindowInfo.ProcAmps.Saturation != null)
             {
@@ -102,7 +102,7 @@ namespace NorreTra.VideowallController
             // write. The returned flag is not observed, and a failed write leaves only the
             // in-memory change. Saves of the same layout are serialized by the lock in
             // SaveLayoutToDisk.
-            System.Threading.Tasks.Task.Factory.StartNew(() => SaveLayoutToDisk(lout));
+            System.Threading.Tasks.Task.Factory.StartNew(() => SaveLayoutToDisk(layoutInfo));
         }
 
         public void SaveCurrentState()
