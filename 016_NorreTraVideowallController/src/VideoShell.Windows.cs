@@ -173,10 +173,10 @@ namespace NorreTra.VideowallController
 
                 if (string.IsNullOrEmpty(this.dataBase.Current.BackgroundAudioTrackName) == false)
                 {
-                    AudioTrackHandler ath = this.audioTrackManager.GetAudioTrack(this.dataBase.Current.BackgroundAudioTrackName);
-                    if (ath != null)
+                    AudioTrackHandler backgroundAudioTrack = this.audioTrackManager.GetAudioTrack(this.dataBase.Current.BackgroundAudioTrackName);
+                    if (backgroundAudioTrack != null)
                     {
-                        ath.Play();
+                        backgroundAudioTrack.Play();
                     }
                 }
 
