@@ -201,7 +201,7 @@ namespace NorreTra.VideowallController
         VideoWallResult CreateRecording(RecordingInfo recordingInfo);
         VideoWallResult GetRecordingSettings(ref RecordingInfo recordingInfo);
         VideoWallResult RecordingSetSource(uint recordingID, uint sourceID);
-        VideoWallResult RecordingSetFileSpiltLength(uint recordingID, uint fileSplitLengthTime);
+        VideoWallResult RecordingSetFileSplitLength(uint recordingID, uint fileSplitLengthTime);
         VideoWallResult RecordingSetUsername(uint recordingID, string username);
         VideoWallResult RecordingSetPassword(uint recordingID, string password);
         VideoWallResult StartRecording(uint recordingID);

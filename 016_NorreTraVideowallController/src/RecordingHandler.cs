@@ -150,7 +150,7 @@ namespace NorreTra.VideowallController
                 // change; null can only arise if the backup had no split length.
                 if (currentValue != backupValue)
                 {
-                    vResult = SourceFactory.VideoWall.RecordingSetFileSpiltLength(CurrentInfo.RecordingID, CurrentInfo.FileSplitLengthTime.Value);
+                    vResult = SourceFactory.VideoWall.RecordingSetFileSplitLength(CurrentInfo.RecordingID, CurrentInfo.FileSplitLengthTime.Value);
                     if (vResult != VideoWallResult.Success)
                     {
                         CurrentInfo = backup;
@@ -321,7 +321,7 @@ namespace NorreTra.VideowallController
             // set file length
             if (this.CurrentInfo.FileSplitLengthTime != null)
             {
-                vResult = SourceFactory.VideoWall.RecordingSetFileSpiltLength(this.CurrentInfo.RecordingID, this.CurrentInfo.FileSplitLengthTime.Value);
+                vResult = SourceFactory.VideoWall.RecordingSetFileSplitLength(this.CurrentInfo.RecordingID, this.CurrentInfo.FileSplitLengthTime.Value);
                 if (vResult != VideoWallResult.Success)
                 {
                     return NorreTraResult.ErrorHandlingRecordingFileSplitLengthTime;

@@ -17,7 +17,7 @@ namespace NorreTra.VideowallController.Libraries
     {
         #region Public Methods
 
-        public override VideoWallResult RecordingSetFileSpiltLength(uint recordingID, uint fileSplitLengthTime)
+        public override VideoWallResult RecordingSetFileSplitLength(uint recordingID, uint fileSplitLengthTime)
         {
             VwStatus status = 0;
 

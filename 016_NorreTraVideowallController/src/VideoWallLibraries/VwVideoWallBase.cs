@@ -818,7 +818,7 @@ namespace NorreTra.VideowallController.VideoWallLibraries
     /// <param name="recordingID">The recording identifier.</param>
     /// <param name="fileSplitLengthTime">Length in seconds after which recording file should break and write into next file</param>
     /// <returns></returns>
-    public abstract VideoWallResult RecordingSetFileSpiltLength(uint recordingID, uint fileSplitLengthTime);
+    public abstract VideoWallResult RecordingSetFileSplitLength(uint recordingID, uint fileSplitLengthTime);
 
     /// <summary>
     /// Sets the username.
