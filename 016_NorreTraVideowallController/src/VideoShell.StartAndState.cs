@@ -323,13 +323,13 @@ namespace NorreTra.VideowallController
             mFileAccess.Write<ImageDataHeader>(0, ref iDataHeader);
 
             // Echo back request source name
-            byte[] tsname = new byte[MAX_SOURCE_NAME_LENGTH];
+            byte[] sourceNameBytes = new byte[MAX_SOURCE_NAME_LENGTH];
             // Offset 12 is the position of sourceName, after three uint fields of 4 bytes each.
             // Offset 288 is the destination of the echoed name. Both are fixed literals, not taken
             // from the struct, so they must be updated together with any change to the field
             // layout.
-            mFileAccess.ReadArray<byte>(12, tsname, 0, MAX_SOURCE_NAME_LENGTH);
-            mFileAccess.WriteArray<byte>(288, tsname, 0, MAX_SOURCE_NAME_LENGTH);
+            mFileAccess.ReadArray<byte>(12, sourceNameBytes, 0, MAX_SOURCE_NAME_LENGTH);
+            mFileAccess.WriteArray<byte>(288, sourceNameBytes, 0, MAX_SOURCE_NAME_LENGTH);
 
             memoryMapFileHeaderMutex.ReleaseMutex();
 
@@ -360,9 +360,9 @@ namespace NorreTra.VideowallController
 
             // The name is read as a null-terminated byte string from the fixed buffer.
             String sourceName = new string((sbyte*)imageDataHeaderIn.sourceName);
-            SourceInfo srcN;
-            NorreTraResult status = Source(sourceName, out srcN);
-            if (status != NorreTraResult.SUCCESS || srcN == null)
+            SourceInfo sourceInfo;
+            NorreTraResult status = Source(sourceName, out sourceInfo);
+            if (status != NorreTraResult.SUCCESS || sourceInfo == null)
             {
                 this.Log().Debug(String.Format("{0} - {1}", NorreTraUtils.GetCurrentMethodName(), "ERROR_NOT_FOUND"));
                 return rez;
@@ -370,9 +370,9 @@ namespace NorreTra.VideowallController
 
             // Only image, video, webpage and external webpage sources get a preview. Any other
             // type returns false, which leads the caller to write a buffer size of 0.
-            if (srcN.Type == SourceType.IMAGE || srcN.Type == SourceType.VIDEO || srcN.Type == SourceType.WEBPAGE || srcN.Type == SourceType.EXTWEBPAGE)
+            if (sourceInfo.Type == SourceType.IMAGE || sourceInfo.Type == SourceType.VIDEO || sourceInfo.Type == SourceType.WEBPAGE || sourceInfo.Type == SourceType.EXTWEBPAGE)
             {
-                rez = CreateImagePreview(srcN.SourceName, imageWidth, imageHeight, null /* SourceParameters */, memoryMappedViewAccessor) == NorreTraResult.SUCCESS;
+                rez = CreateImagePreview(sourceInfo.SourceName, imageWidth, imageHeight, null /* SourceParameters */, memoryMappedViewAccessor) == NorreTraResult.SUCCESS;
             }
 
             return rez;
