@@ -379,7 +379,7 @@ namespace NorreTra.VideowallController.Libraries
             // ElementAt throws if the window ID is not found, because windIndex is then -1.
             if ((windows.ElementAt(windIndex) is VwNativeVideoShellWindow) && !(sourceInfo is SourceApplication) && !UseNativeWindows)
             {
-                VwNativeVideoShellWindow original = ((IVideoShellWindow)windows[windIndex]) as VwNativeVideoShellWindow;
+                VwNativeVideoShellWindow original = windows[windIndex] as VwNativeVideoShellWindow;
                 VwVideoShellWindow newWindow = new VwVideoShellWindow(currentWindowInfo, sourceInfo, this);
                 sourceInfo.RegisterWindow(newWindow);
                 windows[windIndex] = newWindow;
