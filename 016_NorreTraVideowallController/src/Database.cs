@@ -805,7 +805,7 @@ namespace NorreTra.VideowallController
         /// </summary>
         public static NorreTraResult SetControllerClientData(string clientID, string name, string value)
         {
-            ClientDataProvider x = null;
+            ClientDataProvider clientData = null;
             try
             {
                 lock (thisLock)
@@ -815,18 +815,18 @@ namespace NorreTra.VideowallController
 
                     // An entry with a null ClientID or Name throws here, and the catch returns
                     // Fail.
-                    x = controllerClientData.Find(item =>
+                    clientData = controllerClientData.Find(item =>
                            item.ClientID.Equals(clientID, StringComparison.InvariantCultureIgnoreCase)
                         && item.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase)
                     );
 
-                    if (x == null)
+                    if (clientData == null)
                     {
-                        x = new ClientDataProvider(clientID, name, value);
-                        controllerClientData.Add(x);
+                        clientData = new ClientDataProvider(clientID, name, value);
+                        controllerClientData.Add(clientData);
                     }
                     else
-                        x.Value = value;
+                        clientData.Value = value;
                 }
 
                 return NorreTraResult.Success;
@@ -840,7 +840,7 @@ namespace NorreTra.VideowallController
 
         public static NorreTraResult DeleteControllerClientData(string clientID, string name)
         {
-            ClientDataProvider x = null;
+            ClientDataProvider clientData = null;
             try
             {
                 lock (thisLock)
@@ -848,15 +848,15 @@ namespace NorreTra.VideowallController
                     if (controllerClientData == null || controllerClientData.Count == 0)
                         return (NorreTraResult.ClientDataNotFound);
 
-                    x = controllerClientData.Find(item =>
+                    clientData = controllerClientData.Find(item =>
                            item.ClientID.Equals(clientID, StringComparison.InvariantCultureIgnoreCase)
                         && item.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase)
                     );
 
-                    if (x == null)
+                    if (clientData == null)
                         return (NorreTraResult.ClientDataNotFound);
 
-                    controllerClientData.Remove(x);
+                    controllerClientData.Remove(clientData);
                 }
 
                 return NorreTraResult.Success;
@@ -869,7 +869,7 @@ namespace NorreTra.VideowallController
 
         public static NorreTraResult GetControllerClientData(string clientID, string name, out string value)
         {
-            ClientDataProvider x = null;
+            ClientDataProvider clientData = null;
             value = string.Empty;
 
             try
@@ -881,18 +881,18 @@ namespace NorreTra.VideowallController
                     if (controllerClientData == null || controllerClientData.Count == 0)
                         return (NorreTraResult.ClientDataNotFound);
 
-                    x = controllerClientData.Find(item =>
+                    clientData = controllerClientData.Find(item =>
                            item.ClientID.Equals(clientID, StringComparison.InvariantCultureIgnoreCase)
                         && item.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase)
                     );
 
-                    if (x == null)
+                    if (clientData == null)
                         return (NorreTraResult.ClientDataNotFound);
 
                     // Returns the value wrapped in double quotes without escaping; for example,
                     // abc becomes "abc" with the quotes. Quotes already inside the value pass
                     // through unchanged.
-                    value = "\"" + x.Value + "\"";
+                    value = "\"" + clientData.Value + "\"";
                 }
                 return NorreTraResult.Success;
             }
