@@ -595,14 +595,14 @@ namespace NorreTra.VideowallController.Libraries
         /// </summary>
         public override int GetWindowIndex(uint id)
         {
-            int x = 0;
+            int index = 0;
             foreach (var window in windows)
             {
                 if (window.WindowID == id)
                 {
-                    return x;
+                    return index;
                 }
-                x++;
+                index++;
 
             }
             return -1;
