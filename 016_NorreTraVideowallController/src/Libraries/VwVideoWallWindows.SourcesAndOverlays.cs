@@ -568,8 +568,8 @@ namespace NorreTra.VideowallController.Libraries
             // The ID is read before the reference is released. The native image is destroyed only
             // when the count drops to 0, so images shared between windows survive.
             uint ImageID = imageInfo.GetImageID();
-            int c = imageInfo.ReleaseImageID();
-            if (c == 0)
+            int remainingReferences = imageInfo.ReleaseImageID();
+            if (remainingReferences == 0)
             {
                 ThrowWhenNotSuccess(VwLib.VwImage_Destroy(ImageID));
             }
@@ -587,7 +587,7 @@ namespace NorreTra.VideowallController.Libraries
             {
                 VwSizeF parentwindowsize = GetWindowSize(windowID);
                 VwSizeF osdesktopsize = GetCompleteDesktopSize();
-                Font f = null;
+                Font font = null;
                 if (System.Environment.OSVersion.Platform == PlatformID.Win32NT)
                 {
                     LOGFONT lf = new LOGFONT()
@@ -608,20 +608,20 @@ namespace NorreTra.VideowallController.Libraries
                     }
                     // 400 is the normal font weight.
                     lf.weight = 400;
-                    f = Font.FromLogFont(lf);
+                    font = Font.FromLogFont(lf);
                 }
                 else
                 {
                     if (textInfo.ProportionalMode == ProportionalMode.outputproportional && osdesktopsize.fHeight != 0)
                     {
-                        f = new Font(textInfo.FaceName, (textInfo.FontSize * (int)parentwindowsize.fHeight) / (int)osdesktopsize.fHeight);
+                        font = new Font(textInfo.FaceName, (textInfo.FontSize * (int)parentwindowsize.fHeight) / (int)osdesktopsize.fHeight);
                     }
                     else
                     {
-                        f = new Font(textInfo.FaceName, textInfo.FontSize);
+                        font = new Font(textInfo.FaceName, textInfo.FontSize);
                     }
                 }
-                if (f == null)
+                if (font == null)
                 {
                     return VideoWallResult.Failed;
                 }
@@ -640,7 +640,7 @@ namespace NorreTra.VideowallController.Libraries
                     desktopHorizontalResolution = (int)parentwindowsize.fWidth;
                 }
 
-                Image osdBitmap = NorreTraUtils.DrawText(textInfo.Message, f, Color.FromArgb(textInfo.TextColor), Color.FromArgb(textInfo.BackgroundColor), desktopHorizontalResolution, textInfo.Alignment);
+                Image osdBitmap = NorreTraUtils.DrawText(textInfo.Message, font, Color.FromArgb(textInfo.TextColor), Color.FromArgb(textInfo.BackgroundColor), desktopHorizontalResolution, textInfo.Alignment);
                 if (osdBitmap == null)
                 {
                     return VideoWallResult.Failed;
