@@ -164,10 +164,10 @@ namespace NorreTra.VideowallController
                 // find.
                 if (!string.IsNullOrEmpty(dataBase.Current.BackgroundAudioTrackName))
                 {
-                    AudioTrackHandler at = audioTrackManager.GetAudioTrack(dataBase.Current.BackgroundAudioTrackName);
-                    if (at != null)
+                    AudioTrackHandler backgroundAudioTrack = audioTrackManager.GetAudioTrack(dataBase.Current.BackgroundAudioTrackName);
+                    if (backgroundAudioTrack != null)
                     {
-                        at.Stop();
+                        backgroundAudioTrack.Stop();
                     }
                 }
 
