@@ -590,9 +590,9 @@ namespace NorreTra.VideowallController
                     {
                         // A null region is sent as an all-zero rectangle. This includes a region
                         // cleared by the sentinel in SetEncoder.
-                        var tmp = this.CurrentInfo.Region ?? new Rectangle(0, 0, 0, 0);
+                        var region = this.CurrentInfo.Region ?? new Rectangle(0, 0, 0, 0);
 
-                        res = SourceFactory.VideoWall.EncoderSetSourceRegion(this.CurrentInfo.EncoderID, tmp);
+                        res = SourceFactory.VideoWall.EncoderSetSourceRegion(this.CurrentInfo.EncoderID, region);
                         if (res != VideoWallResult.Success)
                         {
                             return NorreTraResult.ErrorSetVideoSource;
@@ -610,9 +610,9 @@ namespace NorreTra.VideowallController
                             }
                         }
 
-                        var tmp = this.CurrentInfo.Region ?? new Rectangle(0, 0, 0, 0);
+                        var region = this.CurrentInfo.Region ?? new Rectangle(0, 0, 0, 0);
 
-                        res = SourceFactory.VideoWall.SetDeskCapRegion(this.CurrentInfo.DeskCapID, tmp);
+                        res = SourceFactory.VideoWall.SetDeskCapRegion(this.CurrentInfo.DeskCapID, region);
                         if (res != VideoWallResult.Success)
                         {
                             return NorreTraResult.NotEnoughMemoryForVideoSource;
@@ -637,8 +637,8 @@ namespace NorreTra.VideowallController
                 if ((encoderChangesFlags & EncoderChangesFlags.FRAME_SIZE_CHANGED) > 0 ||
                     (encoderChangesFlags & EncoderChangesFlags.ALL) > 0)
                 {
-                    var tmp = this.CurrentInfo.FrameSize ?? new Size();
-                    res = SourceFactory.VideoWall.EncoderSetFrameSize(this.CurrentInfo.EncoderID, tmp);
+                    var frameSize = this.CurrentInfo.FrameSize ?? new Size();
+                    res = SourceFactory.VideoWall.EncoderSetFrameSize(this.CurrentInfo.EncoderID, frameSize);
                     if (res != VideoWallResult.Success)
                     {
                         return NorreTraResult.ErrorSetOutputRegion;
@@ -648,8 +648,8 @@ namespace NorreTra.VideowallController
                 if ((encoderChangesFlags & EncoderChangesFlags.RATE_CONTROL_MODE_CHANGED) > 0 ||
                     (encoderChangesFlags & EncoderChangesFlags.ALL) > 0)
                 {
-                    var tmp = this.CurrentInfo.RateControlMode ?? default(RateControlMode);
-                    res = SourceFactory.VideoWall.EncoderSetRateControlMode(this.CurrentInfo.EncoderID, tmp);
+                    var rateControlMode = this.CurrentInfo.RateControlMode ?? default(RateControlMode);
+                    res = SourceFactory.VideoWall.EncoderSetRateControlMode(this.CurrentInfo.EncoderID, rateControlMode);
                     if (res != VideoWallResult.Success)
                     {
                         return NorreTraResult.ErrorSetRateControlMode;
@@ -659,8 +659,8 @@ namespace NorreTra.VideowallController
                 if ((encoderChangesFlags & EncoderChangesFlags.TARGET_BIT_RATE_CHANGED) > 0 ||
                     (encoderChangesFlags & EncoderChangesFlags.ALL) > 0)
                 {
-                    var tmp = this.CurrentInfo.TargetBitRate ?? 0;
-                    res = SourceFactory.VideoWall.EncoderSetTargetBitRate(this.CurrentInfo.EncoderID, tmp);
+                    var targetBitRate = this.CurrentInfo.TargetBitRate ?? 0;
+                    res = SourceFactory.VideoWall.EncoderSetTargetBitRate(this.CurrentInfo.EncoderID, targetBitRate);
                     if (res != VideoWallResult.Success)
                     {
                         return NorreTraResult.ErrorSetTargetBitRate;
@@ -670,8 +670,8 @@ namespace NorreTra.VideowallController
                 if ((encoderChangesFlags & EncoderChangesFlags.MAX_BIT_RATE_CHANGED) > 0 ||
                     (encoderChangesFlags & EncoderChangesFlags.ALL) > 0)
                 {
-                    var tmp = this.CurrentInfo.MaxBitRate ?? 0;
-                    res = SourceFactory.VideoWall.EncoderSetMaxBitRate(this.CurrentInfo.EncoderID, tmp);
+                    var maxBitRate = this.CurrentInfo.MaxBitRate ?? 0;
+                    res = SourceFactory.VideoWall.EncoderSetMaxBitRate(this.CurrentInfo.EncoderID, maxBitRate);
                     if (res != VideoWallResult.Success)
                     {
                         return NorreTraResult.ErrorSetMaxBitRate;
@@ -682,8 +682,8 @@ namespace NorreTra.VideowallController
                     (encoderChangesFlags & EncoderChangesFlags.ALL) > 0)
                 {
                     // A null quantization sends int.MaxValue for both bounds.
-                    var tmp = this.CurrentInfo.Quantization ?? new MinMax(int.MaxValue, int.MaxValue);
-                    res = SourceFactory.VideoWall.EncoderSetQP(this.CurrentInfo.EncoderID, tmp);
+                    var quantization = this.CurrentInfo.Quantization ?? new MinMax(int.MaxValue, int.MaxValue);
+                    res = SourceFactory.VideoWall.EncoderSetQP(this.CurrentInfo.EncoderID, quantization);
                     if (res != VideoWallResult.Success)
                     {
                         return NorreTraResult.ErrorSetQp;
@@ -693,8 +693,8 @@ namespace NorreTra.VideowallController
                 if ((encoderChangesFlags & EncoderChangesFlags.PROFILE_CHANGED) > 0 ||
                    (encoderChangesFlags & EncoderChangesFlags.ALL) > 0)
                 {
-                    var tmp = this.CurrentInfo.Profile ?? default(H264Profile);
-                    res = SourceFactory.VideoWall.EncoderSetProfile(this.CurrentInfo.EncoderID, tmp);
+                    var profile = this.CurrentInfo.Profile ?? default(H264Profile);
+                    res = SourceFactory.VideoWall.EncoderSetProfile(this.CurrentInfo.EncoderID, profile);
                     if (res != VideoWallResult.Success)
                     {
                         return NorreTraResult.ErrorSetProfile;
@@ -704,8 +704,8 @@ namespace NorreTra.VideowallController
                 if ((encoderChangesFlags & EncoderChangesFlags.GOP_CHANGED) > 0 ||
                    (encoderChangesFlags & EncoderChangesFlags.ALL) > 0)
                 {
-                    var tmp = this.CurrentInfo.GOP ?? new Gop(0, 0);
-                    res = SourceFactory.VideoWall.EncoderSetGOP(this.CurrentInfo.EncoderID, tmp);
+                    var gop = this.CurrentInfo.GOP ?? new Gop(0, 0);
+                    res = SourceFactory.VideoWall.EncoderSetGOP(this.CurrentInfo.EncoderID, gop);
                     if (res != VideoWallResult.Success)
                     {
                         return NorreTraResult.ErrorSetGop;
@@ -716,8 +716,8 @@ namespace NorreTra.VideowallController
                     (encoderChangesFlags & EncoderChangesFlags.ALL) > 0)
                 {
                     // A null bit depth defaults to 8.
-                    var tmp = this.CurrentInfo.BitDepth ?? 8u;
-                    res = SourceFactory.VideoWall.EncoderSetBitDepth(this.CurrentInfo.EncoderID, tmp);
+                    var bitDepth = this.CurrentInfo.BitDepth ?? 8u;
+                    res = SourceFactory.VideoWall.EncoderSetBitDepth(this.CurrentInfo.EncoderID, bitDepth);
                     if (res != VideoWallResult.Success)
                     {
                         return NorreTraResult.ErrorSetBitDepth;
@@ -727,8 +727,8 @@ namespace NorreTra.VideowallController
                 if ((encoderChangesFlags & EncoderChangesFlags.CHROMA_CHANGED) > 0 ||
                     (encoderChangesFlags & EncoderChangesFlags.ALL) > 0)
                 {
-                    var tmp = this.CurrentInfo.Chroma ?? default(ColorDecimationFormat);
-                    res = SourceFactory.VideoWall.EncoderSetChroma(this.CurrentInfo.EncoderID, tmp);
+                    var chroma = this.CurrentInfo.Chroma ?? default(ColorDecimationFormat);
+                    res = SourceFactory.VideoWall.EncoderSetChroma(this.CurrentInfo.EncoderID, chroma);
                     if (res != VideoWallResult.Success)
                     {
                         return NorreTraResult.ErrorSetChroma;
@@ -738,8 +738,8 @@ namespace NorreTra.VideowallController
                 if ((encoderChangesFlags & EncoderChangesFlags.FRAME_RATE_CHANGED) > 0 ||
                     (encoderChangesFlags & EncoderChangesFlags.ALL) > 0)
                 {
-                    var tmp = this.CurrentInfo.FrameRate ?? 0f;
-                    res = SourceFactory.VideoWall.EncoderSetFrameRate(this.CurrentInfo.EncoderID, tmp);
+                    var frameRate = this.CurrentInfo.FrameRate ?? 0f;
+                    res = SourceFactory.VideoWall.EncoderSetFrameRate(this.CurrentInfo.EncoderID, frameRate);
                     if (res != VideoWallResult.Success)
                     {
                         return NorreTraResult.ErrorSetFrameRate;
@@ -750,8 +750,8 @@ namespace NorreTra.VideowallController
                 if ((encoderChangesFlags & EncoderChangesFlags.ENCODING_MODE_CHANGED) > 0 ||
    (encoderChangesFlags & EncoderChangesFlags.ALL) > 0)
                 {
-                    var tmp = this.CurrentInfo.EncodeMode ?? default(NorreTra.Common.EncodingMode);
-                    res = SourceFactory.VideoWall.EncoderSetEncodingMode(this.CurrentInfo.EncoderID, tmp);
+                    var encodeMode = this.CurrentInfo.EncodeMode ?? default(NorreTra.Common.EncodingMode);
+                    res = SourceFactory.VideoWall.EncoderSetEncodingMode(this.CurrentInfo.EncoderID, encodeMode);
                     if (res != VideoWallResult.Success)
                     {
                         return NorreTraResult.EncoderSetEncodingModeFailed;
