@@ -1261,7 +1261,7 @@ namespace Matrox
 
             if (handleReboots)
             {
-                string adminPartition = fileContents.DevicePath.StartsWith("/deviceLocker/sd") ? "2" : "p2";
+                string adminPartition = fileContents.DevicePath.StartsWith("/dev/sd") ? "2" : "p2";
 
                 maintenanceFileSystemMountPath = MountPartition(fileContents.DevicePath + adminPartition, true);
                 usbUpdate = (updateParameters & UpdateParameters.NotifyUsbBeforeReboot) == UpdateParameters.NotifyUsbBeforeReboot;
@@ -1886,7 +1886,7 @@ namespace Matrox
 
         public virtual void SetNextBoot(bool maintenance, bool restartUpdater, MatroxSv2FirmwareComponents.UpdatePackageContents fileContents)
         {
-            string adminPartition = fileContents.DevicePath.StartsWith("/deviceLocker/sd") ? "2" : "p2";
+            string adminPartition = fileContents.DevicePath.StartsWith("/dev/sd") ? "2" : "p2";
             string maintenanceFileSystemMountPath = MountPartition(fileContents.DevicePath + adminPartition, true);
 
             if (!string.IsNullOrWhiteSpace(maintenanceFileSystemMountPath))
