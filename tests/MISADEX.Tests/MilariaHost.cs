@@ -33,7 +33,7 @@ namespace MISADEX.Tests
             foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
             {
                 var target = Path.Combine(Folder, file.Substring(source.Length).TrimStart('/'));
-                if (target.EndsWith(".db")) continue;
+                if (target.EndsWith(".db") || target.EndsWith(".db-journal")) continue;
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(file, target);
             }
