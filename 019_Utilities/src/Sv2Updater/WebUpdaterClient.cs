@@ -23,6 +23,9 @@ namespace Sv2Updater
   {
     private static readonly ILog Log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
+    // The devices answer HTTPS with a self-signed certificate; each request accepts it on its own.
+    private static readonly RemoteCertificateValidationCallback AcceptDeviceCertificate = (sender, certificate, chain, sslPolicyErrors) => { return true; };
+
     public enum Status
     {
       Success, RequiresUpdate, UpToDate, Locked, Unsupported, NotFound, Incompatible, Unauthorized, UpdatePackageRejected, UpdateProcessFailed
@@ -982,7 +985,7 @@ namespace Sv2Updater
 
       WebRequest request = WebRequest.Create(FixIPv6Address("https://" + Address + "/api/updater/uploadHttp", false));
       request.Proxy = null;
-      ((HttpWebRequest)request).ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => { return true; };
+      ((HttpWebRequest)request).ServerCertificateValidationCallback = AcceptDeviceCertificate;
 
       string credentials = Convert.ToBase64String(Encoding.ASCII.GetBytes(userName + ":" + GetString(password)));
       request.Headers[HttpRequestHeader.Authorization] = string.Format("Basic {0}", credentials);
@@ -1056,7 +1059,7 @@ namespace Sv2Updater
               {
                 request = (HttpWebRequest)WebRequest.Create(FixIPv6Address(fileUploadUrl, false));
                 request.Proxy = null;
-                request.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => { return true; };
+                request.ServerCertificateValidationCallback = AcceptDeviceCertificate;
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded";
 
@@ -1219,7 +1222,7 @@ namespace Sv2Updater
           }
 
           //  Bypass issues with self-signed certificates.
-          request.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => { return true; };
+          request.ServerCertificateValidationCallback = AcceptDeviceCertificate;
           using (WebResponse webResponse = request.GetResponse())
           {
             if (webResponse != null)
@@ -1292,7 +1295,7 @@ namespace Sv2Updater
               request.Headers[HttpRequestHeader.Authorization] = string.Format("Basic {0}", credentials);
             }
             //  Bypass issues with self-signed certificates.
-            request.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => { return true; };
+            request.ServerCertificateValidationCallback = AcceptDeviceCertificate;
 
             var encoding = new ASCIIEncoding();
             byte[] data = encoding.GetBytes(message);
@@ -1393,7 +1396,7 @@ namespace Sv2Updater
             request.Headers[HttpRequestHeader.Authorization] = string.Format("Basic {0}", credentials);
           }
           //  Bypass issues with self-signed certificates.
-          request.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => { return true; };
+          request.ServerCertificateValidationCallback = AcceptDeviceCertificate;
           using (WebResponse webResponse = request.GetResponse())
           {
             if (webResponse != null)
