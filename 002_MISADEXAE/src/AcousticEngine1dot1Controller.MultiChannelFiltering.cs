@@ -18,6 +18,15 @@ namespace MISADEX.AE
     public partial class AcousticEngine1dot1Controller : ControllerBase
     {
         #region Enhanced Multi Channel Filtering 
+        /// <summary>
+        /// With no sections requested, section 1 is computed: the model of the cluster's first
+        /// element that is not a bar.
+        /// </summary>
+        private static string DefaultSectionModel(SmartClusterSettings cluster, SpeakerPack pack)
+        {
+            return cluster.lineArrayElements.FirstOrDefault(e => pack.bars.FirstOrDefault(x => x != null && x.name == e.model) == null)?.model;
+        }
+
 
         /// <summary>
         /// This endpoint is dedicated for FilterTunings and Magnitudes calculation, 
@@ -99,8 +108,7 @@ namespace MISADEX.AE
                 var isArrayItem = new Dictionary<int, bool>();
                 var duplicateSystems = new Dictionary<string, bool>();
                 var hasAnyArrayAndLineArrayItems = false;
-                // With no sections requested, section 1 is computed: the first non-bar model's.
-                var defaultSectionModel = parameters.cluster.lineArrayElements.FirstOrDefault(e => spPack.bars.FirstOrDefault(x => x != null && x.name == e.model) == null)?.model;
+                var defaultSectionModel = DefaultSectionModel(parameters.cluster, spPack);
                 int elementIndex = 0;
                 int barNumber = 1;
 
@@ -407,8 +415,7 @@ namespace MISADEX.AE
                 var isArrayItem = new Dictionary<int, bool>();
                 var duplicateSystems = new Dictionary<string, bool>();
                 var hasAnyArrayAndLineArrayItems = false;
-                // With no sections requested, section 1 is computed: the first non-bar model's.
-                var defaultSectionModel = parameters.cluster.lineArrayElements.FirstOrDefault(e => spPack.bars.FirstOrDefault(x => x != null && x.name == e.model) == null)?.model;
+                var defaultSectionModel = DefaultSectionModel(parameters.cluster, spPack);
                 int elementIndex = 0;
                 int barNumber = 1;
 

@@ -102,8 +102,7 @@ namespace MISADEX.AE
                 int clustersIndex = 0;
 
                 int sub1Ind = 1;
-                // With no sections requested, section 1 is computed: the first non-bar model's.
-                string defaultSectionModel = parameters.cluster.lineArrayElements.FirstOrDefault(e => speakerPack.bars.FirstOrDefault(x => x != null && x.name == e.model) == null)?.model;
+                string defaultSectionModel = DefaultSectionModel(parameters.cluster, speakerPack);
 
                 foreach (SpeakerFrameSettings elem in parameters.cluster.lineArrayElements)
                 {
