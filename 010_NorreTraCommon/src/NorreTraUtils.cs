@@ -96,7 +96,7 @@ namespace NorreTra.Common
         {
             if (Environment.OSVersion.Platform != PlatformID.Win32NT)
             {
-                Process.Start(new ProcessStartInfo { FileName = "/bin/chmod", Arguments = "-R 777 \"" + (folderName ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"" });
+                Process.Start(new ProcessStartInfo { FileName = "/bin/chmod", Arguments = "-R 755 \"" + (folderName ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"" });
             }
         }
 

@@ -30,7 +30,7 @@ namespace NorreTra.Common
                 if (!Directory.Exists(DatabaseLocation))
                 {
                     Directory.CreateDirectory(DatabaseLocation);
-                    NorreTraUtils.GrantFolderAccess(DatabaseLocation);// We give access to the folder to all users, may not be necessary
+                    NorreTraUtils.GrantFolderAccess(DatabaseLocation);// We give read access to the folder to all users, may not be necessary
                 }
             }
             catch (IOException ex)
