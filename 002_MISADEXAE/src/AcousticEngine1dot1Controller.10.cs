@@ -1143,14 +1143,13 @@ namespace MISADEX.AE
 
                     List<FilterResultResponse> list = new List<FilterResultResponse>();
 
-                    // The loop runs over the engine results, while names come from data.clusters
-                    // by the same index. data.clusters needs at least as many entries as there are
-                    // connected clusters, in the same order.
+                    // The loop runs over the engine results, one per connected cluster, and each
+                    // takes the name of the cluster it was computed for.
                     for (int i = 0; i < calcFilterResults.Count(); i++)
                     {
                         var res = calcFilterResults[i];
 
-                        var clusterDesc = data.clusters[i].name;
+                        var clusterDesc = clusters.ElementAt(i).name;
 
 
 
