@@ -460,9 +460,7 @@ namespace MISADEX.SM
             IntPtr DLL_signal_shape_freqs = Common.Alloc_emxArray_real_T(signalShapes.Select(x => x.Frequency).ToArray());
             IntPtr DLL_signal_shape_values_dB = Common.Alloc_emxArray_real_T(signalShapes.Select(x => x.dB).ToArray());
             UInt16 inp_level_mode = (UInt16)inputLevelMode;
-            // The dBu level is cast to an unsigned 16-bit integer, so any fractional part is
-            // dropped before the call.
-            UInt16 input_level_dBu = (UInt16)inputLevelDbu;
+            Double input_level_dBu = inputLevelDbu;
             UInt16 weighting_curve_mode = (UInt16)weightingCurveMode;
             UInt16 dumping_mode = (UInt16)dumpingMode;
             Double b_intensity = intensity;
@@ -669,7 +667,7 @@ namespace MISADEX.SM
             IntPtr DLL_signal_shape_freqs = Common.Alloc_emxArray_real_T(signalShapes.Select(x => x.Frequency).ToArray());
             IntPtr DLL_signal_shape_values_dB = Common.Alloc_emxArray_real_T(signalShapes.Select(x => x.dB).ToArray());
             UInt16 inp_level_mode = (UInt16)inputLevelMode;
-            UInt16 input_level_dBu = (UInt16)inputLevelDbu;
+            Double input_level_dBu = inputLevelDbu;
             UInt16 weighting_curve_mode = (UInt16)weightingCurveMode;
             UInt16 dumping_mode = (UInt16)dumpingMode;
             Double b_intensity = intensity;
@@ -774,6 +772,9 @@ namespace MISADEX.SM
             // Only the FIR matrix is returned to the caller.
             Double[,] output = Common.emxArray_real_T_toDoubleMatrix(FIRs); //dot matrix
             Common.emxArray_real_T_toDoubleArray(W);
+            MultiChannelFilterRealMarshallers.MULTICHANNEL_FILTER_release(MULTICH_FILTER);
+            Common.Release_emxArray(FIRs);
+            Common.Release_emxArray(W);
 
             return output;
         }
