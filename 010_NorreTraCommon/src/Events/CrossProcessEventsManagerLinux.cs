@@ -107,8 +107,8 @@ namespace NorreTra.Common.Events
                         while (true)
                         {
                             // Each receive takes at most 128 bytes, and the trailing NUL padding
-                            // is trimmed. Names sent back to back in one read would run together
-                            // and match no event.
+                            // is trimmed. Each name ends with a NUL, so names sent back to back in
+                            // one read are split apart again.
                             byte[] results = new byte[128];
                             string message = String.Empty;
 
@@ -116,7 +116,11 @@ namespace NorreTra.Common.Events
                             {
                                 // A receive error, including the peer closing, disposes the whole
                                 // manager and ends the loop.
-                                socket.Receive(results);
+                                if (socket.Receive(results) == 0)
+                                {
+                                    Dispose();
+                                    break;
+                                }
                             }
                             catch
                             {
@@ -129,9 +133,12 @@ namespace NorreTra.Common.Events
 
                             ICrossProcessEvent outEvent;
 
-                            if (events.TryGetValue(message, out outEvent))
+                            foreach (string name in message.Split('\0'))
                             {
-                                outEvent.Set();
+                                if (events.TryGetValue(name, out outEvent))
+                                {
+                                    outEvent.Set();
+                                }
                             }
                         }
                     };
@@ -217,7 +224,7 @@ namespace NorreTra.Common.Events
             {
                 if (events.TryGetValue(name, out crossEvent))
                 {
-                    byte[] toBeSent = System.Text.Encoding.ASCII.GetBytes(name);
+                    byte[] toBeSent = System.Text.Encoding.ASCII.GetBytes(name + "\0");
                     try
                     {
                         socket.Send(toBeSent);
