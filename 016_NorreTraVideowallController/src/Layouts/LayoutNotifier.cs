@@ -23,8 +23,8 @@ namespace NorreTra.VideowallController.Layouts
     private System.Collections.Generic.List<System.IObserver<LayoutInfoChangeItem>> observers;
 
     /// <summary>
-    /// Layouts loaded from disk; an entry can be null when a file fails to load, since
-    /// LoadLayoutInfo returns null on any error.
+    /// Layouts loaded from disk; a file that fails to load (LoadLayoutInfo returns null on any
+    /// error) is left out.
     /// </summary>
     private List<LayoutInfo> layouts;
 
@@ -51,7 +51,9 @@ namespace NorreTra.VideowallController.Layouts
         // Strips the extension because LoadLayoutInfo appends ".Layout" again; "Main.Layout"
         // becomes "Main".
         string fileName = file.Name.Remove(file.Name.Length - ".Layout".Length, ".Layout".Length);
-        this.layouts.Add(this.LoadLayoutInfo(Path.Combine(NorreTra.VideowallController.Database.DatabaseLocation, fileName)));
+        LayoutInfo layout = this.LoadLayoutInfo(Path.Combine(NorreTra.VideowallController.Database.DatabaseLocation, fileName));
+        if (layout != null)
+          this.layouts.Add(layout);
       }
     }
 
@@ -69,7 +71,6 @@ namespace NorreTra.VideowallController.Layouts
     {
       get
       {
-        // OfType skips null entries left by layout files that failed to load.
         return this.layouts.OfType<LayoutInfo>().Select(l => l.Name).ToArray();
       }
     }
