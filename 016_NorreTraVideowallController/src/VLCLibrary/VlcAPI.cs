@@ -172,76 +172,77 @@ namespace VLCLibrary
         }
 
         /// <summary>
-        /// Mirrors the native event struct, where everything after the header is a union. Every
-        /// payload field sits at offset 8, so only the member that matches "type" holds meaningful
-        /// data; check "type" before reading any of them.
+        /// Mirrors the native event struct of a 64-bit process, where everything after the header
+        /// is a union. The object pointer sits at offset 8 and every payload field at offset 16,
+        /// so only the member that matches "type" holds meaningful data; check "type" before
+        /// reading any of them.
         /// </summary>
         [StructLayout(LayoutKind.Explicit)]
         public struct libvlc_event_t
         {
             [FieldOffset(0)]
             public libvlc_event_e type;
-            [FieldOffset(4)]
+            [FieldOffset(8)]
             public IntPtr p_obj;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_meta_changed media_meta_changed;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_subitem_added media_subitem_added;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_duration_changed media_duration_changed;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_parsed_changed media_parsed_changed;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_freed media_freed;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_state_changed media_state_changed;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_subitemtree_added media_subitemtree_added;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_player_buffering media_player_buffering;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_player_chapter_changed media_player_chapter_changed;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_player_position_changed media_player_position_changed;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_player_time_changed media_player_time_changed;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_player_title_changed media_player_title_changed;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_player_seekable_changed media_player_seekable_changed;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_player_pausable_changed media_player_pausable_changed;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_player_scrambled_changed media_player_scrambled_changed;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_player_vout media_player_vout;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_list_item_added media_list_item_added;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_list_will_add_item media_list_will_add_item;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_list_item_deleted media_list_item_deleted;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_list_will_delete_item media_list_will_delete_item;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_list_player_next_item_set media_list_player_next_item_set;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_player_snapshot_taken media_player_snapshot_taken;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_player_length_changed media_player_length_changed;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public vlm_media_event vlm_media_event;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_player_media_changed media_player_media_changed;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_player_es_changed media_player_es_changed;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_player_audio_volume media_player_audio_volume;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public media_player_audio_device media_player_audio_device;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public renderer_discoverer_item_added renderer_discoverer_item_added;
-            [FieldOffset(8)]
+            [FieldOffset(16)]
             public renderer_discoverer_item_deleted renderer_discoverer_item_deleted;
         }
 
