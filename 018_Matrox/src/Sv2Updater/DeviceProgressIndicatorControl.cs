@@ -39,6 +39,7 @@ namespace Sv2Updater
 			this.identifier = identifier;
 			labelIdentifier.Text = identifier;
 			this.enableVisualStyles = enableVisualStyles;
+			ProgressIndicator = new ProgressIndicator(progressBar);
 		}
 
 		/// <summary>
@@ -155,8 +156,7 @@ namespace Sv2Updater
 					}
 					else
 					{
-						// ProgressIndicator is created in the Load handler, so this branch assumes
-						// the control has loaded before selection is attempted.
+						// ProgressIndicator is created with the control, before it loads.
 						this.ProgressIndicator.PercentComplete = 100;
 						this.ProgressIndicator.SetProgressBarColor(System.Drawing.Color.FromArgb(85, 85, 85));
 					}

@@ -162,8 +162,7 @@ namespace Sv2Updater
 				{
 					if (control.Identifier == identifier)
 					{
-						// The indicator is created after the control is added on the UI thread, so
-						// this spins until it exists; it holds the read lock meanwhile.
+						// The indicator is created with the control, so this does not wait.
 						while(control.ProgressIndicator == null)
 							Thread.Sleep(100);
 
