@@ -43,5 +43,25 @@ namespace MISADEX.SM.Marshallers
 
             return ptr;
         }
+
+        public static void emxArray_SysExternalSet_release(IntPtr ptr)
+        {
+            var emxarray = (emxArray_SYS_EXTERNAL_SET)
+                Marshal.PtrToStructure(ptr, typeof(emxArray_SYS_EXTERNAL_SET));
+            int[] size = new int[2];
+            Marshal.Copy(emxarray.size, size, 0, 2);
+            var sets = Utility.GetStruct<SYS_EXTERNAL_SET>(emxarray.data, size[0] * size[1]);
+            for (int i = 0; i < size[0] * size[1]; i++)
+            {
+                Common.Release_emxArray(sets[i].filt_groups);
+                Common.Release_emxArray(sets[i].filt_groups_names);
+                Common.Release_emxArray(sets[i].filt_groups_pos);
+                Common.Release_emxArray(sets[i].groups_families);
+                Common.Release_emxArray(sets[i].groups_families_names);
+            }
+            Marshal.FreeHGlobal(emxarray.size);
+            Marshal.FreeHGlobal(emxarray.data);
+            Marshal.FreeHGlobal(ptr);
+        }
     }
 }

@@ -741,6 +741,7 @@ namespace MISADEX.SM.Marshallers
             emxArray_SYS_INPUT_FILTER_release(sys.Ginp_fil);
             Common.Release_emxArray(sys.Ipreset_name);
             emxArray_SYS_INPUT_FILTER_release(sys.Iinp_fil);
+            SysExternalSetMarshallers.emxArray_SysExternalSet_release(sys.Iext_set);
         }
 
         #endregion Release
