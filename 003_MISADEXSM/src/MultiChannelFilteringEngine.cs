@@ -54,9 +54,12 @@ namespace MISADEX.SM
             byte yn = (byte)(includeDelay ? 1 : 0);
             FRs_to_FIRs(MULTICH_FILTER, (ushort)sampleRate, (ushort)tapsNumber, yn, tukeyWinRation, FIRs, W);
 
-            // Results are read back into managed arrays. The native buffers are not released here.
+            // Results are read back into managed arrays, then the native buffers are released.
             double[,] firs = Common.emxArray_real_T_toDoubleMatrix(FIRs);
             double[] w = Common.emxArray_real_T_toDoubleArray(W);
+            MultiChannelFilterMarshallers.MULTICHANNEL_FILTER_release(MULTICH_FILTER);
+            Common.Release_emxArray(FIRs);
+            Common.Release_emxArray(W);
 
             return firs;
         }
