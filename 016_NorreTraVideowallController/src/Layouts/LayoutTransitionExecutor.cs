@@ -174,13 +174,15 @@ namespace NorreTra.VideowallController.Layouts
             var allTransitions = GetAllTransitionsInfo();
             this.videoWall.TransitionSetParameters(transitionInfo, allTransitions);
 
+            // Saved before the start, so the layout file holds the object whose ID the wall now
+            // uses, and a new transition is among those started.
+            AddTransitionInfoToLayout(layoutName, transitionInfo);
+
             if (state.TransitionAutoStart)
             {
                 StartTransitions(layoutName);
             }
 
-            // Saved last, so the layout file holds the object whose ID the wall now uses.
-            AddTransitionInfoToLayout(layoutName, transitionInfo);
             return NorreTraResult.Success;
         }
 
