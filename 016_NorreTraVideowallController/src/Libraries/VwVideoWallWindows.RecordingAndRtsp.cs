@@ -664,9 +664,9 @@ namespace NorreTra.VideowallController.Libraries
         /// </summary>
         public override void ReleaseSourceEventCallback()
         {
-            // Only the managed reference is dropped. No library call unregisters the callback
-            // here, so the native side may still call the pointer after the delegate has been
-            // collected.
+            // The library drops the callback first, so the native side no longer calls the
+            // pointer once the delegate may be collected.
+            VwVideoStream_SetEventCallback(null, VwVideoStreamEvent.StreamSourceChanged, IntPtr.Zero);
             vwLibSourceChangedCallback = null;
         }
         #endregion Public Mothod
