@@ -202,8 +202,10 @@ namespace Matrox
                                 Log.Error("FtpCommunication.SendFile requestStream.Write() threw exception", exc);
                                 resumeDownloadAfterAccessError = false;
                             }
-                            // After a failed write, retries with no limit or delay until an append
-                            // request opens, asking the server how many bytes it already holds.
+                            // After a failed write, retries once a second, up to 60 times, until an
+                            // append request opens, asking the server how many bytes it already
+                            // holds; then the upload fails.
+                            int resumeAttempts = 0;
                             while (resumeDownloadAfterAccessError == false)
                             {
                                 try
@@ -234,6 +236,9 @@ namespace Matrox
                                 catch (Exception exc)
                                 {
                                     Log.Error("FtpCommunication.SendFile access retry threw exception", exc);
+                                    if (++resumeAttempts == 60)
+                                        return false;
+                                    System.Threading.Thread.Sleep(1000);
                                 }
                             }
                         }
