@@ -857,6 +857,12 @@ namespace MISADEX.SM
             testpoints_ptr.Release_emxArray();
             SPLs_ptr.Release_emxArray();
             norm_FRs_ptr.Release_emxArray();
+
+            AreaMarshallers.emxArray_AREAS_SEGM_release(emxAreasSegm);
+            AcousticMetricsSetMarshallers.ACOU_METRICS_SET_release(emxAcouMetrics);
+            emxPriorities.Release_emxArray();
+            emxAreasTargSpl.Release_emxArray();
+            AmbientParametersMarshallers.AMBIENT_PARAM_release(b_AMBIENT_PARAM_ptr);
             #endregion
 
             return result;
