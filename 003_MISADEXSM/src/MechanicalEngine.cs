@@ -341,6 +341,9 @@ namespace MISADEX.SM
             System.Runtime.InteropServices.Marshal.FreeHGlobal(b_PTG_assembly);
             MISADEX.SM.Marshallers.Common.Release_emxArray(PTG_loads);
             MISADEX.SM.Marshallers.Common.Release_emxArray(boxes_FGT_poly);
+            MISADEX.SM.Marshallers.Common.Release_emxArray(holes_YZ);
+            MISADEX.SM.Marshallers.Common.Release_emxArray(borne_weights);
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(PTG_number);
 
             BarMarshallers.emxArray_SYS_BAR_release(intptr_bar);
             SystemMarshaller.emxArray_SYS_BOX_release(intptr_box);
