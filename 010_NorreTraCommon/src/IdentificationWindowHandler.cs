@@ -24,6 +24,7 @@ namespace NorreTra.Common
         /// calling the library.
         /// </summary>
         int currentResourceId = -1;
+        uint currentWindowHandle = 0;
         public IdentificationWindowHandler()
         {
 
@@ -53,6 +54,7 @@ namespace NorreTra.Common
                 dimensions.fHeight = height;
                 VwLib.VwWindow_SetDimension(idWindowHandle, ref dimensions);
                 VwLib.VwWindow_SetSource(idWindowHandle, resId);
+                currentWindowHandle = idWindowHandle;
                 currentResourceId = (int)resId;
             }
             // With noLayout set the overlay is left on screen; otherwise a timer removes it.
@@ -81,8 +83,8 @@ namespace NorreTra.Common
             int resourceId = System.Threading.Interlocked.Exchange(ref currentResourceId, -1);
             if (resourceId >= 0)
             {
-                // Only the image resource is destroyed; the window handle is not stored, so the
-                // window itself is not destroyed here.
+                // The window showing the image is destroyed before the image resource.
+                VwLib.VwWindow_Destroy(currentWindowHandle);
                 IDDeleted = VwStatus.Ok == VwLib.VwImage_Destroy((uint)resourceId);
             }
             else
