@@ -445,13 +445,16 @@ namespace MISADEX.AE
             HttpResponseMessage response = null;
             var pointsBySurface = new Dictionary<string, List<WeightedPoint3DdB>>();
             {
+                int surfaceStart = 0;
                 foreach (var v in data.surfaces)
                 {
                     var surfacePoints = new List<WeightedPoint3DdB>();
-                    for (int i = 0; i < result.surfacesClusterMap.lpoints.GetLength(0); i++)
+                    // The map holds the points of all surfaces in turn; each surface takes its own.
+                    for (int i = surfaceStart; i < surfaceStart + v.points.Count(); i++)
                     {
                         surfacePoints.Add(new WeightedPoint3DdB() { point3d = new[] { (double)result.surfacesClusterMap.lpoints[i, 0], result.surfacesClusterMap.lpoints[i, 1], result.surfacesClusterMap.lpoints[i, 2] }, SPL = levels[i].SPL, weightedSPL = levels[i].weightedSPL });
                     }
+                    surfaceStart += v.points.Count();
                     pointsBySurface[v.idx] = surfacePoints;
                 }
                 response = this.Request.CreateResponse(HttpStatusCode.OK, pointsBySurface);
@@ -714,13 +717,16 @@ namespace MISADEX.AE
             HttpResponseMessage response = null;
             var pointsBySurface = new Dictionary<string, List<WeightedPoint3DdB>>();
             {
+                int surfaceStart = 0;
                 foreach (var v in data.surfaces)
                 {
                     var surfacePoints = new List<WeightedPoint3DdB>();
-                    for (int i = 0; i < result.surfacesClusterMap.lpoints.GetLength(0); i++)
+                    // The map holds the points of all surfaces in turn; each surface takes its own.
+                    for (int i = surfaceStart; i < surfaceStart + v.points.Count(); i++)
                     {
                         surfacePoints.Add(new WeightedPoint3DdB() { point3d = new[] { (double)result.surfacesClusterMap.lpoints[i, 0], result.surfacesClusterMap.lpoints[i, 1], result.surfacesClusterMap.lpoints[i, 2] }, SPL = levels[i].SPL, weightedSPL = levels[i].weightedSPL });
                     }
+                    surfaceStart += v.points.Count();
                     pointsBySurface[v.idx] = surfacePoints;
                 }
                 response = this.Request.CreateResponse(HttpStatusCode.OK, pointsBySurface);
