@@ -169,6 +169,12 @@ namespace MISADEX.Tests
                 Assert.True((double)given[0]["SPL"] < (double)full[0]["SPL"] - 1, given.ToString());
                 Assert.Equal((double)full[0]["SPL"] - (double)full[2]["SPL"], (double)given[0]["SPL"] - (double)given[2]["SPL"], 3);
                 Assert.Equal((double)given[1]["SPL"] - 10, (double)given[1]["weightedSPL"], 3);
+                // two surfaces: each answers its own points, with the levels the one surface had there
+                var twoSurfaces = Map(C1, P1, matrix);
+                twoSurfaces["surfaces"] = JArray.FromObject(new[] { new { idx = "floor", points = new JArray(P1[0], P1[1]) }, new { idx = "balcony", points = new JArray(P1[2]) } });
+                var split = JObject.Parse((await Call(s, put, AE + "spl" + m + "/t", twoSurfaces)).Item2);
+                Assert.Equal(new[] { (double)full[0]["SPL"], (double)full[1]["SPL"] }, split["floor"].Select(p => (double)p["SPL"]));
+                Assert.Equal(new[] { (double)full[2]["SPL"] }, split["balcony"].Select(p => (double)p["SPL"]));
                 foreach (var route in new[] { "frequency-response", "mic-response", "scaling-signal" })
                     await TwoAnswersAndARefusal(s, put, AE + route + m, Map(C1, P1, matrix), Map(C2, P2, matrix), noClusters, HttpStatusCode.NotAcceptable, "clusters not found");
             }

@@ -127,8 +127,18 @@ namespace NorreTra.Tests
             Assert.Equal("LayoutNotFound", Session.Send("RenameLayout Hall Other"));
             Assert.Equal("Ok", Session.Send("DeleteLayout Foyer"));
             Assert.Equal("LayoutNotFound", Session.Send("DeleteLayout Foyer"));
-
-            Restart();
+            // A layout file that fails to load is left out at the next start; lookups by name go on.
+            string broken = Path.Combine(TelnetDaemonFixture.DataFolder, "Database", "Broken.Layout");
+            File.WriteAllText(broken, "not a layout");
+            try
+            {
+                Restart();
+                Assert.Equal("LayoutNotFound", Session.Send("Layout Broken"));
+            }
+            finally
+            {
+                File.Delete(broken);
+            }
 
             Assert.Contains("CurrentLayout:       Lobby", Session.Send("Status"));
             Assert.Contains("Layout:              Lobby", Session.Send("Layout /all"));
@@ -266,6 +276,10 @@ namespace NorreTra.Tests
             Assert.Equal("Ok", Session.Send("SuspendAutoTransitionStart /Stop"));
             Assert.Equal("Ok", Session.Send("ResumeAutoTransitionStart /Restart"));
             Assert.Equal("InvalidParameters", Session.Send("ResumeAutoTransitionStart /Later"));
+            // With auto-start on, a transition set on the shown layout under a new name starts too.
+            Assert.Equal("Ok", Session.Send("SetTransition Show Late Main I,100 D:3000 /BA:0,255"));
+            Assert.DoesNotMatch(@"Status:\s+Idle", Session.Send("Transition Show Late"));
+            Assert.Equal("Ok", Session.Send("DeleteTransition Show Late"));
 
             Assert.Equal("Ok", Session.Send("DeleteTransition Show Slide"));
             Assert.Equal("\"Fade\"\r\n\"First\"\r\n\"Next\"\r\n\"With\"", Session.Send("Transition Show"));
@@ -285,6 +299,9 @@ namespace NorreTra.Tests
             string[] folder = Session.Send("Dir " + TelnetDaemonFixture.DataFolder).Split(new[] { "\r\n" }, StringSplitOptions.None);
             Assert.Contains("Images/", folder);
             Assert.Contains("Database/", folder);
+            // The folders the controller makes are writable by their owner alone.
+            using (Process stat = Process.Start(new ProcessStartInfo("stat", "-c %a " + images) { UseShellExecute = false, RedirectStandardOutput = true }))
+                Assert.Equal("755", stat.StandardOutput.ReadToEnd().Trim());
             Assert.Contains("b.png", Session.Send("Dir " + images).Split(new[] { "\r\n" }, StringSplitOptions.None));
             Assert.Equal("InvalidPath", Session.Send("Dir /no/such/folder"));
 
