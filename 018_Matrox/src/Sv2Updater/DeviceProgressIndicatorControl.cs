@@ -302,8 +302,6 @@ namespace Sv2Updater
 				}
 			}
 
-			ProgressIndicator = new ProgressIndicator(progressBar);
-
 			// The tooltip stays up for 10000 ms after a 500 ms delay, and ShowAlways lets it show
 			// even when the form is not active.
 			toolTip.AutoPopDelay = 10000;

@@ -162,10 +162,6 @@ namespace Sv2Updater
 				{
 					if (control.Identifier == identifier)
 					{
-						// The indicator is created with the control, so this does not wait.
-						while(control.ProgressIndicator == null)
-							Thread.Sleep(100);
-
 						Color barColor = Color.FromArgb(0xc1,0xa3,0x00);		// Darker yellow
 						// -1 leaves the bar's value and colour untouched, so only the status text
 						// can change.
