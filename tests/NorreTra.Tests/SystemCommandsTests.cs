@@ -89,9 +89,12 @@ namespace NorreTra.Tests
             Assert.Contains("State:               Started", session.Send("Status"));
         }
 
+        /// <summary>
+        /// The script's lines so far, once its first is whole: the shell makes the file before echo writes.
+        /// </summary>
         private static string Calls(string file)
         {
-            for (int i = 0; i < 50 && !File.Exists(file); i++)
+            for (int i = 0; i < 50 && !(File.Exists(file) && File.ReadAllText(file).EndsWith("\n")); i++)
                 Thread.Sleep(100);
             return File.Exists(file) ? File.ReadAllText(file) : string.Empty;
         }
