@@ -184,6 +184,9 @@ namespace NorreTra.Tests
             Assert.Contains("StreamingRegion:     0,0,320,240", first);
             Assert.Contains("Z:                   1", first);
             Assert.Contains("StreamingRegion:     0,0,0,0", Session.Send("Window Walls Right"));
+            // Moved up to the top z-index, a window ends on top, not one below it.
+            Assert.Equal("Ok", Session.Send("SetWindow Walls Right /z:1"));
+            Assert.Contains("Z:                   1", Session.Send("Window Walls Right"));
 
             Assert.Equal("Ok", Session.Send("SetWindowBordersOverride Walls 0 /T:BORD_SOLID /S:2 /C:0x00FF00"));
             Assert.Equal("ErrorWindowIndexOutOfRange", Session.Send("SetWindowBordersOverride Walls 7 /T:BORD_SOLID"));

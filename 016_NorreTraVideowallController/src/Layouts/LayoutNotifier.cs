@@ -307,13 +307,16 @@ namespace NorreTra.VideowallController.Layouts
       {
         // Shifts every window at or above the target z-index up by one to make room. Example:
         // z-indices 0,1,2; moving the window at 2 to 0 gives the others 1,2 and this window 0.
+        // A window moved up goes one above its target, so that it stays above the window
+        // there once the z-indices are renumbered: moving the window at 0 to 2 puts it on top.
+        int zIndex = changedWindowInfo.ZIndex + (windowInfo.ZIndex < changedWindowInfo.ZIndex ? 1 : 0);
         foreach (var oldWindow in layoutInfo.Windows
-                                            .FindAll(w => w.ZIndex >= changedWindowInfo.ZIndex))
+                                            .FindAll(w => w.ZIndex >= zIndex))
         {
           oldWindow.ZIndex += 1;
         }
         
-        windowInfo.ZIndex = changedWindowInfo.ZIndex;
+        windowInfo.ZIndex = zIndex;
         // Renumbers the z-indices to 0..n-1 with no gaps after the shift.
         this.NormalizeZOrder(layoutInfo);
 
