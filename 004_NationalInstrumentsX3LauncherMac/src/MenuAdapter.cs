@@ -160,7 +160,7 @@ namespace NationalInstruments.X3.Launcher.Mac
                 // The verbatim string is the two characters backslash and r, not a carriage
                 // return.
                 case Key.Return: return @"\r"; // this gets somewhat hacked to look like the cross-platform treatment
-                case Key.Escape: return @"\E";
+                case Key.Escape: return "\u001b";
                 case Key.Space: return " ";
                 // The key equivalent is the function key's character (AppKit's NSFunctionKey code).
                 case Key.Left: return string.Format("{0}", (char)NSFunctionKey.LeftArrow);

@@ -35,7 +35,8 @@ namespace X3Launcher.Tests
             {
                 Menus = new List<X3MenuItem>
                 {
-                    Item("_File", "File", Item("_Save", "Save"), Item("", "{1AF63942-536A-4F89-AC8D-69BC803EB302}"),
+                    Item("_File", "File", new X3MenuItem { Title = "_Save", Tag = "Save", MacShortcut = new MenuShortcut { Key = Key.Escape } },
+                        Item("", "{1AF63942-536A-4F89-AC8D-69BC803EB302}"),
                         new X3MenuItem { Title = "E_xit", Tag = "Exit", IsWindowsOnly = true })
                 }
             });
@@ -45,6 +46,7 @@ namespace X3Launcher.Tests
             Assert.Equal(new[] { "Save", "" }, file.Select(i => i.Title));
             Assert.False(file[0].Enabled);
             Assert.Equal(NSCellStateValue.On, file[0].State);
+            Assert.Equal("\u001b", file[0].KeyEquivalent);
             Assert.True(file[1].IsSeparatorItem);
         }
 
