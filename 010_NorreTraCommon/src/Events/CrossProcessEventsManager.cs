@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 namespace NorreTra.Common.Events
@@ -12,10 +13,11 @@ namespace NorreTra.Common.Events
         #region CrossProcessEventsManager implementation
 
         /// <summary>
-        /// A plain Dictionary with no locking, even though the Linux listener task reads it.
+        /// A ConcurrentDictionary, because the Linux listener task reads it while the application
+        /// adds and removes events.
         /// </summary>
-        protected Dictionary<string, ICrossProcessEvent> events =
-            new Dictionary<string, ICrossProcessEvent>();
+        protected IDictionary<string, ICrossProcessEvent> events =
+            new ConcurrentDictionary<string, ICrossProcessEvent>();
 
         protected List<KeyValuePair<string, ICrossProcessEvent>> startupEvents =
             new List<KeyValuePair<string, ICrossProcessEvent>>();
@@ -64,8 +66,7 @@ namespace NorreTra.Common.Events
                 NorreTraRemote.DisposeCrossProcessEventsManager();
             }
 
-            // Keys are copied first, because removing entries while looping over the dictionary
-            // itself would throw.
+            // Keys are copied first, so the loop removes entries from a fixed list of names.
             string[] keys = new string[events.Keys.Count];
             events.Keys.CopyTo(keys, 0);
             ICrossProcessEvent crossEvent;
