@@ -925,8 +925,6 @@ namespace MISADEX.SM
         /// <returns></returns>
         public static double CalcMaxFreq(Segment[] segments, double[] pointReference, double referenceRelativeDistance, double referenceDbAttenuation, AcousticSettings acousticSettings)
         {
-            IntPtr emxArraySegm_ptr = SectionMarshallers.Alloc_emxArray_SEGM(segments);
-
             // CalcMaxFreq samples the listening areas at a fixed resolution of 2.
             double t_celsius = acousticSettings.Temperature;
             double r_percent = acousticSettings.Humidity;
@@ -944,11 +942,17 @@ namespace MISADEX.SM
             if (referenceDbAttenuation < -30 || referenceDbAttenuation > -1)
                 throw new ArgumentOutOfRangeException("referenceDbAttenuation", " must be between 0 & 1");
 
+            // The segments are copied to native memory only once the arguments are checked, so
+            // a throw above leaves nothing to release.
+            IntPtr emxArraySegm_ptr = SectionMarshallers.Alloc_emxArray_SEGM(segments);
             var b_AMBIENT_PARAM_ptr = AcousticEngine.CalcAmbientParameterHelper(t_celsius, r_percent, p_mbar);
             AmbientParametersMarshallers.ptrTo_AMBIENT_PARAM(b_AMBIENT_PARAM_ptr);
 
-            return calc_max_freq_simple(emxArraySegm_ptr, pointReference, points_res,
+            double maxFreq = calc_max_freq_simple(emxArraySegm_ptr, pointReference, points_res,
                 b_AMBIENT_PARAM_ptr, referenceRelativeDistance, referenceDbAttenuation);
+            SectionMarshallers.emxArray_SEGM_release(emxArraySegm_ptr);
+            AmbientParametersMarshallers.AMBIENT_PARAM_release(b_AMBIENT_PARAM_ptr);
+            return maxFreq;
         }
 
         /// <summary>
@@ -996,6 +1000,7 @@ namespace MISADEX.SM
             Marshal.FreeHGlobal(point2curr_dist_ptr);
             ClusterMarshaller.CLUSTER_release(ref_clu_ptr);
             ClusterMarshaller.CLUSTER_release(curr_clu_ptr);
+            AmbientParametersMarshallers.AMBIENT_PARAM_release(b_AMBIENT_PARAM);
 
 
 
@@ -1089,6 +1094,7 @@ namespace MISADEX.SM
             SECT_points_N_ptr.Release_emxArray();
             ord_inds_ptr.Release_emxArray();
             SectionMarshallers.emxArray_SECT_release(emxArraySect_ptr);
+            SectionMarshallers.emxArray_SEGM_release(emxArraySegm_ptr);
 
 
             return arraySection;
@@ -1125,6 +1131,7 @@ namespace MISADEX.SM
             SECT_points_N_ptr.Release_emxArray();
             ord_inds_ptr.Release_emxArray();
             SectionMarshallers.emxArray_SECT_release(emxArraySect_ptr);
+            SectionMarshallers.emxArray_SEGM_release(emxArraySegm_ptr);
 
 
             return arraySection;
