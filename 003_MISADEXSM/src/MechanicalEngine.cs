@@ -555,10 +555,15 @@ namespace MISADEX.SM
             System.Runtime.InteropServices.Marshal.FreeHGlobal(intptr_PTG_F_mag);
             System.Runtime.InteropServices.Marshal.FreeHGlobal(intptr_PTG_F_ang);
             System.Runtime.InteropServices.Marshal.FreeHGlobal(PTG_number);
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(status);
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(koFront);
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(koRear);
 
             System.Runtime.InteropServices.Marshal.FreeHGlobal(b_PTG_assembly);
             MISADEX.SM.Marshallers.Common.Release_emxArray(PTG_loads);
             MISADEX.SM.Marshallers.Common.Release_emxArray(boxes_FGT_poly);
+            MISADEX.SM.Marshallers.Common.Release_emxArray(holesPtr);
+            MISADEX.SM.Marshallers.Common.Release_emxArray(borne_weights);
 
             BarMarshallers.emxArray_SYS_BAR_release(intptr_bar);
             SystemMarshaller.emxArray_SYS_BOX_release(intptr_box);
