@@ -557,6 +557,12 @@ namespace NorreTra.VideowallController.Libraries
             {
                 if (text.subWindowID > 0)
                 {
+                    // The sub-window's source is the text image, which goes with it.
+                    uint textImageID = 0;
+                    if (VwLib.VwWindow_GetSource((uint)text.subWindowID, ref textImageID) == VwStatus.VwStatus_OK)
+                    {
+                        ThrowWhenNotSuccess(VwLib.VwImage_Destroy(textImageID));
+                    }
                     RemoveWindow((uint)text.subWindowID);
                 }
             }
@@ -654,6 +660,7 @@ namespace NorreTra.VideowallController.Libraries
                 textSize.Height = osdBitmap.Height;
                 osdBitmap.Dispose();
                 uint subwindowKey = 0;
+                uint oldImageID = 0;
 
                 if (textInfo.subWindowID == 0)
                 {
@@ -670,6 +677,8 @@ namespace NorreTra.VideowallController.Libraries
                 else
                 {
                     subwindowKey = (uint)textInfo.subWindowID;
+                    // The image shown so far is destroyed once the new one replaces it.
+                    VwLib.VwWindow_GetSource(subwindowKey, ref oldImageID);
                 }
                 VwPointF subwindowPosition = GetTextOverlayPosition(textInfo.Alignment, parentwindowsize, textSize);
                 // The status of the position call is overwritten by the next call, so a failure
@@ -677,6 +686,10 @@ namespace NorreTra.VideowallController.Libraries
                 status = VwLib.VwWindow_SetPosition(subwindowKey, ref subwindowPosition);
                 status = VwLib.VwWindow_SetSource(subwindowKey, imageID);
                 ThrowWhenNotSuccess(status);
+                if (oldImageID != 0)
+                {
+                    ThrowWhenNotSuccess(VwLib.VwImage_Destroy(oldImageID));
+                }
                 VwBlending blendmode = VwBlending.None;
                 float alpha = (float)textInfo.Alpha / 255.0f;
                 // Mask mode uses alpha 0.99 with alpha blending. A blend setting then overrides
