@@ -16,8 +16,7 @@ namespace Matrox
         // Methods
         public Edid(string edidFilePath, int maximumBlockCount = 0, bool padEmptyBlocks = false, bool requireDigitalEdid = false)
         {
-            // Only ".bin" and ".dat" files are read; a file with any other extension leaves
-            // edidData null, so later members that index it throw.
+            // Only ".bin" and ".dat" files are read; a file with any other extension throws.
             if (File.Exists(edidFilePath))
             {
                 this.edidData = null;
@@ -34,7 +33,7 @@ namespace Matrox
                         throw new System.IO.FileLoadException("File does not contain a valid EDID structure: " + edidFilePath);
                     }
                 }
-                else if (edidFilePath.EndsWith(".dat") && !this.GetEdidDataFromDatFile(edidFilePath, maximumBlockCount, padEmptyBlocks, requireDigitalEdid))
+                else if (!edidFilePath.EndsWith(".dat") || !this.GetEdidDataFromDatFile(edidFilePath, maximumBlockCount, padEmptyBlocks, requireDigitalEdid))
                 {
                     throw new System.IO.FileLoadException("File does not contain a valid EDID structure: " + edidFilePath);
                 }
