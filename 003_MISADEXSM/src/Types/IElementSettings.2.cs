@@ -1,6 +1,6 @@
 namespace MISADEX.SM.Types
 {
-    public interface IElementSettings
+    public partial interface IElementSettings
     {
         string model
         {

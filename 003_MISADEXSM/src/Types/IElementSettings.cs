@@ -5,9 +5,10 @@ using Newtonsoft.Json;
 namespace MISADEX.SM.Types
 {
     /// <summary>
-    /// An empty marker interface, so bars and speaker frames can be handled together.
+    /// Lets bars and speaker frames be handled together; IElementSettings.2.cs gives it their
+    /// model name.
     /// </summary>
-    public interface IElementSettings { }
+    public partial interface IElementSettings { }
 
     public class BarSettings : IElementSettings
     {
